@@ -1,0 +1,14 @@
+namespace System.Runtime.CompilerServices
+{
+	/// <summary>
+	/// Private constructor keeps this marker type from being instantiated.
+	/// </summary>
+	public sealed class IsVolatile
+	{
+		private IsVolatile()
+		{
+		}
+
+	}
+
+}

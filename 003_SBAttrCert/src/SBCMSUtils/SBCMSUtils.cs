@@ -1,0 +1,36 @@
+namespace SBCMSUtils
+{
+	using SBConstants;
+	using SBUtils;
+
+	/// <summary>
+	/// Empty holder class for this unit's globals.
+	/// </summary>
+	public class __Global  
+	{
+	}
+}
+
+namespace SBCMSUtils
+{
+	using SBPEM;
+	using SBPKCS7;
+	using SBDigestUtils;
+	using SBCryptoProv;
+	using SBCustomCryptoProvider;
+	using SBPublicKeyCrypto;
+	using SBASN1;
+	using SBUtils;
+	using SBAlgorithmIdentifier;
+	using SBRDN;
+	using SBConstants;
+	using SBX509;
+	using SBX509Ext;
+	using SBCMSEnvelopedData;
+	using SBStrUtils;
+	using SBCMS;
+
+	public class Unit : __Global  
+	{
+	}
+}
