@@ -5,10 +5,7 @@ using System.Data;
 using System.Reflection;
 using System.Windows.Forms;
 
-using IXTALIA;
-using SSCE;
 
-using PDAClient.Properties;
 
 namespace PDAClient
 {

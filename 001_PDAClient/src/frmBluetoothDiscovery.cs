@@ -369,7 +369,7 @@ namespace PDAClient
                 if (BthPrinter == null)
                 {
                     BthPrinter = new bthEpsonTMP60Printer(this);
-                    if (BthPrinter.bDiscoveryStatus == 1)
+                    if (BthPrinter.bDiscoveryStatus)
                     {
                     }
                 }

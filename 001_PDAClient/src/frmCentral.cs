@@ -12,7 +12,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PDAClient.Models;
-using PDAClient.Properties;
 using PDAClient.REST;
 using System.Data.SqlServerCe;
 
@@ -21,7 +20,7 @@ namespace PDAClient
     /// <summary>
     /// Central driving form for PDA
     /// </summary>
-    public class frmCentral : System.Windows.Forms.Form
+    public partial class frmCentral : System.Windows.Forms.Form
     {
         private delegate void VoidCallback();
         private delegate void SetBooleanCallback(bool val);

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PDAClient.ComboHandlers;
-using PDAClient.Controllers;
 using PDAClient.Models;
 
 namespace PDAClient
@@ -19,7 +18,8 @@ namespace PDAClient
             StartDept,
             ItemGroup,
             Site,
-            UserName
+            UserName,
+            Password
             }
 
 
@@ -250,6 +250,9 @@ namespace PDAClient
                     break;
                 case InitialFocus.UserName:
                     txtUserName.Focus();
+                    break;
+                case InitialFocus.Password:
+                    txtPassword.Focus();
                     break;
                 default:
                     break;

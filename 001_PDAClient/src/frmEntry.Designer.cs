@@ -4,9 +4,6 @@ namespace PDAClient {
   using System.ComponentModel;
   using System.Drawing;
   using System.Windows.Forms;
-  using Configuration;
-  using EventLogger;
-  using ErrorLogger;
 
   public partial class frmEntry {
     private void InitializeComponent() {

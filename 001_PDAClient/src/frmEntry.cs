@@ -428,7 +428,6 @@ namespace PDAClient
             ProcessBarcode(LookupMode.scanned);
         }
 
-        enum LookupMode : int { scanned = 0, upc = 1, packsize = 2 };
 
         private void ProcessBarcode(LookupMode lookupMode)
         {

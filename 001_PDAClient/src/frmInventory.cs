@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Linq;
 using PDAClient.ComboHandlers;
 using PDAClient.Models;
-using moonCard.clsPrint;
 using System.Threading;
 using System.Collections.Generic;
 

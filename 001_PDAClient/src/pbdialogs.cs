@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Terminal;
 using OpenNETCF.Win32;
 
 namespace PDAClient
