@@ -25,7 +25,7 @@ namespace PDAClient
 				// Convert UPCE codes to UPCA type codes upon decode
 				if (mSource == "SCN1:UPCE0" || mSource == "SCN1:UPCE1")
 				{
-					szBarcode = OBNERIAUtils.ConvertUPCEToUPCA( szUPC );
+					szBarcode = HHSUtils.ConvertUPCEToUPCA( szUPC );
 				}
 
 				// 8 Digits

@@ -12,6 +12,19 @@ namespace PDAClient
         private static ExceptionLoggingService _instance;
 
         /// <summary>
+        /// Log levels as callers name them; a line is written when its level is at most LOGLEVEL.
+        /// </summary>
+        public enum Severity { ERROR = 1, WARN = 2, INFO = 3, DEBUG = 4 };
+        public enum SeverityType { Info = 2, Debug = 3, Trivial = 4, Trace = 4, Verbose = 5 };
+        public static class SeverityNum
+        {
+            public const int MessageEntry = 3;
+            public const int interfunctionData = 4;
+        }
+        public const int logevent_INFO = 3;
+        public const int logevent_DEBUG = 4;
+
+        /// <summary>
         /// Created on first access, which is also when old logs are rotated and the current log is
         /// reset.
         /// </summary>
@@ -67,7 +80,7 @@ namespace PDAClient
                 return;
 
             int tmpInt;
-            tmpInt = OBNERIAUtils2.OSMajorVersion();
+            tmpInt = HHSUtils2.OSMajorVersion();
             string strOSVer = tmpInt.ToString();
             string strDevice;
             switch (tmpInt)
@@ -97,15 +110,15 @@ namespace PDAClient
             WriteLog(1, "Version " + GetType().Assembly.GetName().Version + " created "
                 + File.GetCreationTime(Assembly.GetExecutingAssembly().GetName().CodeBase).AddHours(7).ToString());
             WriteLog(1, strLogMsg);
-            WriteLog(1, "Data location='" + OBNERIAConsts.DATA_PATH + "'");
-            if ( (OBNERIAUtils.GetOldDataPath() != OBNERIAUtils.GetDataPath()) &&
-                (OBNERIAUtils2.DirectoryDataBytes(OBNERIAUtils.GetOldDataPath()) > 0) )
-                WriteLog(1, "******OLD DATA PRESENT IN '" + OBNERIAUtils.GetOldDataPath() + "'******");
+            WriteLog(1, "Data location='" + HHSConsts.DATA_PATH + "'");
+            if ( (HHSUtils.GetOldDataPath() != HHSUtils.GetDataPath()) &&
+                (HHSUtils2.DirectoryDataBytes(HHSUtils.GetOldDataPath()) > 0) )
+                WriteLog(1, "******OLD DATA PRESENT IN '" + HHSUtils.GetOldDataPath() + "'******");
 
-            WriteLog(1, "FORM_MITIGATION=" + OBNERIAConsts.FORM_MITIGATION.ToString());
-            WriteLog(1, "MITIGATION_HIDE_PARENT=" + OBNERIAConsts.MITIGATION_HIDE_PARENT.ToString());
-            WriteLog(1, "MIVAZO_CONNECTIVITY_PATCH=" + OBNERIAConsts.MIVAZO_CONNECTIVITY_PATCH.ToString());
-            WriteLog(1, "Mode=" + OBNERIAConsts.Mode);
+            WriteLog(1, "FORM_MITIGATION=" + HHSConsts.FORM_MITIGATION.ToString());
+            WriteLog(1, "MITIGATION_HIDE_PARENT=" + HHSConsts.MITIGATION_HIDE_PARENT.ToString());
+            WriteLog(1, "MIVAZO_CONNECTIVITY_PATCH=" + HHSConsts.MIVAZO_CONNECTIVITY_PATCH.ToString());
+            WriteLog(1, "Mode=" + HHSConsts.Mode);
             if (!string.IsNullOrEmpty(BuildChanges))
                 WriteLog(1, BuildChanges);
         }
@@ -121,9 +134,9 @@ namespace PDAClient
             DirectoryInfo di = new DirectoryInfo(GetLogFolder());
             FileInfo[] fiList = di.GetFiles("OBNERIA*.log");
             Array.Sort(fiList, new CompareLogFileNames());
-            for (int i = 0; i < fiList.Length - OBNERIAConsts.LogGenerations; i++)
+            for (int i = 0; i < fiList.Length - HHSConsts.LogGenerations; i++)
                 fiList[i].Delete();
-            for (int i = fiList.Length - OBNERIAConsts.LogGenerations; i < fiList.Length; i++)
+            for (int i = fiList.Length - HHSConsts.LogGenerations; i < fiList.Length; i++)
             {
                 // With fewer files than LogGenerations the start index is negative, so those slots
                 // are skipped.
@@ -177,7 +190,7 @@ namespace PDAClient
         /// </summary>
         public void BeginAction(int logLevel, string action)
         {
-            if (logLevel > OBNERIAConsts.LOGLEVEL)
+            if (logLevel > HHSConsts.LOGLEVEL)
                 return;
             WriteLog(logLevel, action + ">>");
             IndentLevel++;
@@ -192,7 +205,7 @@ namespace PDAClient
 
         public void EndAction(int logLevel, string action)
         {
-            if (logLevel > OBNERIAConsts.LOGLEVEL)
+            if (logLevel > HHSConsts.LOGLEVEL)
                 return;
             IndentLevel--;
             WriteLog(logLevel, action + "<<");
@@ -207,10 +220,10 @@ namespace PDAClient
             // callers.
             try
             {
-                if (!OBNERIAConsts.Logging)
+                if (!HHSConsts.Logging)
                     return;
 
-                if (loglevel > OBNERIAConsts.LOGLEVEL)
+                if (loglevel > HHSConsts.LOGLEVEL)
                     return;
 
                 // Clamps the indent after an unmatched EndAction.
@@ -275,7 +288,7 @@ namespace PDAClient
         #region supporting private methods
         private string GetLogFolder()
         {
-            string logPath = OBNERIAUtils2.GetLogPath();
+            string logPath = HHSUtils2.GetLogPath();
             return logPath;
         }
         #endregion

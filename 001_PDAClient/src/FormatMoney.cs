@@ -83,7 +83,7 @@ namespace PDAClient
 
                     compValue = Convert.ToString(dAdder);
                 }
-                else if (Math.Abs(dAdder - 1) > OBNERIAUtils.EPSILON)
+                else if (Math.Abs(dAdder - 1) > HHSUtils.EPSILON)
                 {
                     compValue = Convert.ToString(dAdder * Convert.ToDouble(compValue));
                 }

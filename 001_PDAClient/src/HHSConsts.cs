@@ -13,7 +13,15 @@ namespace PDAClient
 		public enum FileTransferMethodologies { REST, TCP, Test };
 		public enum DBTypes { SQLite, SQLCE, Flatfile, Test };
 		
-		public enum RecordTypes { Delivery, Inventory, None };
+		// The older callers name the same record types DSD, INVENTORY and OTHER (anything that is
+		// not a delivery is an inventory).
+		public enum RecordTypes { Delivery, Inventory, None, DSD = Delivery, INVENTORY = Inventory, OTHER = Inventory };
+		/// <summary>
+		/// Log levels for WriteLog: normal lines, detail lines, and the scan-timing lines gathered
+		/// at the highest level.
+		/// </summary>
+		public enum DebugLevel { normal = 2, detail = 3, gath = 4 };
+		public const string CRLF = "\r\n";
 
 
 		public const int DBVERSION = 4;

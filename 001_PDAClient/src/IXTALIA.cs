@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlServerCe;
-using HHSConsts;
 
 namespace PDAClient
 {
@@ -89,13 +88,13 @@ namespace PDAClient
                 strUserMessage += "\n\nLocation: " + location;
 
                 // Serial number 0 or below is treated as unknown and left out.
-                if (HHSConsts.HHSConsts.currentSerialNumber > 0)
+                if (HHSConsts.currentSerialNumber > 0)
                 {
-                    strUserMessage += "\nSerial Number: " + HHSConsts.HHSConsts.currentSerialNumber;
+                    strUserMessage += "\nSerial Number: " + HHSConsts.currentSerialNumber;
                 }
                 strUserMessage += "\nHHS Version: " + ExceptionLoggingService.Instance.GetType().Assembly.GetName().Version;
                 strUserMessage += "\nDate: " + DateTime.Now;
-                strUserMessage += "\nOS: " + HHSUtils2.HHSUtils2.OSMajorVersion();
+                strUserMessage += "\nOS: " + HHSUtils2.OSMajorVersion();
                 strUserMessage += "\n\nPlease see the log for further details.";
                 
                 ExceptionLoggingService.Instance.WriteLog((int)ExceptException.Verbose, "ExceptionHandler>'" + strExceptionText + "'");     // log entire message
@@ -104,17 +103,17 @@ namespace PDAClient
                 ExceptionLoggingService.Instance.WriteLog((int)ExceptException.Verbose, "ExceptionHandler>calling ReportException");
                 // Reporting happens before the message box so the error is recorded even if the
                 // dialog is never dismissed.
-                SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReportException(location, ex, true);
+                SQLCEHHSDBUtils.ReportException(location, ex, true);
 
                 // message box with the exception here
                 ExceptionLoggingService.Instance.WriteLog((int)ExceptException.Verbose, "ExceptionHandler>showing message box");
-                HHSUtils2.HHSUtils2.ShowMessageBox(strUserMessage, GetFormTitle("IXTALIA: " + ex.GetType().FullName, "", ""));
+                HHSUtils2.ShowMessageBox(strUserMessage, GetFormTitle("IXTALIA: " + ex.GetType().FullName, "", ""));
                 #endregion ExceptionHandler()
             }
             catch (Exception ex2)           // something wrong with exception handler itself, must be logic error
             {
                 #region nested exceptions handling
-                HHSUtils2.HHSUtils2.ShowMessageBox(
+                HHSUtils2.ShowMessageBox(
                     "Exception Handler generated an exception!\n" + ex2.Message +
                     "\n\nCalling Location: " + location
                     , GetFormTitle("IXTALIA: " + ex2.GetType().FullName, "", "")
@@ -164,9 +163,9 @@ namespace PDAClient
                 result = result + " - " + serialNo + (siteNo == "" ? "" : " Site #" + siteNo);
             // The mode tag is added only for an explicit form name and a non-empty mode, so
             // production titles carry no tag.
-            if (!String.IsNullOrEmpty(formName) && !String.IsNullOrEmpty(HHSConsts.HHSConsts.Mode))
+            if (!String.IsNullOrEmpty(formName) && !String.IsNullOrEmpty(HHSConsts.Mode))
             {
-                result = result + " {{" + HHSConsts.HHSConsts.Mode + "}}";
+                result = result + " {{" + HHSConsts.Mode + "}}";
             }
             return result;
         }

@@ -3,9 +3,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using HHS;
-using HHSConsts;
-using HHSUtils;
 
 namespace PDAClient
 {
@@ -88,44 +85,44 @@ namespace PDAClient
                     // No argument means production, the same as -p.
                     if (args.Length == 0)
                     {
-                        HHSConsts.HHSConsts.BASE_REST_URL = HHSConsts.HHSConsts.BASE_REST_URL_PRODUCTION;
-                        HHSConsts.HHSConsts.Mode = "";
-                        HHSConsts.HHSConsts.URL_FILE = HHSConsts.HHSConsts.URL_FILE_PRODUCTION;
-                        HHSConsts.HHSConsts.MIVAZO_CONNECTIVITY_PATCH = false;
+                        HHSConsts.BASE_REST_URL = HHSConsts.BASE_REST_URL_PRODUCTION;
+                        HHSConsts.Mode = "";
+                        HHSConsts.URL_FILE = HHSConsts.URL_FILE_PRODUCTION;
+                        HHSConsts.MIVAZO_CONNECTIVITY_PATCH = false;
                     }
                     else
                     {
                         switch (args[0])
                         {
                             case @"-d":
-                                HHSConsts.HHSConsts.BASE_REST_URL = HHSConsts.HHSConsts.BASE_REST_URL_LOCAL;
-                                HHSConsts.HHSConsts.Mode = "LOCAL";
-                                HHSConsts.HHSConsts.URL_FILE = HHSConsts.HHSConsts.URL_FILE_LOCAL;
+                                HHSConsts.BASE_REST_URL = HHSConsts.BASE_REST_URL_LOCAL;
+                                HHSConsts.Mode = "LOCAL";
+                                HHSConsts.URL_FILE = HHSConsts.URL_FILE_LOCAL;
                                 // The connectivity patch stays on only if it was already on and
                                 // the OS major version is above 6; production always turns it off.
-                                HHSConsts.HHSConsts.MIVAZO_CONNECTIVITY_PATCH = HHSConsts.HHSConsts.MIVAZO_CONNECTIVITY_PATCH &&
-                                                             HHSUtils2.HHSUtils2.OSMajorVersion() > 6;
+                                HHSConsts.MIVAZO_CONNECTIVITY_PATCH = HHSConsts.MIVAZO_CONNECTIVITY_PATCH &&
+                                                             HHSUtils2.OSMajorVersion() > 6;
                                 break;
 
                             case @"-q":
-                                HHSConsts.HHSConsts.BASE_REST_URL = HHSConsts.HHSConsts.BASE_REST_URL_QA;
-                                HHSConsts.HHSConsts.Mode = "QA";
-                                HHSConsts.HHSConsts.URL_FILE = HHSConsts.HHSConsts.URL_FILE_QA;
-                                HHSConsts.HHSConsts.MIVAZO_CONNECTIVITY_PATCH = HHSConsts.HHSConsts.MIVAZO_CONNECTIVITY_PATCH &&
-                                                             HHSUtils2.HHSUtils2.OSMajorVersion() > 6;
+                                HHSConsts.BASE_REST_URL = HHSConsts.BASE_REST_URL_QA;
+                                HHSConsts.Mode = "QA";
+                                HHSConsts.URL_FILE = HHSConsts.URL_FILE_QA;
+                                HHSConsts.MIVAZO_CONNECTIVITY_PATCH = HHSConsts.MIVAZO_CONNECTIVITY_PATCH &&
+                                                             HHSUtils2.OSMajorVersion() > 6;
                                 break;
 
                             case @"-p":
-                                HHSConsts.HHSConsts.BASE_REST_URL = HHSConsts.HHSConsts.BASE_REST_URL_PRODUCTION;
-                                HHSConsts.HHSConsts.Mode = "";
-                                HHSConsts.HHSConsts.URL_FILE = HHSConsts.HHSConsts.URL_FILE_PRODUCTION;
-                                HHSConsts.HHSConsts.MIVAZO_CONNECTIVITY_PATCH = false;
+                                HHSConsts.BASE_REST_URL = HHSConsts.BASE_REST_URL_PRODUCTION;
+                                HHSConsts.Mode = "";
+                                HHSConsts.URL_FILE = HHSConsts.URL_FILE_PRODUCTION;
+                                HHSConsts.MIVAZO_CONNECTIVITY_PATCH = false;
                                 break;
 
                             // An unknown switch stops startup before any directories, logging or
                             // form are set up.
                             default:
-                                HHSUtils2.HHSUtils2.ShowMessageBox(
+                                HHSUtils2.ShowMessageBox(
                                     "Shortcut not properly configured.", "Error");
                                 Application.Exit();
                                 bExitCalled = true;
@@ -135,20 +132,20 @@ namespace PDAClient
 
                     // LOCAL and QA raise the log level to at least 4; a higher configured level is
                     // kept.
-                    if (HHSConsts.HHSConsts.Mode == "LOCAL")
+                    if (HHSConsts.Mode == "LOCAL")
                     {
-                        if (HHSConsts.HHSConsts.LOGLEVEL < 4)
-                            HHSConsts.HHSConsts.LOGLEVEL = 4;   // always verbose logging for local mode
+                        if (HHSConsts.LOGLEVEL < 4)
+                            HHSConsts.LOGLEVEL = 4;   // always verbose logging for local mode
                     }
-                    else if (HHSConsts.HHSConsts.Mode == "QA")
+                    else if (HHSConsts.Mode == "QA")
                     {
-                        if (HHSConsts.HHSConsts.LOGLEVEL < 4)
-                            HHSConsts.HHSConsts.LOGLEVEL = 4;   // always verbose logging for QA mode
+                        if (HHSConsts.LOGLEVEL < 4)
+                            HHSConsts.LOGLEVEL = 4;   // always verbose logging for QA mode
                     }
                     #endregion
 
                     // Directories must exist before LogSystemInfo writes the first log entry.
-                    HHSUtils2.HHSUtils2.EnsureDataAndLogDirectories();
+                    HHSUtils2.EnsureDataAndLogDirectories();
 
                     // above this there are no logs or exception reporting
                     ExceptionLoggingService.Instance.LogSystemInfo();
@@ -206,7 +203,7 @@ namespace PDAClient
                 // update, so it starts after the form loop has ended.
                 if (bExitCalled && frmCentral.InstallingUpdate)
                 {
-                    HHSUtils2.HHSUtils2.InstallUpdate();
+                    HHSUtils2.InstallUpdate();
                 }
             }
         }

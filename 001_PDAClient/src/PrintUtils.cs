@@ -77,7 +77,7 @@ namespace PDAClient
                     }
                 case BeltPrinterType.ZebraQLn200_Bluetooth:
                     // The QLn200 is only offered in LOCAL mode and when Bluetooth is present.
-                    if (OBNERIAConsts.Mode == "LOCAL")
+                    if (HHSConsts.Mode == "LOCAL")
                     {
                         if (BluetoothStatus == BluetoothCheck.Available)
                         {

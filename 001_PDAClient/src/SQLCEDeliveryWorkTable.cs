@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlServerCe;
-using HHSConsts;
 using PDAClient.Models;
-using SQLCEHHSDBUtils;
 
 namespace PDAClient
 {
@@ -44,7 +42,7 @@ namespace PDAClient
                     bStatus = true;
                 }
             }
-            stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName()
                 });
@@ -83,7 +81,7 @@ namespace PDAClient
             // The comparator parameter supplies both the operator and the value, which is why no
             // "=" follows upc_code in the template.
             const string query = @"SELECT * FROM @tablename WHERE upc_code@upc_code";
-            string stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            string stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName(),
                     new HHSParameter("@upc_code", UPC).Comparator()
@@ -92,7 +90,7 @@ namespace PDAClient
             // case.
             if(lineId >= 0)
             {
-                stmt += SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(" AND line_id@line_id", new HHSParameter[]
+                stmt += SQLCEHHSDBUtils.ReplaceParameters(" AND line_id@line_id", new HHSParameter[]
                     {
                         new HHSParameter("@line_id", lineId).Comparator()
                     });
@@ -135,7 +133,7 @@ namespace PDAClient
                 }
                 catch(Exception ex)
                 {
-                    SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReportException("UpdateDelivery", ex);
+                    SQLCEHHSDBUtils.ReportException("UpdateDelivery", ex);
                 }
             }
             else
@@ -150,7 +148,7 @@ namespace PDAClient
                     }
                     catch(Exception ex)
                     {
-                        SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReportException("UpdateDelivery", ex);
+                        SQLCEHHSDBUtils.ReportException("UpdateDelivery", ex);
                     }
                     finally
                     {
@@ -182,7 +180,7 @@ namespace PDAClient
             // An empty UPC leaves no @upc_code placeholder, so only the table name needs
             // replacing.
             string query = DeliveryViewQuery("");
-            string stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            string stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName()
                 });
@@ -192,7 +190,7 @@ namespace PDAClient
         public DataSet GetDeliveryView(string upc)
         {
             string query = DeliveryViewQuery(upc);
-            string stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            string stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName(),
                     new HHSParameter("@upc_code", upc).Comparator()
@@ -215,7 +213,7 @@ namespace PDAClient
                     }
                     catch(Exception ex)
                     {
-                        SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReportException("GetDSDHeader", ex);
+                        SQLCEHHSDBUtils.ReportException("GetDSDHeader", ex);
                     }
                 }
                 else
@@ -230,7 +228,7 @@ namespace PDAClient
                         }
                         catch(Exception ex)
                         {
-                            SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReportException("GetDSDHeader", ex);
+                            SQLCEHHSDBUtils.ReportException("GetDSDHeader", ex);
                         }
                         finally
                         {

@@ -14,7 +14,7 @@ namespace PDAClient
 {
     public class SQLCEHHSDBUtils
     {
-        public class OBNERIAParameter {
+        public class HHSParameter {
             /// <summary>
             /// This marker is prepended to every "@" while substitution runs, so a placeholder is
             /// only matched in its prefixed form.
@@ -27,23 +27,23 @@ namespace PDAClient
             public bool comparator = false;
             public bool tableName = false;
 
-            public OBNERIAParameter(string paramName, object parameter) {
+            public HHSParameter(string paramName, object parameter) {
                 pname = paramName;
                 parm = parameter;
             }
 
-            public OBNERIAParameter Comparator() {
+            public HHSParameter Comparator() {
                 comparator = true;
                 return this;
             }
-            public OBNERIAParameter TableName() {
+            public HHSParameter TableName() {
                 tableName = true;
                 return this;
             }
 
         }
 
-        private static string basePath = OBNERIAUtils.GetDataPath();
+        private static string basePath = HHSUtils.GetDataPath();
         private static string baseName = "HHSDB";
         /// <summary>
         /// The main database has no site number, so its file is "HHSDB.SDF". A site database gets
@@ -151,7 +151,7 @@ namespace PDAClient
         private bool CompactDB(bool KeepBackup, bool DroppingTable)
         {
             bool bOk = true;
-            OBNERIAUtils2.RemoveTempFiles();
+            HHSUtils2.RemoveTempFiles();
             
             try {
                 ulong FreeBytesAvailable, TotalNumberOfBytes, TotalNumberOfFreeBytes;
@@ -161,7 +161,7 @@ namespace PDAClient
                 // reported as success. For example, a 10 MB file with 8 MB free gives 10 > 8.8, so
                 // it is skipped. After dropping a table the compact always runs.
                 if (!DroppingTable) {
-                    OBNERIAUtils2.GetDiskFreeSpaceEx(backupPath, out FreeBytesAvailable, out TotalNumberOfBytes, out TotalNumberOfFreeBytes);
+                    HHSUtils2.GetDiskFreeSpaceEx(backupPath, out FreeBytesAvailable, out TotalNumberOfBytes, out TotalNumberOfFreeBytes);
                     FileInfo di = new FileInfo(DbPath);
 
                     if (di.Length > (TotalNumberOfFreeBytes * 1.1)) {
@@ -194,7 +194,7 @@ namespace PDAClient
                     ReportException("SQLCEHHSDBUtils.CompactDB (1)", ex);
                 }
                 finally {
-                    OBNERIAUtils2.RemoveTempFiles();
+                    HHSUtils2.RemoveTempFiles();
                     engine.Dispose();
                 }
             }
@@ -350,25 +350,25 @@ namespace PDAClient
             return row[fieldName].ToString();
         }
 
-        protected static string ReplaceParameters(string query, params OBNERIAParameter[] parameters)
+        protected static string ReplaceParameters(string query, params HHSParameter[] parameters)
         {
-            SortedList<int, List<OBNERIAParameter>> sorted = SortedParameters(parameters);
+            SortedList<int, List<HHSParameter>> sorted = SortedParameters(parameters);
             return ReplaceParameters(query, sorted);
         }
 
         // if we must execute the parms in a specific order, set bNoSort = true
-        protected static string ReplaceParameters(string query, bool bNoSort, params OBNERIAParameter[] parameters)
+        protected static string ReplaceParameters(string query, bool bNoSort, params HHSParameter[] parameters)
         {
             // With bNoSort the parameters are applied in the order given instead of longest name
             // first. The caller must then order them so that no shorter name is a prefix of a
             // later, longer one.
             if (bNoSort) {
-                string q = query.Replace("@", OBNERIAParameter.prefix + "@");
-                foreach (OBNERIAParameter parm in parameters)
+                string q = query.Replace("@", HHSParameter.prefix + "@");
+                foreach (HHSParameter parm in parameters)
                     q = ReplaceParameter(parm, q);
-                return q.Replace(OBNERIAParameter.prefix + "@", "@");
+                return q.Replace(HHSParameter.prefix + "@", "@");
             }
-            SortedList<int, List<OBNERIAParameter>> sorted = SortedParameters(parameters);
+            SortedList<int, List<HHSParameter>> sorted = SortedParameters(parameters);
             return ReplaceParameters(query, sorted);
         }
 
@@ -376,20 +376,20 @@ namespace PDAClient
         /// Buckets the parameters by name length so that ReplaceParameters can substitute the
         /// longest names first.
         /// </summary>
-        protected static SortedList<int, List<OBNERIAParameter>> SortedParameters( params OBNERIAParameter[] parameters)
+        protected static SortedList<int, List<HHSParameter>> SortedParameters( params HHSParameter[] parameters)
         {
-            SortedList<int, List<OBNERIAParameter>> sorted = new SortedList<int, List<OBNERIAParameter>>();
+            SortedList<int, List<HHSParameter>> sorted = new SortedList<int, List<HHSParameter>>();
             int len;
-            foreach (OBNERIAParameter parm in parameters) {
+            foreach (HHSParameter parm in parameters) {
                 len = parm.pname.Length;
                 if (!sorted.ContainsKey(len))
-                    sorted.Add(len, new List<OBNERIAParameter>());
+                    sorted.Add(len, new List<HHSParameter>());
                 sorted[len].Add(parm);
             }
             return sorted;
         }
 
-        private static string ReplaceParameter(OBNERIAParameter parm, string q)
+        private static string ReplaceParameter(HHSParameter parm, string q)
         {
             // Names must be non-empty and start with "@", because substitution depends on matching
             // the prefixed "###@" form.
@@ -420,20 +420,20 @@ namespace PDAClient
             return q;
         }
 
-        protected static string ReplaceParameters(string query, SortedList<int, List<OBNERIAParameter>> sorted)
+        protected static string ReplaceParameters(string query, SortedList<int, List<HHSParameter>> sorted)
         {
             // Every "@" in the query is first prefixed with "###" so that a placeholder is only
             // ever matched in its prefixed form. A value substituted earlier that itself contains
             // "@name" text then has no prefix and is never replaced again. The prefix is stripped
             // from any leftover "@" at the end.
-            string q = query.Replace("@", OBNERIAParameter.prefix + "@");
+            string q = query.Replace("@", HHSParameter.prefix + "@");
             // Groups are walked from the longest name length to the shortest. This way "@Name"
             // cannot eat the front of "@NameX". For example, with "@id" and "@idx" both present,
             // "###@idx" is replaced first, and "###@id" then no longer matches inside it.
             for (int i = sorted.Count - 1; i >= 0; i--)
-                foreach (OBNERIAParameter parm in sorted.Values[i])
+                foreach (HHSParameter parm in sorted.Values[i])
                     q = ReplaceParameter(parm, q);
-            return q.Replace(OBNERIAParameter.prefix + "@", "@");
+            return q.Replace(HHSParameter.prefix + "@", "@");
         }
 
         /// <summary>
@@ -525,12 +525,12 @@ namespace PDAClient
         {
             // A null fieldValue counts every row, because there is no WHERE clause. A value
             // becomes "field=value" through the comparator. An empty fieldName counts "*".
-            string sCond = fieldValue != null ? ReplaceParameters("WHERE " + fieldName + "@value", new OBNERIAParameter("@value", fieldValue).Comparator()) : "";
+            string sCond = fieldValue != null ? ReplaceParameters("WHERE " + fieldName + "@value", new HHSParameter("@value", fieldValue).Comparator()) : "";
             // COUNT(fieldName) skips rows where that column is NULL.
             return (int)ExecuteScalar(conn, "SELECT COUNT(" + (string.IsNullOrEmpty(fieldName) ? "*" : fieldName) + ") FROM \"" + tableName + "\" " + sCond);
         }
 
-        public static bool SiteDBExists(string sitenum) { return SiteDBExists(OBNERIAUtils2.TryConvertToInt32(sitenum)); }
+        public static bool SiteDBExists(string sitenum) { return SiteDBExists(HHSUtils2.TryConvertToInt32(sitenum)); }
         /// <summary>
         /// Must build the name the same way as DbName, so site 7 maps to HHSDB007.SDF. Numbers
         /// below 1 never have a site file.
@@ -555,8 +555,8 @@ namespace PDAClient
             bool TableDropped = false;
 
             // new PDA os
-            if (File.Exists(OBNERIAUtils2.GetDataPath() + "temp"))
-                File.Delete(OBNERIAUtils2.GetDataPath() + "temp");
+            if (File.Exists(HHSUtils2.GetDataPath() + "temp"))
+                File.Delete(HHSUtils2.GetDataPath() + "temp");
             //check for physical database
             if (!File.Exists(DbPath)) {
                 SqlCeEngine engine = new SqlCeEngine(connectionString);
@@ -665,8 +665,8 @@ namespace PDAClient
                             TableDropped = true;
                         }
 
-                        if (!TableExists(conn, "obneria_settings"))
-                            ExecuteNonQuery(conn, "create table obneria_settings (setting_id int identity (1,1) Primary key,  setting_name nvarchar(40) not null, setting_value nvarchar(63))");
+                        if (!TableExists(conn, "hhs_settings"))
+                            ExecuteNonQuery(conn, "create table hhs_settings (setting_id int identity (1,1) Primary key,  setting_name nvarchar(40) not null, setting_value nvarchar(63))");
 
                         if (!TableExists(conn, "sitemapping"))
                             ExecuteNonQuery(conn, "CREATE TABLE sitemapping (site_no INT, location_num NVARCHAR(11) NOT NULL, station_name NVARCHAR(41), station_street NVARCHAR(41), station_city NVARCHAR(41))");
@@ -754,7 +754,7 @@ namespace PDAClient
                                     // For DSD tables, the header is carried along with the rows if
                                     // it was found in the old DSDHeader table. Legacy tables look
                                     // it up by their table name.
-                                    if (dsdHeaderExists && wentry.fileType == OBNERIAConsts.RecordTypes.DSD) {
+                                    if (dsdHeaderExists && wentry.fileType == HHSConsts.RecordTypes.DSD) {
                                         Models.DSDHeaderModel dsdHeader = new Models.DSDHeaderModel(i==0 ? tableName : wentry.Name, i == 0);
                                         if (FindDSDHeader(dsdHeader) > 0) {
                                             dsdHeader.WorkTableName = wentry.TableName;
@@ -794,7 +794,7 @@ namespace PDAClient
                         Dictionary<string, Models.WorkTableEntry> DSDTableNames = new Dictionary<string, Models.WorkTableEntry>();
 
                         foreach (Models.WorkTableEntry wentry in list) {
-                            if (wentry.fileType == OBNERIAConsts.RecordTypes.DSD) {
+                            if (wentry.fileType == HHSConsts.RecordTypes.DSD) {
                                 // Headers are matched by "DSD" + Name and by the generated table
                                 // name. Duplicate entries keep the first match.
                                 if (!DSDHeaderNames.ContainsKey("DSD" + wentry.Name))
@@ -824,11 +824,11 @@ namespace PDAClient
                                         Models.WorkTableEntry wentry = DSDHeaderNames.ContainsKey(dsdheader.Name) ? DSDHeaderNames[dsdheader.Name] : DSDHeaderNames[dsdheader.LegacyName];
 
                                         command.CommandText = ReplaceParameters("UPDATE DSDHeader SET Name=@Name WHERE Name@OldName",
-                                                new OBNERIAParameter("@Name", wentry.DSDHeaderName),
-                                                new OBNERIAParameter("@OldName", dsdheader.Name).Comparator());
+                                                new HHSParameter("@Name", wentry.DSDHeaderName),
+                                                new HHSParameter("@OldName", dsdheader.Name).Comparator());
                                     }
                                     else
-                                        command.CommandText = ReplaceParameters("DELETE FROM DSDHeader WHERE Name@Name", new OBNERIAParameter("@Name", dsdheader.Name).Comparator());
+                                        command.CommandText = ReplaceParameters("DELETE FROM DSDHeader WHERE Name@Name", new HHSParameter("@Name", dsdheader.Name).Comparator());
                                     command.ExecuteNonQuery();
                                 }
                                 catch (Exception ex) {
@@ -1108,12 +1108,12 @@ namespace PDAClient
             return list;
         }
 
-        public int CountWorkTableEntries(OBNERIAConsts.RecordTypes rectype)
+        public int CountWorkTableEntries(HHSConsts.RecordTypes rectype)
         {
             ExceptionLoggingService.Instance.Coverage("SQLCEHHSDBUtils.CountWorkTableEntries");
             // DSD types match fileType values starting with "DSD". Every other type is counted as
             // "INV%".
-            string q = ReplaceParameters("SELECT COUNT(*) FROM workTables WHERE fileType LIKE @fileType", new OBNERIAParameter("@fileType", (rectype == OBNERIAConsts.RecordTypes.DSD ? "DSD%" : "INV%")).Comparator());
+            string q = ReplaceParameters("SELECT COUNT(*) FROM workTables WHERE fileType LIKE @fileType", new HHSParameter("@fileType", (rectype == HHSConsts.RecordTypes.DSD ? "DSD%" : "INV%")).Comparator());
             return (int) ExecuteScalar(q);
         }
         
@@ -1122,8 +1122,8 @@ namespace PDAClient
             // fileType uses LIKE without a comparator, so the prefix pattern applies. Name and
             // siteNo use exact or IS NULL matching.
             DataSet dataset = ExecuteQuery(conn, ReplaceParameters("SELECT * FROM workTables WHERE fileType LIKE @fileType AND Name@Name AND siteNo@siteNo",
-                    new OBNERIAParameter("@fileType", (wentry.fileType == OBNERIAConsts.RecordTypes.DSD ? "DSD%" : "INV%")),
-                    new OBNERIAParameter("@Name", wentry.Name).Comparator(), new OBNERIAParameter("@siteNo", wentry.siteNo).Comparator()));
+                    new HHSParameter("@fileType", (wentry.fileType == HHSConsts.RecordTypes.DSD ? "DSD%" : "INV%")),
+                    new HHSParameter("@Name", wentry.Name).Comparator(), new HHSParameter("@siteNo", wentry.siteNo).Comparator()));
 
             if (dataset.Tables.Count > 0 && dataset.Tables[0].Rows.Count > 0) {
                 DataRow row = dataset.Tables[0].Rows[0];
@@ -1142,12 +1142,12 @@ namespace PDAClient
             SqlCeCommand command = conn.CreateCommand();
             try {
                 command.CommandText = ReplaceParameters(sql,
-                        new OBNERIAParameter("@Name", wentry.Name),
-                        new OBNERIAParameter("@fileType", wentry.fileTypeString),
-                        new OBNERIAParameter("@totalItems", wentry.totalItems),
-                        new OBNERIAParameter("@totalAmt", wentry.totalAmt),
-                        new OBNERIAParameter("@siteNo", wentry.siteNo),
-                        new OBNERIAParameter("@fileDate", wentry.fileDate));
+                        new HHSParameter("@Name", wentry.Name),
+                        new HHSParameter("@fileType", wentry.fileTypeString),
+                        new HHSParameter("@totalItems", wentry.totalItems),
+                        new HHSParameter("@totalAmt", wentry.totalAmt),
+                        new HHSParameter("@siteNo", wentry.siteNo),
+                        new HHSParameter("@fileDate", wentry.fileDate));
                 command.ExecuteNonQuery();
             }
             catch (Exception ex) {
@@ -1191,13 +1191,13 @@ namespace PDAClient
             SqlCeCommand command = conn.CreateCommand();
             try {
                 command.CommandText = ReplaceParameters(sql,
-                        new OBNERIAParameter("@Name", wentry.Name).Comparator(),
-                        new OBNERIAParameter("@fileType", wentry.fileTypeString).Comparator(),
-                        new OBNERIAParameter("@overrideFileType", wentry.overrideFileTypeString),
-                        new OBNERIAParameter("@totalItems", wentry.totalItems),
-                        new OBNERIAParameter("@totalAmt", wentry.totalAmt),
-                        new OBNERIAParameter("@siteNo", wentry.siteNo).Comparator(),
-                        new OBNERIAParameter("@fileDate", wentry.fileDate));
+                        new HHSParameter("@Name", wentry.Name).Comparator(),
+                        new HHSParameter("@fileType", wentry.fileTypeString).Comparator(),
+                        new HHSParameter("@overrideFileType", wentry.overrideFileTypeString),
+                        new HHSParameter("@totalItems", wentry.totalItems),
+                        new HHSParameter("@totalAmt", wentry.totalAmt),
+                        new HHSParameter("@siteNo", wentry.siteNo).Comparator(),
+                        new HHSParameter("@fileDate", wentry.fileDate));
                 command.ExecuteNonQuery();
             }
             catch (Exception ex) {
@@ -1236,15 +1236,15 @@ namespace PDAClient
             ExceptionLoggingService.Instance.BeginAction("DeleteWorkTable");
             string sql = "DELETE FROM workTables WHERE Name@Name AND fileType@fileType AND siteNo@siteNo";
             sql = ReplaceParameters(sql,
-                    new OBNERIAParameter("@Name", wentry.Name).Comparator(),
-                    new OBNERIAParameter("@fileType", wentry.fileTypeString).Comparator(),
-                    new OBNERIAParameter("@siteNo", wentry.siteNo).Comparator());
+                    new HHSParameter("@Name", wentry.Name).Comparator(),
+                    new HHSParameter("@fileType", wentry.fileTypeString).Comparator(),
+                    new HHSParameter("@siteNo", wentry.siteNo).Comparator());
             try {
                 ExecuteNonQuery(conn, sql);
                 ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN,
                         "Deleted work table entry name='" + wentry.Name + "' fileType=" + wentry.fileType + " siteNo=" + wentry.siteNoString);
                 if (siteNo > 0) {
-                    if (wentry.fileType == OBNERIAConsts.RecordTypes.DSD)
+                    if (wentry.fileType == HHSConsts.RecordTypes.DSD)
                         DeleteDSDHeader(conn, wentry.DSDHeaderName);
                     ExecuteNonQuery(conn, "DROP TABLE \"" + wentry.TableName + "\"");
                     ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, "Dropped table name=" + wentry.TableName);
@@ -1280,7 +1280,7 @@ namespace PDAClient
         protected int FindDSDHeader(SqlCeConnection conn, Models.DSDHeaderModel dsdHeader)
         {
             DataSet dataset = ExecuteQuery(conn, ReplaceParameters("SELECT * FROM DSDHeader WHERE Name@Name",
-                    new OBNERIAParameter("@Name", dsdHeader.legacy ? dsdHeader.LegacyName : dsdHeader.Name).Comparator()));
+                    new HHSParameter("@Name", dsdHeader.legacy ? dsdHeader.LegacyName : dsdHeader.Name).Comparator()));
 
             if (dataset.Tables.Count > 0 && dataset.Tables[0].Rows.Count > 0) {
                 int rowcount = dataset.Tables[0].Rows.Count;
@@ -1355,15 +1355,15 @@ namespace PDAClient
                     DeleteDSDHeader(conn, dsdHeader.Name);
                     if (dsdHeader.legacy)
                         ExecuteNonQuery(conn, ReplaceParameters("DELETE FROM DSDHeader WHERE Name@Name",
-                                new OBNERIAParameter("@Name", dsdHeader.LegacyName).Comparator()));
+                                new HHSParameter("@Name", dsdHeader.LegacyName).Comparator()));
                 }
                 ExecuteNonQuery(conn, ReplaceParameters("INSERT INTO DSDHeader (Name,vendorAmt,vendorId,changeList,trackRedem,deliveryDate) VALUES(@Name,@vendorAmt,@vendorId,@changeList,@trackRedem,@deliveryDate)",
-                        new OBNERIAParameter("@Name", dsdHeader.Name),
-                        new OBNERIAParameter("@vendorAmt", dsdHeader.vendorAmt),
-                        new OBNERIAParameter("@vendorId", dsdHeader.vendorId),
-                        new OBNERIAParameter("@changeList", dsdHeader.changeList),
-                        new OBNERIAParameter("@trackRedem", dsdHeader.trackRedem),
-                        new OBNERIAParameter("@deliveryDate", dsdHeader.deliveryDate)));
+                        new HHSParameter("@Name", dsdHeader.Name),
+                        new HHSParameter("@vendorAmt", dsdHeader.vendorAmt),
+                        new HHSParameter("@vendorId", dsdHeader.vendorId),
+                        new HHSParameter("@changeList", dsdHeader.changeList),
+                        new HHSParameter("@trackRedem", dsdHeader.trackRedem),
+                        new HHSParameter("@deliveryDate", dsdHeader.deliveryDate)));
                 ExceptionLoggingService.Instance.EndAction("InsertDSDHeader");
             }
             catch (Exception ex) {
@@ -1374,7 +1374,7 @@ namespace PDAClient
 
         protected void DeleteDSDHeader(SqlCeConnection conn, string name)
         {
-            ExecuteNonQuery(conn, ReplaceParameters("DELETE FROM DSDHeader WHERE Name@Name", new OBNERIAParameter("@Name", name).Comparator()));
+            ExecuteNonQuery(conn, ReplaceParameters("DELETE FROM DSDHeader WHERE Name@Name", new HHSParameter("@Name", name).Comparator()));
         }
 
         /// <summary>
@@ -1455,12 +1455,12 @@ namespace PDAClient
 
             if (!string.IsNullOrEmpty(VendorID)) {
                 ds = ExecuteQuery(ReplaceParameters("SELECT * FROM VendorItems WHERE VendorItemID@VendorItemID AND VendorID@VendorID",
-                        new OBNERIAParameter("@VendorItemID", VendorItemID).Comparator(), new OBNERIAParameter("@VendorID", VendorID).Comparator()));
+                        new HHSParameter("@VendorItemID", VendorItemID).Comparator(), new HHSParameter("@VendorID", VendorID).Comparator()));
             }
             
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 ds = ExecuteQuery(ReplaceParameters("SELECT * FROM VendorItems WHERE VendorItemID@VendorItemID",
-                        new OBNERIAParameter("@VendorItemID", VendorItemID).Comparator()));
+                        new HHSParameter("@VendorItemID", VendorItemID).Comparator()));
 
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0) {
                 Models.VendorItemModel vitem = new Models.VendorItemModel();
@@ -1539,8 +1539,8 @@ namespace PDAClient
                         if (!string.IsNullOrEmpty(vmodel.vendor_id) && vmodel.vendor_id.Length <= 10 && vmodel.name_non_null.Length <= 50) { //guard against broken data somehow getting in the table
                             CachedVendors.Add(vmodel);
                             ExecuteNonQuery(conn, ReplaceParameters("INSERT INTO vendors (vendor_id,name) VALUES (@vendor_id,@name)",
-                                    new OBNERIAParameter("@vendor_id", vmodel.vendor_id),
-                                    new OBNERIAParameter("@name", vmodel.name)));
+                                    new HHSParameter("@vendor_id", vmodel.vendor_id),
+                                    new HHSParameter("@name", vmodel.name)));
                         }
                         DBInstance.Progress(++progressWeight);
                     }
@@ -1607,7 +1607,7 @@ namespace PDAClient
             using (SqlCeConnection conn = new System.Data.SqlServerCe.SqlCeConnection(connectionString)) {
                 // A single transaction is used only when RoomForTransaction allows it for this row
                 // count. Otherwise rows commit one by one.
-                bool transacted = OBNERIAUtils.RoomForTransaction(vendoritems.EntryCount, 150);  
+                bool transacted = HHSUtils.RoomForTransaction(vendoritems.EntryCount, 150);  
                 ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.INFO, "SQLCEWorkTable.SaveVendorItemsData DoTrans=" + transacted);
                 conn.Open();
                 SqlCeCommand cmd = conn.CreateCommand();
@@ -1708,7 +1708,7 @@ namespace PDAClient
                     ExecuteNonQuery(conn, "DELETE FROM departments");
                     for (int i = 0; i < depts.EntryCount; i++) {
                         Models.DepartmentModel dept = depts.GetEntry(i, false);
-                        dept_id = OBNERIAUtils2.TryConvertToInt64(dept.account_id);
+                        dept_id = HHSUtils2.TryConvertToInt64(dept.account_id);
                         if (i % 100 == 99) {
                             conn.Close();
                             conn.Open();
@@ -1718,8 +1718,8 @@ namespace PDAClient
                         if (dept_id > 1 && dept_id <= 32767 && dept.name_non_null.Length <= 25) { //guard against broken data somehow getting in the table
                             CachedDepartments.Add(dept);
                             ExecuteNonQuery(conn, ReplaceParameters("INSERT INTO departments (account_id,name) VALUES (@account_id,@name)",
-                                    new OBNERIAParameter("@account_id", dept.account_id),
-                                    new OBNERIAParameter("@name", dept.name)));
+                                    new HHSParameter("@account_id", dept.account_id),
+                                    new HHSParameter("@name", dept.name)));
                         }
                         DBInstance.Progress(++progressWeight);
                     }
@@ -1823,9 +1823,9 @@ namespace PDAClient
                             && subdept.id >= 0 && subdept.id < 100
                             && subdept.name_non_null.Length <= 25) { //guard against broken data somehow getting in the table
                             ExecuteNonQuery(conn, ReplaceParameters("INSERT INTO subdepartments (account_id,id,name) VALUES (@account_id,@id,@name)",
-                                    new OBNERIAParameter("@account_id", subdept.account_id),
-                                    new OBNERIAParameter("@id", subdept.id),
-                                    new OBNERIAParameter("@name", subdept.name)));
+                                    new HHSParameter("@account_id", subdept.account_id),
+                                    new HHSParameter("@id", subdept.id),
+                                    new HHSParameter("@name", subdept.name)));
                         }
                         DBInstance.Progress(++progressWeight);
                     }
@@ -1894,7 +1894,7 @@ namespace PDAClient
                     ExecuteNonQuery(conn, "DELETE FROM expenses");
                     for (int i = 0; i < expenses.EntryCount; i++) {
                         Models.ExpenseModel expense = expenses.GetEntry(i, false);
-                        acct_id = OBNERIAUtils2.TryConvertToInt64(expense.account_id);
+                        acct_id = HHSUtils2.TryConvertToInt64(expense.account_id);
                         if (i % 100 == 99) {
                             conn.Close();
                             conn.Open();
@@ -1905,9 +1905,9 @@ namespace PDAClient
                             if (string.IsNullOrEmpty(expense.name) || expense.name.Length <= 25) { // the name CAN be null in the json file
                                 CachedExpenses.Add(expense);
                                 ExecuteNonQuery(conn, ReplaceParameters("INSERT INTO expenses (account_id,name,use_on_items) VALUES (@account_id,@name,@use_on_items)",
-                                    new OBNERIAParameter("@account_id", expense.account_id),
-                                    new OBNERIAParameter("@name", expense.name),
-                                    new OBNERIAParameter("@use_on_items", expense.use_on_items)));
+                                    new HHSParameter("@account_id", expense.account_id),
+                                    new HHSParameter("@name", expense.name),
+                                    new HHSParameter("@use_on_items", expense.use_on_items)));
                             }
                         }
                         DBInstance.Progress(++progressWeight);
@@ -1985,8 +1985,8 @@ namespace PDAClient
                                 && itemgroup.name_non_null.Length <= 35) { //guard against broken data somehow getting in the table
                             CachedItemGroups.Add(itemgroup);
                             ExecuteNonQuery(conn, ReplaceParameters("INSERT INTO itemgroups (item_group_id,name) VALUES (@item_group_id,@name)",
-                                    new OBNERIAParameter("@item_group_id", itemgroup.item_group_id),
-                                    new OBNERIAParameter("@name", itemgroup.name)));
+                                    new HHSParameter("@item_group_id", itemgroup.item_group_id),
+                                    new HHSParameter("@name", itemgroup.name)));
                         }
                         DBInstance.Progress(++progressWeight);
                     }
@@ -2058,7 +2058,7 @@ namespace PDAClient
                     ExecuteNonQuery(conn, "DELETE FROM Redemptions");
                     for (int i = 0; i < redemptions.EntryCount; i++) {
                         Models.RedemptionModel redemption = redemptions.GetEntry(i, false);
-                        tempVar = OBNERIAUtils2.TryConvertToInt32(redemption.RedemptionID);
+                        tempVar = HHSUtils2.TryConvertToInt32(redemption.RedemptionID);
                         if (i % 100 == 99) {
                             conn.Close();
                             conn.Open();
@@ -2067,12 +2067,12 @@ namespace PDAClient
                                 && redemption.ItemID_non_null.Length <= 19) { //guard against broken data somehow getting in the table
                             CachedRedemptions.Add(redemption);
                             ExecuteNonQuery(conn, ReplaceParameters("INSERT INTO Redemptions (RedemptionID,Name,ItemID,Amount,Department,Subdepartment) VALUES (@RedemptionID,@Name,@ItemID,@Amount,@Department,@Subdepartment)",
-                                new OBNERIAParameter("@RedemptionID", redemption.RedemptionID),
-                                new OBNERIAParameter("@Name", redemption.Name),
-                                new OBNERIAParameter("@ItemID", redemption.ItemID),
-                                new OBNERIAParameter("@Amount", redemption.Amount),
-                                new OBNERIAParameter("@Department", redemption.Department),
-                                new OBNERIAParameter("@Subdepartment", redemption.Subdepartment)));
+                                new HHSParameter("@RedemptionID", redemption.RedemptionID),
+                                new HHSParameter("@Name", redemption.Name),
+                                new HHSParameter("@ItemID", redemption.ItemID),
+                                new HHSParameter("@Amount", redemption.Amount),
+                                new HHSParameter("@Department", redemption.Department),
+                                new HHSParameter("@Subdepartment", redemption.Subdepartment)));
                         }
                         DBInstance.Progress(++progressWeight);
                     }
@@ -2156,7 +2156,7 @@ namespace PDAClient
             ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.INFO, "SaveSiteQueryData");
             using (SqlCeConnection conn = new System.Data.SqlServerCe.SqlCeConnection(connectionString)) {
                 Models.SiteInventory sqitem = null;
-                bool transacted = OBNERIAUtils.RoomForTransaction(siteQueryData.EntryCount, 300);  
+                bool transacted = HHSUtils.RoomForTransaction(siteQueryData.EntryCount, 300);  
                 ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.INFO, "SaveSiteQueryData>DoTrans=" + transacted);
                 conn.Open();
                 SqlCeCommand cmd = conn.CreateCommand();
@@ -2179,20 +2179,20 @@ namespace PDAClient
                     }
 
                     ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, "SaveSiteQueryData> before commit");
-                    ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, OBNERIAUtils.ReportMemoryStatus());
+                    ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, HHSUtils.ReportMemoryStatus());
                     
                     if (transacted)
                         cmd.Transaction.Commit();
 
                     ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, "SaveSiteQueryData> before index");
-                    ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, OBNERIAUtils.ReportMemoryStatus());
+                    ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, HHSUtils.ReportMemoryStatus());
                     
                     // The UPC index is built after the bulk load and commit, so the inserts do not
                     // maintain it row by row.
                     IndexInventoryTable(conn);
 
                     ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, "SaveSiteQueryData> after index");
-                    ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, OBNERIAUtils.ReportMemoryStatus());
+                    ExceptionLoggingService.Instance.WriteLog((int)ExceptionLoggingService.Severity.WARN, HHSUtils.ReportMemoryStatus());
                     
                     if (!DBInstance.Progress(progressWeight))
                         return false;
@@ -2234,14 +2234,14 @@ namespace PDAClient
             using (SqlCeCommand myCommand = conn.CreateCommand()) {
                 try {
                     string cond = ReplaceParameters("UPC@UPC AND pksize@pksize",
-                            new OBNERIAParameter("@UPC", sqitem.UPC).Comparator(), new OBNERIAParameter("@pksize", sqitem.pksize).Comparator());
+                            new HHSParameter("@UPC", sqitem.UPC).Comparator(), new HHSParameter("@pksize", sqitem.pksize).Comparator());
 
                     int recCount = RecordCount(conn, "inventory", cond);
                     if (recCount > 0)
                         // then==Update original record
                         ExecuteNonQuery(conn, ReplaceParameters("UPDATE inventory SET Description=@Description, UnitList=@UnitList, UnitCost=@UnitCost WHERE " + cond,
-                               new OBNERIAParameter("@Description", sqitem.Description), new OBNERIAParameter("@UnitList", sqitem.UnitList),
-                               new OBNERIAParameter("@UnitCost", sqitem.UnitCost)));
+                               new HHSParameter("@Description", sqitem.Description), new HHSParameter("@UnitList", sqitem.UnitList),
+                               new HHSParameter("@UnitCost", sqitem.UnitCost)));
                     else // Insert it
                         InsertSiteQueryItem(true, conn, myCommand, sqitem);
                 }
@@ -2377,7 +2377,7 @@ namespace PDAClient
             bool err = false;
             try {
                 DataSet ds = ExecuteQuery(ReplaceParameters("SELECT * FROM inventory WHERE UPC@UPC AND upc_pack_size@upc_pack_size", 
-                        new OBNERIAParameter("@UPC", upc).Comparator(), new OBNERIAParameter("@upc_pack_size", upcpksz).Comparator()));
+                        new HHSParameter("@UPC", upc).Comparator(), new HHSParameter("@upc_pack_size", upcpksz).Comparator()));
                 results = PopulateSiteQueryList(ds, true);
             }
             catch (Exception ex) {
@@ -2396,10 +2396,10 @@ namespace PDAClient
             ExceptionLoggingService.Instance.BeginAction((int)ExceptionLoggingService.Severity.DEBUG, "GetSiteQueryItems upc=" + upc);
             List<Models.SiteInventory> results;
             try {
-                DataSet ds = ExecuteQuery(ReplaceParameters("SELECT * FROM inventory WHERE UPC@UPC ORDER BY pksize ASC", new OBNERIAParameter("@UPC", upc).Comparator()));
+                DataSet ds = ExecuteQuery(ReplaceParameters("SELECT * FROM inventory WHERE UPC@UPC ORDER BY pksize ASC", new HHSParameter("@UPC", upc).Comparator()));
                 // If the scanned code finds nothing, it is retried after ConvertUPCEToUPCA.
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0) //maybe it should be in upca...
-                    ds = ExecuteQuery(ReplaceParameters("SELECT * FROM inventory WHERE UPC@UPC ORDER BY pksize ASC", new OBNERIAParameter("@UPC", OBNERIAUtils.ConvertUPCEToUPCA(upc)).Comparator()));
+                    ds = ExecuteQuery(ReplaceParameters("SELECT * FROM inventory WHERE UPC@UPC ORDER BY pksize ASC", new HHSParameter("@UPC", HHSUtils.ConvertUPCEToUPCA(upc)).Comparator()));
                 results = PopulateSiteQueryList(ds, false);
             }
             catch (Exception ex) {
@@ -2422,7 +2422,7 @@ namespace PDAClient
                 if (vitem != null) {
                     // The vendor item maps to the inventory row with the same ID and pack size.
                     DataSet ds = ExecuteQuery(ReplaceParameters("SELECT * FROM inventory WHERE ID@ID AND pksize@pksize", 
-                            new OBNERIAParameter("@ID", vitem.ItemID).Comparator(), new OBNERIAParameter("@pksize", vitem.PackSize).Comparator()));
+                            new HHSParameter("@ID", vitem.ItemID).Comparator(), new HHSParameter("@pksize", vitem.PackSize).Comparator()));
                     var results = PopulateSiteQueryList(ds, false);
                     return results;
                 }

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlServerCe;
-using HHSConsts;
 using PDAClient.Models;
-using SQLCEHHSDBUtils;
 
 namespace PDAClient
 {
@@ -33,7 +31,7 @@ namespace PDAClient
             const string query = @"SELECT * FROM @tablename";
             string stmt;
             List<Inventory> result = new List<Inventory>();
-            stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName()
                 });
@@ -64,7 +62,7 @@ namespace PDAClient
         {
             // The comparator carries the operator and value, so the template has no "=".
             const string query = @"SELECT * FROM @tablename WHERE upc_code@upc_code";
-            string stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            string stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName(),
                     new HHSParameter("@upc_code", UPC).Comparator()
@@ -72,7 +70,7 @@ namespace PDAClient
             // A negative lineId searches by UPC only, which is how FindInventory(UPC) calls it.
             if (lineId >= 0)
             {
-                stmt += SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(" AND line_id@line_id", new HHSParameter[]
+                stmt += SQLCEHHSDBUtils.ReplaceParameters(" AND line_id@line_id", new HHSParameter[]
                     {
                         new HHSParameter("@line_id", lineId).Comparator()
                     });
@@ -114,7 +112,7 @@ namespace PDAClient
                 }
                 catch (Exception ex)
                 {
-                    SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReportException("UpdateInventory", ex);
+                    SQLCEHHSDBUtils.ReportException("UpdateInventory", ex);
                 }
             }
             else
@@ -129,7 +127,7 @@ namespace PDAClient
                     }
                     catch (Exception ex)
                     {
-                        SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReportException("UpdateInventory", ex);
+                        SQLCEHHSDBUtils.ReportException("UpdateInventory", ex);
                     }
                     finally
                     {
@@ -156,7 +154,7 @@ namespace PDAClient
         public DataSet GetInventoryView()
         {
             string query = InventoryViewQuery("");
-            string stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            string stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName()
                 });
@@ -166,7 +164,7 @@ namespace PDAClient
         public DataSet GetInventoryView(string upc)
         {
             string query = InventoryViewQuery(upc);
-            string stmt = SQLCEHHSDBUtils.SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
+            string stmt = SQLCEHHSDBUtils.ReplaceParameters(query, new HHSParameter[]
                 {
                     new HHSParameter("@tablename", workTableEntry.TableName).TableName(),
                     new HHSParameter("@upc_code", upc).Comparator()

@@ -196,7 +196,7 @@ namespace PDAClient {
 			return (bufnum + 100) / 100;
 		}
 		private string CacheFilePath (int bufnum) {
-			return OBNERIAUtils2.GetDataPath() + "jsoncache" + CacheFileNumber(bufnum).ToString() + ".jso";
+			return HHSUtils2.GetDataPath() + "jsoncache" + CacheFileNumber(bufnum).ToString() + ".jso";
 		}
 		/// <summary>
 		/// When pages are being cached, each parse holds one page only and vBuffer is set by

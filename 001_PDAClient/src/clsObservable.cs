@@ -19,8 +19,8 @@ namespace PDAClient
       // Simpler Versions of CurrentValue for Database entries
 
       public bool CurrentValue_bool { get { return ( (_currentValue == "true") ); } }
-      public int CurrentValue_int { get { return (OBNERIAUtils2.TryConvertToInt32(_currentValue)); } }
-      public float CurrentValue_float { get { return (OBNERIAUtils2.TryConvertToSingle(_currentValue)); } }
+      public int CurrentValue_int { get { return (HHSUtils2.TryConvertToInt32(_currentValue)); } }
+      public float CurrentValue_float { get { return (HHSUtils2.TryConvertToSingle(_currentValue)); } }
 
       public bool UseFloatForComparison { get; set; }
 

@@ -25,7 +25,7 @@ namespace PDAClient
 
             try
             {
-                if (this.recordType == OBNERIAConsts.RecordTypes.Delivery)
+                if (this.recordType == HHSConsts.RecordTypes.Delivery)
                 {
                     // Find the delivery record.
                     Delivery dlvFound = this.DeliveryWorkTable.FindDelivery(this.ScannedItemDTO.upc_code, lineID);
@@ -187,11 +187,11 @@ namespace PDAClient
                         this.RecordExists = true;
 
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.detail,
+                                (int)HHSConsts.DebugLevel.detail,
                                 s.ToString());
                     }
                 }
-                else if (recordType == OBNERIAConsts.RecordTypes.Inventory)
+                else if (recordType == HHSConsts.RecordTypes.Inventory)
                 {
                     // Find the inventory record.
                     Inventory invFound = this.InventoryWorkTable.FindInventory(
@@ -330,7 +330,7 @@ namespace PDAClient
                         this.EnableDescription();
                         this.EnableDept();
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.detail,
+                                (int)HHSConsts.DebugLevel.detail,
                                 s.ToString());
                     }
                 }
@@ -400,7 +400,7 @@ namespace PDAClient
                 {
                     this.obsPackSize.ProcessChange(nPickedPS.ToString());
                     ExceptionLoggingService.Instance.WriteLog(
-                            (int)OBNERIAConsts.DebugLevel.normal,
+                            (int)HHSConsts.DebugLevel.normal,
                             "SetSelectedPackSize>" + ScannedItemDTO.pack_size_str);
                 }
             }
@@ -463,7 +463,7 @@ namespace PDAClient
             }
 
             ExceptionLoggingService.Instance.WriteLog(
-                    (int)OBNERIAConsts.DebugLevel.normal,
+                    (int)HHSConsts.DebugLevel.normal,
                     "AskIfMultipack multiPack=" + drMultiPack.ToString());
             // isMultipack was set to false at the start, so any early exit leaves it false; only
             // the final answer sets it.
@@ -481,14 +481,14 @@ namespace PDAClient
             if (lookupMode == LookupMode.packsize)
             {
                 ExceptionLoggingService.Instance.WriteLog(
-                        (int)OBNERIAConsts.DebugLevel.gath,
+                        (int)HHSConsts.DebugLevel.gath,
                         "ScannedItemDTO.pack_size=" + this.ScannedItemDTO.pack_size_str);
             }
 
-            if (OBNERIAConsts.CAPTURE_SEQUENCE)
+            if (HHSConsts.CAPTURE_SEQUENCE)
             {
                 ExceptionLoggingService.Instance.WriteLog(
-                        (int)OBNERIAConsts.DebugLevel.normal,
+                        (int)HHSConsts.DebugLevel.normal,
                         "SEQUENCE: entering DoLookup");
             }
 
@@ -518,7 +518,7 @@ namespace PDAClient
                             ReinitForm(false, true);
                         }
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.gath,
+                                (int)HHSConsts.DebugLevel.gath,
                                 "After ReinitForm upc_code=" + ScannedItemDTO.upc_code +
                                     " pack_size=" + ScannedItemDTO.pack_size_str);
                     }
@@ -527,22 +527,22 @@ namespace PDAClient
                     if (lookupMode == LookupMode.packsize)
                     {
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.gath,
+                                (int)HHSConsts.DebugLevel.gath,
                                 "DoLookup>pack_size_looked_up=" +
                                     ScannedItemDTO.pack_size_looked_up.ToString());
                     }
 
-                    if (OBNERIAConsts.CAPTURE_SEQUENCE)
+                    if (HHSConsts.CAPTURE_SEQUENCE)
                     {
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.normal,
+                                (int)HHSConsts.DebugLevel.normal,
                                 "SEQUENCE: DoLookup starting lookup");
                     }
 
                     // Get the general scanned item data. This is independent of
                     // type of inventory.
                     List<SiteInventory> sqItems;
-                    if (this.recordType == OBNERIAConsts.RecordTypes.Delivery)
+                    if (this.recordType == HHSConsts.RecordTypes.Delivery)
                     {
                         sqUPC = new SiteInventory();
                         this.sqUPC.UPC = this.ScannedItemDTO.upc_code;
@@ -565,10 +565,10 @@ namespace PDAClient
                         sqItems = DBInstance.SiteDB(this.SiteNo).GetSiteQueryItems(sqUPC.UPC);
                     }
 
-                    if (OBNERIAConsts.CAPTURE_SEQUENCE)
+                    if (HHSConsts.CAPTURE_SEQUENCE)
                     {
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.normal,
+                                (int)HHSConsts.DebugLevel.normal,
                                 "SEQUENCE: DoLookup finished lookup");
                     }
 
@@ -598,7 +598,7 @@ namespace PDAClient
                             }
                         }
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.gath,
+                                (int)HHSConsts.DebugLevel.gath,
                                 "upc_found=" + ScannedItemDTO.upc_found +
                                     " pack_size=" + ScannedItemDTO.pack_size_str +
                                     " pack_size_found=" + ScannedItemDTO.pack_size_found.ToString());
@@ -610,10 +610,10 @@ namespace PDAClient
                     {
                         if (tempCodeType != "Vendor")
                         {
-                            if (OBNERIAConsts.CAPTURE_SEQUENCE)
+                            if (HHSConsts.CAPTURE_SEQUENCE)
                             {
                                 ExceptionLoggingService.Instance.WriteLog(
-                                        (int)OBNERIAConsts.DebugLevel.normal,
+                                        (int)HHSConsts.DebugLevel.normal,
                                         "SEQUENCE: DoLookup changing to found UPC=" + sqUPC.UPC);
                             }
                             this.obsUpcCode.ProcessChange(sqUPC.UPC);
@@ -651,7 +651,7 @@ namespace PDAClient
                         ScannedItemDTO.pack_size_looked_up =
                                 ScannedItemDTO.pack_size;
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.gath,
+                                (int)HHSConsts.DebugLevel.gath,
                                 "DoLookup>before lookup, pack_size_looked_up=" +
                                     ScannedItemDTO.pack_size_looked_up.ToString());
 
@@ -681,7 +681,7 @@ namespace PDAClient
                             ScannedItemDTO.pack_size_found =
                                     ScannedItemDTO.pack_size;
                             ExceptionLoggingService.Instance.WriteLog(
-                                    (int)OBNERIAConsts.DebugLevel.gath,
+                                    (int)HHSConsts.DebugLevel.gath,
                                     "DoLookup>found, pack_size_looked_up=" +
                                         ScannedItemDTO.pack_size_looked_up.ToString());
                         }
@@ -732,7 +732,7 @@ namespace PDAClient
                                 ScannedItemDTO.upc_code.Length <= 8)
                             {
                                 string upce = ScannedItemDTO.upc_code;
-                                string upca = OBNERIAUtils.ConvertUPCEToUPCA(ScannedItemDTO.upc_code);
+                                string upca = HHSUtils.ConvertUPCEToUPCA(ScannedItemDTO.upc_code);
                                 if (upca != upce)
                                 {
                                     this.obsUpcCode.ProcessChange(upca);
@@ -789,7 +789,7 @@ namespace PDAClient
                         {
                             IXTALIABeep(this.beepExclamation);
                             IXTALIABeep(this.beep2);
-                            OBNERIAConsts.InScanCycle = false;
+                            HHSConsts.InScanCycle = false;
                         }
 
                         if (lookupMode == LookupMode.scan)
@@ -801,10 +801,10 @@ namespace PDAClient
                             ReinitForm(false, true);
                         }
 
-                        if (OBNERIAConsts.CAPTURE_SEQUENCE)
+                        if (HHSConsts.CAPTURE_SEQUENCE)
                         {
                             ExceptionLoggingService.Instance.WriteLog(
-                                    (int)OBNERIAConsts.DebugLevel.normal,
+                                    (int)HHSConsts.DebugLevel.normal,
                                     "SEQUENCE: DoLookup displaying record");
                         }
                         // This flag stays set while the found values are pushed into the controls,
@@ -869,7 +869,7 @@ namespace PDAClient
                         string deptonly = this.ScannedItemDTO.deptonly;
                         this.cboDept.SelectedValue = deptonly;
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.gath,
+                                (int)HHSConsts.DebugLevel.gath,
                                 "DoLookup cboDept.SelectedValue=" +
                                     (this.cboDept.SelectedValue == null ?
                                         "(null)" :
@@ -899,7 +899,7 @@ namespace PDAClient
                             this.trackRedemptionType ==
                                 DSDHeaderModel.TrackRedemptionTypes.WithCost ||
                             this.recordType ==
-                                OBNERIAConsts.RecordTypes.Inventory)
+                                HHSConsts.RecordTypes.Inventory)
                         {
                             this.obsRedemptionID.ProcessChange("-1");
                             this.cboRedemptions.SelectedValue = this.sqUPC.crv_id;
@@ -912,20 +912,20 @@ namespace PDAClient
 
                         bDisplayingLookupResults = false;
 
-                        if (OBNERIAConsts.CAPTURE_SEQUENCE)
+                        if (HHSConsts.CAPTURE_SEQUENCE)
                         {
                             ExceptionLoggingService.Instance.WriteLog(
-                                    (int)OBNERIAConsts.DebugLevel.normal,
+                                    (int)HHSConsts.DebugLevel.normal,
                                     "SEQUENCE: DoLookup finished displaying record");
                         }
                         this.EnableContinuation("DoLookupEnd");
 
                         if (!this.txtQty.Focused)
                         {
-                            if (OBNERIAConsts.CAPTURE_SEQUENCE)
+                            if (HHSConsts.CAPTURE_SEQUENCE)
                             {
                                 ExceptionLoggingService.Instance.WriteLog(
-                                        (int)OBNERIAConsts.DebugLevel.normal,
+                                        (int)HHSConsts.DebugLevel.normal,
                                         "SEQUENCE: DoLookup selecting QTY");
                             }
                             this.txtQty.Focus();
@@ -955,7 +955,7 @@ namespace PDAClient
                     if (s.Length > 0)
                     {
                         ExceptionLoggingService.Instance.WriteLog(
-                                (int)OBNERIAConsts.DebugLevel.normal,
+                                (int)HHSConsts.DebugLevel.normal,
                                 "DoLookup>\n" + s);
                     }
                     ExceptionLoggingService.Instance.EndAction("DoLookup");

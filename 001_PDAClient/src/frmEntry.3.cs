@@ -25,7 +25,7 @@ namespace PDAClient
         ExceptionLoggingService.Instance.WriteLog(1, "DoSave>CanSave=" + ScannedItemDTO.CanSave.ToString()
        + " upc looked up='" + ScannedItemDTO.upc_looked_up + "'");
 
-        if (OBNERIAConsts.CAPTURE_SEQUENCE)
+        if (HHSConsts.CAPTURE_SEQUENCE)
         {
           ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE a: DoSave>" + ScannedItemDTO.upc_looked_up);
         }
@@ -34,7 +34,7 @@ namespace PDAClient
         // leaves the form as it is.
         if (ScannedItemDTO.CanSave && ScannedItemDTO.upc_looked_up != "")
         {
-          if (OBNERIAConsts.CAPTURE_SEQUENCE)
+          if (HHSConsts.CAPTURE_SEQUENCE)
           {
             ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE b: DoSave saving");
           }
@@ -42,9 +42,9 @@ namespace PDAClient
           DateTime dt = System.DateTime.Now;
           // Only the Delivery and Inventory record types are saved. For any other type nothing is
           // written, yet true is still returned.
-          if (recordType == OBNERIAConsts.RecordTypes.Delivery)
+          if (recordType == HHSConsts.RecordTypes.Delivery)
             saveDSD();
-          else if (recordType == OBNERIAConsts.RecordTypes.Inventory)
+          else if (recordType == HHSConsts.RecordTypes.Inventory)
             saveINV();
 
           // The form is not cleared while the window is closing without validation.
@@ -145,9 +145,9 @@ namespace PDAClient
               string sOldRedemID = FoundRedemID;
               // Redemption IDs are matched by their trimmed integer value. The item ID stored on
               // the redemption model is the key of its delivery line.
-              if ( (null != SortedRedemptions) && (SortedRedemptions.ContainsKey(OBNERIAUtils2.TryConvertToInt32(sOldRedemID.Trim()))) )
+              if ( (null != SortedRedemptions) && (SortedRedemptions.ContainsKey(HHSUtils2.TryConvertToInt32(sOldRedemID.Trim()))) )
               {
-                sItemID = SortedRedemptions[OBNERIAUtils2.TryConvertToInt32(sOldRedemID.Trim())].ItemID.Trim();
+                sItemID = SortedRedemptions[HHSUtils2.TryConvertToInt32(sOldRedemID.Trim())].ItemID.Trim();
               }
               // If no model maps the ID, the redemption ID itself serves as the delivery line's
               // item ID.
@@ -165,7 +165,7 @@ namespace PDAClient
                 // The cost is only re-averaged when the line's unit cost and the redemption amount
                 // differ by more than EPSILON. When they match, the average could not change, so
                 // only the quantity moves.
-                if (Math.Abs(dTotCost - FoundRedem) > OBNERIAUtils.EPSILON)
+                if (Math.Abs(dTotCost - FoundRedem) > HHSUtils.EPSILON)
                 {
                   // Takes the old redemption back out of its separate line as a weighted average.
                   // For example, a line of 10 at 0.10 (1.00 total) that held 4 at 0.05 (0.20)
@@ -195,7 +195,7 @@ namespace PDAClient
 
               string sRedemID = string.Empty;
               sRedemID = this.ScannedItemDTO.redemptionID;
-              int key = OBNERIAUtils2.TryConvertToInt32(sRedemID.Trim());
+              int key = HHSUtils2.TryConvertToInt32(sRedemID.Trim());
               RedemptionModel redemptionModel = null;
               if (SortedRedemptions.ContainsKey(key))
               {
@@ -214,7 +214,7 @@ namespace PDAClient
                 double dNewQty = dTotalQty + dQty;
                 // Same rule as the reversal above: matching amounts leave the cost alone and
                 // change only the quantity.
-                if (Math.Abs(dTotCost - dAmount) > OBNERIAUtils.EPSILON)
+                if (Math.Abs(dTotCost - dAmount) > HHSUtils.EPSILON)
                 {
                   // Adds this entry's redemption into the existing line as a weighted average. For
                   // example, 6 at 0.10 plus 4 at 0.05 gives 10 at (0.60 + 0.20) / 10 = 0.08. Unit
@@ -268,7 +268,7 @@ namespace PDAClient
 
           // Storage is checked only on line IDs ending in 5 (5, 15, 25 ...), not on every save.
           if (iLineID % 10 == 5)
-            OBNERIAUtils.CheckStorageSpace(0, 0, "");
+            HHSUtils.CheckStorageSpace(0, 0, "");
 
 
           SetWorkfileTotals();
@@ -324,7 +324,7 @@ namespace PDAClient
 
         int iLineID = 0;
         // Ensure that the obs is in sync with the DTO (this is in case DoSave is called while the txt is focused)
-        if (OBNERIAConsts.CAPTURE_SEQUENCE)
+        if (HHSConsts.CAPTURE_SEQUENCE)
         {
           ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE: saveINV changing UPC to dto=" + ScannedItemDTO.upc_code);
         }
@@ -374,7 +374,7 @@ namespace PDAClient
           SetWorkfileTotals();
 
           if (iLineID % 10 == 5)
-            OBNERIAUtils.CheckStorageSpace(0, 0, "");
+            HHSUtils.CheckStorageSpace(0, 0, "");
 
         }
       }
@@ -405,7 +405,7 @@ namespace PDAClient
     private void ClearForm()
     {
       ExceptionLoggingService.Instance.WriteLog(1, "ClearForm");
-      if (OBNERIAConsts.CAPTURE_SEQUENCE)
+      if (HHSConsts.CAPTURE_SEQUENCE)
       {
         ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE: ClearForm");
       }
@@ -534,7 +534,7 @@ namespace PDAClient
       if (this.SyncingExtendedCost || ChangingExtendedCost || this.SyncingCost || this.SyncingQty) return;
       // When unit cost is the calculated value, extended cost is the user's input and is not
       // overwritten.
-      if (OBNERIAConsts.ENABLE_CALCULATION_MODES && ScannedItemDTO.UnitCostCalculated) return;
+      if (HHSConsts.ENABLE_CALCULATION_MODES && ScannedItemDTO.UnitCostCalculated) return;
       SyncingExtendedCost = true;
       // Extended cost is shown only when cost, quantity, discount and redemption all parse;
       // otherwise the box is blanked.
@@ -550,10 +550,10 @@ namespace PDAClient
       ExceptionLoggingService.Instance.WriteLog(5, "SyncCost (if not ext cost calculating)>SyncingCost=" + SyncingCost.ToString() + " syncing ext cost=" + SyncingExtendedCost.ToString());
 
       UnderlineCalcTarget();
-      if (!OBNERIAConsts.USE_EXTENDED_COST || this.SyncingCost || this.ChangingCost || this.SyncingQty || this.SyncingExtendedCost) return;
+      if (!HHSConsts.USE_EXTENDED_COST || this.SyncingCost || this.ChangingCost || this.SyncingQty || this.SyncingExtendedCost) return;
       // In calculation modes, unit cost is written back only when it is the calculated target.
-      if (OBNERIAConsts.ENABLE_CALCULATION_MODES && !ScannedItemDTO.UnitCostCalculated) return;
-      if (OBNERIAConsts.CAPTURE_SEQUENCE)
+      if (HHSConsts.ENABLE_CALCULATION_MODES && !ScannedItemDTO.UnitCostCalculated) return;
+      if (HHSConsts.CAPTURE_SEQUENCE)
       {
         ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE: SyncCost");
       }
@@ -582,7 +582,7 @@ namespace PDAClient
       UnderlineCalcTarget();
       // Quantity is written back only when it is the calculated value and no other field is
       // syncing.
-      if (!OBNERIAConsts.USE_EXTENDED_COST || SyncingQty || ChangingQty || SyncingCost || SyncingExtendedCost ||
+      if (!HHSConsts.USE_EXTENDED_COST || SyncingQty || ChangingQty || SyncingCost || SyncingExtendedCost ||
         !ScannedItemDTO.QtyCalculated) return;
 
       SyncingQty = true;
@@ -595,7 +595,7 @@ namespace PDAClient
     {
       ExceptionLoggingService.Instance.WriteLog(5, "SyncExtractedQty " + name + ">syncing=" + this.SyncingQty.ToString());
       UnderlineCalcTarget();
-      if (!OBNERIAConsts.USE_EXTENDED_COST || SyncingQty) return;
+      if (!HHSConsts.USE_EXTENDED_COST || SyncingQty) return;
 
       // The extracted quantity is applied only when the extended cost parsed and a quantity was
       // extracted from it. Cost and margin are then recalculated from the new quantity.
@@ -605,7 +605,7 @@ namespace PDAClient
         this.txtQty.Text = ScannedItemDTO.unit_qty_extracted;
         ExceptionLoggingService.Instance.WriteLog(5, "SyncQty<" + this.txtQty.Text);
         if (this.txtQty.Focused) {
-          if (OBNERIAConsts.CAPTURE_SEQUENCE)
+          if (HHSConsts.CAPTURE_SEQUENCE)
           {
             ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE: SyncExtractedQty selecting QTY");
           }
@@ -700,7 +700,7 @@ namespace PDAClient
       // While scanning or displaying, the DTO's quantity string is parsed instead of the box text,
       // which may not be updated yet.
       string s = ScannedItem.ParseUnitQty(ScanningOrDisplaying ? ScannedItemDTO.unit_qty_str : this.txtQty.Text);
-      if (OBNERIAConsts.CAPTURE_SEQUENCE)
+      if (HHSConsts.CAPTURE_SEQUENCE)
       {
         ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE: QtyLostFocus parsed=" + s);
       }
@@ -734,7 +734,7 @@ namespace PDAClient
     private void txtQty_LostFocus(object sender, System.EventArgs e)
     {
       ExceptionLoggingService.Instance.WriteLog(5, "txtQty_LostFocus");
-      if (OBNERIAConsts.CAPTURE_SEQUENCE)
+      if (HHSConsts.CAPTURE_SEQUENCE)
       {
         ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE a: txtQty_LostFocus dto=" + ScannedItemDTO.unit_qty_str + " box=" + this.txtQty.Text);
       }
@@ -746,7 +746,7 @@ namespace PDAClient
       // timer, so it is applied before the next scan step.
       if (ScanningOrDisplaying)
       {
-        if (OBNERIAConsts.CAPTURE_SEQUENCE)
+        if (HHSConsts.CAPTURE_SEQUENCE)
         {
           ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE b: txtQty_LostFocus calling QtyLostFocus");
         }
@@ -754,7 +754,7 @@ namespace PDAClient
       }
       else
       {
-        if (OBNERIAConsts.CAPTURE_SEQUENCE)
+        if (HHSConsts.CAPTURE_SEQUENCE)
         {
           ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE b: txtQty_LostFocus timer enabled");
         }
@@ -766,7 +766,7 @@ namespace PDAClient
 
     private void ExtendedCostLostFocus()
     {
-      if (!OBNERIAConsts.USE_EXTENDED_COST) return;
+      if (!HHSConsts.USE_EXTENDED_COST) return;
       float q = this.ScannedItemDTO.unit_qty, c = this.ScannedItemDTO.unit_cost;
 
       ExceptionLoggingService.Instance.BeginAction(4, "ExtendedCostLostFocus processing parsed extended cost>text=" + txtExtendedCost.Text + " dto=" + ScannedItemDTO.extended_cost.ToString());
@@ -810,7 +810,7 @@ namespace PDAClient
     private void txtExtendedCost_LostFocus(object sender, System.EventArgs e)
     {
       txtExtendedCost.BackColor = Color.White;
-      if (!OBNERIAConsts.USE_EXTENDED_COST) return;
+      if (!HHSConsts.USE_EXTENDED_COST) return;
       if (LostFocusTimer.Enabled || closingWindowNoValidationMsg || ModalMode) return;
       LostFocusCallback = this.ExtendedCostLostFocus;
       LostFocusTimer.Enabled = true;
@@ -831,7 +831,7 @@ namespace PDAClient
 
     private void txtExtendedCost_GotFocus(object sender, System.EventArgs e)
     {
-      if (!OBNERIAConsts.USE_EXTENDED_COST) return;
+      if (!HHSConsts.USE_EXTENDED_COST) return;
       try
       {
         SetGotFocusTimer(txtExtendedCost);

@@ -35,7 +35,7 @@ namespace PDAClient
 
             try
             {
-                OBNERIAConsts.InScanCycle = false;
+                HHSConsts.InScanCycle = false;
                 if (deviceInfo.isKeyboardShown())
                 {
                     SipShowIM((uint)SourceType.None);
@@ -118,7 +118,7 @@ namespace PDAClient
 
         private void txtUPC_GotFocus(object sender, EventArgs e)
         {
-            if (OBNERIAConsts.CAPTURE_SEQUENCE)
+            if (HHSConsts.CAPTURE_SEQUENCE)
             {
                 ExceptionLoggingService.Instance.WriteLog(1, "SEQUENCE: txtUPC_GotFocus");
             }
@@ -400,8 +400,8 @@ namespace PDAClient
                 ExceptionLoggingService.Instance.EndAction("frmEntry_Closed");
                 ExceptionLoggingService.Instance.EndAction("frmEntry");
 
-                if (OBNERIAConsts.FORM_MITIGATION)
-                    PDAClient.OBNERIAUtils2.CloseSimulatedDialog(OBNERIAConsts.MainForm);
+                if (HHSConsts.FORM_MITIGATION)
+                    PDAClient.HHSUtils2.CloseSimulatedDialog(HHSConsts.MainForm);
             }
         }
 
@@ -439,7 +439,7 @@ namespace PDAClient
 
         private void comboType_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void comboType_LostFocus(object sender, System.EventArgs e)
@@ -458,49 +458,49 @@ namespace PDAClient
 
         private void txtUPC_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtID_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtSize_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtDesc_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtQty_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtExtendedCost_KeyDown(object sender, KeyEventArgs args)
         {
-            if (!PDAClient.OBNERIAConsts.USE_EXTENDED_COST)
+            if (!PDAClient.HHSConsts.USE_EXTENDED_COST)
                 return;
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtCost_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtMgn_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtList_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         #endregion
@@ -551,7 +551,7 @@ namespace PDAClient
 
             try
             {
-                if (recordType != OBNERIAConsts.RecordTypes.None && !String.IsNullOrEmpty(ScannedItemDTO.upc_looked_up))
+                if (recordType != HHSConsts.RecordTypes.None && !String.IsNullOrEmpty(ScannedItemDTO.upc_looked_up))
                 {
                     counted = CurrentWorkTable.SumQuantities(ScannedItemDTO.upc_looked_up);
                 }
@@ -611,7 +611,7 @@ namespace PDAClient
 
         private void txtRedemption_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         /// <summary>
@@ -693,7 +693,7 @@ namespace PDAClient
 
         private void txtRedemptionAmount_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         private void txtDiscount_GotFocus(object sender, System.EventArgs e)
@@ -710,7 +710,7 @@ namespace PDAClient
 
         private void txtDiscount_KeyDown(object sender, KeyEventArgs args)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, args);
+            HHSUtils2.SimulateTabPreventPaste(this, args);
         }
 
         /// <summary>
@@ -839,7 +839,7 @@ namespace PDAClient
 
         private void cboDept_KeyDown(object sender, KeyEventArgs e)
         {
-            OBNERIAUtils2.SimulateTabPreventPaste(this, e);
+            HHSUtils2.SimulateTabPreventPaste(this, e);
         }
 
         private void DeptTextTimer_Tick(object sender, EventArgs e)
@@ -958,7 +958,7 @@ namespace PDAClient
         private void SubDeptLostFocus()
         {
             string txt = cboSubDept.Text.Trim();
-            if(txt.Length > 2 || OBNERIAUtils2.TryConvertToInt32(txt, int.MinValue) < 0)
+            if(txt.Length > 2 || HHSUtils2.TryConvertToInt32(txt, int.MinValue) < 0)
             {
                 string txt2 = "Please enter a subdepartment between 0 and 99.";
 

@@ -91,7 +91,7 @@ namespace PDAClient
 			}
 			// An id below -1, or an empty one, clears the selection and normalises the stored id
 			// to "-1".
-			if ( obsRedemptionID.CurrentValue_int < OBNERIAUtils2.TryConvertToInt32( "-1" ) || obsRedemptionID.CurrentValue == "" )
+			if ( obsRedemptionID.CurrentValue_int < HHSUtils2.TryConvertToInt32( "-1" ) || obsRedemptionID.CurrentValue == "" )
 			{
 				cboRedemptions.SelectedValue = "";
 				obsRedemptionID.ProcessChange( "-1" );
@@ -108,12 +108,12 @@ namespace PDAClient
 		
 		private void cboSubDept_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			OBNERIAUtils2.SimulateTabPreventPaste( this, e );
+			HHSUtils2.SimulateTabPreventPaste( this, e );
 		}
 
 		private void cboRedemptions_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			OBNERIAUtils2.SimulateTabPreventPaste( this, e );
+			HHSUtils2.SimulateTabPreventPaste( this, e );
 		}
 
 		/// <summary>
@@ -182,7 +182,7 @@ namespace PDAClient
 			// a cost filled in by a scan or display.
 			if ( ! ScanningOrDisplaying )
 			{
-				if ( OBNERIAConsts.CAPTURE_SEQUENCE )
+				if ( HHSConsts.CAPTURE_SEQUENCE )
 				{
 					ExceptionLoggingService.Instance.WriteLog( 1, "SEQUENCE: SetUnitCost not scanning (do enable)" );
 				}
@@ -207,7 +207,7 @@ namespace PDAClient
 			ExceptionLoggingService.Instance.WriteLog( 5,  "SetExtendedCost>" + obsExtendedCost.CurrentValue );
 			// With extended cost turned off the field is left untouched and the DTO value is not
 			// set.
-			if ( ! OBNERIAConsts.USE_EXTENDED_COST )
+			if ( ! HHSConsts.USE_EXTENDED_COST )
 			{
 				return;
 			}
@@ -261,7 +261,7 @@ namespace PDAClient
 			}
 			if ( text.StartsWith( "." ) )
 			{
-				double val = OBNERIAUtils2.TryConvertToDouble( text );
+				double val = HHSUtils2.TryConvertToDouble( text );
 				return val == 0;
 			}
 			return false;
@@ -275,7 +275,7 @@ namespace PDAClient
 				+ " SyncingCost=" + SyncingCost.ToString() 
 				+ " ChangingExtendedCost=" + ChangingExtendedCost.ToString() 
 				);
-			if ( OBNERIAConsts.CAPTURE_SEQUENCE )
+			if ( HHSConsts.CAPTURE_SEQUENCE )
 			{
 				ExceptionLoggingService.Instance.WriteLog( 1, "SEQUENCE a: txtQty_TextChanged>" + this.txtQty.Text );
 			}
@@ -315,7 +315,7 @@ namespace PDAClient
 			// it to the linked fields.
 			ChangingQty = true;
 			ExceptionLoggingService.Instance.WriteLog( 5, "txtQty_TextChanged ProcessChange" );
-			if ( OBNERIAConsts.CAPTURE_SEQUENCE )
+			if ( HHSConsts.CAPTURE_SEQUENCE )
 			{
 				ExceptionLoggingService.Instance.WriteLog( 1, "SEQUENCE b: txtQty_TextChanged>" + this.txtQty.Text );
 			}
@@ -375,7 +375,7 @@ namespace PDAClient
 
 		private void txtExtendedCost_TextChanged(object sender, System.EventArgs e)
 		{
-			if ( ! OBNERIAConsts.USE_EXTENDED_COST )
+			if ( ! HHSConsts.USE_EXTENDED_COST )
 			{
 				return;
 			}
@@ -425,7 +425,7 @@ namespace PDAClient
 			// values filled in from code are not blocked.
 			if ( txtCost.Focused && e.KeyChar != 8 && e.KeyChar != DELETE_KEY )
 			{
-				e.Handled  = ! ScannedItem.CanInsertInCalcField( OBNERIAUtils2.PreviewText( txtCost, e ), txtCost.SelectionStart, true );
+				e.Handled  = ! ScannedItem.CanInsertInCalcField( HHSUtils2.PreviewText( txtCost, e ), txtCost.SelectionStart, true );
 				if ( e.Handled )
 				{
 					IXTALIABeep( beepExclamation );
@@ -437,7 +437,7 @@ namespace PDAClient
 		{
 			if ( txtList.Focused && e.KeyChar != 8 && e.KeyChar != DELETE_KEY )
 			{
-				e.Handled  = ! ScannedItem.CanInsertInCalcField( OBNERIAUtils2.PreviewText( txtList, e ), txtList.SelectionStart, true );
+				e.Handled  = ! ScannedItem.CanInsertInCalcField( HHSUtils2.PreviewText( txtList, e ), txtList.SelectionStart, true );
 				if ( e.Handled )
 				{
 					IXTALIABeep( beepExclamation );
@@ -454,7 +454,7 @@ namespace PDAClient
 
 		private void txtSize_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			string newValue = OBNERIAUtils2.PreviewText( txtSize, e );
+			string newValue = HHSUtils2.PreviewText( txtSize, e );
 			if ( txtSize.Focused )
 			{
 				e.Handled = ! ScannedItem.ValidatePackSize( newValue );
@@ -486,7 +486,7 @@ namespace PDAClient
 		{
 			if ( txtUPC.Focused )
 			{
-				e.Handled = ! ScannedItem.ValidateUpcCode( OBNERIAUtils2.PreviewText( txtUPC, e ) );
+				e.Handled = ! ScannedItem.ValidateUpcCode( HHSUtils2.PreviewText( txtUPC, e ) );
 			}
 			if ( e.Handled )
 			{
@@ -504,7 +504,7 @@ namespace PDAClient
 		{
 			if ( txtDiscount.Focused && e.KeyChar != 8 && e.KeyChar != DELETE_KEY )
 			{
-				e.Handled  = ! ScannedItem.CanInsertInCalcField( OBNERIAUtils2.PreviewText( txtDiscount, e ), txtDiscount.SelectionStart, true );
+				e.Handled  = ! ScannedItem.CanInsertInCalcField( HHSUtils2.PreviewText( txtDiscount, e ), txtDiscount.SelectionStart, true );
 				if ( e.Handled )
 				{
 					IXTALIABeep( beepExclamation );
@@ -516,7 +516,7 @@ namespace PDAClient
 		{
 			if ( txtRedemptionAmount.Focused && e.KeyChar != 8 && e.KeyChar != DELETE_KEY )
 			{
-				e.Handled  = ! ScannedItem.CanInsertInCalcField( OBNERIAUtils2.PreviewText( txtRedemptionAmount, e ), txtRedemptionAmount.SelectionStart, true );
+				e.Handled  = ! ScannedItem.CanInsertInCalcField( HHSUtils2.PreviewText( txtRedemptionAmount, e ), txtRedemptionAmount.SelectionStart, true );
 				if ( e.Handled )
 				{
 					IXTALIABeep( beepExclamation );
@@ -528,7 +528,7 @@ namespace PDAClient
 		{
 			if ( txtMgn.Focused )
 			{
-				e.Handled = ! ScannedItem.ValidateMargin( OBNERIAUtils2.PreviewText( txtMgn, e ) );
+				e.Handled = ! ScannedItem.ValidateMargin( HHSUtils2.PreviewText( txtMgn, e ) );
 			}
 			if ( e.Handled )
 			{
@@ -547,7 +547,7 @@ namespace PDAClient
 			}
 			if ( txtQty.Focused && e.KeyChar != 8 && e.KeyChar != DELETE_KEY )
 			{
-				e.Handled  = ! ScannedItem.CanInsertInCalcField( OBNERIAUtils2.PreviewText( txtQty, e ), txtQty.SelectionStart, true );
+				e.Handled  = ! ScannedItem.CanInsertInCalcField( HHSUtils2.PreviewText( txtQty, e ), txtQty.SelectionStart, true );
 				if ( e.Handled )
 				{
 					IXTALIABeep( beepExclamation );
@@ -557,13 +557,13 @@ namespace PDAClient
 
 		private void txtExtendedCost_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			if ( ! OBNERIAConsts.USE_EXTENDED_COST )
+			if ( ! HHSConsts.USE_EXTENDED_COST )
 			{
 				return;
 			}
 			if ( txtExtendedCost.Focused && e.KeyChar != 8 && e.KeyChar != DELETE_KEY )
 			{
-				string newValue = OBNERIAUtils2.PreviewText( txtExtendedCost, e );
+				string newValue = HHSUtils2.PreviewText( txtExtendedCost, e );
 				e.Handled  = ! ScannedItem.CanInsertInCalcField( newValue, txtExtendedCost.SelectionStart, true );
 				if ( e.Handled )
 				{
@@ -765,7 +765,7 @@ namespace PDAClient
 			ExceptionLoggingService.Instance.BeginAction( "ShowMessageBox=" + msg );
 			// While ModalMode is set, the timers return early and the lost-focus handler skips
 			// validation. It is set to FORM_MITIGATION rather than to true.
-			ModalMode = OBNERIAConsts.FORM_MITIGATION;
+			ModalMode = HHSConsts.FORM_MITIGATION;
 			DialogResult result = MessageBox.Show(msg);
 			ExceptionLoggingService.Instance.EndAction( "ShowMessageBox" );
 			ModalMode = false;
@@ -775,7 +775,7 @@ namespace PDAClient
 		private DialogResult ShowEntryMessageBox(string msg, string caption)
 		{
 			ExceptionLoggingService.Instance.BeginAction( "ShowMessageBox=" + msg );
-			ModalMode = OBNERIAConsts.FORM_MITIGATION;
+			ModalMode = HHSConsts.FORM_MITIGATION;
 			DialogResult result = MessageBox.Show(msg, caption);
 			ExceptionLoggingService.Instance.EndAction( "ShowMessageBox" );
 			ModalMode = false;
@@ -785,7 +785,7 @@ namespace PDAClient
 		private DialogResult ShowEntryMessageBox(string msg, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
 		{
 			ExceptionLoggingService.Instance.BeginAction( "ShowMessageBox=" + msg );
-			ModalMode = OBNERIAConsts.FORM_MITIGATION;
+			ModalMode = HHSConsts.FORM_MITIGATION;
 			DialogResult result = MessageBox.Show(msg, caption, buttons, icon, defaultButton);
 			ExceptionLoggingService.Instance.EndAction( "ShowMessageBox" );
 			ModalMode = false;
@@ -799,7 +799,7 @@ namespace PDAClient
 			{
 				// If ShowDialog throws, ModalMode stays set. Only the log entry is closed in
 				// finally.
-				ModalMode = OBNERIAConsts.FORM_MITIGATION;
+				ModalMode = HHSConsts.FORM_MITIGATION;
 				DialogResult result = frm.ShowDialog();
 				ModalMode = false;
 				return result;
@@ -836,7 +836,7 @@ namespace PDAClient
 		/// </summary>
 		private void UnderlineCalcTarget()
 		{
-			if ( ! OBNERIAConsts.USE_EXTENDED_COST )
+			if ( ! HHSConsts.USE_EXTENDED_COST )
 			{
 				return;
 			}

@@ -20,7 +20,7 @@ namespace PDAClient
 		private System.Windows.Forms.Button btnFind;
 		int recCnt = 0;
 		string tablename;
-		OBNERIAConsts.RecordTypes recordType;
+		HHSConsts.RecordTypes recordType;
 		string siteNo;
 		private System.Windows.Forms.DataGrid dtGridUPC;
         private System.Windows.Forms.Label lblTitle;
@@ -353,7 +353,7 @@ namespace PDAClient
         /// </summary>
         private void IXTALIABeep(uint uType)
         {
-            OBNERIAUtils2.DoIXTALIABeep(uType);
+            HHSUtils2.DoIXTALIABeep(uType);
         }
         /// <summary>
         /// Method called when scanner pressed 
@@ -387,11 +387,11 @@ namespace PDAClient
 			try
 			{
                 // Any record type other than Delivery or Inventory leaves the grid unchanged.
-                if (recordType == OBNERIAConsts.RecordTypes.Delivery) // delivery
+                if (recordType == HHSConsts.RecordTypes.Delivery) // delivery
 				{
 					FindDSD();
 				}
-				if (recordType == OBNERIAConsts.RecordTypes.Inventory) // inventory
+				if (recordType == HHSConsts.RecordTypes.Inventory) // inventory
 				{
 					FindINV();
 				}
@@ -469,13 +469,13 @@ namespace PDAClient
 				{
 					this.barcodeScanner.BarcodeScan += new PDAClient.BarcodeScanner.BarcodeScanEventHandler(this.barcodeScanner_BarcodeScan);
 				}
-                if (recordType==OBNERIAConsts.RecordTypes.Delivery) // delivery
+                if (recordType==HHSConsts.RecordTypes.Delivery) // delivery
 				{
 					this.setDSDList();		// fill list view
 					lblTitle.Text="Items in DSD";
 				}
 
-                if (recordType == OBNERIAConsts.RecordTypes.Inventory) // inventory
+                if (recordType == HHSConsts.RecordTypes.Inventory) // inventory
 				{
 					this.setINVList();		// fill list view
 					lblTitle.Text="Scan Item to Find";

@@ -228,7 +228,7 @@ namespace PDAClient
 		{
 			// Only the verify form is told about the chosen pack size here; an entry form reads
 			// PackSize itself.
-			if (OBNERIAConsts.FORM_MITIGATION)
+			if (HHSConsts.FORM_MITIGATION)
 			{
 				if (entryForm==null && verifyForm != null)
 				{

@@ -50,7 +50,7 @@ namespace PDAClient
 		private System.Windows.Forms.Label lblSubDept;
 		private int UPCcnt;
 
-		public void IXTALIABeep(uint uType) { OBNERIAUtils2.DoIXTALIABeep(uType); }
+		public void IXTALIABeep(uint uType) { HHSUtils2.DoIXTALIABeep(uType); }
 		Hashtable HashSite = new Hashtable();
 		public String UPCrecordBarcode = "";
 		private double oldCost;
@@ -94,7 +94,7 @@ namespace PDAClient
 				cboSite.DisplayMember = "display_location_station";
 				cboSite.ValueMember = "site_no";
 				cboSite.DataSource = DBInstance.MainDB.GetSortedSitesWithInventory().Values.ToList();
-				cboSite.SelectedValue = OBNERIAUtils2.TryConvertToInt32(SiteNo);
+				cboSite.SelectedValue = HHSUtils2.TryConvertToInt32(SiteNo);
 				//Display first item if no default item is present
 				if (cboSite.SelectedIndex < 0)
 					cboSite.SelectedIndex = 0;
@@ -488,11 +488,11 @@ namespace PDAClient
 					{
 						if (SiteComboHandler.Text.Trim() == "")
 						{
-							OBNERIAUtils2.ShowMessageBox("Please select a site", IXTALIA.GetFormTitle("", "", ""));
+							HHSUtils2.ShowMessageBox("Please select a site", IXTALIA.GetFormTitle("", "", ""));
 						}
 						else
 						{
-							OBNERIAUtils2.ShowMessageBox(
+							HHSUtils2.ShowMessageBox(
 								String.Concat("The site '", SiteComboHandler.Text.Trim(), "' is not in the list, please re-enter"),
 								IXTALIA.GetFormTitle("", "", "")); //site not in list
 						}
@@ -583,18 +583,18 @@ namespace PDAClient
 					// ALTERNATE_SIMULATION is flipped on every call, so under FORM_MITIGATION the
 					// simulated and modal dialog paths take turns. SetSelectedPackSize reads the
 					// flipped value to decide whether a simulated dialog must be closed.
-					if (OBNERIAConsts.FORM_MITIGATION && OBNERIAConsts.ALTERNATE_SIMULATION) 
+					if (HHSConsts.FORM_MITIGATION && HHSConsts.ALTERNATE_SIMULATION) 
 					{
-						OBNERIAConsts.ALTERNATE_SIMULATION = !OBNERIAConsts.ALTERNATE_SIMULATION;
+						HHSConsts.ALTERNATE_SIMULATION = !HHSConsts.ALTERNATE_SIMULATION;
 						// In the simulated path the dialog calls back SetSelectedPackSize through
 						// verifyForm instead of it being called here.
 						PSFrm.verifyForm = this;
-						OBNERIAUtils2.SimulateDialog(this, PSFrm);
+						HHSUtils2.SimulateDialog(this, PSFrm);
 					} 
 					else 
 					{
-						OBNERIAConsts.ALTERNATE_SIMULATION = !OBNERIAConsts.ALTERNATE_SIMULATION;
-						OBNERIAUtils2.ShowDialog(PSFrm);
+						HHSConsts.ALTERNATE_SIMULATION = !HHSConsts.ALTERNATE_SIMULATION;
+						HHSUtils2.ShowDialog(PSFrm);
 						this.SetSelectedPackSize();
 					}
 				}
@@ -609,7 +609,7 @@ namespace PDAClient
 		{
 			// The flag is false here only after the simulated path flipped it, so a modal dialog
 			// is never passed to CloseSimulatedDialog.
-			if(!OBNERIAConsts.ALTERNATE_SIMULATION) OBNERIAUtils2.CloseSimulatedDialog(this);
+			if(!HHSConsts.ALTERNATE_SIMULATION) HHSUtils2.CloseSimulatedDialog(this);
 			try
 			{
 				int PackSize = PSFrm.PackSize;
@@ -638,7 +638,7 @@ namespace PDAClient
             try 
 			{
 				List<SiteInventory> SiteQItems = new List<SiteInventory>();
-				int iSelectedSite = OBNERIAUtils2.TryConvertToInt32(SiteNo);
+				int iSelectedSite = HHSUtils2.TryConvertToInt32(SiteNo);
                 if (currentUPC != null && currentUPC != "") 
 				{
                     UInt32 uiShort = Convert.ToUInt32(0x00000030);
@@ -843,7 +843,7 @@ namespace PDAClient
 
 				double mgn;
 				// Check for divide by 0
-				if (Math.Abs(NL - 0.0) > OBNERIAUtils.EPSILON)
+				if (Math.Abs(NL - 0.0) > HHSUtils.EPSILON)
 				{
 					// Margin is a percentage of list price. With list 4.00 and cost 3.00, it is
 					// 100 * (4.00 - 3.00) / 4.00 = 25. A cost above list gives a negative margin,
@@ -1131,8 +1131,8 @@ namespace PDAClient
 				if(deviceInfo.isKeyboardShown()) {
 					SipShowIM(SIPF_OFF);
 				}
-				if (OBNERIAConsts.FORM_MITIGATION) {
-					OBNERIAUtils2.CloseSimulatedDialog(OBNERIAConsts.MainForm);
+				if (HHSConsts.FORM_MITIGATION) {
+					HHSUtils2.CloseSimulatedDialog(HHSConsts.MainForm);
 				}
 			} catch(Exception re) {
                 IXTALIA.ExceptionHandler(re, "frmVerify_Closed");

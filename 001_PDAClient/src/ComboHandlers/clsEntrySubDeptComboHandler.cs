@@ -56,7 +56,7 @@ namespace PDAClient.ComboHandlers
             ExceptionLoggingService.Instance.WriteLog(4, "subdept combo ResetSelectedValue>'" + ctext + "'");
             // Typed text that is not a number is converted by the helper, which decides the
             // fallback value.
-            entryform.ScannedItemDTO.iSubdept = OBNERIAUtils2.TryConvertToInt32(ctext);
+            entryform.ScannedItemDTO.iSubdept = HHSUtils2.TryConvertToInt32(ctext);
         }
 
         /// <summary>

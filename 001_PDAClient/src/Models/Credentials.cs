@@ -41,7 +41,7 @@ namespace PDAClient.Models
             }
             set
             {
-                SiteNumber = OBNERIAUtils2.TryConvertToInt32(value);
+                SiteNumber = HHSUtils2.TryConvertToInt32(value);
             }
         }
 
@@ -156,7 +156,7 @@ namespace PDAClient.Models
             get
             {
                 // An empty or invalid serial is converted by TryConvertToInt32.
-                return OBNERIAUtils2.TryConvertToInt32(_SerialNumber_str);
+                return HHSUtils2.TryConvertToInt32(_SerialNumber_str);
             }
         }
 
@@ -222,7 +222,7 @@ namespace PDAClient.Models
                 // The value just assigned is replaced by a round trip through StartDept_str, so
                 // anything outside 2 to 32768 becomes whatever TryConvertToSingle returns for "",
                 // and in-range values are rounded to two decimals.
-                _StartDept = OBNERIAUtils2.TryConvertToSingle(StartDept_str);
+                _StartDept = HHSUtils2.TryConvertToSingle(StartDept_str);
             }
         }
         public string StartDept_str
@@ -238,7 +238,7 @@ namespace PDAClient.Models
             }
             set
             {
-                _StartDept = OBNERIAUtils2.TryConvertToSingle(value);
+                _StartDept = HHSUtils2.TryConvertToSingle(value);
             }
         }
 
@@ -255,7 +255,7 @@ namespace PDAClient.Models
             {
                 _EndDept = value;
                 // Same round trip as StartDept, but the upper bound here is 100000.
-                _EndDept = OBNERIAUtils2.TryConvertToSingle(EndDept_str);
+                _EndDept = HHSUtils2.TryConvertToSingle(EndDept_str);
             }
         }
         public string EndDept_str
@@ -270,7 +270,7 @@ namespace PDAClient.Models
             }
             set
             {
-                _EndDept = OBNERIAUtils2.TryConvertToSingle(value);
+                _EndDept = HHSUtils2.TryConvertToSingle(value);
             }
         }
     }

@@ -18,7 +18,7 @@ namespace PDAClient.Models {
 		{
 			get
 			{
-				return OBNERIAUtils2.TryConvertToInt32(this.account_id, 0);
+				return HHSUtils2.TryConvertToInt32(this.account_id, 0);
 			}
 			set
 			{

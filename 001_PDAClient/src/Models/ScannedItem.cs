@@ -231,7 +231,7 @@ namespace PDAClient.Models
         /// </summary>
         public void SetCalculationMode()
         {
-                if (!OBNERIAConsts.USE_EXTENDED_COST)
+                if (!HHSConsts.USE_EXTENDED_COST)
                 {
                     return;
                 }
@@ -310,7 +310,7 @@ namespace PDAClient.Models
         {
             get
             {
-                ExceptionLoggingService.Instance.WriteLog(OBNERIAConsts.SET_UPC_LOOKEDUP_DEBUGGING_1 ? ExceptionLoggingService.logevent_INFO : 4, "CanContinue>upc_looked_up='" + upc_looked_up + "' pack_size=" + pack_size_str + " id='" + id + "'");
+                ExceptionLoggingService.Instance.WriteLog(HHSConsts.SET_UPC_LOOKEDUP_DEBUGGING_1 ? ExceptionLoggingService.logevent_INFO : 4, "CanContinue>upc_looked_up='" + upc_looked_up + "' pack_size=" + pack_size_str + " id='" + id + "'");
                 if (upc_looked_up == "") return false;
                 if (pack_size < 1 || pack_size > 32767) return false;
                 if (string.IsNullOrEmpty(id)) return false;
@@ -323,7 +323,7 @@ namespace PDAClient.Models
         {
             get
             {
-                if (OBNERIAConsts.SET_UPC_LOOKEDUP_DEBUGGING_1)
+                if (HHSConsts.SET_UPC_LOOKEDUP_DEBUGGING_1)
                 {
                     ExceptionLoggingService.Instance.WriteLog(ExceptionLoggingService.logevent_INFO, "ValidNewItem>CanContinue=" + CanContinue.ToString() + " or new_item_bool=" + new_item_bool.ToString());
                 }
@@ -404,7 +404,7 @@ namespace PDAClient.Models
             if (newval == ".")
                 return true;
 
-            float val = OBNERIAUtils2.TryConvertToSingle(newval, -1);
+            float val = HHSUtils2.TryConvertToSingle(newval, -1);
             if (val < 0 || newval.Contains("-")) return false;
 
             // Formats without a "." (such as pack size) reject any decimal point.
@@ -412,7 +412,7 @@ namespace PDAClient.Models
                 return false;
             string temp = string.Format(format, val);
 
-            return (val == OBNERIAUtils2.TryConvertToSingle(temp));
+            return (val == HHSUtils2.TryConvertToSingle(temp));
         }
         #endregion
 
@@ -501,7 +501,7 @@ namespace PDAClient.Models
         public string pack_size_str_orig
         {
             get { return _pack_size_orig.ToString(); }
-            set { pack_size_orig = OBNERIAUtils2.TryConvertToInt32(value, 0); }
+            set { pack_size_orig = HHSUtils2.TryConvertToInt32(value, 0); }
         }
         //upc_pack_size
         public int upc_pack_size
@@ -535,7 +535,7 @@ namespace PDAClient.Models
         public string upc_pack_size_str_orig
         {
             get { return _upc_pack_size_orig.ToString(); }
-            set { upc_pack_size_orig = OBNERIAUtils2.TryConvertToInt32(value, 0); }
+            set { upc_pack_size_orig = HHSUtils2.TryConvertToInt32(value, 0); }
         }
         #endregion
 
@@ -598,7 +598,7 @@ namespace PDAClient.Models
         public string redemption_str_orig
         {
             get { return this.redemption_orig.ToString(); }
-            set { redemption_orig = OBNERIAUtils2.TryConvertToSingle(value); }
+            set { redemption_orig = HHSUtils2.TryConvertToSingle(value); }
         }
 
 
@@ -647,7 +647,7 @@ namespace PDAClient.Models
             get { return _deptonly; }
             // Setting iDeptOnly first rebuilds department_str, and the raw text is stored
             // afterwards.
-            set { iDeptOnly = OBNERIAUtils2.TryConvertToInt32(value); _deptonly = value;  }
+            set { iDeptOnly = HHSUtils2.TryConvertToInt32(value); _deptonly = value;  }
         }
 
         //deptonly_orig
@@ -661,7 +661,7 @@ namespace PDAClient.Models
         {
             get
             {
-                return OBNERIAUtils2.TryConvertToInt32(this.deptonly);
+                return HHSUtils2.TryConvertToInt32(this.deptonly);
             }
             set
             {
@@ -677,7 +677,7 @@ namespace PDAClient.Models
             get { return _subdept; }
             // Subdept is stored only through department. Text that fails to parse gives -1, which
             // the iSubdept setter turns into 00.
-            set { iSubdept = OBNERIAUtils2.TryConvertToInt32(value, -1);}
+            set { iSubdept = HHSUtils2.TryConvertToInt32(value, -1);}
         }
 
         public string formattedSubdept
@@ -703,7 +703,7 @@ namespace PDAClient.Models
         {
             get
             {
-                return OBNERIAUtils2.TryConvertToInt32(this.subdept,0);
+                return HHSUtils2.TryConvertToInt32(this.subdept,0);
             }
             set
             {
@@ -761,7 +761,7 @@ namespace PDAClient.Models
         {
             get
             {
-                return _deptonly_orig + "." + string.Format(ScannedItem.SubdeptFormat, OBNERIAUtils2.TryConvertToInt32(_subdept_orig, 0)); 
+                return _deptonly_orig + "." + string.Format(ScannedItem.SubdeptFormat, HHSUtils2.TryConvertToInt32(_subdept_orig, 0)); 
             }
             // Sets the department, then takes the resulting dept and subdept as the new baseline.
             set
@@ -800,7 +800,7 @@ namespace PDAClient.Models
             bool result = ScannedItem.ValidateDecimalValue(newval, PackSizeFormat);
             if (result)
             {
-                int val = OBNERIAUtils2.TryConvertToInt32(newval);
+                int val = HHSUtils2.TryConvertToInt32(newval);
                 if (val < 1 || val > 32767) return false; 
             }
             return result;
@@ -912,7 +912,7 @@ namespace PDAClient.Models
 
                                 // Without calculation modes, a total edit drives qty when qty is
                                 // the calculated field. Otherwise it drives unit cost.
-                                if (OBNERIAConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
+                                if (HHSConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
                                 {
                                     if (!ExtCostCalculated && extended_cost_formatted != lastformatted)
                                     {
@@ -934,7 +934,7 @@ namespace PDAClient.Models
                     }
                     if (!this._extended_cost_parsed)
                     {
-                        if (OBNERIAConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
+                        if (HHSConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
                         {
                             if (!ExtCostCalculated && extended_cost_formatted != lastformatted)
                             {
@@ -996,7 +996,7 @@ namespace PDAClient.Models
                         // && binds tighter than ||, so with calculation modes off this always
                         // recalculates. With them on, it recalculates only when cost is not itself
                         // derived and its shown value changed.
-                        if (!OBNERIAConsts.ENABLE_CALCULATION_MODES || !this.UnitCostCalculated && unit_cost_formatted != lastformatted)
+                        if (!HHSConsts.ENABLE_CALCULATION_MODES || !this.UnitCostCalculated && unit_cost_formatted != lastformatted)
                         {
                             if ((this.unit_cost == 0) && (value != "."))
                             {
@@ -1004,7 +1004,7 @@ namespace PDAClient.Models
                                 calculated_unit_cost = "";
                             }
 
-                            if (OBNERIAConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
+                            if (HHSConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
                             {
                                 this.CalculateExtendedCost();
                             }
@@ -1024,7 +1024,7 @@ namespace PDAClient.Models
                 this._unit_cost_str = conv.trimmed;
                 if (!this._unit_cost_parsed)
                 {
-                    if (OBNERIAConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
+                    if (HHSConsts.ENABLE_CALCULATION_MODES || !QtyCalculated)
                     {
                         this.extended_cost = 0;
                     }
@@ -1040,7 +1040,7 @@ namespace PDAClient.Models
         public string unit_cost_str_orig
         {
             get { return this.unit_cost_orig.ToString(); }
-            set { unit_cost_orig = OBNERIAUtils2.TryConvertToSingle(value); }
+            set { unit_cost_orig = HHSUtils2.TryConvertToSingle(value); }
         }
         #endregion
         #region unit_list
@@ -1098,7 +1098,7 @@ namespace PDAClient.Models
         public string unit_list_str_orig
         {
             get { return this.unit_list_orig.ToString(); }
-            set { unit_list_orig = OBNERIAUtils2.TryConvertToSingle(value); }
+            set { unit_list_orig = HHSUtils2.TryConvertToSingle(value); }
         }
         #endregion
 
@@ -1156,8 +1156,8 @@ namespace PDAClient.Models
                             }
                             // '.' counts as a digit here, so operators may follow or precede a dot
                             // but not each other.
-                            int newCode = (newChr == "." ? 0 : OBNERIAUtils2.TryConvertToInt32(newChr, -1));
-                            int lastCode = (lastChr == "." ? 0 : OBNERIAUtils2.TryConvertToInt32(lastChr, -1));
+                            int newCode = (newChr == "." ? 0 : HHSUtils2.TryConvertToInt32(newChr, -1));
+                            int lastCode = (lastChr == "." ? 0 : HHSUtils2.TryConvertToInt32(lastChr, -1));
                             if (newChr == "-")
                             {
                                 return false;
@@ -1248,7 +1248,7 @@ namespace PDAClient.Models
             // 12.34 and the 2 stays 2.
             if (bImpliedDecimal && pArgs.Length > 0 && !pArgs[0].Contains("."))
             {
-                long l = OBNERIAUtils2.TryConvertToInt64(pArgs[0].Trim(), Int64.MinValue);
+                long l = HHSUtils2.TryConvertToInt64(pArgs[0].Trim(), Int64.MinValue);
                 if (l != Int64.MinValue)
                 {
                     // l / 100 is integer division and the remainder gives the cents. 1234 gives 12
@@ -1271,7 +1271,7 @@ namespace PDAClient.Models
                     // confused with a negative operand.
                     int iSign = (arg.Substring(0, 1) == "-" ? -1 : 1);
                     string work = arg.Substring(iSign < 0 ? 1 : 0);
-                    double val = OBNERIAUtils2.TryConvertToDouble(work, -1);
+                    double val = HHSUtils2.TryConvertToDouble(work, -1);
                     // A negative val here can only be the failure sentinel, because the sign was
                     // removed above.
                     if (val < 0)
@@ -1378,7 +1378,7 @@ namespace PDAClient.Models
                 string retValue = ParseValue(newval, ExtendedCostFormat, true);
                 _ExtendedCostErrorMessage = ScannedItem._ErrorMessage;
 
-                if (string.IsNullOrEmpty(ExtendedCostErrorMessage) && OBNERIAConsts.ENABLE_EXTCOST_QTY_CALCULATION && !string.IsNullOrEmpty(ScannedItem._Divisor))
+                if (string.IsNullOrEmpty(ExtendedCostErrorMessage) && HHSConsts.ENABLE_EXTCOST_QTY_CALCULATION && !string.IsNullOrEmpty(ScannedItem._Divisor))
                 {
                     _qty_extracted = true;
                 }
@@ -1390,7 +1390,7 @@ namespace PDAClient.Models
                     }
                     else
                     {
-                        double dVal = OBNERIAUtils2.TryConvertToDouble(ScannedItem._Numerator, -1);
+                        double dVal = HHSUtils2.TryConvertToDouble(ScannedItem._Numerator, -1);
                         // The numerator returned here is the raw first operand with no
                         // implied-decimal shift, whereas retValue would have used it.
                         return (dVal < 0 ? _Numerator : string.Format(ExtendedCostFormat, dVal)); 
@@ -1580,7 +1580,7 @@ namespace PDAClient.Models
                 }
                 else
                 {
-                    float dval = OBNERIAUtils2.TryConvertToSingle(temp, float.MaxValue);
+                    float dval = HHSUtils2.TryConvertToSingle(temp, float.MaxValue);
                     if (dval == float.MaxValue)
                     {
                         this._unit_qty_parsed = false;
@@ -1606,7 +1606,7 @@ namespace PDAClient.Models
                             }
                             // A qty edit updates extended cost, unless cost is the derived field
                             // with modes off. Then cost is re-derived from the total.
-                            if (OBNERIAConsts.ENABLE_CALCULATION_MODES || !this.UnitCostCalculated)
+                            if (HHSConsts.ENABLE_CALCULATION_MODES || !this.UnitCostCalculated)
                             {
                                 CalculateExtendedCost();
                             }
@@ -1621,7 +1621,7 @@ namespace PDAClient.Models
                 }
                 if (!this._unit_qty_parsed)
                 {
-                    if (OBNERIAConsts.ENABLE_CALCULATION_MODES || !this.UnitCostCalculated)
+                    if (HHSConsts.ENABLE_CALCULATION_MODES || !this.UnitCostCalculated)
                     {
                         // Extended cost is zeroed only if it had parsed, which keeps a partly
                         // typed total in place.
@@ -1831,7 +1831,7 @@ namespace PDAClient.Models
         public string unit_qty_str_orig
         {
             get { return this.unit_qty_orig.ToString(); }
-            set { unit_qty_orig = OBNERIAUtils2.TryConvertToSingle(value); }
+            set { unit_qty_orig = HHSUtils2.TryConvertToSingle(value); }
         }
         #endregion
         #region new_item
@@ -1873,7 +1873,7 @@ namespace PDAClient.Models
             set
             {
                 string temp = value.Trim();
-                float val = OBNERIAUtils2.TryConvertToSingle(temp, float.MinValue);
+                float val = HHSUtils2.TryConvertToSingle(temp, float.MinValue);
                 redemption = 0;
                 if (val == float.MinValue)
                 {
@@ -1883,7 +1883,7 @@ namespace PDAClient.Models
                 {
                     redemption = val;
                     this._redemption_parsed = true;
-                    if (OBNERIAConsts.ENABLE_CALCULATION_MODES && this.UnitCostCalculated)
+                    if (HHSConsts.ENABLE_CALCULATION_MODES && this.UnitCostCalculated)
                     {
                         CalculateCost();
                         CalculateMargin();
@@ -1911,7 +1911,7 @@ namespace PDAClient.Models
             set
             {
                 string temp = value.Trim();
-                float val = OBNERIAUtils2.TryConvertToSingle(temp, float.MinValue);
+                float val = HHSUtils2.TryConvertToSingle(temp, float.MinValue);
                 inv_total = 0;
                 if (val != float.MinValue)
                 {
@@ -1936,7 +1936,7 @@ namespace PDAClient.Models
             set
             {
                 string temp = value.Trim();
-                float val = OBNERIAUtils2.TryConvertToSingle(temp, float.MinValue);
+                float val = HHSUtils2.TryConvertToSingle(temp, float.MinValue);
                 cur_total = 0;
                 if (val != float.MinValue)
                 {
@@ -1984,7 +1984,7 @@ namespace PDAClient.Models
 
                         this.discount = (float)conv.parsed;
                         this._discount_parsed = true;
-                        if (OBNERIAConsts.ENABLE_CALCULATION_MODES && this.UnitCostCalculated)
+                        if (HHSConsts.ENABLE_CALCULATION_MODES && this.UnitCostCalculated)
                         {
                             CalculateCost();
                             CalculateMargin();
@@ -2006,7 +2006,7 @@ namespace PDAClient.Models
         public string discount_str_orig
         {
             get { return this.discount_orig.ToString(); }
-            set { discount_orig = OBNERIAUtils2.TryConvertToSingle(value); }
+            set { discount_orig = HHSUtils2.TryConvertToSingle(value); }
         }
 
         public string discount_formatted
@@ -2050,7 +2050,7 @@ namespace PDAClient.Models
                 }
                 else
                 {
-                    float val = OBNERIAUtils2.TryConvertToSingle(temp, float.MinValue);
+                    float val = HHSUtils2.TryConvertToSingle(temp, float.MinValue);
 
                     if (val == float.MinValue)
                     {
@@ -2075,7 +2075,7 @@ namespace PDAClient.Models
         {
             if (ValidateDecimalValue(newval, ScannedItem.MarginFormat))
             {
-                float val = OBNERIAUtils2.TryConvertToSingle(newval);
+                float val = HHSUtils2.TryConvertToSingle(newval);
                 return (val < 100);
             }
             return false;
@@ -2121,7 +2121,7 @@ namespace PDAClient.Models
             {
                 // double.MinValue is the failure sentinel, so a real input of exactly that value
                 // would also read as unparsable.
-                _parsed = OBNERIAUtils2.TryConvertToDouble(_trimmed, double.MinValue);
+                _parsed = HHSUtils2.TryConvertToDouble(_trimmed, double.MinValue);
                 if (_parsed == double.MinValue) return false;
 
                 if (!_trimmed.Contains("."))

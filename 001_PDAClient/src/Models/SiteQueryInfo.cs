@@ -27,7 +27,7 @@ namespace PDAClient.Models
       {
          get
          {
-            return OBNERIAUtils2.TryConvertToInt32( siteno );
+            return HHSUtils2.TryConvertToInt32( siteno );
          }
          set
          {
@@ -62,7 +62,7 @@ namespace PDAClient.Models
       {
          set
          {
-            fetched = OBNERIAUtils2.TryConvertToInt32( value );
+            fetched = HHSUtils2.TryConvertToInt32( value );
          }
 
          get
@@ -91,7 +91,7 @@ namespace PDAClient.Models
       {
          set
          {
-            useItemGroupID = OBNERIAUtils2.TryConvertToInt32( value );
+            useItemGroupID = HHSUtils2.TryConvertToInt32( value );
          }
 
          get
@@ -122,7 +122,7 @@ namespace PDAClient.Models
          }
          get
          {
-            return OBNERIAUtils2.TryConvertToSingle( _sDept );
+            return HHSUtils2.TryConvertToSingle( _sDept );
          }
       }
 
@@ -146,7 +146,7 @@ namespace PDAClient.Models
          }
          get
          {
-            return OBNERIAUtils2.TryConvertToSingle( _eDept );
+            return HHSUtils2.TryConvertToSingle( _eDept );
          }
       }
 

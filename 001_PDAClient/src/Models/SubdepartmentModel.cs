@@ -36,7 +36,7 @@ namespace PDAClient.Models
          }
          set
          {
-            account_id = OBNERIAUtils2.TryConvertToInt32(value);
+            account_id = HHSUtils2.TryConvertToInt32(value);
          }
       }
 
@@ -49,7 +49,7 @@ namespace PDAClient.Models
          }
          set
          {
-            id = OBNERIAUtils2.TryConvertToInt32(value);
+            id = HHSUtils2.TryConvertToInt32(value);
          }
       }
 

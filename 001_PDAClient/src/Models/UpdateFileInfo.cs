@@ -23,7 +23,7 @@ namespace PDAClient.Models
         public string FileSize_str
         {
             get { return FileSize.ToString(); }
-            set { FileSize = OBNERIAUtils2.TryConvertToInt32(value); }
+            set { FileSize = HHSUtils2.TryConvertToInt32(value); }
         }
         public string FullFileName
         {

@@ -34,7 +34,7 @@ namespace PDAClient.Models
     /// <summary>
     /// type of file RecordTypes enum - DSD or INV
     /// </summary>
-    public OBNERIAConsts.RecordTypes fileType { get; set; }
+    public HHSConsts.RecordTypes fileType { get; set; }
 
     public int totalItems { get; set; }
     public float totalAmt { get; set; }
@@ -70,7 +70,7 @@ namespace PDAClient.Models
     /// </summary>
     public string fileTypeString
     {
-      get { return (fileType == OBNERIAConsts.RecordTypes.DSD ? "DSD" : "INV") + (AllowNew ? "1" : "0"); }
+      get { return (fileType == HHSConsts.RecordTypes.DSD ? "DSD" : "INV") + (AllowNew ? "1" : "0"); }
       set 
       {
         // Only the fourth character is read. Any value there other than "0" sets AllowNew, and a
@@ -78,7 +78,7 @@ namespace PDAClient.Models
         // INVENTORY.
         String allowNewString = value.Length > 3 ? value.Substring(3, 1) : "0";
         AllowNew = (allowNewString == "0" ? false : true);
-        fileType = (value.StartsWith("DSD") ? OBNERIAConsts.RecordTypes.DSD : OBNERIAConsts.RecordTypes.INVENTORY);         
+        fileType = (value.StartsWith("DSD") ? HHSConsts.RecordTypes.DSD : HHSConsts.RecordTypes.INVENTORY);         
       }
     }
 
@@ -88,7 +88,7 @@ namespace PDAClient.Models
     /// </summary>
     public string fileTypePrefix
     {
-      get { return (fileType == OBNERIAConsts.RecordTypes.DSD ? "DSD" : "INV"); }
+      get { return (fileType == HHSConsts.RecordTypes.DSD ? "DSD" : "INV"); }
     }
   
     /// <summary>
@@ -98,7 +98,7 @@ namespace PDAClient.Models
     {
       // OverrideAllowNew wins when it is set. Otherwise it falls back to AllowNew, so the result
       // can differ from fileTypeString.
-      get { return (fileType == OBNERIAConsts.RecordTypes.DSD ? "DSD" : "INV") + ((OverrideAllowNew ?? AllowNew) ? "1" : "0"); }
+      get { return (fileType == HHSConsts.RecordTypes.DSD ? "DSD" : "INV") + ((OverrideAllowNew ?? AllowNew) ? "1" : "0"); }
     }
 
     /// <summary>
@@ -110,7 +110,7 @@ namespace PDAClient.Models
       {
         // The type prefix is added before the cut to MaxWorkTableNameLength, so the whole table
         // name, prefix included, never goes past 50 characters.
-        string tempName = (fileType == OBNERIAConsts.RecordTypes.DSD ? "DSD" : "INV") + FilterTableName();
+        string tempName = (fileType == HHSConsts.RecordTypes.DSD ? "DSD" : "INV") + FilterTableName();
         if (tempName.Length > MaxWorkTableNameLength)
         {
           tempName = tempName.Substring(0, MaxWorkTableNameLength);
@@ -126,7 +126,7 @@ namespace PDAClient.Models
     {
       get
       {
-        string tempName = (fileType == OBNERIAConsts.RecordTypes.DSD ? "DSD" : "INV") + FilterTableNameLegacy();
+        string tempName = (fileType == HHSConsts.RecordTypes.DSD ? "DSD" : "INV") + FilterTableNameLegacy();
         if (tempName.Length > MaxWorkTableNameLength)
         {
           tempName = tempName.Substring(0, MaxWorkTableNameLength);
@@ -269,7 +269,7 @@ namespace PDAClient.Models
     public string use_on_items_str
     {
       get { return use_on_items.ToString(); }
-      set { use_on_items = OBNERIAUtils2.TryConvertToInt32(value); }
+      set { use_on_items = HHSUtils2.TryConvertToInt32(value); }
     }
 
     public bool use_on_items_bool

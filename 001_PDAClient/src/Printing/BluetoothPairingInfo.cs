@@ -21,7 +21,7 @@ namespace PDAClient.Printing
         /// <summary>
         /// Falls back to 0 when Address cannot be converted.
         /// </summary>
-        public long          BthAddress   { get { return OBNERIAUtils2.TryConvertToInt64(Address, 0L); } }
+        public long          BthAddress   { get { return HHSUtils2.TryConvertToInt64(Address, 0L); } }
         /// <summary>
         /// Only an entry with a non-empty address equal to PairedAddress gets the " (paired)"
         /// suffix.

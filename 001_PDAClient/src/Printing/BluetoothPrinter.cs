@@ -286,9 +286,9 @@ namespace PDAClient.Printing
       {
         frmBluetoothDiscovery btReqForm = new frmBluetoothDiscovery();
         btReqForm.BthPrinter = this;
-        OBNERIAUtils2.ShowDialog(btReqForm);
+        HHSUtils2.ShowDialog(btReqForm);
         var info = BluetoothUtils.GetCurrentBluetoothSettings(bthPrefix);
-        bthAddress = OBNERIAUtils2.TryConvertToInt64(info.Address, 0);
+        bthAddress = HHSUtils2.TryConvertToInt64(info.Address, 0);
         bthSerialNo = info.SerialNo;
       }
     }
@@ -309,7 +309,7 @@ namespace PDAClient.Printing
       string beltPrinter = DBInstance.MainDB.GetSetting("beltPrinter");
       bthPrefix = PrintUtils.ReturnBluetoothPrefix(PrintUtils.ReturnBeltPrinterType(beltPrinter));
       var info = BluetoothUtils.GetCurrentBluetoothSettings(bthPrefix);
-      bthAddress = OBNERIAUtils2.TryConvertToInt64(info.Address, 0);
+      bthAddress = HHSUtils2.TryConvertToInt64(info.Address, 0);
       bthSerialNo = info.SerialNo;
       Reinit();
     }
@@ -319,9 +319,9 @@ namespace PDAClient.Printing
       // Allocates only when missing, so repeated connection attempts reuse the same buffers until
       // Cleanup frees them.
       if (pSktSec == IntPtr.Zero)
-        pSktSec = OBNERIAUtils2.HAllocateAndZeroMemory(sockoptSecuritySize);
+        pSktSec = HHSUtils2.HAllocateAndZeroMemory(sockoptSecuritySize);
       if (pSocketAddr == IntPtr.Zero)
-        pSocketAddr = OBNERIAUtils2.HAllocateAndZeroMemory(sockaddrSize);
+        pSocketAddr = HHSUtils2.HAllocateAndZeroMemory(sockaddrSize);
     }
 
     ~BluetoothPrinter()
@@ -394,7 +394,7 @@ namespace PDAClient.Printing
         return true;
       WSAData wsaData;
       Int32 wsaDataSize = Marshal.SizeOf(typeof(WSAData));
-      IntPtr pWsaData = OBNERIAUtils2.HAllocateAndZeroMemory(wsaDataSize);
+      IntPtr pWsaData = HHSUtils2.HAllocateAndZeroMemory(wsaDataSize);
       try
       {
         // 0x0202 requests version 2.2.
@@ -481,7 +481,7 @@ namespace PDAClient.Printing
           case WSA_INVALID_PARAMETER:
             // On OS major versions below 7 this error means the radio stack is absent; on later
             // versions the radio is most likely just switched off.
-            strError = OBNERIAUtils2.OSMajorVersion() < 7 ? "Bluetooth is not available on this device." : "Be sure Bluetooth is enabled in the control panel then try again.";
+            strError = HHSUtils2.OSMajorVersion() < 7 ? "Bluetooth is not available on this device." : "Be sure Bluetooth is enabled in the control panel then try again.";
             ExceptionLoggingService.Instance.WriteLog(LogP.Normal, "StartLookup<"+strError);
             if (bShowMessages)
               MessageBox.Show(strError);
@@ -532,7 +532,7 @@ namespace PDAClient.Printing
     public bool DiscoverPrinter(frmBluetoothDiscovery btForm)
     {
       int initialPqSize = (Marshal.SizeOf(typeof(WSAQUERYSET)) + 1024);  // Try extra padding for bigger response
-      IntPtr pqSet = OBNERIAUtils2.HAllocateAndZeroMemory(initialPqSize);
+      IntPtr pqSet = HHSUtils2.HAllocateAndZeroMemory(initialPqSize);
       // Records whether Winsock was already started so the finally block only shuts it down if
       // this call started it.
       int olds = startResult;
@@ -601,7 +601,7 @@ namespace PDAClient.Printing
                   {
                     CSADDR_INFO csInfo = (CSADDR_INFO)Marshal.PtrToStructure(wsaresults.lpcsaBuffer, typeof(CSADDR_INFO));
                     Int32 sockAddrSize = Marshal.SizeOf(typeof(SOCKET_ADDRESS));
-                    IntPtr sockAddrBuf = OBNERIAUtils2.HAllocateAndZeroMemory(sockAddrSize);
+                    IntPtr sockAddrBuf = HHSUtils2.HAllocateAndZeroMemory(sockAddrSize);
                     try
                     {
                       Marshal.Copy(csInfo.bytesRemoteAddr, 0, sockAddrBuf, sockAddrSize);
@@ -687,7 +687,7 @@ namespace PDAClient.Printing
                   {
                     initialPqSize = pqSize;
                     Marshal.FreeHGlobal(pqSet);
-                    pqSet = OBNERIAUtils2.HAllocateAndZeroMemory(initialPqSize);
+                    pqSet = HHSUtils2.HAllocateAndZeroMemory(initialPqSize);
                     EndLookup();
                     blnMoreSizeRequired = true;
                     break;
@@ -697,7 +697,7 @@ namespace PDAClient.Printing
               }
               // iterate for more BT devices
               Marshal.FreeHGlobal(pqSet);
-              pqSet = OBNERIAUtils2.HAllocateAndZeroMemory(initialPqSize);
+              pqSet = HHSUtils2.HAllocateAndZeroMemory(initialPqSize);
             }
           } while (blnMoreSizeRequired);
           return true;
@@ -735,9 +735,9 @@ namespace PDAClient.Printing
         ExceptionLoggingService.Instance.WriteLog(LogP.Normal, "###############MakeConnection retry "+(i+1).ToString());
       }
       if (bthAddress != 0 && !String.IsNullOrEmpty(bthSerialNo))
-        OBNERIAUtils2.ShowMessageBox("Cannot connect to " + bthSerialNo + ". Be sure the printer is on and in range.");
+        HHSUtils2.ShowMessageBox("Cannot connect to " + bthSerialNo + ". Be sure the printer is on and in range.");
       else
-        OBNERIAUtils2.ShowMessageBox("No printer paired.");
+        HHSUtils2.ShowMessageBox("No printer paired.");
       return false;
     }
 
@@ -790,7 +790,7 @@ namespace PDAClient.Printing
 
         socketNumber = socket(AF_BTH, SOCK_STREAM, BTHPROTO_RFCOMM);
 
-        pSktOpt = OBNERIAUtils2.HAllocateAndZeroMemory(Marshal.SizeOf(typeof(int)));
+        pSktOpt = HHSUtils2.HAllocateAndZeroMemory(Marshal.SizeOf(typeof(int)));
         // Only the low byte of the zeroed int is written, so the option value is 1 or 0.
         Marshal.WriteByte(pSktOpt, (byte)0x01);
         setsockopt(
@@ -869,7 +869,7 @@ namespace PDAClient.Printing
       if (socketNumber != INVALID_SOCKET)
       {
         int cb = bytes.Length();
-        IntPtr p = OBNERIAUtils2.HAllocateMemoryAndCopyBytes(bytes.GetBytes(bClear));
+        IntPtr p = HHSUtils2.HAllocateMemoryAndCopyBytes(bytes.GetBytes(bClear));
         int cbSent = send(socketNumber, p, cb, 0);
         Marshal.FreeHGlobal(p);
         return cbSent;
@@ -945,7 +945,7 @@ namespace PDAClient.Printing
 
     static private void EnableBluetooth()
     {
-      if (OBNERIAUtils2.OSMajorVersion() > 6)
+      if (HHSUtils2.OSMajorVersion() > 6)
       {
         try
         {

@@ -123,7 +123,7 @@ namespace PDAClient.Printing
          {
             // A description dense in capitals or digits prints wider, so it is cut at 21
             // characters instead of 32.
-            bool bManyUpperCaseOrNumericChars = OBNERIAUtils.ContainsManyUpperCaseOrNumericChars(strFirstLine, 6);
+            bool bManyUpperCaseOrNumericChars = HHSUtils.ContainsManyUpperCaseOrNumericChars(strFirstLine, 6);
 
             if (bManyUpperCaseOrNumericChars)
             {

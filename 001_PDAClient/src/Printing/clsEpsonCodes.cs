@@ -142,9 +142,9 @@ namespace PDAClient.Printing
 
             // Both wrap settings share the 374-dot line width. The first uses the large font and
             // the second the smaller one, allowing up to three lines.
-            OBNERIAUtils2.PrintLabelWrap plw1 = new OBNERIAUtils2.PrintLabelWrap((uint)24, (uint)1, (374), true); 
-            OBNERIAUtils2.PrintLabelWrap plw2 = new OBNERIAUtils2.PrintLabelWrap((uint)12 , (uint)3, (374), true); 
-            List<string> dlines = OBNERIAUtils2.WrapText(plw1, description); 
+            HHSUtils2.PrintLabelWrap plw1 = new HHSUtils2.PrintLabelWrap((uint)24, (uint)1, (374), true); 
+            HHSUtils2.PrintLabelWrap plw2 = new HHSUtils2.PrintLabelWrap((uint)12 , (uint)3, (374), true); 
+            List<string> dlines = HHSUtils2.WrapText(plw1, description); 
 
             ByteConverter dlineModeStart = lineDoubleHeightAndWidth;
             ByteConverter dlineModeStop = lineNormalWidth;
@@ -160,7 +160,7 @@ namespace PDAClient.Printing
 
                 // Rewraps with the smaller font, where about 15 dots per character allows 24
                 // characters on one line (24*15=360).
-                dlines = OBNERIAUtils2.WrapText(plw2, description);
+                dlines = HHSUtils2.WrapText(plw2, description);
                 if (dlines.Count == 1 && (dlines[0].Length * 15) <= 374)
                 {
                     // Only a single short line gets the extra triple-spacing feed, which balances

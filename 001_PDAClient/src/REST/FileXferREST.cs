@@ -42,7 +42,7 @@ namespace PDAClient.REST
         {
             // USE_MIVAZO selects the HTTP library. Both paths return an empty list when the request
             // fails or is aborted.
-            return OBNERIAConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
+            return HHSConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
         }
         /// <summary>
         /// Each Read becomes its own string, so the list holds raw chunks of up to 8192 bytes and
@@ -77,19 +77,19 @@ namespace PDAClient.REST
 
         public bool SendJsonData(string url, string username, string password, string json)
         {
-            return OBNERIAConsts.USE_MIVAZO ? MivazoPostJson(url, username, password, json) : AsyncPostJson(url, username, password, json);
+            return HHSConsts.USE_MIVAZO ? MivazoPostJson(url, username, password, json) : AsyncPostJson(url, username, password, json);
         }
 
         public bool FetchBinaryFile(string url, string username, string password, string outPath)
         {
             ExceptionLoggingService.Instance.WriteLog(2, "FileXferREST.FetchBinaryFile");
-            return OBNERIAConsts.USE_MIVAZO ? MivazoGetFile(url, username, password, outPath) : AsyncGetFile(url, username, password, outPath);
+            return HHSConsts.USE_MIVAZO ? MivazoGetFile(url, username, password, outPath) : AsyncGetFile(url, username, password, outPath);
         }
 
         public List<string> FetchBufferedData(string url, string username, string password, clsJsonParse jsonMappings, string logSiteNo)
         {
             ExceptionLoggingService.Instance.WriteLog(2, "FileXferREST.FetchBufferedData site=" + logSiteNo);
-            return OBNERIAConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
+            return HHSConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
         }
 
         private static void ReadCallback(IAsyncResult asyncResult)
