@@ -1,0 +1,29 @@
+using System;
+
+namespace SBX509
+{
+	/// <summary>
+	/// The other part of TElX509Certificate: construction and the certificate's encoded bytes
+	/// (FPData, FAllSize), which the first part's CertificateBinary and CertificateSize read.
+	/// </summary>
+	public partial class TElX509Certificate : SBUtils.TSBControlBase
+	{
+		private byte[] FPData;
+		private int FAllSize;
+
+		public TElX509Certificate(SBUtils.TSBComponentBase Owner) : base()
+		{
+			FPData = new byte[0];
+			FAllSize = 0;
+		}
+
+		/// <summary>
+		/// Keeps the DER bytes of a certificate that a connection presented, unparsed.
+		/// </summary>
+		internal void AssignEncoded(byte[] Data)
+		{
+			FPData = (Data != null) ? (byte[])Data.Clone() : new byte[0];
+			FAllSize = FPData.Length;
+		}
+	}
+}
