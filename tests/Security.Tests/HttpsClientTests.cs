@@ -254,6 +254,28 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void UseCompression_HandsOverTheBodyDecompressed()
+		{
+			byte[] Body = Pattern(30000);
+			MemoryStream Packed = new MemoryStream();
+			using (System.IO.Compression.GZipStream Gz = new System.IO.Compression.GZipStream(Packed, System.IO.Compression.CompressionMode.Compress, true))
+				Gz.Write(Body, 0, Body.Length);
+			using (TestServer Server = new TestServer((R, S) => Reply(S, "200 OK", Packed.ToArray(),
+				"Content-Encoding: gzip\r\nDate: Sun, 06 Nov 1994 08:49:37 GMT\r\n")))
+			using (UnguardedClient C = NewClient())
+			{
+				Recorder Rec = new Recorder(C);
+				C.UseCompression = true;
+
+				Assert.Equal(200, C.Request("GET", Server.Url("/api/vendors"), null));
+
+				Assert.Contains("gzip", Server.Requests.Single().Headers["Accept-Encoding"]);
+				Assert.Equal(Body, Rec.Data.ToArray());
+				Assert.Equal(new DateTime(1994, 11, 6, 8, 49, 37, DateTimeKind.Utc), C.Date);
+			}
+		}
+
+		[Fact]
 		public void ErrorStatus_IsHandedOverAsAReplyNotThrown()
 		{
 			byte[] Body = Encoding.UTF8.GetBytes("{\"Message\":\"busy\"}");

@@ -242,7 +242,7 @@ namespace SBHTTPSClient
 				FServicePoint = Request.ServicePoint;
 				FServerStatusCode = (int)Response.StatusCode;
 				FServerReasonPhrase = (Response.StatusDescription != null) ? Response.StatusDescription : "";
-				FDate = ParseDate(Response.Headers[HttpResponseHeader.Date]);
+				FDate = ParseDate(Response.Headers["Date"]);
 				DoDocumentBegin();
 
 				if (ReceiveContent(Request, Response))
