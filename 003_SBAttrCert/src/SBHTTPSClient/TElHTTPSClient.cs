@@ -358,7 +358,7 @@ namespace SBHTTPSClient
 			bool Validate = (Errors == SslPolicyErrors.None);
 			if (FOnCertificateValidate != null)
 			{
-				TElX509Certificate Cert = new TElX509Certificate(null);
+				TElX509Certificate Cert = new TElX509Certificate((TSBComponentBase)null);
 				try
 				{
 					if (Certificate != null)
