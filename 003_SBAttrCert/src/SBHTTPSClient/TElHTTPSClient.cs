@@ -242,7 +242,7 @@ namespace SBHTTPSClient
 				FServicePoint = Request.ServicePoint;
 				FServerStatusCode = (int)Response.StatusCode;
 				FServerReasonPhrase = (Response.StatusDescription != null) ? Response.StatusDescription : "";
-				FDate = ParseDate(Response.Headers[HttpResponseHeader.Date]);
+				FDate = ParseDate(Response.Headers["Date"]);
 				DoDocumentBegin();
 
 				if (ReceiveContent(Request, Response))
@@ -358,7 +358,7 @@ namespace SBHTTPSClient
 			bool Validate = (Errors == SslPolicyErrors.None);
 			if (FOnCertificateValidate != null)
 			{
-				TElX509Certificate Cert = new TElX509Certificate(null);
+				TElX509Certificate Cert = new TElX509Certificate((TSBComponentBase)null);
 				try
 				{
 					if (Certificate != null)
