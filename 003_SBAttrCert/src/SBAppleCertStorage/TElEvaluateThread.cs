@@ -1,7 +1,5 @@
 namespace SBAppleCertStorage
 {
-	using SBHashTable;
-	using SBAppleASN1;
 	using SBAppleCommon;
 	using SBThreading;
 

@@ -1,10 +1,6 @@
-using SBAlgorithm;
 using SBAlgorithmIdentifier;
-using SBArrayUtils;
 using SBASN1;
-using SBASN1Builder;
 using SBASN1Tree;
-using SBB64;
 using SBX509Ext;
 using System.Runtime.InteropServices;
 using SBStrUtils;

@@ -15,9 +15,7 @@ namespace SBCMSUtils
 {
 	using SBPEM;
 	using SBPKCS7;
-	using SBDigestUtils;
 	using SBCryptoProv;
-	using SBCustomCryptoProvider;
 	using SBPublicKeyCrypto;
 	using SBASN1;
 	using SBUtils;
@@ -26,9 +24,7 @@ namespace SBCMSUtils
 	using SBConstants;
 	using SBX509;
 	using SBX509Ext;
-	using SBCMSEnvelopedData;
 	using SBStrUtils;
-	using SBCMS;
 
 	public class Unit : __Global  
 	{

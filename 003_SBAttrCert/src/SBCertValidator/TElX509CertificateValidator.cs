@@ -8,38 +8,22 @@ using SBCryptoProv;
 using SBHashFunction;
 using SBCRL;
 using SBX509;
-using SBRSA;
 using SBDSA;
 using SBECDSA;
 using SBASN1;
 using SBUtils;
 using SBASN1Tree;
 using SBSHA;
-using SBP7Base;
-using SBP7Messages;
-using SBP7KeyInfo;
-using SBCertRetrieversLDAP;
-using SBCertRetrieversHTTP;
-using SBCertRetrieversFTP;
 using SBCRLStorage;
 using SBCertRetriever;
 using SBCustomCertStorage;
 using SBWinCertStorage;
 using SBRDN;
 using SBOCSPClient;
-using SBCRLRetrieversFTP;
-using SBCRLRetrieversHTTP;
-using SBCRLRetrieversLDAP;
-using SBPointerUtils;
 using SBStrUtils;
-using SBX509Extras;
-using SBHTTPSClient;
-using SBCrypto;
 using SBX509Ext;
 using SBPublicKeyCrypto;
-using SBPKCS12;
 
-using SBOCSPDefinitions;
 
 namespace SBCertValidator
 {

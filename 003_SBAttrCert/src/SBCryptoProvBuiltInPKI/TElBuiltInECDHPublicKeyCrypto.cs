@@ -5,7 +5,6 @@ using SBConstants;
 using System.Security.Cryptography;
 using SBECMath;
 using SBMath;
-using SBBase64;
 using SBCryptoProvBuiltIn;
 using SBECCommon;
 

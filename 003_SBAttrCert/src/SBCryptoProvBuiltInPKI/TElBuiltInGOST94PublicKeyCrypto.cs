@@ -3,18 +3,11 @@ using SBUtils;
 using SBCryptoProv;
 using SBConstants;
 using System.Security.Cryptography;
-using SBP11Interfaces;
-using SBCertRequest;
 using SBPEM;
-using SBCommonCertStorage;
-using SBPKCS8;
-using SBAsymmetricKeyUtils;
 using SBPublicKeyCrypto;
-using ElHasher;
 using SBMath;
 using SBCryptoProvBuiltIn;
 using SBCryptoProvBuiltInHash;
-using SBGOST341094;
 
 #if !BUILDER_CS
 namespace SBCryptoProvBuiltInPKI

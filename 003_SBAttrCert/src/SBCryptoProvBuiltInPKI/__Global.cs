@@ -3,50 +3,24 @@ using SBUtils;
 using SBConstants;
 using SBStringList;
 
-using SBMD2;
-using SBMD5;
-using SBRSA;
-using SBRSABase;
 using SBCryptoProvBuiltIn;
-using SBSHA1;
-using SBSHA256;
-using SBSHA512;
 using SBHMAC;
-using SBRC2;
 using SBRC4;
-using SBDES;
-using SBDES3;
-using SBAES;
-using SBRijndael;
 using SBRandom;
-using SBSimpleBlockCipher;
 using SBAlgorithmIdentifier;
-using SBDigestAlgorithmIdentifier;
-using SBPKCS1;
 using SBX509;
-using SBDSABase;
 using SBCryptoProvManager;
 using SBPublicKeyCrypto;
-using SBCP_PKI;
-using SBCryptoProvInterface;
 using SBStrUtils;
 using SBDSA;
-using SBDH;
-using SBPublicKeyCryptoParameters;
 using SBHashFunction;
 using SBCryptoProv;
-using SBDigestAlgorithmIdentifierFactory;
-using SBCPIndependent;
-using SBPasswordBasedCrypto;
-using SBCryptoFactory;
-using SBHTTPServer;
 
 namespace SBCryptoProvBuiltInPKI
 {
 	using int32 = System.Int32;
 	using TSByteArray = System.Byte[];
 	
-	using TObject = SBUtils.Unit.TObject;
 	
 	/// <summary>
 	/// Defines routines for BuiltIn crypto provider.

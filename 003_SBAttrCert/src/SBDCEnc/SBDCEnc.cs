@@ -3,7 +3,6 @@ using System.Text;
 using SBUtils;
 using SBRDN;
 using SBStrUtils;
-using SBConverter;
 using System.Runtime.InteropServices;
 using SBStringList;
 using SBEncoding;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 
-using SBDNS;
 using SBUtils;
 
 namespace SBDNSSECTypes

@@ -1,7 +1,6 @@
 using System;
 using SBUtils;
 using SBSHA2;
-using SBRSA;
 using SBDSA;
 using SBDNSSECUtils;
 

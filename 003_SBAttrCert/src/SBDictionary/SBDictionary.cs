@@ -9,12 +9,10 @@ using System.Collections.Generic;
 using SBStrUtils;
 using SBUtils;
 using SBPEM;
-using SBUtilsCore;
 using SBConstants;
 using SBTypes;
 using SBASN1Tree;
 using SBASN1;
-using SBASN1Template;
 
 
 

@@ -8,11 +8,9 @@ namespace SBMessages
     using SBRandom;
     using SBUtils;
     using SBCustomCertStorage;
-    using SBCommonCertStorage;
     using SBSymmetricCrypto;
     using SBASN1;
     using SBASN1Tree;
-    using SBCRLCommon;
     using SBConstants;
     using SBCRLStorage;
     using SBPublicKeyCrypto;

@@ -4,10 +4,8 @@ using SBConstants;
 using SBRDN;
 using SBX509;
 using SBPEM;
-using SBServerSSL;
 using SBAlgorithmIdentifier;
 using SBPKCS5;
-using SBPKCS12;
 
 namespace SBPKCS7
 {
@@ -15,12 +13,7 @@ namespace SBPKCS7
 	using SBASN1Tree;
 	using SBASN1;
 
-	using SBSMIMECommon;
-    using SBSMIMEValidator;
-    using SBSMIMEValidatorCommon;
     using SBCustomCertStorage;
-    using SBSMIMEKeys;
-    using SBSMIMEUtils;
 
 	using SBCMSUtils;
 

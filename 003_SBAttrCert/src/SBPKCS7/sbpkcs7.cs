@@ -2,26 +2,17 @@ using System;
 using System.Collections;
 
 using SBUtils;
-using SBAsyncUtils;
 using SBCustomCertStorage;
-using SBSimpleDataSource;
-using SBSimpleCertStorage;
 using SBPEM;
 using SBPKCS7Utils;
-using SBHashTable;
 using SBCRLStorage;
 using SBASN1;
 using SBASN1Tree;
 using SBStringList;
-using SBPointerList;
-using SBUtilsCore;
 using SBTypes;
-using SBLDAPMessages;
 using SBRDN;
 using SBX509;
-using SBX520Attributes;
 using SBPKCS7Utils;
-using SBLDAPUtils;
 
 namespace SBPKCS7
 {

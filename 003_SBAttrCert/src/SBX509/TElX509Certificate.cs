@@ -5,34 +5,19 @@ using SBX509Ext;
 using SBRDN;
 using SBUtils;
 using SBConstants;
-using SBSHA1;
 using SBASN1;
 using SBMD;
 using SBCustomCertStorage;
 using SBAlgorithmIdentifier;
 using SBCryptoProv;
 using SBPublicKeyCrypto;
-using SBRSA;
 using SBDSA;
 using SBECDSA;
-using SBECEGOST3410;
 using SBPEM;
-using SBCrypt32;
-using SBBlowfish;
 using SBSymmetricCrypto;
-using SBWin32Crypt;
-using SBCAPICrypt;
 using SBASN1Tree;
 #else
-using Org.Mentalis;
-using Org.Mentalis.Security;
-using Org.Mentalis.Security.Certificates;
-using Org.Mentalis.Security.Cryptography;
-using Org.Mentalis.Security.SBAlgorithmIdentifier;
-using Org.Mentalis.Security.Cryptography.X509Extensions;
 using ClsDec = Org.Mentalis.Security.Cryptography.X509Extensions;
-using Org.Mentalis.Security.SBRDN;
-using Org.Mentalis.Security.SBCredentialManagers;
 #endif
 
 namespace SBX509

@@ -10,7 +10,6 @@ using SBASN1;
 
 using SBX509;
 
-using SBSSLConstants;
 
 using SBConstants;
 
