@@ -33,6 +33,7 @@ namespace SBThreading
 		private readonly Thread FThread;
 		private volatile bool FTerminated;
 		private int FStarted;
+		private bool FFreeOnTerminate;
 
 		protected TElThread(bool CreateSuspended)
 		{
@@ -67,6 +68,21 @@ namespace SBThreading
 		{
 			if (FStarted != 0)
 				FThread.Join();
+		}
+
+		public ThreadPriority Priority
+		{
+			get { return FThread.Priority; }
+			set { FThread.Priority = value; }
+		}
+
+		/// <summary>
+		/// Kept for callers; a finished thread is left to the garbage collector either way.
+		/// </summary>
+		public bool FreeOnTerminate
+		{
+			get { return FFreeOnTerminate; }
+			set { FFreeOnTerminate = value; }
 		}
 
 		public bool Terminated

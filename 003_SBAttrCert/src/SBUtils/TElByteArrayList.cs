@@ -22,6 +22,11 @@ namespace SBUtils
 			return FList.Count - 1;
 		}
 
+		public void Delete(int Index)
+		{
+			FList.RemoveAt(Index);
+		}
+
 		public void Clear()
 		{
 			FList.Clear();

@@ -14,6 +14,11 @@ namespace SBUtils
 	/// </summary>
 	public delegate bool TSBProgressFunc(int Total, int Current, object Data);
 
+	/// <summary>
+	/// Progress of a long operation; setting Cancel asks it to stop.
+	/// </summary>
+	public delegate void TSBProgressEvent(object Sender, long Total, long Current, ref bool Cancel);
+
 	public interface IElDisposalTarget
 	{
 		void Destroy();
@@ -83,6 +88,11 @@ namespace SBUtils
 		}
 
 		public static int Length(byte[] Arr)
+		{
+			return (Arr == null) ? 0 : Arr.Length;
+		}
+
+		public static int Length(Array Arr)
 		{
 			return (Arr == null) ? 0 : Arr.Length;
 		}
@@ -160,6 +170,61 @@ namespace SBUtils
 			ReleaseArray(ref A2);
 			ReleaseArray(ref A3);
 			ReleaseArray(ref A4);
+		}
+
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5)
+		{
+			ReleaseArray(ref A1);
+			ReleaseArray(ref A2);
+			ReleaseArray(ref A3);
+			ReleaseArray(ref A4);
+			ReleaseArray(ref A5);
+		}
+
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5, ref byte[] A6)
+		{
+			ReleaseArray(ref A1);
+			ReleaseArray(ref A2);
+			ReleaseArray(ref A3);
+			ReleaseArray(ref A4);
+			ReleaseArray(ref A5);
+			ReleaseArray(ref A6);
+		}
+
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5, ref byte[] A6, ref byte[] A7)
+		{
+			ReleaseArray(ref A1);
+			ReleaseArray(ref A2);
+			ReleaseArray(ref A3);
+			ReleaseArray(ref A4);
+			ReleaseArray(ref A5);
+			ReleaseArray(ref A6);
+			ReleaseArray(ref A7);
+		}
+
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5, ref byte[] A6, ref byte[] A7, ref byte[] A8)
+		{
+			ReleaseArray(ref A1);
+			ReleaseArray(ref A2);
+			ReleaseArray(ref A3);
+			ReleaseArray(ref A4);
+			ReleaseArray(ref A5);
+			ReleaseArray(ref A6);
+			ReleaseArray(ref A7);
+			ReleaseArray(ref A8);
+		}
+
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5, ref byte[] A6, ref byte[] A7, ref byte[] A8, ref byte[] A9)
+		{
+			ReleaseArray(ref A1);
+			ReleaseArray(ref A2);
+			ReleaseArray(ref A3);
+			ReleaseArray(ref A4);
+			ReleaseArray(ref A5);
+			ReleaseArray(ref A6);
+			ReleaseArray(ref A7);
+			ReleaseArray(ref A8);
+			ReleaseArray(ref A9);
 		}
 
 		public static void ReleaseString(ref string S)
@@ -354,6 +419,15 @@ namespace SBUtils
 		}
 
 		/// <summary>
+		/// Writes a 16-bit value big-endian at the start of Buffer.
+		/// </summary>
+		public static void SwapUInt16(ushort Value, ref byte[] Buffer)
+		{
+			Buffer[0] = (byte)(Value >> 8);
+			Buffer[1] = (byte)Value;
+		}
+
+		/// <summary>
 		/// Writes a 16-bit value big-endian at Index and moves Index past it.
 		/// </summary>
 		public static void SwapUInt16(ushort Value, ref byte[] Buffer, ref int Index)
@@ -418,14 +492,20 @@ namespace SBUtils
 			return ByteCharEncoding.GetString(Arr, StartIndex, Count);
 		}
 
-		public static byte[] BytesOfAnsiString(string S)
+		/// <summary>
+		/// A copy of a byte string already held as bytes.
+		/// </summary>
+		public static byte[] BytesOfAnsiString(byte[] S)
 		{
-			return BytesOfString(S);
+			return CloneArray(S);
 		}
 
-		public static string AnsiStringOfBytes(byte[] Arr)
+		/// <summary>
+		/// An ANSI string is held as its bytes; this gives a copy of them.
+		/// </summary>
+		public static byte[] AnsiStringOfBytes(byte[] Arr)
 		{
-			return StringOfBytes(Arr);
+			return CloneArray(Arr);
 		}
 
 		/// <summary>
