@@ -158,6 +158,20 @@ namespace SBConstants
 		public static readonly TByteArrayConst SB_OID_GOST_28147_1989_PARAM_CP_C = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x1F, 0x03 });
 		/// <summary>1.2.643.2.2.31.4</summary>
 		public static readonly TByteArrayConst SB_OID_GOST_28147_1989_PARAM_CP_D = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x1F, 0x04 });
+		/// <summary>1.2.643.2.2.30.1</summary>
+		public static readonly TByteArrayConst SB_OID_GOST_R3411_1994_PARAM_CP = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x1E, 0x01 });
+		/// <summary>1.2.643.2.2.35.0</summary>
+		public static readonly TByteArrayConst SB_OID_EC_GOST_CP_TEST = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x23, 0x00 });
+		/// <summary>1.2.643.2.2.35.1</summary>
+		public static readonly TByteArrayConst SB_OID_EC_GOST_CP_A = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x23, 0x01 });
+		/// <summary>1.2.643.2.2.35.2</summary>
+		public static readonly TByteArrayConst SB_OID_EC_GOST_CP_B = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x23, 0x02 });
+		/// <summary>1.2.643.2.2.35.3</summary>
+		public static readonly TByteArrayConst SB_OID_EC_GOST_CP_C = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x23, 0x03 });
+		/// <summary>1.2.643.2.2.36.0</summary>
+		public static readonly TByteArrayConst SB_OID_EC_GOST_CP_XCHA = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x24, 0x00 });
+		/// <summary>1.2.643.2.2.36.1</summary>
+		public static readonly TByteArrayConst SB_OID_EC_GOST_CP_XCHB = new TByteArrayConst(new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x24, 0x01 });
 		/// <summary>1.2.840.113549.2.2</summary>
 		public static readonly TByteArrayConst SB_OID_MD2 = new TByteArrayConst(new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x02 });
 		/// <summary>1.2.840.113549.2.4</summary>

@@ -19,6 +19,34 @@ namespace SBUtils
 	/// </summary>
 	public delegate void TSBProgressEvent(object Sender, long Total, long Current, ref bool Cancel);
 
+	/// <summary>
+	/// A text that could not be converted to a value.
+	/// </summary>
+	public class EConvertError : Exception
+	{
+		public EConvertError(string Message) : base(Message)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Null-safe length of an array: new ArrayHelper(A).Length is 0 for a null A.
+	/// </summary>
+	public struct ArrayHelper
+	{
+		private readonly Array FArray;
+
+		public ArrayHelper(Array A)
+		{
+			FArray = A;
+		}
+
+		public int Length
+		{
+			get { return (FArray == null) ? 0 : FArray.Length; }
+		}
+	}
+
 	public interface IElDisposalTarget
 	{
 		void Destroy();
