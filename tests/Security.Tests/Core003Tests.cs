@@ -112,6 +112,17 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void CertificateNameWildcardCoversOneLabelOnly()
+		{
+			Assert.True(SBStrUtils.__Global.DomainNameMatchesCertSN("WWW.Example.com", "*.example.COM"));
+			Assert.True(SBStrUtils.__Global.DomainNameMatchesCertSN("www.example.com", "w*.example.com"));
+			Assert.False(SBStrUtils.__Global.DomainNameMatchesCertSN("example.com", "*.example.com"));
+			Assert.False(SBStrUtils.__Global.DomainNameMatchesCertSN("a.b.example.com", "*.example.com"));
+			Assert.False(SBStrUtils.__Global.DomainNameMatchesCertSN("example.com", "*.com"));
+			Assert.False(SBStrUtils.__Global.DomainNameMatchesCertSN("www.example.org", "www.example.com"));
+		}
+
+		[Fact]
 		public void Base64DecodeSizesFirstAndRefusesBadText()
 		{
 			byte[] In = SBUtils.__Global.BytesOfString("aGVs\r\nbG8=");
