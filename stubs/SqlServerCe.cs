@@ -1,9 +1,10 @@
 // Stand-in for SQL Server Compact (System.Data.SqlServerCe) on the handheld: the members the
 // program calls, handing the real work to SQLite through Mono.Data.Sqlite. The database file is the
-// "Data Source" path of the connection string (backslashes read as '/', as MONO_IOMAP does).
-// Where SQL CE's dialect differs from SQLite's in the program's SQL, the text is bridged here:
-// "int identity (1,1) primary key", INFORMATION_SCHEMA.TABLES/COLUMNS, "INSERT table" without INTO,
-// and SQL CE's case-insensitive default collation for nvarchar columns.
+// "Data Source" path of the connection string, read as MONO_IOMAP=all reads it ('\' is '/', names
+// match ignoring case). Where SQL CE's dialect differs from SQLite's in the program's SQL, the text
+// is bridged here: "int identity (1,1) primary key", INFORMATION_SCHEMA.TABLES/COLUMNS, "INSERT
+// table" without INTO, SQL CE's case-insensitive default collation for nvarchar columns, and int
+// (not long) results of COUNT(*) and other integer expressions.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace System.Data.SqlServerCe
 {
     public class SqlCeError
     {
-        public SqlCeError(string message) { Message = message; }
+        internal SqlCeError(string message) { Message = message; }
 
         public string Message { get; private set; }
     }
