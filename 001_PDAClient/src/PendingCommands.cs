@@ -13,7 +13,6 @@ using OpenNETCF.Net;
 using OpenNETCF.Net.NetworkInformation;
 
 using TortaVio;
-using TortaVio.Util;
 
 public class PendingCommands : IDisposable
 {
@@ -1377,11 +1376,11 @@ public class PendingCommands : IDisposable
             #endregion
 
             // --------- Any messages or responses?
-            if (TortaVio.Util.pRsps.Count <= 0 && type == "RSP")
+            if (TortaVio.Util.pendingResponses.Count <= 0 && type == "RSP")
             {
                 return flag = false;
             }
-            if (TortaVio.Util.pMsgs.Count <= 0 && type == "IMM")
+            if (TortaVio.Util.pendingMessages.Count <= 0 && type == "IMM")
             {
                 return flag = false;
             }
@@ -1390,15 +1389,15 @@ public class PendingCommands : IDisposable
             // "CURRENT". If none is found it falls through and reads again, this time from pMsgs.
             if (type == "CURRENT")
             {
-                theMessage = TortaVio.Util.getPending(ref TortaVio.Util.pRsps, command);
+                theMessage = TortaVio.Util.getPending(ref TortaVio.Util.pendingResponses, command);
                 if (theMessage != null && theMessage == type)
                 {
                     return flag = true;
                 }
             }
             // --------- Get it!
-            theMessage = (type == "RSP" ? TortaVio.Util.getPending(ref TortaVio.Util.pRsps, command)
-                                        : TortaVio.Util.getPending(ref TortaVio.Util.pMsgs, command));
+            theMessage = (type == "RSP" ? TortaVio.Util.getPending(ref TortaVio.Util.pendingResponses, command)
+                                        : TortaVio.Util.getPending(ref TortaVio.Util.pendingMessages, command));
             if (theMessage == null)
             {
                 return flag = false;

@@ -141,10 +141,9 @@ namespace TortaVio
 			get {return _mA;}
 			set 
 			{ 
-				// MsgAvailable is invoked directly, so a messageAvailable handler must be attached
-				// before this is set true. Setting false does nothing.
+				// Setting true raises messageAvailable when a handler is attached; false does nothing.
 				if (value)
-					MsgAvailable(value); 
+					MsgAvailable?.Invoke(value); 
 			}
 		}
 
@@ -162,7 +161,7 @@ namespace TortaVio
 		public static void OnDataAvailableChanged(bool val)
 		{
 			if (BinaryFile == true)
-				drVal = getUpdate(_thisMsg);
+				drVal = getUpdate(xfName);
 			else
 				drVal = ReadIt(ref _thisMsg);
 		}
@@ -180,10 +179,9 @@ namespace TortaVio
 			set 
 			{ 
 				_dA = value;
-				// Setting true invokes DataReadyToSend directly; UtilInit attaches
-				// OnDataAvailableChanged, so a handler is present once it has run.
+				// Setting true raises DataReadyToSend, which UtilInit attaches and CloseAll removes.
 				if (_dA) 
-					DataReadyToSend(_dA); 
+					DataReadyToSend?.Invoke(_dA); 
 			}
 		}
 
@@ -271,7 +269,7 @@ namespace TortaVio
 						else
 							OnOff = true;
 					}
-					StatusChange(delta, OnOff);
+					StatusChange?.Invoke(delta, OnOff);
 				}
 			}
 		}
@@ -302,7 +300,7 @@ namespace TortaVio
 		public static bool ThreadExitFlag
 		{
 			get {return false;}
-			set { TAgent(null, null);}
+			set { TAgent?.Invoke(null, null);}
 		}
 
 		public static string _errMsg = "";
@@ -565,7 +563,7 @@ namespace TortaVio
 			if (pendingMessages.Count > 0)
 				do
 					ImmediateMsg = true;
-				while(pendingCommands.Count > 0);
+				while(pendingMessages.Count > 0);
 		}
 
 		/// <summary>
@@ -834,7 +832,7 @@ namespace TortaVio
 					}
 					toenter = "XFERCOMPLETE";
 					callStatus = NetSendCommand(toenter);
-					msg_Queue.Add(_thisMsg);
+					msg_Queue.Add(toenter);
 				}
 				catch (Exception e)
 				{
@@ -858,8 +856,6 @@ namespace TortaVio
 		/// </summary>
 		public static bool doRead(ref string theString)
 		{
-			_thisMsg = "";
-
 			if (DataAvailable)
 			{
 				theString = _thisMsg;
@@ -882,7 +878,7 @@ namespace TortaVio
 
 			// Before we read, find out if this is a file transfer operation .....
 			int rstatus = Status & 0x00004800;
-			totBytesRead = 0;   // Within the message, this is the local read byte count for file downloads
+			if (rstatus == 0) totBytesRead = 0;   // Within a transfer, this is the byte count across its reads
 
 			lock (lockObject)
 			{
@@ -898,7 +894,7 @@ namespace TortaVio
 						// is not opened, wr stays null, and the data is read but not stored.
 						if (!IsWithin(".", xfName))
 							throw new IOException("Invalid file name: " + xfName);
-						fsWriteText = new FileStream (xfName, FileMode.Create, FileAccess.Write);
+						fsWriteText = new FileStream (xfName, (totBytesRead == 0) ? FileMode.Create : FileMode.Append, FileAccess.Write);
 						wr          = fsWriteText;
 					}
 					catch (Exception eex)
@@ -921,7 +917,7 @@ namespace TortaVio
 					// SERVER_MSG is set to show a message is ready.
 					Status |= 0x00000080; // READ_READY_FLAG
 					int numBytes = 0;
-					int msgBytesRead = 0;
+					int msgBytesRead = totBytesRead;
 					int orgBytesRead = 0;
 					int usefulBytes;
 					bool ignoreit = false;
@@ -1030,14 +1026,12 @@ namespace TortaVio
 										// fSize 2500 and reads of 1023, the third read starts at
 										// 2046 and ends at 3069, so 2500 - 2046 = 454.
 										usefulBytes = fSize - orgBytesRead;
-										if (wr != null)
-											biggerbuf = Encoding.ASCII.GetBytes(longString.Substring(0, usefulBytes));
 									}
 
 									totBytesRead += numBytes;
 									if (wr != null)
 										if (wr.CanWrite)
-											wr.Write(biggerbuf, 0, numBytes);
+											wr.Write(biggerbuf, 0, usefulBytes);
 
 									if (rstatus != 0)
 										xferProgress = numBytes.ToString() + "|" + fSize.ToString();
@@ -1147,7 +1141,7 @@ namespace TortaVio
 						try
 						{
 							do{
-								chunkSize = MAXREAD;
+								chunkSize = Math.Min(MAXREAD, fSize - msgBytesRead);
 								numBytes = 0;
 								longString = "";
 
@@ -1231,8 +1225,7 @@ namespace TortaVio
 			string slogAt = "";
 			string[] opNames = {"FETCH", "SEND"};
 
-			// xfName serves as the base name for the site query file; SETTING and ITEMFILERECORD
-			// append the site number and ".csv", giving "SITEQUERY" + site + ".csv".
+			// SETTING and ITEMFILERECORD name the site query file "SITEQUERY" + site + ".csv".
 			if (xfName == null)
 				xfName = "SITEQUERY";
 
@@ -1273,7 +1266,7 @@ namespace TortaVio
 						break;
 
 					case "SETTING":
-						xfName = xfName + tenv.siteNumber + ".csv";
+						xfName = "SITEQUERY" + tenv.siteNumber + ".csv";
 						if (!IsWithin(".", xfName))
 							throw new IOException("Invalid file name: " + xfName);
 						// Any previous query file is deleted so records from this SETTING start a
@@ -1321,7 +1314,7 @@ namespace TortaVio
 						// Create the file where we'll write the payload as it is received ....
 						if (xrefFile == null)
 						{
-							xfName = xfName + tenv.siteNumber + ".csv";
+							xfName = "SITEQUERY" + tenv.siteNumber + ".csv";
 							if (!IsWithin(".", xfName))
 								throw new IOException("Invalid file name: " + xfName);
 							xrefFile = new StreamWriter(xfName);
@@ -1339,7 +1332,6 @@ namespace TortaVio
 						xrefFile.WriteLine(slogAt);
 						xrefFile.Flush();
 						slogAt = "";
-						xrefFile.Close();
 						break;
 
 					case "LISTUSERS":
@@ -1385,6 +1377,7 @@ namespace TortaVio
 								{
 									xrefFile.Flush();
 									xrefFile.Close();
+									xrefFile = null;
 								}
 								break;
 							case("NOMAIL"):
