@@ -9,8 +9,9 @@ using Xunit;
 
 namespace Security.Tests
 {
-	// 002_TortaVio against the socket stand-in. Util is all static state, so every test sits in this one
-	// class (xunit runs a class's tests one after another) and ends with CloseAll.
+	// 002_TortaVio against the socket stand-in. Util is all static state, so these run one after another,
+	// each ending with CloseAll; other tests that drive Util join the "TortaVio.Util" collection.
+	[Collection("TortaVio.Util")]
 	public class TortaVioTests : IDisposable
 	{
 		const string Site = "0909090";
@@ -166,6 +167,27 @@ namespace Security.Tests
 			Util.checkQueues();
 			Until(() => (Flags & (int)states.FileFetched) != 0, "binary fetch");
 			Assert.Equal(body, File.ReadAllBytes(Util.FilePath + "data.bin"));
+		}
+
+		[Fact]
+		public void AServerErrorRaisesTheErrorFlagAndOffersNothing()
+		{
+			bool raised = false;
+			Util.evErrHandler onError = v => raised = v;
+			Util.ErrorFlagChanged += onError;
+			try
+			{
+				Login();
+				Assert.True(Util.NetSendCommand("BINARYFILE|nosuch.bin"));
+				Until(() => Util.errorFlag, "server error");
+				Assert.True(raised);
+				Assert.Contains("ERROR|No such file nosuch.bin", Util._errMsg);
+				Assert.False(Pending("CLEARTOFETCH"));
+			}
+			finally
+			{
+				Util.ErrorFlagChanged -= onError;
+			}
 		}
 
 		[Fact]
