@@ -7,19 +7,20 @@ namespace SBUtils
 		private static string FLicenseKey = "";
 
 		/// <summary>
-		/// Keeps the key; it is checked by CheckLicenseKey.
+		/// Keeps the key it is given; it does not make a key pass CheckLicenseKey.
 		/// </summary>
 		public static void SetLicenseKey(string Key)
 		{
-			FLicenseKey = Key ?? "";
+			FLicenseKey = Key;
 		}
 
 		/// <summary>
-		/// No key is made for this build, so no key passes: the check always refuses.
+		/// Guards the library's licensed operations. No key is made for this build, so no key
+		/// passes and every call is refused with the library's base error.
 		/// </summary>
 		public static void CheckLicenseKey()
 		{
-			throw new ESecureBlackboxError("License key is not valid");
+			throw new ESecureBlackboxError("The license key is not valid; the operation is refused");
 		}
 	}
 }

@@ -47,16 +47,6 @@ namespace SBUtils
 		}
 	}
 
-	public interface IElDisposalTarget
-	{
-		void Destroy();
-	}
-
-	public interface IElDisposalTargetEx : IElDisposalTarget
-	{
-		void DestroyUnmanaged();
-	}
-
 	public partial class TSBDisposableObjectList
 	{
 		private bool FOwnsObjects;
