@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using SBDynStruct;
+using SBLicenseManager;
+using SBTimer;
+using SBUtils;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class SBMiscUnitTests
+	{
+		private class Packet : TElDynStruct
+		{
+			public byte B; public int I; public long L; public long Q; public byte[] A; public IntPtr P;
+			public Packet() : base(1, 8, 4) { }
+			protected override void DoSerialize()
+			{
+				WriteByte(B); WriteInt(I); WriteLongInt(L); WriteInt64(Q); WriteArray(A); WritePtr(P);
+			}
+			protected override void DoDeserialize()
+			{
+				B = ReadByte(); I = ReadInt(); L = ReadLongInt(); Q = ReadInt64(); A = ReadArray(3); P = ReadPtr();
+			}
+		}
+
+		[Fact]
+		public void DynStructPacksAndUnpacks()
+		{
+			Packet p = new Packet { B = 7, I = -2, L = 0x01020304, Q = 0x1122334455667788, A = new byte[] { 9, 8, 7 }, P = new IntPtr(0x55) };
+			byte[] packed = p.Serialize();
+			Assert.Equal(28, p.Size);
+			Assert.Equal(new byte[] { 7, 0xFE, 0xFF, 0xFF, 0xFF, 4, 3, 2, 1, 0x88, 0x77, 0x66, 0x55, 0x44, 0x33, 0x22, 0x11, 9, 8, 7, 0x55, 0, 0, 0, 0, 0, 0, 0 }, packed);
+			IntPtr ptr = p.GetPointer();
+			Assert.Equal(-2, Marshal.ReadInt32(ptr, 1));
+			Packet q = new Packet();
+			q.Deserialize(packed);
+			Assert.Equal((p.B, p.I, p.L, p.Q, p.P), (q.B, q.I, q.L, q.Q, q.P));
+			Assert.Equal(p.A, q.A);
+			p.Dispose();
+		}
+
+		[Fact]
+		public void TimerThreadTicksUntilTerminated()
+		{
+			TTimerThread t = new TTimerThread();
+			int ticks = 0;
+			ManualResetEvent finished = new ManualResetEvent(false);
+			t.OnTimer += s => Interlocked.Increment(ref ticks);
+			t.OnFinish += s => finished.Set();
+			t.Interval = 30;
+			t.Thread = new Thread(t.Execute) { IsBackground = true };
+			t.Enabled = true;
+			t.Thread.Start();
+			DateTime until = DateTime.UtcNow.AddSeconds(10);
+			while (Volatile.Read(ref ticks) < 3 && DateTime.UtcNow < until)
+				Thread.Sleep(10);
+			Assert.True(ticks >= 3);
+			t.TerminateNow = true;
+			t.Enabled = false;
+			Assert.True(finished.WaitOne(5000));
+		}
+
+		[Fact]
+		public void LicenseManagerTakesKeyFromStringAndFileAndCheckStillRefuses()
+		{
+			TElSBLicenseManager m = new TElSBLicenseManager();
+			m.LicenseKey = "0123456789ABCDEF";
+			Assert.Equal("0123456789ABCDEF", m.LicenseKey);
+			Assert.ThrowsAny<ESecureBlackboxError>(() => SBUtils.__Global.CheckLicenseKey());
+
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".key");
+			try
+			{
+				File.WriteAllText(file, "FEDCBA9876543210");
+				m.LicenseKeyFile = file;
+				Assert.Equal(file, m.LicenseKeyFile);
+				Assert.Equal("FEDCBA9876543210", m.LicenseKey);
+				Assert.ThrowsAny<ESecureBlackboxError>(() => SBUtils.__Global.CheckLicenseKey());
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+	}
+}
