@@ -3,7 +3,6 @@ using System.Globalization;
 using SBUtils;
 using SBConstants;
 using SBStrUtils;
-using SBSharedTypes;
 namespace SBChSUnicode
 {
 public static partial class __Global

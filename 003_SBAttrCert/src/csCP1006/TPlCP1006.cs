@@ -64,7 +64,7 @@ namespace csCP1006
 		/// </summary>
 		static TPlCP1006()
 		{
-			__Global.RegisterCharset(MetaClass.Instance);
+			SBChSConvBase.__Global.RegisterCharset(MetaClass.Instance);
 		}
 		
 		/// <summary>

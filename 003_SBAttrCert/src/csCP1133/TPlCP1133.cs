@@ -67,7 +67,7 @@ namespace csCP1133
 		/// </summary>
 		static TPlCP1133()
 		{
-			__Global.RegisterCharset(MetaClass.Instance);
+			SBChSConvBase.__Global.RegisterCharset(MetaClass.Instance);
 		}
 		
 		/// <summary>

@@ -2,7 +2,6 @@ using System;
 
 using System.Runtime.InteropServices;
 
-using SBChConvInternal;
 using SBChSConvBase;
 using csCP1133;
 

@@ -64,7 +64,7 @@ namespace csISO_8859_11
 		/// </summary>
 		static TPlISO_8859_11()
 		{
-			__Global.RegisterCharset(MetaClass.Instance);
+			SBChSConvBase.__Global.RegisterCharset(MetaClass.Instance);
 		}
 		
 		/// <summary>

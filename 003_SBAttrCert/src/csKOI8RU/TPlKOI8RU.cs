@@ -64,7 +64,7 @@ namespace csKOI8RU
 		/// </summary>
 		static TPlKOI8RU()
 		{
-			__Global.RegisterCharset(MetaClass.Instance);
+			SBChSConvBase.__Global.RegisterCharset(MetaClass.Instance);
 		}
 		
 		/// <summary>
