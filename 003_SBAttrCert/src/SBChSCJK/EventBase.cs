@@ -1224,6 +1224,116 @@ namespace SBChSCJK {
             return result;
         }
 
+        /// <summary>
+        /// Five-bit Johab codes of the 21 vowels in Unicode order; 2 is the vowel fill code, 1 the
+        /// initial and final fill code.
+        /// </summary>
+        private static readonly int[] JohabMedials = {3, 4, 5, 6, 7, 10, 11, 12, 13, 14, 15, 18, 19, 20, 21, 22, 23, 26, 27, 28, 29};
+
+        /// <summary>
+        /// A Johab code is 1, then five bits each for initial, vowel and final: initials count
+        /// from 2, finals from 2 with 18 left out (the 17th final is 19).
+        /// </summary>
+        public override int ConvertFromUCS(uint Char)
+        {
+            int I = 1, M = 2, F = 1;
+            if (Char >= 0xAC00 && Char <= 0xD7A3)
+            {
+                int S = (int)Char - 0xAC00;
+                I = S / (21 * 28) + 2;
+                M = JohabMedials[S / 28 % 21];
+                F = (S % 28 == 0) ? 1 : (S % 28 <= 16 ? S % 28 + 1 : S % 28 + 2);
+            }
+            else if (Char >= 0x1100 && Char <= 0x1112)
+            {
+                I = (int)Char - 0x1100 + 2;
+            }
+            else if (Char >= 0x1161 && Char <= 0x1175)
+            {
+                M = JohabMedials[Char - 0x1161];
+            }
+            else if (Char >= 0x11A8 && Char <= 0x11C2)
+            {
+                int T = (int)Char - 0x11A7;
+                F = T <= 16 ? T + 1 : T + 2;
+            }
+            else if (Char != 0x1160)
+            {
+                return -1;
+            }
+            int Code = 0x8000 | (I << 10) | (M << 5) | F;
+            Buffer.PutByte((byte)(Code >> 8));
+            Buffer.PutByte((byte)Code);
+            return 2;
+        }
+
+        private static bool Decode(int Code, out uint Char)
+        {
+            Char = SBChSConvBase.__Global.UCSCharIllegal;
+            int I = (Code >> 10) & 0x1F, M = (Code >> 5) & 0x1F, F = Code & 0x1F;
+            int V = Array.IndexOf(JohabMedials, M);
+            int T = (F == 1) ? 0 : (F >= 2 && F <= 17 ? F - 1 : (F >= 19 && F <= 29 ? F - 2 : -1));
+            if ((Code & 0x8000) == 0 || I < 1 || I > 20 || (M != 2 && V < 0) || T < 0)
+            {
+                return false;
+            }
+            if (I > 1 && M != 2)
+            {
+                Char = (uint)(0xAC00 + ((I - 2) * 21 + V) * 28 + T);
+            }
+            else if (I > 1 && T == 0)
+            {
+                Char = (uint)(0x1100 + I - 2);
+            }
+            else if (I == 1 && M != 2 && T == 0)
+            {
+                Char = (uint)(0x1161 + V);
+            }
+            else if (I == 1 && M == 2)
+            {
+                Char = (uint)(T == 0 ? 0x1160 : 0x11A7 + T);
+            }
+            else
+            {
+                return false;
+            }
+            return true;
+        }
+
+        public override int ConvertToUCS(Stream Stream, out uint Char)
+        {
+            bool Exists = false;
+            int B1 = Buffer.GetByte(Stream, ref Exists);
+            if (Exists)
+            {
+                if (B1 >= 0x84 && B1 <= 0xD3)
+                {
+                    int B2 = Buffer.GetByte(Stream, ref Exists);
+                    if (Exists && Decode((B1 << 8) | B2, out Char))
+                    {
+                        return 2;
+                    }
+                    Buffer.ReturnBytes(Exists ? 2 : 1);
+                }
+                else
+                {
+                    Buffer.ReturnByte();
+                }
+            }
+            Char = SBChSConvBase.__Global.UCSCharIllegal;
+            return 0;
+        }
+
+        public override int ConvertBufferToUCS(byte[] Buffer, int Offset, int Count, bool IsLastChunk, out uint Char)
+        {
+            if (Count >= 2 && Buffer[Offset] >= 0x84 && Buffer[Offset] <= 0xD3 && Decode((Buffer[Offset] << 8) | Buffer[Offset + 1], out Char))
+            {
+                return 2;
+            }
+            Char = SBChSConvBase.__Global.UCSCharIllegal;
+            return 0;
+        }
+
         public override TPlCharset.MetaClass GetMetaClass()
         {
             return MetaClass.fInstance;

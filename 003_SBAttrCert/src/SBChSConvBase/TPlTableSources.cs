@@ -17,6 +17,8 @@ namespace SBChSConvBase
 	{
 		public static string CharmapsPath = "/usr/share/i18n/charmaps";
 
+		static readonly string[] GconvPaths = { "/usr/lib/x86_64-linux-gnu/gconv", "/usr/lib/aarch64-linux-gnu/gconv", "/usr/lib/arm-linux-gnueabihf/gconv", "/usr/lib/i386-linux-gnu/gconv", "/usr/lib64/gconv", "/usr/lib/gconv" };
+
 		/// <summary>
 		/// Sets without names: source (a charmap name, or '#' and a code page of the framework),
 		/// prefix bytes (hex) the sequences start with, the lengths kept after the prefix, 128 when
@@ -144,11 +146,6 @@ namespace SBChSConvBase
 			{
 				return null;
 			}
-			byte[] Prefix = new byte[Parts[1].Length / 2];
-			for (int i = 0; i < Prefix.Length; i++)
-			{
-				Prefix[i] = Convert.ToByte(Parts[1].Substring(i * 2, 2), 16);
-			}
 			TPlConversionTable Result = FromCharmap(Path, Parts[1], Lengths, Sub, MaxChar);
 			return (Result.Count > 0) ? Result : null;
 		}
@@ -242,6 +239,35 @@ namespace SBChSConvBase
 					}
 				}
 			}
+			// Names glibc's iconv gives the same code pages (gconv-modules "alias" lines).
+			foreach (string Dir in GconvPaths)
+			{
+				if (!Directory.Exists(Dir))
+				{
+					continue;
+				}
+				List<string> Files = new List<string>(Directory.GetFiles(Dir, "gconv-modules*"));
+				if (Directory.Exists(System.IO.Path.Combine(Dir, "gconv-modules.d")))
+				{
+					Files.AddRange(Directory.GetFiles(System.IO.Path.Combine(Dir, "gconv-modules.d"), "*.conf"));
+				}
+				foreach (string f in Files)
+				{
+					if (f.EndsWith(".cache"))
+					{
+						continue;
+					}
+					foreach (string Line in File.ReadAllLines(f))
+					{
+						string[] Parts = Line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+						string Target;
+						if (Parts.Length >= 3 && Parts[0] == "alias" && Index.TryGetValue(NormalizeName(Parts[2].TrimEnd('/')), out Target))
+						{
+							AddName(Index, Parts[1].TrimEnd('/'), Target);
+						}
+					}
+				}
+			}
 			CharmapIndex = Index;
 			return Index;
 		}
@@ -282,11 +308,13 @@ namespace SBChSConvBase
 				bool InMap = false;
 				while ((Line = r.ReadLine()) != null)
 				{
-					if (!InMap)
+					// Some charmaps (MAC-CENTRALEUROPE) begin their lines without a CHARMAP line.
+					if (!InMap && !Line.StartsWith("<U"))
 					{
 						InMap = Line.StartsWith("CHARMAP");
 						continue;
 					}
+					InMap = true;
 					if (Line.StartsWith("END CHARMAP"))
 					{
 						break;
