@@ -117,5 +117,28 @@ namespace Security.Tests
 			SBMath.__Global.LDestroy(ref R);
 			Assert.Null(R);
 		}
+			// A name written as text in the converter's two forms; equal names compare equal in any order.
+		[Fact]
+		public void DistinguishedNameToStringAndCompare()
+		{
+			SBRDN.TElRelativeDistinguishedName Name = new SBRDN.TElRelativeDistinguishedName();
+			Name.Add(SBConstants.__Global.SB_CERT_OID_COMMON_NAME, Encoding.UTF8.GetBytes("Jos\u00e9 Ruiz"), 0x0C);
+			Name.Add(Hex("55040a"), Encoding.ASCII.GetBytes("Acme, Inc"), 0x13);
+			Name.Add(Hex("550406"), Encoding.ASCII.GetBytes("ES"), 0x13);
+			Assert.Equal("/CN=Jos\u00e9 Ruiz/O=Acme, Inc/C=ES", Name.SaveToDNString());
+			SBRDN.TElRDNConverter Conv = new SBRDN.TElRDNConverter();
+			Conv.Separator = ",";
+			Conv.InsertSeparatorPrefix = false;
+			Assert.Equal("CN=Jos\u00e9 Ruiz,O=Acme\\, Inc,C=ES", Conv.SaveToDNString(Name));
+			Assert.Equal("Jos\u00e9 Ruiz", Name.GetFirstStringValueByOID(SBConstants.__Global.SB_CERT_OID_COMMON_NAME));
+
+			SBRDN.TElRelativeDistinguishedName Other = new SBRDN.TElRelativeDistinguishedName();
+			Other.Add(Hex("550406"), Encoding.ASCII.GetBytes("ES"), 0x13);
+			Other.Add(Hex("55040a"), Encoding.ASCII.GetBytes("Acme, Inc"), 0x0C);
+			Other.Add(SBConstants.__Global.SB_CERT_OID_COMMON_NAME, Encoding.UTF8.GetBytes("Jos\u00e9 Ruiz"), 0x0C);
+			Assert.True(SBRDN.__Global.CompareRDN(Name, Other));
+			Other.Add(Hex("550406"), Encoding.ASCII.GetBytes("ES"), 0x13);
+			Assert.False(SBRDN.__Global.CompareRDN(Name, Other));
+		}
 	}
 }
