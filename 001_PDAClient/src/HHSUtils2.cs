@@ -52,55 +52,42 @@ namespace PDAClient
 
         #region conversions
         /// <summary>
-        /// Text that does not parse gives 0, for example null, "" or "abc".
+        /// Text that does not parse (null, "", "abc", "1.5") gives defaultValue.
         /// </summary>
-        public static int TryConvertToInt32(string value)
+        public static int TryConvertToInt32(string value, int defaultValue = 0)
         {
             int result;
-            if (string.IsNullOrEmpty(value))
-                return 0;
-            if (int.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
+            if (value != null && int.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
                 return result;
-            // "12.00" is stored by some tables for whole numbers.
-            double d;
-            if (double.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)
-                && d >= int.MinValue && d <= int.MaxValue)
-                return (int)d;
-            return 0;
+            return defaultValue;
         }
 
-        public static long TryConvertToInt64(string value)
+        public static long TryConvertToInt64(string value, long defaultValue = 0)
         {
             long result;
-            if (string.IsNullOrEmpty(value))
-                return 0;
-            if (long.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
+            if (value != null && long.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
                 return result;
-            double d;
-            if (double.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)
-                && d >= long.MinValue && d <= long.MaxValue)
-                return (long)d;
-            return 0;
+            return defaultValue;
         }
 
-        public static float TryConvertToSingle(string value)
+        /// <summary>
+        /// Decimal text, thousands separators allowed ("1,234.5"); anything else gives
+        /// defaultValue.
+        /// </summary>
+        public static float TryConvertToSingle(string value, float defaultValue = 0)
         {
             float result;
-            if (string.IsNullOrEmpty(value))
-                return 0;
-            if (float.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+            if (value != null && float.TryParse(value.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
                 return result;
-            return 0;
+            return defaultValue;
         }
 
-        public static double TryConvertToDouble(string value)
+        public static double TryConvertToDouble(string value, double defaultValue = 0)
         {
             double result;
-            if (string.IsNullOrEmpty(value))
-                return 0;
-            if (double.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+            if (value != null && double.TryParse(value.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
                 return result;
-            return 0;
+            return defaultValue;
         }
         #endregion
 

@@ -445,6 +445,22 @@ namespace PDAClient
 			}
 		}
 
+		/// <summary>
+		/// Removes every message from the list box, on the list box's own thread.
+		/// </summary>
+		public static void ClearEntries(ListBox lb)
+		{
+			if (lb.InvokeRequired)
+			{
+				lb.Invoke(new ClearListBoxEntries(lb.Items.Clear));
+			}
+			else
+			{
+				CheckCancel();
+				lb.Items.Clear();
+			}
+		}
+
 		static void RefreshListBox(ListBox lb)
 		{
 		}

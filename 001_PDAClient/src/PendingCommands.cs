@@ -13,7 +13,6 @@ using OpenNETCF.Net;
 using OpenNETCF.Net.NetworkInformation;
 
 using TortaVio;
-using TortaVio.Util;
 
 public class PendingCommands : IDisposable
 {

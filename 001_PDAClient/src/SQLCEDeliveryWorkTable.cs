@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlServerCe;
+using static PDAClient.HHSConsts;
 using PDAClient.Models;
 
 namespace PDAClient

@@ -909,7 +909,7 @@ namespace PDAClient
             DataSet ds = (DataSet)ods;
 
             // if any old data exists in the work table, delete it first
-            if (RecordCount(conn, wentry.TableName) > 0)
+            if (RecordCount(conn, wentry.TableName, "") > 0)
             {
                 ExecuteNonQuery(conn, "DELETE FROM \"" + wentry.TableName + "\"");
             }

@@ -1,6 +1,5 @@
 using System;
 using PDAClient;
-using DataParsers;
 using System.Data;
 
 namespace PDAClient

@@ -2,8 +2,6 @@ using System.Windows.Forms;
 
 namespace PDAClient
 {
-    using GlobalData;
-    using IXTALIA;
     using ComboHandlers;
     using System;
 

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using IXTALIA;
 
 namespace PDAClient
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using PDAClient.Services;
 
 namespace PDAClient.Models
 {

@@ -1,6 +1,5 @@
 using System;
 using PDAClient.Printing;
-using SecureBlackbox;
 using System.IO.Ports;
 using System.Windows.Forms;
 

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 
-using HHSV3;
 using PDAClient.Models;
 
 namespace PDAClient.REST
@@ -355,11 +354,12 @@ namespace PDAClient.REST
             WebRequestStateJson reqState = new WebRequestStateJson(BUFFER_SIZE);
             string contentType = reqState.ContentType();
             reqState.jparse = jparse;
+            // The event exists before the request starts, since its callbacks may finish first.
+            allDone = new ManualResetEvent(false);
             if (AsyncSendHTTPRequestWithCredentials(reqState, url, HttpMethods.GET, "", contentType, username, password))
             {
                 // The caller blocks here until one of the callbacks sets allDone. Every exit path
                 // of RequestStreamCallback, RespCallback and ReadCallback ends in allDone.Set().
-                allDone = new ManualResetEvent(false);
                 allDone.WaitOne();
                 // A new event is created for each transfer, so the static field is nulled once the
                 // wait is over.
@@ -394,9 +394,9 @@ namespace PDAClient.REST
         {
             WebRequestState reqState = new WebRequestStateBinary(BUFFER_SIZE, outPath);
             string contentType = reqState.ContentType();
+            allDone = new ManualResetEvent(false);
             if (AsyncSendHTTPRequestWithCredentials(reqState, url, HttpMethods.GET, "", contentType, username, password))
             {
-                allDone = new ManualResetEvent(false);
                 allDone.WaitOne();
                 allDone.Close(); allDone = null; //GC
                 reqState.FinalizeBuffers();
@@ -422,10 +422,10 @@ namespace PDAClient.REST
         {
             WebRequestState reqState = new WebRequestStateJson();
             string contentType = reqState.ContentType();
+            allDone = new ManualResetEvent(false);
             if (AsyncSendHTTPRequestWithCredentials(reqState, url, HttpMethods.POST, json, contentType, username, password))
             {
                 FileXferREST.PostReqState = reqState;
-                allDone = new ManualResetEvent(false);
                 allDone.WaitOne();
                 allDone.Close(); allDone = null; //GC
                     // The field is cleared after the wait, so a later abort does not see this

@@ -1,6 +1,5 @@
 namespace PDAClient.REST
 {
-    using posasrv;
     using SBHTTPSClient;
     using System;
     using System.Collections.Generic;

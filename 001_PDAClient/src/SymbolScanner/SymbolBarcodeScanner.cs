@@ -4,7 +4,6 @@ using System.Threading;
 using Symbol.Barcode;
 using Symbol.StandardForms;
 
-using PDAClient.Services;
 
 namespace PDAClient.SymbolScanner
 {
