@@ -48,7 +48,8 @@ namespace PDAClient
         /// </summary>
         public const int MAX_CLOCK_SKEW_MINUTES = 5;
 
-        private static string LogPath = HHSConsts.DEFAULT_DATA_PATH;
+        // Set by EnsureDataAndLogDirectories; until then logs go to the data path.
+        private static string LogPath = null;
 
         #region conversions
         /// <summary>
@@ -102,7 +103,7 @@ namespace PDAClient
         /// </summary>
         public static string GetLogPath()
         {
-            return Path.GetFullPath(LogPath);
+            return Path.GetFullPath(LogPath != null ? LogPath : HHSConsts.DATA_PATH);
         }
 
         /// <summary>
