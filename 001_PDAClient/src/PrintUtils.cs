@@ -198,7 +198,7 @@ namespace PDAClient
         
         public static void SetCurrentPrinterEnumVal()
         {
-            string curr = DBInstance.MainDB.GetSetting("beltprinter");
+            string curr = DBInstance.MainDB.GetSetting("beltPrinter");
             printerChoice = ReturnBeltPrinterType(curr);
         }
         
