@@ -8,9 +8,6 @@ using System.Net.Sockets;
 
 using Symbol.Barcode;
 using OpenNETCF.Win32;
-using OpenNETCF.Threading;
-using OpenNETCF.Net;
-using OpenNETCF.Net.NetworkInformation;
 
 using TortaVio;
 
