@@ -77,7 +77,7 @@ namespace PDAClient
                     }
                 case BeltPrinterType.ZebraQLn200_Bluetooth:
                     // The QLn200 is only offered in LOCAL mode and when Bluetooth is present.
-                    if (OBNERIAConsts.Mode == "LOCAL")
+                    if (HHSConsts.Mode == "LOCAL")
                     {
                         if (BluetoothStatus == BluetoothCheck.Available)
                         {
@@ -198,7 +198,7 @@ namespace PDAClient
         
         public static void SetCurrentPrinterEnumVal()
         {
-            string curr = DBInstance.MainDB.GetSetting("beltprinter");
+            string curr = DBInstance.MainDB.GetSetting("beltPrinter");
             printerChoice = ReturnBeltPrinterType(curr);
         }
         
