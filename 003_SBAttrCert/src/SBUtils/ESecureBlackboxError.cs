@@ -22,6 +22,12 @@ namespace SBUtils
 			FErrorCode = AErrorCode;
 		}
 
+		public ESecureBlackboxError(int AErrorCode, string AMessageFormat, params object[] Args)
+			: base(string.Format(AMessageFormat, Args))
+		{
+			FErrorCode = AErrorCode;
+		}
+
 		public ESecureBlackboxError(int AErrorCode, int ASupplErrorCode, string AMessage) : base(AMessage)
 		{
 			FErrorCode = AErrorCode;
@@ -36,6 +42,13 @@ namespace SBUtils
 
 		public ESecureBlackboxError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1)
 			: base(String.Format(AMessageFormat, Param1))
+		{
+			FErrorCode = AErrorCode;
+			FSupplErrorCode = ASupplErrorCode;
+		}
+
+		public ESecureBlackboxError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, params object[] Args)
+			: base(string.Format(AMessageFormat, Args))
 		{
 			FErrorCode = AErrorCode;
 			FSupplErrorCode = ASupplErrorCode;
