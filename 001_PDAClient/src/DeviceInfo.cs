@@ -66,7 +66,10 @@ namespace PDAClient
 
 
 		//help fix the A1321 message on PSC Falcon
-		[DllImport("coredll.dll")]
+		// The OEM text is written into pvParam's own characters, as Windows CE passes strings
+		// (UTF-16, in place); CharSet.Unicode keeps that on the desktop runtime, whose default
+		// would hand the call a converted copy.
+		[DllImport("coredll.dll", CharSet = CharSet.Unicode)]
 		public static extern int SystemParametersInfo(int uiAction, int uiParam, string pvParam, int fWinIni);
 
 		private static string GetOemInfo()

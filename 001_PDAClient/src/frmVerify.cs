@@ -129,7 +129,9 @@ namespace PDAClient
 			{
 				Cursor.Current = Cursors.Default;
 			}
-			Invoke(new EventHandler(btnClear_Click));
+			// The form has no window handle yet, and Invoke needs one; on this (the creating)
+			// thread Invoke would only call the handler, so it is called directly.
+			btnClear_Click(this, EventArgs.Empty);
 
 		}
 
