@@ -377,6 +377,12 @@ namespace PDAClient
             try
             {
                 res = frm.ShowDialog();
+                // The host's modal loop makes the active form the owner of a dialog or message box
+                // and leaves them undisposed; the finalizer thread would unlink them later and lay
+                // out a collected owner, which ends the program. They are unlinked here.
+                foreach (Form owned in frm.OwnedForms)
+                    owned.Dispose();
+                frm.Owner = null;
             }
             finally
             {
