@@ -17,8 +17,14 @@ namespace StubServers
 					Console.WriteLine("socket server on 127.0.0.1:" + socket.Port + " serving " + args[2]);
 					Thread.Sleep(Timeout.Infinite);
 					return 0;
+				case "printer":   // printer PORT FILE
+					PrinterServer printer = new PrinterServer(int.Parse(args[1]), args[2]);
+					printer.Start();
+					Console.WriteLine("printer on 127.0.0.1:" + printer.Port + " keeping what it receives in " + args[2]);
+					Thread.Sleep(Timeout.Infinite);
+					return 0;
 				default:
-					Console.Error.WriteLine("usage: StubServers socket PORT DIR");
+					Console.Error.WriteLine("usage: StubServers socket PORT DIR | printer PORT FILE");
 					return 2;
 			}
 		}
