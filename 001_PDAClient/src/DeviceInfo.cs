@@ -66,7 +66,7 @@ namespace PDAClient
 
 
 		//help fix the A1321 message on PSC Falcon
-		[DllImport("coredll.dll")]
+		[DllImport("coredll.dll", CharSet = CharSet.Unicode)]
 		public static extern int SystemParametersInfo(int uiAction, int uiParam, string pvParam, int fWinIni);
 
 		private static string GetOemInfo()

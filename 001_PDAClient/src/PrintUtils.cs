@@ -179,7 +179,8 @@ namespace PDAClient
             
             try
             {
-                using (SerialPort port = new SerialPort())
+                // COM1, the handheld's default port, named: Mono's default is the host's first serial device.
+                using (SerialPort port = new SerialPort("COM1"))
                 {
                     port.BaudRate = 19200;
                     // XOn/XOff flow control is used at 19200 baud for the printer link.

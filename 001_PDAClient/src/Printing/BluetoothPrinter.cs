@@ -604,7 +604,10 @@ namespace PDAClient.Printing
                     IntPtr sockAddrBuf = HHSUtils2.HAllocateAndZeroMemory(sockAddrSize);
                     try
                     {
-                      Marshal.Copy(csInfo.bytesRemoteAddr, 0, sockAddrBuf, sockAddrSize);
+                      // bytesRemoteAddr holds the 8 bytes of a 32-bit SOCKET_ADDRESS; where a pointer is
+                      // wider the rest of the buffer stays zero (length 0), so only the log line below
+                      // is skipped.
+                      Marshal.Copy(csInfo.bytesRemoteAddr, 0, sockAddrBuf, Math.Min(sockAddrSize, csInfo.bytesRemoteAddr.Length));
                       SOCKET_ADDRESS sockAddrTmp = (SOCKET_ADDRESS)Marshal.PtrToStructure(sockAddrBuf, typeof(SOCKET_ADDRESS));
                       // A length of 2 or less cannot hold more than the address family field.
                       if (sockAddrTmp.iSockaddrLength > 2)

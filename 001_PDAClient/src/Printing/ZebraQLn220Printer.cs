@@ -21,9 +21,10 @@ namespace PDAClient.Printing
             // below does not depend on it.
             ArrayList arStrings = Codes.CreateLabel(price, description, barcode, DBInstance.MainDB.GetSetting("labelType") == "gap");
 
-            // Only the baud rate and handshake are set, so every other port setting keeps the
-            // SerialPort default.
-            using (SerialPort serialPort = new SerialPort())
+            // Only the port, the baud rate and the handshake are set, so every other port setting
+            // keeps the SerialPort default; the port is the handheld's default, COM1, named because
+            // Mono's default is the host's first serial device.
+            using (SerialPort serialPort = new SerialPort("COM1"))
             {
                serialPort.BaudRate = 19200;
                serialPort.Handshake = Handshake.XOnXOff;

@@ -1,0 +1,212 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using PDAClient;
+using PDAClient.Printing;
+using StubServers;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// The handheld's devices on their stand-ins: price labels on each printer the settings offer
+    /// (read back from what the printer stand-ins keep), the Zebra settings command, Bluetooth
+    /// discovery and pairing in frmBluetoothDiscovery, a scan reaching a form's lookup.
+    /// </summary>
+    public class DeviceJobTests
+    {
+        const long EpsonAddress = 0x0001B0A1B2C3, ZebraAddress = 0x00225883D4E5, OtherEpsonAddress = 0x0001B0F6E7D8;
+
+        static readonly object setupLock = new object();
+
+        // The program's folders and its main database in a temp directory (unless another test of
+        // this run has already set them up: the database handle is the process's).
+        static string TempDir(string name)
+        {
+            lock (setupLock)
+            {
+                if (HHSConsts.DATA_PATH == HHSConsts.DEFAULT_DATA_PATH)
+                {
+                    string root = Path.Combine(Path.GetTempPath(), "pdadevices-" + Guid.NewGuid().ToString("N"));
+                    Environment.SetEnvironmentVariable("COREDLL_SESSION_DIR", Path.Combine(root, "session"));
+                    Directory.CreateDirectory(Path.Combine(root, "session"));
+                    HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
+                    HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
+                    HHSUtils2.EnsureDataAndLogDirectories();
+                }
+            }
+            string dir = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        // Runs a job of the program on its own thread, so that a message box it may open ends the
+        // test (as a timeout) instead of blocking it.
+        static void RunBounded(Action job, int seconds)
+        {
+            Exception error = null;
+            Thread t = new Thread(() => { try { job(); } catch (Exception ex) { error = ex; } });
+            t.SetApartmentState(ApartmentState.STA);
+            t.IsBackground = true;
+            t.Start();
+            Assert.True(t.Join(TimeSpan.FromSeconds(seconds)), "the job did not end (a message box?)");
+            Assert.Null(error);
+        }
+
+        static string WaitForFile(string file, string last)
+        {
+            DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+            string text = "";
+            while (DateTime.UtcNow < deadline)
+            {
+                text = File.Exists(file) ? Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(file)) : "";
+                if (text.EndsWith(last))
+                    break;
+                Thread.Sleep(100);
+            }
+            return text;
+        }
+
+        // Bluetooth printers in range: one printer stand-in each, listed for the Bluetooth stand-in.
+        static PrinterServer[] BluetoothPrinters(string dir, params object[] addressAndName)
+        {
+            PrinterServer[] printers = new PrinterServer[addressAndName.Length / 2];
+            StringBuilder devices = new StringBuilder();
+            for (int i = 0; i < printers.Length; i++)
+            {
+                printers[i] = new PrinterServer(0, Path.Combine(dir, "printer" + i + ".prn"));
+                printers[i].Start();
+                devices.AppendFormat("{0:X12} {1} {2}\n", addressAndName[2 * i], printers[i].Port, addressAndName[2 * i + 1]);
+            }
+            File.WriteAllText(Path.Combine(dir, "bth-devices"), devices.ToString());
+            Environment.SetEnvironmentVariable("BTH_DEVICES", Path.Combine(dir, "bth-devices"));
+            return printers;
+        }
+
+        // As HHS Settings saves them: the printer, the label type, the paired printer of that model.
+        static void ChoosePrinter(string beltPrinter, string labelType, long address, string name)
+        {
+            DBInstance.MainDB.SaveSetting("beltPrinter", beltPrinter);
+            DBInstance.MainDB.SaveSetting("labelType", labelType);
+            string prefix = PrintUtils.ReturnBluetoothPrefix(PrintUtils.ReturnBeltPrinterType(beltPrinter));
+            if (prefix != "")
+                BluetoothUtils.SaveCurrentBluetoothSettings(new BluetoothPairingInfo { Address = address.ToString(), Name = name }, prefix);
+            PrintUtils.SetCurrentPrinterEnumVal();
+        }
+
+        // As frmVerify's and frmEntry's Print do it.
+        static void PrintLabel(string price, string description, string upc)
+        {
+            RunBounded(() => new PrintUtils.BeltPrinterFactory().NewBeltPrinter().PrintLabel(price, description, upc), 60);
+        }
+
+        [Fact]
+        public void EpsonTMP60BluetoothLabelCarriesPriceDescriptionAndUpcaBarcode()
+        {
+            string dir = TempDir("epson");
+            PrinterServer[] printers = BluetoothPrinters(dir, EpsonAddress, "EPSON TM-P60_A1B2C3");
+            try
+            {
+                ChoosePrinter("Epson TM-P60 Bluetooth", "gap", EpsonAddress, "EPSON TM-P60_A1B2C3");
+                PrintLabel("2.49", "Cola 12oz", "01234567890");
+
+                string printed = WaitForFile(Path.Combine(dir, "printer0.prn"), "\x1C(L\x02\x00\x42\x31");
+                // ESC/POS: emulation, the price, the description, then an UPC-A barcode (GS k 65 11) of the 11 digits
+                Assert.StartsWith("\x1B=\x02\x10\x14\x08\x01\x03\x14\x01\x06\x02\x08", printed);
+                Assert.Contains("2.49\x1B\x64\x01", printed);
+                Assert.Contains("Cola 12oz", printed);
+                Assert.Contains("\x1Dk\x41\x0B" + "01234567890\x1C(L", printed);
+            }
+            finally
+            {
+                foreach (PrinterServer p in printers) p.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ZebraQLn200BluetoothLabelIsCpclFromPriceDescriptionAndBarcode()
+        {
+            string dir = TempDir("qln200");
+            PrinterServer[] printers = BluetoothPrinters(dir, ZebraAddress, "QLN200 XXQLJ123456");
+            try
+            {
+                ChoosePrinter("Zebra QLn200 Bluetooth", "bar", ZebraAddress, "QLN200 XXQLJ123456");
+                PrintLabel("2.49", "Cola 12oz", "01234567890");
+
+                Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 2.49\r\nLEFT\r\nTEXT 5 0 0 90 Cola 12oz\r\n"
+                    + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE UPCA 1 1 50 0 137 012345678905\r\nFORM\r\nPRINT\r\n",
+                    WaitForFile(Path.Combine(dir, "printer0.prn"), "PRINT\r\n"));
+            }
+            finally
+            {
+                foreach (PrinterServer p in printers) p.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The serial Zebra QLn220 label and the settings command (PrintUtils.SendCommandToPrinter,
+        /// as HHS Settings sends the label type) on COM1, a pty of socat's that keeps the bytes.
+        /// Mono's SerialPort needs the modem lines of the pty kept by stubs/ttysignals.c, which is
+        /// preloaded, so the printing runs in a child run of this test.
+        /// </summary>
+        [Fact]
+        public void ZebraQLn220SerialLabelAndSettingsCommandReachThePort()
+        {
+            string child = Environment.GetEnvironmentVariable("DEVICEJOB_SERIAL_DIR");
+            if (!string.IsNullOrEmpty(child))
+            {
+                TempDir("serial");
+                Directory.SetCurrentDirectory(child);    // COM1 is opened where the program runs
+                ChoosePrinter("Zebra QLn220", "bar", 0, "");
+                PrintLabel("10.00", "Sparkling Water", "4006381333");
+                bool sent = false;
+                RunBounded(() => sent = PrintUtils.SendCommandToPrinter("! U1 setvar \"media.sense_mode\" \"bar\"\r\n"), 30);
+                Assert.True(sent);
+                return;
+            }
+
+            string dir = TempDir("serial");
+            string file = Path.Combine(dir, "COM1.out");
+            string testDll = typeof(DeviceJobTests).Assembly.Location;
+            string runner = Environment.GetCommandLineArgs().FirstOrDefault(a => a.EndsWith("xunit.console.exe"))
+                ?? Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe");
+            using (Process socat = Process.Start(new ProcessStartInfo("socat", "-u PTY,link=COM1,raw,echo=0 OPEN:COM1.out,creat,append")
+                { WorkingDirectory = dir, UseShellExecute = false }))
+            {
+                try
+                {
+                    for (int i = 0; i < 50 && !File.Exists(Path.Combine(dir, "COM1")); i++)
+                        Thread.Sleep(100);
+                    ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + runner + "\" \"" + testDll + "\" -method "
+                        + typeof(DeviceJobTests).FullName + "." + nameof(ZebraQLn220SerialLabelAndSettingsCommandReachThePort))
+                        { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                    psi.EnvironmentVariables["DEVICEJOB_SERIAL_DIR"] = dir;
+                    psi.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Path.GetDirectoryName(testDll), "libttysignals.so");
+                    using (Process run = Process.Start(psi))
+                    {
+                        Thread stderr = new Thread(() => run.StandardError.ReadToEnd()) { IsBackground = true };
+                        stderr.Start();
+                        string output = run.StandardOutput.ReadToEnd();
+                        if (!run.WaitForExit(120000))
+                            run.Kill();
+                        Assert.True(run.ExitCode == 0, output);
+                    }
+                    Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 10.00\r\nLEFT\r\nTEXT 5 0 0 90 Sparkling Water\r\n"
+                        + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE 128 1 1 50 0 137 40063813339\r\nFORM\r\nPRINT\r\n"
+                        + "! U1 setvar \"media.sense_mode\" \"bar\"\r\n",
+                        WaitForFile(file, "\"bar\"\r\n"));
+                }
+                finally
+                {
+                    if (!socat.HasExited)
+                        socat.Kill();
+                }
+            }
+        }
+    }
+}
