@@ -148,6 +148,73 @@ namespace Security.Tests
             }
         }
 
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        static void WaitOn(Form form, Func<bool> done, string what)
+        {
+            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+            bool ok = false;
+            while (!ok && DateTime.UtcNow < deadline)
+            {
+                if (form.IsHandleCreated && !form.IsDisposed)
+                    form.Invoke((MethodInvoker)delegate { ok = done(); });
+                if (!ok)
+                    Thread.Sleep(100);
+            }
+            Assert.True(ok, what);
+        }
+
+        /// <summary>
+        /// HHS Settings' Bluetooth discovery: Discover lists the TM-P60 printers in range (not the
+        /// Zebra), Pair saves the chosen one, and the next label goes to it.
+        /// </summary>
+        [Fact]
+        public void DiscoveryListsTMP60PrintersAndPairingSendsTheNextLabelToThePairedOne()
+        {
+            string dir = TempDir("discovery");
+            PrinterServer[] printers = BluetoothPrinters(dir, EpsonAddress, "EPSON TM-P60_A1B2C3",
+                ZebraAddress, "QLN200 XXQLJ123456", OtherEpsonAddress, "EPSON TM-P60_F6E7D8");
+            try
+            {
+                ChoosePrinter("Epson TM-P60 Bluetooth", "gap", 0, "");
+                frmBluetoothDiscovery form = null;
+                Thread ui = new Thread(() => { form = new frmBluetoothDiscovery(); HHSUtils2.ShowDialog(form); });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
+                ui.Start();
+                for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(form);
+
+                form.Invoke((MethodInvoker)delegate { Field<Button>(form, "cmdDiscover").PerformClick(); });
+                WaitOn(form, () => Field<Button>(form, "cmdDiscover").Visible && form.listboxSerialNumbers.Items.Count == 2, "discovery did not end with two printers");
+                string[] found = null;
+                form.Invoke((MethodInvoker)delegate
+                {
+                    found = form.listboxSerialNumbers.Items.Cast<BluetoothPairingInfo>().Select(p => p.Display).ToArray();
+                    form.listboxSerialNumbers.SelectedIndex = 1;
+                    Field<Button>(form, "cmdPair").PerformClick();
+                });
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "Pair did not close the form");
+
+                Assert.Equal(new[] { "A1B2C3", "F6E7D8" }, found);
+                BluetoothPairingInfo paired = BluetoothUtils.GetCurrentBluetoothSettings(PrintUtils.EpsonP60Prefix);
+                Assert.Equal(OtherEpsonAddress.ToString(), paired.Address);
+                Assert.Equal("EPSON TM-P60_F6E7D8", paired.Name);
+
+                PrintLabel("0.99", "Gum", "01234567890");
+                Assert.Contains("Gum", WaitForFile(Path.Combine(dir, "printer2.prn"), "\x1C(L\x02\x00\x42\x31"));
+                Assert.False(File.Exists(Path.Combine(dir, "printer0.prn")));
+            }
+            finally
+            {
+                foreach (PrinterServer p in printers) p.Dispose();
+            }
+        }
+
         /// <summary>
         /// The serial Zebra QLn220 label and the settings command (PrintUtils.SendCommandToPrinter,
         /// as HHS Settings sends the label type) on COM1, a pty of socat's that keeps the bytes.
