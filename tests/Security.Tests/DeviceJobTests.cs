@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -212,6 +213,59 @@ namespace Security.Tests
             finally
             {
                 foreach (PrinterServer p in printers) p.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A scan on the handheld's scanner (the stand-in's feed) reaches frmList's Find on an
+        /// inventory work table through BarcodeScannerFacade and SymbolBarcodeScanner, as frmEntry
+        /// opens it.
+        /// </summary>
+        [Fact]
+        public void ScanFindsTheScannedUpcInFrmList()
+        {
+            string dir = TempDir("scan");
+            string feed = Path.Combine(dir, "scanner.feed");
+            File.WriteAllText(feed, "");
+            Environment.SetEnvironmentVariable("SYMBOL_SCANNER_FEED", feed);
+            SQLCEInventoryWorkTable table = DBInstance.InventoryWorkTable("SCAN" + DateTime.Now.ToString("HHmmssfff"), true, "101");
+            table.SaveInventory(new PDAClient.Models.Inventory { line_id = table.NewLineID(), ref_no = "SCAN", upc_code = "01234567890", description = "Cola 12oz" }, false);
+            table.SaveInventory(new PDAClient.Models.Inventory { line_id = table.NewLineID(), ref_no = "SCAN", upc_code = "04000000001", description = "Gum" }, false);
+
+            frmList form = null;
+            Thread ui = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                form = new frmList(table, BarcodeScannerFacade.GetBarcodeScanner());
+                HHSUtils2.ShowDialog(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            try
+            {
+                for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(form);
+                WaitOn(form, () => form.Visible, "frmList did not show");
+
+                // UPC-A with its check digit, which the program's scanner code drops (as the work table keeps UPCs)
+                File.AppendAllText(feed, "UPCA|040000000013\n");
+                string[] found = null;
+                WaitOn(form, () =>
+                {
+                    DataView view = Field<DataGrid>(form, "dtGridUPC").DataSource as DataView;
+                    found = view == null ? null : view.Cast<DataRowView>().Select(r => r["UPC"] + " " + r["Descrip"]).ToArray();
+                    return Field<Label>(form, "lblTitle").Text == "Items Found";
+                }, "the scan did not reach frmList's Find");
+                Assert.Equal("04000000001", Field<TextBox>(form, "txtFindUPC").Text);
+                Assert.Equal(new[] { "04000000001 Gum" }, found);
+                form.Invoke((MethodInvoker)form.Close);
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "frmList did not close");
+            }
+            finally
+            {
+                BarcodeScannerFacade.CloseScanner();
             }
         }
 
