@@ -149,6 +149,17 @@ namespace Security.Tests
             }
         }
 
+        // This thread's message loop as its SynchronizationContext. Mono's WindowsFormsSynchronizationContext
+        // posts to the first UI thread of the process, which an earlier test's window may have ended.
+        class ThreadContext : SynchronizationContext
+        {
+            readonly Control marshal = new Control();
+
+            public ThreadContext() { marshal.CreateControl(); }
+            public override void Post(SendOrPostCallback d, object state) { marshal.BeginInvoke(d, state); }
+            public override void Send(SendOrPostCallback d, object state) { marshal.Invoke(d, state); }
+        }
+
         static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -233,10 +244,12 @@ namespace Security.Tests
             table.SaveInventory(new PDAClient.Models.Inventory { line_id = table.NewLineID(), ref_no = "SCAN", upc_code = "04000000001", description = "Gum" }, false);
 
             frmList form = null;
+            BarcodeScanner scanner = null;
             Thread ui = new Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                form = new frmList(table, BarcodeScannerFacade.GetBarcodeScanner());
+                SynchronizationContext.SetSynchronizationContext(new ThreadContext());
+                scanner = BarcodeScannerFacade.GetBarcodeScanner();
+                form = new frmList(table, scanner);
                 HHSUtils2.ShowDialog(form);
             });
             ui.SetApartmentState(ApartmentState.STA);
@@ -247,6 +260,7 @@ namespace Security.Tests
                 for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
                     Thread.Sleep(100);
                 Assert.NotNull(form);
+                Assert.IsType<PDAClient.SymbolScanner.SymbolBarcodeScanner>(scanner);
                 WaitOn(form, () => form.Visible, "frmList did not show");
 
                 // UPC-A with its check digit, which the program's scanner code drops (as the work table keeps UPCs)
