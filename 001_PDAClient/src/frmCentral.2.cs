@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using PDAClient.Models;
 
 namespace PDAClient
 {
@@ -16,7 +17,7 @@ namespace PDAClient
         /// <summary>The command a login is redirected to once it has succeeded.</summary>
         public static string loginRedirect = String.Empty;
 
-        /// <summary>Kind of transfer the login was started for (see ProgressStates).</summary>
+        /// <summary>Kind of transfer the login was started for (a ProgressStates value).</summary>
         public static int typeRecord = 0;
 
         /// <summary>Version of the database layout written into the inventory header.</summary>
@@ -46,13 +47,26 @@ namespace PDAClient
         }
 
         /// <summary>
-        /// True when the site's tables are there to work with: a delivery or inventory needs the
-        /// site's fetched inventory.
+        /// True when the site has work files to send of the kind the login is for (typeRecord:
+        /// ProgressDSD deliveries, ProgressINV inventories); other kinds need none.
         /// </summary>
         public static bool chkTables(int recordType, string siteNbr)
         {
+            HHSConsts.RecordTypes fileType;
+            if (recordType == (int)ProgressStates.ProgressDSD)
+                fileType = HHSConsts.RecordTypes.Delivery;
+            else if (recordType == (int)ProgressStates.ProgressINV)
+                fileType = HHSConsts.RecordTypes.Inventory;
+            else
+                return true;
+
             int siteno = HHSUtils2.TryConvertToInt32(siteNbr);
-            return siteno > 0 && DBInstance.MainDB.SiteHasInventory(siteno.ToString());
+            foreach (WorkTableEntry entry in DBInstance.MainDB.GetWorkTableEntries())
+            {
+                if (entry.siteNo == siteno && entry.fileType == fileType)
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
