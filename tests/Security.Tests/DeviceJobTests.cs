@@ -129,26 +129,6 @@ namespace Security.Tests
             }
         }
 
-        [Fact]
-        public void ZebraQLn200BluetoothLabelIsCpclFromPriceDescriptionAndBarcode()
-        {
-            string dir = TempDir("qln200");
-            PrinterServer[] printers = BluetoothPrinters(dir, ZebraAddress, "QLN200 XXQLJ123456");
-            try
-            {
-                ChoosePrinter("Zebra QLn200 Bluetooth", "bar", ZebraAddress, "QLN200 XXQLJ123456");
-                PrintLabel("2.49", "Cola 12oz", "01234567890");
-
-                Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 2.49\r\nLEFT\r\nTEXT 5 0 0 90 Cola 12oz\r\n"
-                    + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE UPCA 1 1 50 0 137 012345678905\r\nFORM\r\nPRINT\r\n",
-                    WaitForFile(Path.Combine(dir, "printer0.prn"), "PRINT\r\n"));
-            }
-            finally
-            {
-                foreach (PrinterServer p in printers) p.Dispose();
-            }
-        }
-
         // This thread's message loop as its SynchronizationContext. Mono's WindowsFormsSynchronizationContext
         // posts to the first UI thread of the process, which an earlier test's window may have ended.
         class ThreadContext : SynchronizationContext
@@ -179,9 +159,36 @@ namespace Security.Tests
             Assert.True(ok, what);
         }
 
+        // HHS Settings' discovery form for the chosen printer: Discover, then Pair on the entry at
+        // pairIndex once discovery has ended with count entries; returns what it listed.
+        static string[] DiscoverAndPair(string beltPrinter, int count, int pairIndex)
+        {
+            ChoosePrinter(beltPrinter, "bar", 0, "");
+            frmBluetoothDiscovery form = null;
+            Thread ui = new Thread(() => { form = new frmBluetoothDiscovery(); HHSUtils2.ShowDialog(form); });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
+                Thread.Sleep(100);
+            Assert.NotNull(form);
+
+            form.Invoke((MethodInvoker)delegate { Field<Button>(form, "cmdDiscover").PerformClick(); });
+            WaitOn(form, () => Field<Button>(form, "cmdDiscover").Visible && form.listboxSerialNumbers.Items.Count == count, "discovery did not end with " + count + " printers");
+            string[] found = null;
+            form.Invoke((MethodInvoker)delegate
+            {
+                found = form.listboxSerialNumbers.Items.Cast<BluetoothPairingInfo>().Select(p => p.Display).ToArray();
+                form.listboxSerialNumbers.SelectedIndex = pairIndex;
+                Field<Button>(form, "cmdPair").PerformClick();
+            });
+            Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "Pair did not close the form");
+            return found;
+        }
+
         /// <summary>
-        /// HHS Settings' Bluetooth discovery: Discover lists the TM-P60 printers in range (not the
-        /// Zebra), Pair saves the chosen one, and the next label goes to it.
+        /// Epson TM-P60: Discover lists the TM-P60 printers in range (not the Zebra), Pair saves the
+        /// chosen one, and the next label goes to it.
         /// </summary>
         [Fact]
         public void DiscoveryListsTMP60PrintersAndPairingSendsTheNextLabelToThePairedOne()
@@ -191,34 +198,38 @@ namespace Security.Tests
                 ZebraAddress, "QLN200 XXQLJ123456", OtherEpsonAddress, "EPSON TM-P60_F6E7D8");
             try
             {
-                ChoosePrinter("Epson TM-P60 Bluetooth", "gap", 0, "");
-                frmBluetoothDiscovery form = null;
-                Thread ui = new Thread(() => { form = new frmBluetoothDiscovery(); HHSUtils2.ShowDialog(form); });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.IsBackground = true;
-                ui.Start();
-                for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
-                    Thread.Sleep(100);
-                Assert.NotNull(form);
-
-                form.Invoke((MethodInvoker)delegate { Field<Button>(form, "cmdDiscover").PerformClick(); });
-                WaitOn(form, () => Field<Button>(form, "cmdDiscover").Visible && form.listboxSerialNumbers.Items.Count == 2, "discovery did not end with two printers");
-                string[] found = null;
-                form.Invoke((MethodInvoker)delegate
-                {
-                    found = form.listboxSerialNumbers.Items.Cast<BluetoothPairingInfo>().Select(p => p.Display).ToArray();
-                    form.listboxSerialNumbers.SelectedIndex = 1;
-                    Field<Button>(form, "cmdPair").PerformClick();
-                });
-                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "Pair did not close the form");
-
-                Assert.Equal(new[] { "A1B2C3", "F6E7D8" }, found);
+                Assert.Equal(new[] { "A1B2C3", "F6E7D8" }, DiscoverAndPair("Epson TM-P60 Bluetooth", 2, 1));
                 BluetoothPairingInfo paired = BluetoothUtils.GetCurrentBluetoothSettings(PrintUtils.EpsonP60Prefix);
                 Assert.Equal(OtherEpsonAddress.ToString(), paired.Address);
                 Assert.Equal("EPSON TM-P60_F6E7D8", paired.Name);
 
                 PrintLabel("0.99", "Gum", "01234567890");
                 Assert.Contains("Gum", WaitForFile(Path.Combine(dir, "printer2.prn"), "\x1C(L\x02\x00\x42\x31"));
+                Assert.False(File.Exists(Path.Combine(dir, "printer0.prn")));
+            }
+            finally
+            {
+                foreach (PrinterServer p in printers) p.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Zebra QLn200 (offered in LOCAL mode): Discover lists the printers without the Epson ones,
+        /// and the paired printer gets the CPCL label built from price, description and barcode.
+        /// </summary>
+        [Fact]
+        public void ZebraQLn200DiscoveryLeavesOutEpsonAndThePairedPrinterGetsTheCpclLabel()
+        {
+            string dir = TempDir("qln200");
+            PrinterServer[] printers = BluetoothPrinters(dir, EpsonAddress, "EPSON TM-P60_A1B2C3", ZebraAddress, "QLN200 XXQLJ123456");
+            try
+            {
+                Assert.Equal(new[] { "QLN200 XXQLJ123456" }, DiscoverAndPair("Zebra QLn200 Bluetooth", 1, 0));
+                PrintLabel("2.49", "Cola 12oz", "01234567890");
+
+                Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 2.49\r\nLEFT\r\nTEXT 5 0 0 90 Cola 12oz\r\n"
+                    + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE UPCA 1 1 50 0 137 012345678905\r\nFORM\r\nPRINT\r\n",
+                    WaitForFile(Path.Combine(dir, "printer1.prn"), "PRINT\r\n"));
                 Assert.False(File.Exists(Path.Combine(dir, "printer0.prn")));
             }
             finally

@@ -253,7 +253,7 @@ namespace PDAClient.Printing
     static private IntPtr valHandle = IntPtr.Zero;
 
     private string filterName = "TM-P60";
-    private string filterOut = "";
+    private System.Collections.Generic.List<string> filterOut = new System.Collections.Generic.List<string>();
     public bool bDiscoveryStatus;
 
     private Int64 bthAddress = 0;
@@ -308,6 +308,10 @@ namespace PDAClient.Printing
     {
       string beltPrinter = DBInstance.MainDB.GetSetting("beltPrinter");
       bthPrefix = PrintUtils.ReturnBluetoothPrefix(PrintUtils.ReturnBeltPrinterType(beltPrinter));
+      // Discovery lists the chosen model's printers: the names PrintUtils gives for it, without
+      // the names it leaves out.
+      filterName = PrintUtils.ReturnBluetoothFilter(PrintUtils.ReturnBeltPrinterType(beltPrinter));
+      filterOut = PrintUtils.ReturnBluetoothFilterOut(PrintUtils.ReturnBeltPrinterType(beltPrinter));
       var info = BluetoothUtils.GetCurrentBluetoothSettings(bthPrefix);
       bthAddress = HHSUtils2.TryConvertToInt64(info.Address, 0);
       bthSerialNo = info.SerialNo;
@@ -638,7 +642,7 @@ namespace PDAClient.Printing
                         // (128 = 0x80), so the mask is 0x40680.
                         if ((BthAddr.cod & COD_PRINTER) == COD_PRINTER)
                         {
-                          if (string.IsNullOrEmpty(filterName) || foundName.Contains(filterName))
+                          if ((string.IsNullOrEmpty(filterName) || foundName.Contains(filterName)) && !filterOut.Exists(foundName.Contains))
                           {
                             ExceptionLoggingService.Instance.WriteLog(LogP.Info, "PRINTER FOUND>" + foundName);
                             // With a filter address set, only that exact device connects; every
