@@ -129,13 +129,20 @@ namespace Security.Tests
             }
         }
 
-        // This thread's message loop as its SynchronizationContext. Mono's WindowsFormsSynchronizationContext
+        // This thread's message loop as its SynchronizationContext, kept while the thread's forms
+        // are made. Mono's WindowsFormsSynchronizationContext (which the forms install when let)
         // posts to the first UI thread of the process, which an earlier test's window may have ended.
         class ThreadContext : SynchronizationContext
         {
             readonly Control marshal = new Control();
 
             public ThreadContext() { marshal.CreateControl(); }
+
+            public static void Install()
+            {
+                SynchronizationContext.SetSynchronizationContext(new ThreadContext());
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+            }
             public override void Post(SendOrPostCallback d, object state) { marshal.BeginInvoke(d, state); }
             public override void Send(SendOrPostCallback d, object state) { marshal.Invoke(d, state); }
         }
@@ -258,7 +265,7 @@ namespace Security.Tests
             BarcodeScanner scanner = null;
             Thread ui = new Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new ThreadContext());
+                ThreadContext.Install();
                 scanner = BarcodeScannerFacade.GetBarcodeScanner();
                 form = new frmList(table, scanner);
                 HHSUtils2.ShowDialog(form);
@@ -272,7 +279,7 @@ namespace Security.Tests
                     Thread.Sleep(100);
                 Assert.NotNull(form);
                 Assert.IsType<PDAClient.SymbolScanner.SymbolBarcodeScanner>(scanner);
-                WaitOn(form, () => form.Visible, "frmList did not show");
+                WaitOn(form, () => Field<Label>(form, "lblTitle").Text == "Scan Item to Find", "frmList did not load");
 
                 // UPC-A with its check digit, which the program's scanner code drops (as the work table keeps UPCs)
                 File.AppendAllText(feed, "UPCA|040000000013\n");
@@ -281,7 +288,7 @@ namespace Security.Tests
                 {
                     DataView view = Field<DataGrid>(form, "dtGridUPC").DataSource as DataView;
                     found = view == null ? null : view.Cast<DataRowView>().Select(r => r["UPC"] + " " + r["Descrip"]).ToArray();
-                    return Field<Label>(form, "lblTitle").Text == "Items Found";
+                    return found != null && Field<Label>(form, "lblTitle").Text == "Items Found";
                 }, "the scan did not reach frmList's Find");
                 Assert.Equal("04000000001", Field<TextBox>(form, "txtFindUPC").Text);
                 Assert.Equal(new[] { "04000000001 Gum" }, found);
@@ -290,7 +297,90 @@ namespace Security.Tests
             }
             finally
             {
+                if (ui.IsAlive && form != null && form.IsHandleCreated)
+                    form.BeginInvoke((MethodInvoker)form.Close);
                 BarcodeScannerFacade.CloseScanner();
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+            }
+        }
+
+        // A fetched site and its inventory, saved as Fetch -> Site Data saves what the server sends.
+        static void FetchedSiteWithItem(int site, string json)
+        {
+            PDAClient.Models.JsonSiteMappingModel sites = new PDAClient.Models.JsonSiteMappingModel();
+            int fields = sites.SetUpRawFieldList();
+            sites.CacheBuffer(sites.ReplaceRawFieldNames("[{\"site_no\":\"" + site + "\",\"location_num\":\"" + site + "\",\"site_name\":\"Devices\"}]"));
+            sites.CacheBuffers(new System.Collections.Generic.List<string>(), fields, true);
+            DBInstance.MainDB.SaveSiteMappingData(sites);
+            PDAClient.Models.JsonSiteInventory items = new PDAClient.Models.JsonSiteInventory();
+            fields = items.SetUpRawFieldList();
+            items.CacheBuffer(items.ReplaceRawFieldNames(json));
+            items.CacheBuffers(new System.Collections.Generic.List<string>(), fields, true);
+            Assert.True(DBInstance.SiteDB(site).SaveSiteQueryData(items));
+            PDAClient.Models.SiteQueryInfo query = DBInstance.MainDB.GetSiteQueryInfo(site);
+            query.siteno_int = site;
+            DBInstance.MainDB.SaveSiteQueryInfo(query);
+            DBInstance.MainDB.SetSiteDataFetched(site, true);
+        }
+
+        /// <summary>
+        /// Verify Code: a scan reaches frmVerify's lookup in the site's inventory (through
+        /// BarcodeScannerFacade and SymbolBarcodeScanner), and its Print button prints the looked-up
+        /// price and description on the paired Zebra QLn200.
+        /// </summary>
+        [Fact]
+        public void ScanInVerifyCodeLooksUpTheItemAndPrintPrintsItsLabel()
+        {
+            string dir = TempDir("verify");
+            string feed = Path.Combine(dir, "scanner.feed");
+            File.WriteAllText(feed, "");
+            Environment.SetEnvironmentVariable("SYMBOL_SCANNER_FEED", feed);
+            FetchedSiteWithItem(733, "[{\"ID\":\"07310000401\",\"pksize\":\"1\",\"UPC\":\"07310000401\",\"upc_pack_size\":\"1\","
+                + "\"Description\":\"Sparkling Water 1L\",\"UnitCost\":\"0.80\",\"UnitList\":\"1.79\",\"OpenQty\":\"4\",\"dept\":\"5.00\","
+                + "\"subdept\":\"1\",\"vendor_id\":\"V1\",\"crv_id\":\"\"}]");
+            PrinterServer[] printers = BluetoothPrinters(dir, ZebraAddress, "QLN200 XXQLJ123456");
+            ChoosePrinter("Zebra QLn200 Bluetooth", "gap", ZebraAddress, "QLN200 XXQLJ123456");
+
+            frmVerify form = null;
+            Thread ui = new Thread(() =>
+            {
+                ThreadContext.Install();
+                form = new frmVerify("733");
+                HHSUtils2.ShowDialog(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            try
+            {
+                for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(form);
+                WaitOn(form, () => form.Visible, "frmVerify did not show");
+
+                File.AppendAllText(feed, "UPCA|073100004018\n");
+                string[] shown = null;
+                WaitOn(form, () =>
+                {
+                    shown = new[] { form.txtUPC.Text, Field<TextBox>(form, "txtDesc").Text, Field<TextBox>(form, "txtList").Text };
+                    return shown[1] != "";
+                }, "the scan did not reach frmVerify's lookup");
+                Assert.Equal(new[] { "07310000401", "Sparkling Water 1L", "1.79" }, shown);
+
+                form.BeginInvoke((MethodInvoker)delegate { Field<Button>(form, "btnPrint").PerformClick(); });
+                Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 1.79\r\nLEFT\r\nTEXT 5 0 0 90 Sparkling Water 1L\r\n"
+                    + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE UPCA 1 1 50 0 137 073100004018\r\nFORM\r\nPRINT\r\n",
+                    WaitForFile(Path.Combine(dir, "printer0.prn"), "PRINT\r\n"));
+                form.BeginInvoke((MethodInvoker)form.Close);
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "frmVerify did not close");
+            }
+            finally
+            {
+                if (ui.IsAlive && form != null && form.IsHandleCreated)
+                    form.BeginInvoke((MethodInvoker)form.Close);
+                BarcodeScannerFacade.CloseScanner();
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+                foreach (PrinterServer p in printers) p.Dispose();
             }
         }
 
