@@ -425,12 +425,16 @@ namespace Security.Tests
                     psi.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Path.GetDirectoryName(testDll), "libttysignals.so");
                     using (Process run = Process.Start(psi))
                     {
-                        Thread stderr = new Thread(() => run.StandardError.ReadToEnd()) { IsBackground = true };
-                        stderr.Start();
-                        string output = run.StandardOutput.ReadToEnd();
-                        if (!run.WaitForExit(120000))
+                        StringBuilder output = new StringBuilder();
+                        run.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                        run.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                        run.BeginOutputReadLine();
+                        run.BeginErrorReadLine();
+                        bool ended = run.WaitForExit(120000);
+                        if (!ended)
                             run.Kill();
-                        Assert.True(run.ExitCode == 0, output);
+                        lock (output)
+                            Assert.True(ended && run.ExitCode == 0, output.ToString());
                     }
                     Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 10.00\r\nLEFT\r\nTEXT 5 0 0 90 Sparkling Water\r\n"
                         + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE 128 1 1 50 0 137 40063813339\r\nFORM\r\nPRINT\r\n"
