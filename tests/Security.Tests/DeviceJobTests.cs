@@ -304,7 +304,12 @@ namespace Security.Tests
             }
         }
 
-        // A fetched site and its inventory, saved as Fetch -> Site Data saves what the server sends.
+        const string Item = "[{\"ID\":\"07310000401\",\"pksize\":\"1\",\"UPC\":\"07310000401\",\"upc_pack_size\":\"1\","
+            + "\"Description\":\"Sparkling Water 1L\",\"UnitCost\":\"0.80\",\"UnitList\":\"1.79\",\"OpenQty\":\"4\",\"dept\":\"5\","
+            + "\"subdept\":\"1\",\"vendor_id\":\"V1\",\"crv_id\":\"\"}]";
+
+        // A fetched site, its inventory and its department, saved as Fetch -> Site Data saves what
+        // the server sends.
         static void FetchedSiteWithItem(int site, string json)
         {
             PDAClient.Models.JsonSiteMappingModel sites = new PDAClient.Models.JsonSiteMappingModel();
@@ -317,6 +322,11 @@ namespace Security.Tests
             items.CacheBuffer(items.ReplaceRawFieldNames(json));
             items.CacheBuffers(new System.Collections.Generic.List<string>(), fields, true);
             Assert.True(DBInstance.SiteDB(site).SaveSiteQueryData(items));
+            PDAClient.Models.JsonDepartments departments = new PDAClient.Models.JsonDepartments();
+            fields = departments.SetUpRawFieldList();
+            departments.CacheBuffer(departments.ReplaceRawFieldNames("[{\"AccountId\":\"5\",\"Name\":\"Beverages\"}]"));
+            departments.CacheBuffers(new System.Collections.Generic.List<string>(), fields, true);
+            Assert.True(DBInstance.SiteDB(site).SaveDepartmentsData(departments));
             PDAClient.Models.SiteQueryInfo query = DBInstance.MainDB.GetSiteQueryInfo(site);
             query.siteno_int = site;
             DBInstance.MainDB.SaveSiteQueryInfo(query);
@@ -335,9 +345,7 @@ namespace Security.Tests
             string feed = Path.Combine(dir, "scanner.feed");
             File.WriteAllText(feed, "");
             Environment.SetEnvironmentVariable("SYMBOL_SCANNER_FEED", feed);
-            FetchedSiteWithItem(733, "[{\"ID\":\"07310000401\",\"pksize\":\"1\",\"UPC\":\"07310000401\",\"upc_pack_size\":\"1\","
-                + "\"Description\":\"Sparkling Water 1L\",\"UnitCost\":\"0.80\",\"UnitList\":\"1.79\",\"OpenQty\":\"4\",\"dept\":\"5.00\","
-                + "\"subdept\":\"1\",\"vendor_id\":\"V1\",\"crv_id\":\"\"}]");
+            FetchedSiteWithItem(733, Item);
             PrinterServer[] printers = BluetoothPrinters(dir, ZebraAddress, "QLN200 XXQLJ123456");
             ChoosePrinter("Zebra QLn200 Bluetooth", "gap", ZebraAddress, "QLN200 XXQLJ123456");
 
@@ -373,6 +381,69 @@ namespace Security.Tests
                     WaitForFile(Path.Combine(dir, "printer0.prn"), "PRINT\r\n"));
                 form.BeginInvoke((MethodInvoker)form.Close);
                 Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "frmVerify did not close");
+            }
+            finally
+            {
+                if (ui.IsAlive && form != null && form.IsHandleCreated)
+                    form.BeginInvoke((MethodInvoker)form.Close);
+                BarcodeScannerFacade.CloseScanner();
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+                foreach (PrinterServer p in printers) p.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// New Inventory's entry screen: a scan reaches frmEntry's lookup, and Print saves the line
+        /// with its quantity and prints the item's label on the paired Epson TM-P60.
+        /// </summary>
+        [Fact]
+        public void ScanInFrmEntryThenPrintSavesTheLineAndPrintsItsLabel()
+        {
+            string dir = TempDir("entry");
+            string feed = Path.Combine(dir, "scanner.feed");
+            File.WriteAllText(feed, "");
+            Environment.SetEnvironmentVariable("SYMBOL_SCANNER_FEED", feed);
+            FetchedSiteWithItem(733, Item);
+            string count = "C" + DateTime.Now.ToString("HHmmssfff");
+            SQLCEInventoryWorkTable table = DBInstance.InventoryWorkTable(count, true, "733");
+            PrinterServer[] printers = BluetoothPrinters(dir, EpsonAddress, "EPSON TM-P60_A1B2C3");
+            ChoosePrinter("Epson TM-P60 Bluetooth", "gap", EpsonAddress, "EPSON TM-P60_A1B2C3");
+
+            frmEntry form = null;
+            Thread ui = new Thread(() =>
+            {
+                ThreadContext.Install();
+                form = new frmEntry(null, "733", count, "0", "", PDAClient.Models.DSDHeaderModel.ChangeListTypes.None,
+                    PDAClient.Models.DSDHeaderModel.TrackRedemptionTypes.None, HHSConsts.RecordTypes.Inventory, 0, 1, 1);
+                HHSUtils2.ShowDialog(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            try
+            {
+                for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(form);
+                WaitOn(form, () => form.Visible, "frmEntry did not show");
+
+                File.AppendAllText(feed, "UPCA|073100004018\n");
+                WaitOn(form, () => Field<TextBox>(form, "txtDesc").Text == "Sparkling Water 1L", "the scan did not reach frmEntry's lookup");
+                form.BeginInvoke((MethodInvoker)delegate
+                {
+                    Field<TextBox>(form, "txtQty").Text = "3";
+                    Field<Button>(form, "btnPrint").PerformClick();
+                });
+
+                string printed = WaitForFile(Path.Combine(dir, "printer0.prn"), "\x1C(L\x02\x00\x42\x31");
+                Assert.Contains("1.79\x1B\x64\x01", printed);
+                Assert.Contains("Sparkling Water 1L", printed);
+                Assert.Contains("\x1Dk\x41\x0B" + "07310000401\x1C(L", printed);
+                DataRow line = table.GetInventoryView().Tables[0].Rows.Cast<DataRow>().Single();
+                Assert.Equal("07310000401", line["UPC"]);
+                Assert.Equal(3.0, Convert.ToDouble(line["Qty"]));
+                form.BeginInvoke((MethodInvoker)form.Close);
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "frmEntry did not close");
             }
             finally
             {
