@@ -16,12 +16,13 @@ namespace SBDNSSECTypes
 
 		void mr(ref int BN, int I, byte[] Buffer, ref int Index, int BlockSize)
 		{
-			BN = (I >> 3) - 1;
+			// I is just past the window's bytes
+			BN = (I - 1) >> 5;
 			Buffer[Index] = (byte)BN;
 			Index++;
 			Buffer[Index] = (byte)BlockSize;
 			Index++;
-			SBUtils.__Global.SBMove(FResources, BN, Buffer, Index, BlockSize);
+			SBUtils.__Global.SBMove(FResources, BN * 32, Buffer, Index, BlockSize);
 			Index += BlockSize;
 		}
 		
@@ -34,11 +35,12 @@ namespace SBDNSSECTypes
 			// salt, one next-name length byte and the next name.
 			var L = 5 + (FSalt != null ? FSalt.Length : 0) + 1 + (FNextOwnerName != null ? FNextOwnerName.Length : 0);
 			int FL = 0;
-			// FResources is walked in groups of 8 bytes. Each group with FL non-zero bytes adds a
-			// 2-byte header plus FL bytes; groups that are all zero add nothing.
+			// FResources is walked in windows of 32 bytes (RFC 5155 3.2.1). Each window adds a
+			// 2-byte header plus its bytes up to the last non-zero one (FL); all-zero windows add
+			// nothing.
 			for (int I = 0; I <= (FResources != null ? FResources.Length : 0) - 1; I++)
 			{
-				if (FL > 0 && (I & 7) == 0)
+				if (FL > 0 && (I & 31) == 0)
 				{
 					L += 2;
 					L += FL;
@@ -46,7 +48,7 @@ namespace SBDNSSECTypes
 				}
 
 				if (FResources[I] != (char)0)
-					FL++;
+					FL = (I & 31) + 1;
 			}
 			
 			// Flushes the last group, which the loop never closes.
@@ -98,14 +100,14 @@ namespace SBDNSSECTypes
 			int I = 0;
 			while (I < (FResources != null ? FResources.Length : 0))
 			{
-				if (FL > 0 && (I & 7) == 0)
+				if (FL > 0 && (I & 31) == 0)
 				{
 					mr(ref BN, I, Buffer, ref Index, FL);
 					FL = 0;
 				}
 
 				if (FResources[I] != (char)0)
-					FL++;
+					FL = (I & 31) + 1;
 
 				I++;
 			}
@@ -335,11 +337,11 @@ namespace SBDNSSECTypes
 		protected internal byte[] FSalt;
 
 		/// <summary>
-		/// 4 fixed bytes: algorithm, flags and two-byte iterations, plus the salt.
+		/// 5 fixed bytes: algorithm, flags, two-byte iterations and the salt length, plus the salt.
 		/// </summary>
 		protected internal override int CalcRData()
 		{
-			int retval = (FSalt != null ? FSalt.Length : 0) + 4;
+			int retval = (FSalt != null ? FSalt.Length : 0) + 5;
 			return retval;
 		}
 
@@ -354,6 +356,8 @@ namespace SBDNSSECTypes
 			SBUtils.__Global.SwapUInt16(FIterations, ref Buffer, ref Index);
 
 			int R = (FSalt != null ? FSalt.Length : 0);
+			Buffer[Index] = (byte)R;
+			Index++;
 			if (R > 0)
 			{
 				SBUtils.__Global.SBMove(FSalt, 0, Buffer, Index, R);

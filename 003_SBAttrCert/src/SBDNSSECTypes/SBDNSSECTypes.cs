@@ -47,9 +47,9 @@ namespace SBDNSSECTypes
     {
       ushort Tmp = 0;
       base.Read(Buffer, ref Offset);
-      if (SBUtils.__Global.SwapUInt16(FData, Tmp) > 0)
+      // FData holds the RDATA alone (base.Read takes its length off), so the CPU string starts at 0
+      if ((FData != null ? FData.Length : 0) > 0)
       {
-        Tmp += 2;
         SBDNSSECUtils.__Global.CheckBufferBounds(FData, Tmp);
         if (FData[Tmp] > 0)
         {
@@ -735,7 +735,7 @@ namespace SBDNSSECTypes
       }
       else
       {
-        FService = SBStrUtils.__Global.StringSubstring(Temp, 1, FirstPointIndex - 0);
+        FService = SBStrUtils.__Global.StringSubstring(Temp, 1, FirstPointIndex - 1);
         Temp = SBStrUtils.__Global.StringRemove(Temp, 0, FirstPointIndex + 1);
       }
       if (((Temp != null ? Temp.Length : 0) < 2) || (Temp[0] != '_'))
@@ -750,7 +750,7 @@ namespace SBDNSSECTypes
       }
       else
       {
-        FProtocol = SBStrUtils.__Global.StringSubstring(Temp, 1, SecondPointIndex - 0);
+        FProtocol = SBStrUtils.__Global.StringSubstring(Temp, 1, SecondPointIndex - 1);
         Temp = SBStrUtils.__Global.StringRemove(Temp, 0, SecondPointIndex + 1);
       }
       FDomain = Temp;

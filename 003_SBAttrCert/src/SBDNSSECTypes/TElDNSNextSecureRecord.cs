@@ -16,19 +16,19 @@ namespace SBDNSSECTypes
 			// Next-name wire size is its length plus 2, as in WriteDomainName.
 			result = ((FNextDomainName == null) ? ((int)(0)) : ((int)FNextDomainName.Length)) + 2;
 			BN = 0;
-			// Each run of 8 bitmap bytes becomes a window holding a 2-byte header plus one byte
-			// per nonzero byte in the run; a window with no nonzero bytes is omitted. This count
-			// must agree with SaveRData.
+			// Each run of 32 bitmap bytes (256 type codes) becomes a window holding a 2-byte header
+			// plus its bytes up to the last nonzero one (RFC 4034 4.1.2); a window with no nonzero
+			// bytes is omitted. This count must agree with SaveRData.
 			for (I = 0; I <= ((FResources == null) ? ((int)(0)) : ((int)FResources.Length)) - 1; I++)
 			{
-				if ((BN > 0) && ((I & 7) == 0)) 
+				if ((BN > 0) && ((I & 31) == 0)) 
 				{
 					result = result + 2;
 					result += BN;
 					BN = 0;
 				}
 				if (FResources[I] != 0) 
-					BN++;
+					BN = (I & 31) + 1;
 			}
 			if (BN > 0) 
 			{
@@ -45,15 +45,15 @@ namespace SBDNSSECTypes
 			BN = 0;
 			for (int I = 0, Last = ((FResources == null) ? ((int)(0)) : ((int)FResources.Length)) - 1; I <= Last; I++)
 			{
-				// A window is flushed at each 8-byte boundary once it has a nonzero byte; the
+				// A window is flushed at each 32-byte boundary once it has a nonzero byte; the
 				// final partial window is flushed after the loop.
-				if ((BN > 0) && ((I & 7) == 0)) 
+				if ((BN > 0) && ((I & 31) == 0)) 
 				{
 					WriteSeg(ref BL, I, Buffer, ref Index, BN);
 					BN = 0;
 				}
 				if (FResources[I] != 0) 
-					BN++;
+					BN = (I & 31) + 1;
 			}
 			if (BN > 0) 
 				WriteSeg(ref BL, ((FResources == null) ? ((int)(0)) : ((int)FResources.Length)), Buffer, ref Index, BN);
@@ -170,12 +170,13 @@ namespace SBDNSSECTypes
 		
 		private void WriteSeg(ref int BN, int I, byte[] Buffer, ref int Index, int BlockSize)
 		{
-			BN = (I >> 3) - 1;
+			// I is just past the window's bytes
+			BN = (I - 1) >> 5;
 			Buffer[Index] = (byte)(BN);
 			Index++;
 			Buffer[Index] = (byte)(BlockSize);
 			Index++;
-			SBUtils.Unit.SBMove(FResources, BN, Buffer, Index, BlockSize);
+			SBUtils.Unit.SBMove(FResources, BN * 32, Buffer, Index, BlockSize);
 			Index = Index + BlockSize;
 		}
 		
