@@ -108,13 +108,13 @@ namespace SBGSSAPI {
   [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
   internal class TElGSSAPIDllUtilsLinux : TElGSSAPIDllUtils {
   
-    [DllImport("libdl.so", EntryPoint = "dlopen", CharSet = CharSet.Auto, SetLastError = true)]
+    [DllImport("libdl.so.2", EntryPoint = "dlopen", CharSet = CharSet.Auto, SetLastError = true)]
     public static extern IntPtr dlopen(string name, int mode);
-    [DllImport("libdl.so", EntryPoint = "dlsym", CharSet = CharSet.Auto, SetLastError = true)]
+    [DllImport("libdl.so.2", EntryPoint = "dlsym", CharSet = CharSet.Auto, SetLastError = true)]
     public static extern IntPtr dlsym(IntPtr lib, string name);
-    [DllImport("libdl.so", EntryPoint = "dlclose", CharSet = CharSet.Auto, SetLastError = true)]
+    [DllImport("libdl.so.2", EntryPoint = "dlclose", CharSet = CharSet.Auto, SetLastError = true)]
     public static extern int dlclose(IntPtr lib);
-    [DllImport("libdl.so", EntryPoint = "dlerror", CharSet = CharSet.Auto, SetLastError = true)]
+    [DllImport("libdl.so.2", EntryPoint = "dlerror", CharSet = CharSet.Auto, SetLastError = true)]
     public static extern IntPtr dlerror();
 
     public override IntPtr LoadLibrary(string dllname)

@@ -1,5 +1,6 @@
 using System;
 using SBUtils;
+using SBGSSAPIBase;
 using System.Runtime.InteropServices;
 
 namespace SBGSSAPI

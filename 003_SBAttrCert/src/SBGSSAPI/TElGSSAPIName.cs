@@ -1,5 +1,6 @@
 using System;
 using SBUtils;
+using SBGSSAPIBase;
 using SBGSSAPI;
 using System.Runtime.InteropServices;
 
