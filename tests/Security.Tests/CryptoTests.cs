@@ -140,5 +140,23 @@ namespace Security.Tests
 			Other.Add(Hex("550406"), Encoding.ASCII.GetBytes("ES"), 0x13);
 			Assert.False(SBRDN.__Global.CompareRDN(Name, Other));
 		}
+			// GOST 28147-89 block with the tc26 "Z" S-boxes (the RFC 8891 Magma vector), and back.
+		[Fact]
+		public void Gost28147EncryptsAndDecryptsTheMagmaVector()
+		{
+			SBGOST2814789.TElGOST Gost = new SBGOST2814789.TElGOST();
+			Gost.Init(SBGOST2814789.TElGOST.MetaClass.Instance.MakeSubstBlock("C6BC75814838FDE762525F2E2381A65DA92D89605AF41295B5AF6C189CD6DAC3E1E70BF48E10974FD47A38BA7745E1060BC3B4D93D9E43ACF0692E3B1F0BC072"));
+			// Key ffeeddcc...fcfdfeff as eight big-endian words, given here as little-endian bytes.
+			byte[] MagmaKey = Hex("ffeeddccbbaa99887766554433221100f0f1f2f3f4f5f6f7f8f9fafbfcfdfeff");
+			byte[] Key = new byte[32];
+			for (int i = 0; i < 32; i++)
+				Key[i] = MagmaKey[(i / 4) * 4 + 3 - (i % 4)];
+			Gost.Key = Key;
+			uint N1 = 0x76543210, N2 = 0xfedcba98;
+			Gost.EncryptBlock(ref N1, ref N2);
+			Assert.Equal(0x4ee901e5c2d8ca3dUL, ((ulong)N2 << 32) | N1);
+			Gost.DecryptBlock(ref N1, ref N2);
+			Assert.Equal(0xfedcba9876543210UL, ((ulong)N2 << 32) | N1);
+		}
 	}
 }
