@@ -169,5 +169,80 @@ namespace Security.Tests
 			SBIDEA.__Global.Process(ref B0, ref B1, SBIDEA.__Global.ExpandKeyForDecryption(Enc));
 			Assert.Equal(0x0000000100020003UL, ((ulong)B0 << 32) | B1);
 		}
+			// Runs data through a provider context the way the library's callers do: ask the size, then take the output.
+		private static byte[] RunContext(SBCryptoProv.TElCustomCryptoProvider Prov, SBCryptoProv.TElCustomCryptoContext Ctx, byte[] Data, bool Encrypt)
+		{
+			byte[] Out = null;
+			int Size = 0;
+			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			Out = new byte[Size];
+			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			byte[] Tail = null;
+			int TailSize = 0;
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			Tail = new byte[TailSize];
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			Prov.ReleaseCryptoContext(ref Ctx);
+			return Out.Concat(Tail).ToArray();
+		}
+
+		// The built-in provider: ChaCha20 agrees with the RFC-checked routine; GOST 28147 in CBC pads and
+		// round-trips, its ECB block is the cipher's own block, and a wrong-size IV is refused.
+		[Fact]
+		public void BuiltInProviderEncryptsWithChaCha20AndGost28147()
+		{
+			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			byte[] Key = Enumerable.Range(0, 32).Select(i => (byte)(i * 7)).ToArray();
+			SBCryptoProv.TElCustomCryptoKey ChaKey = Prov.CreateKey(28708, 0, null);
+			ChaKey.Value = Key;
+			ChaKey.IV = Hex("000000000000004a00000000");
+			byte[] C = RunContext(Prov, Prov.EncryptInit(28708, 0, ChaKey, null, null, null), Sunscreen, true);
+			Assert.Equal(SBChaCha20.__Global.ChaCha20Encrypt(Key, Hex("000000000000004a00000000"), 0, Sunscreen), C);
+
+			SBCryptoProv.TElCustomCryptoKey GostKey = Prov.CreateKey(28707, 0, null);
+			GostKey.Value = Key;
+			GostKey.IV = Hex("0102030405060708");
+			byte[] Plain = Sunscreen.Take(20).ToArray();
+			byte[] Cbc = RunContext(Prov, Prov.EncryptInit(28707, 2, GostKey, null, null, null), Plain, true);
+			Assert.Equal(24, Cbc.Length);
+			Assert.Equal(Plain, RunContext(Prov, Prov.DecryptInit(28707, 2, GostKey, null, null, null), Cbc, false));
+
+			byte[] Ecb = RunContext(Prov, Prov.EncryptInit(28707, 1, GostKey, null, null, null), Plain.Take(8).ToArray(), true);
+			SBGOST2814789.TElGOST Gost = new SBGOST2814789.TElGOST();
+			Gost.Key = Key;
+			uint B0 = BitConverter.ToUInt32(Plain, 0), B1 = BitConverter.ToUInt32(Plain, 4);
+			Gost.EncryptBlock(ref B0, ref B1);
+			Assert.Equal(BitConverter.GetBytes(B0).Concat(BitConverter.GetBytes(B1)), Ecb.Take(8));
+
+			GostKey.IV = new byte[5];
+			Assert.ThrowsAny<SBCryptoProv.EElCryptoProviderError>(() => Prov.EncryptInit(28707, 2, GostKey, null, null, null));
+		}
+
+		// TElSymmetricKeyMaterial through the default manager: generate, PBKDF2-HMAC-SHA256 derivation
+		// ("password"/"salt"/4096, the published vector), save and load back.
+		[Fact]
+		public void SymmetricKeyMaterialGeneratesDerivesSavesAndLoads()
+		{
+			SBSymmetricCrypto.TElSymmetricKeyMaterial Km = new SBSymmetricCrypto.TElSymmetricKeyMaterial();
+			Km.Generate(256);
+			Assert.Equal(256, Km.Bits);
+			Km.GenerateIV(64);
+			Assert.Equal(8, Km.IV.Length);
+			Assert.Throws<SBSymmetricCrypto.EElSymmetricCryptoError>(() => Km.GenerateIV(100));
+
+			Km.DeriveKey(256, "password", Encoding.ASCII.GetBytes("salt"), 4096);
+			Assert.Equal("c5e478d59288c841aa530db6845c4c8d962893a001ce4e11a4963873aa98134a", ToHex(Km.Key));
+
+			System.IO.MemoryStream Ms = new System.IO.MemoryStream();
+			Km.Save(Ms);
+			SBSymmetricCrypto.TElSymmetricKeyMaterial Loaded = new SBSymmetricCrypto.TElSymmetricKeyMaterial();
+			Loaded.Load(Ms.ToArray(), 0, (int)Ms.Length);
+			Assert.Equal(Km.Key, Loaded.Key);
+			Assert.True(Loaded.Equals(Km, false));
+		}
 	}
 }

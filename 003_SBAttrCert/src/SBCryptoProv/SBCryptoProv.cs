@@ -120,7 +120,6 @@ namespace SBCryptoProv
 		protected abstract bool GetIsExportable();
 		protected abstract bool GetIsPersistent();
 		protected abstract bool GetIsValid();
-		protected abstract int GetBits();
 		protected abstract int GetAlgorithm();
 		protected abstract TElCustomCryptoKeyStorage GetKeyStorage();
 		protected abstract int GetMode();
@@ -129,6 +128,14 @@ namespace SBCryptoProv
 		protected abstract void SetIV(byte[] Value);
 		protected abstract byte[] GetValue();
 		protected abstract void SetValue(byte[] Value);
+
+		/// <summary>
+		/// The key length in bits; key classes that know it say so.
+		/// </summary>
+		protected virtual int GetBits()
+		{
+			return 0;
+		}
 
 		public abstract void Reset();
 		public abstract void Generate(int Bits, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);

@@ -1,8 +1,9 @@
 namespace SBCryptoProvBuiltInSym {
 using System;
+using SBSymmetricCrypto;
 
 
-public class TElBuiltInGOST28147SymmetricCrypto: TElBuiltInSymmetricCrypto
+public partial class TElBuiltInGOST28147SymmetricCrypto: TElBuiltInSymmetricCrypto
 {
     public class MetaClass: TElBuiltInSymmetricCrypto.MetaClass
     {

@@ -91,10 +91,5 @@ namespace SBCustomCrypto
 		{
 			get { return GetValid(); }
 		}
-
-		public SBCryptoProv.TElCustomCryptoKey Key
-		{
-			get { return FKey; }
-		}
 	}
 }
