@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 
-using HHSV3;
 using PDAClient.Models;
 
 namespace PDAClient.REST
@@ -42,7 +41,7 @@ namespace PDAClient.REST
         {
             // USE_MIVAZO selects the HTTP library. Both paths return an empty list when the request
             // fails or is aborted.
-            return OBNERIAConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
+            return HHSConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
         }
         /// <summary>
         /// Each Read becomes its own string, so the list holds raw chunks of up to 8192 bytes and
@@ -77,19 +76,19 @@ namespace PDAClient.REST
 
         public bool SendJsonData(string url, string username, string password, string json)
         {
-            return OBNERIAConsts.USE_MIVAZO ? MivazoPostJson(url, username, password, json) : AsyncPostJson(url, username, password, json);
+            return HHSConsts.USE_MIVAZO ? MivazoPostJson(url, username, password, json) : AsyncPostJson(url, username, password, json);
         }
 
         public bool FetchBinaryFile(string url, string username, string password, string outPath)
         {
             ExceptionLoggingService.Instance.WriteLog(2, "FileXferREST.FetchBinaryFile");
-            return OBNERIAConsts.USE_MIVAZO ? MivazoGetFile(url, username, password, outPath) : AsyncGetFile(url, username, password, outPath);
+            return HHSConsts.USE_MIVAZO ? MivazoGetFile(url, username, password, outPath) : AsyncGetFile(url, username, password, outPath);
         }
 
         public List<string> FetchBufferedData(string url, string username, string password, clsJsonParse jsonMappings, string logSiteNo)
         {
             ExceptionLoggingService.Instance.WriteLog(2, "FileXferREST.FetchBufferedData site=" + logSiteNo);
-            return OBNERIAConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
+            return HHSConsts.USE_MIVAZO ? MivazoGetBuffers(url, username, password, jsonMappings) : AsyncGetBuffers(url, username, password, jsonMappings);
         }
 
         private static void ReadCallback(IAsyncResult asyncResult)
@@ -355,11 +354,12 @@ namespace PDAClient.REST
             WebRequestStateJson reqState = new WebRequestStateJson(BUFFER_SIZE);
             string contentType = reqState.ContentType();
             reqState.jparse = jparse;
+            // The event exists before the request starts, since its callbacks may finish first.
+            allDone = new ManualResetEvent(false);
             if (AsyncSendHTTPRequestWithCredentials(reqState, url, HttpMethods.GET, "", contentType, username, password))
             {
                 // The caller blocks here until one of the callbacks sets allDone. Every exit path
                 // of RequestStreamCallback, RespCallback and ReadCallback ends in allDone.Set().
-                allDone = new ManualResetEvent(false);
                 allDone.WaitOne();
                 // A new event is created for each transfer, so the static field is nulled once the
                 // wait is over.
@@ -394,9 +394,9 @@ namespace PDAClient.REST
         {
             WebRequestState reqState = new WebRequestStateBinary(BUFFER_SIZE, outPath);
             string contentType = reqState.ContentType();
+            allDone = new ManualResetEvent(false);
             if (AsyncSendHTTPRequestWithCredentials(reqState, url, HttpMethods.GET, "", contentType, username, password))
             {
-                allDone = new ManualResetEvent(false);
                 allDone.WaitOne();
                 allDone.Close(); allDone = null; //GC
                 reqState.FinalizeBuffers();
@@ -422,10 +422,10 @@ namespace PDAClient.REST
         {
             WebRequestState reqState = new WebRequestStateJson();
             string contentType = reqState.ContentType();
+            allDone = new ManualResetEvent(false);
             if (AsyncSendHTTPRequestWithCredentials(reqState, url, HttpMethods.POST, json, contentType, username, password))
             {
                 FileXferREST.PostReqState = reqState;
-                allDone = new ManualResetEvent(false);
                 allDone.WaitOne();
                 allDone.Close(); allDone = null; //GC
                     // The field is cleared after the wait, so a later abort does not see this
