@@ -34,6 +34,19 @@ namespace Security.Tests
 			byte[] Tag = SBPoly1305.__Global.GeneratePoly1305(Hex("85d6be7857556d337f4452fe42d506a80103808afb0db2fd4abff6af4149f51b"), Encoding.ASCII.GetBytes("Cryptographic Forum Research Group"));
 			Assert.Equal("a8061dc1305136c6c22b8baf0c0127a9", ToHex(Tag));
 
+			// The same through the provider layer: TElHashFunction on the default manager, keyed for HMAC-SHA256 (RFC 4231 case 2).
+			SBHashFunction.TElHashFunction Hf = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, null);
+			Hf.Update(Encoding.ASCII.GetBytes("a"));
+			Hf.Update(Encoding.ASCII.GetBytes("bc"));
+			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", ToHex(Hf.Finish()));
+			Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", ToHex(SBHashFunction.TElHashFunction.Hash(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, Encoding.ASCII.GetBytes("xabcx"), 1, 3)));
+			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			SBCryptoProv.TElCustomCryptoKey MacKey = Prov.CreateKey(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, 0, null);
+			MacKey.Value = Encoding.ASCII.GetBytes("Jefe");
+			SBCryptoProv.TElCustomCryptoContext HCtx = Prov.HashInit(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, MacKey, null, null, null);
+			Prov.HashUpdate(HCtx, Text, 0, Text.Length, null, null, null);
+			Assert.Equal("5bdcc146bf60754e6a042426089575c75a003f089d2739839dec58b964ec3843", ToHex(Prov.HashFinal(HCtx, null, null, null)));
+
 			SBRC4.TRC4Context Ctx = default(SBRC4.TRC4Context);
 			SBRC4.__Global.Initialize(ref Ctx, Encoding.ASCII.GetBytes("Key"));
 			byte[] Plain = Encoding.ASCII.GetBytes("Plaintext");
