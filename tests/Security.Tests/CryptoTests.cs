@@ -257,5 +257,96 @@ namespace Security.Tests
 			Assert.Equal(Km.Key, Loaded.Key);
 			Assert.True(Loaded.Equals(Km, false));
 		}
+			private static byte[] Sha256(string S)
+		{
+			return System.Security.Cryptography.SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes(S));
+		}
+
+		// P-256: the RFC 6979 A.2.5 key (D gives Q) and its published "sample" signature verify, a changed
+		// message does not; a generated key signs and verifies through the DER form.
+		[Fact]
+		public void EcKeyGenerationAndEcdsaSignVerify()
+		{
+			SBECCommon.TElECDomainParameters Dom = new SBECCommon.TElECDomainParameters();
+			Dom.CurveOID = Hex("2a8648ce3d030107");
+			Assert.True(Dom.Check());
+			Assert.Equal(256, Dom.FieldBits);
+			byte[] D = Hex("C9AFA9D845BA75166B5C215767B1D6934E50C3DB36E89B127B8A622B120F6721");
+			byte[] Qx = Hex("60FED4BA255A9D31C961EB74C6356D68C049B8923B61FA6CE669622E60F29FB6");
+			byte[] Qy = Hex("7903FE1008B8BC99A41AE9E95628BC64F2F1B20C2D7E9F5177A3C294D4462299");
+			Assert.True(SBECCommon.__Global.ValidateKey(Dom, D, Qx, Qy));
+			byte[] R = Hex("EFD48B2AACB6A8FD1140DD9CD45E81D69D2C877B56AAF991C34D0EA84EAF3716");
+			byte[] S = Hex("F7CB1C942D657C41D436C7A1B6E29F65F3E900DBB9AFF4064DC4AB2F843ACDA8");
+			Assert.True(SBECDSA.Unit.VerifyEx(Sha256("sample"), Qx, Qy, R, S, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+			Assert.False(SBECDSA.Unit.VerifyEx(Sha256("samples"), Qx, Qy, R, S, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+
+			byte[] GD = null, GX = null, GY = null;
+			int DS = 0, XS = 0, YS = 0;
+			Assert.False(SBECDSA.__Global.GenerateEx(Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, ref GD, ref DS, ref GX, ref XS, ref GY, ref YS));
+			GD = new byte[DS]; GX = new byte[XS]; GY = new byte[YS];
+			Assert.True(SBECDSA.__Global.GenerateEx(Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, ref GD, ref DS, ref GX, ref XS, ref GY, ref YS));
+			Assert.True(SBECCommon.__Global.ValidateKey(Dom, GD, GX, GY));
+			byte[] SR = new byte[32], SS = new byte[32];
+			int RS = 32, SSz = 32;
+			Assert.True(SBECDSA.Unit.SignEx(Sha256("message"), GD, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0, ref SR, ref RS, ref SS, ref SSz));
+			byte[] Der = new byte[80];
+			int DerLen = 80;
+			Assert.True(SBDSA.Unit.EncodeSignature(SR, SS, ref Der, ref DerLen));
+			byte[] R2 = new byte[33], S2 = new byte[33];
+			int R2S = 33, S2S = 33;
+			Assert.True(SBDSA.Unit.DecodeSignature(Der.Take(DerLen).ToArray(), ref R2, ref R2S, ref S2, ref S2S));
+			Assert.True(SBECDSA.Unit.VerifyEx(Sha256("message"), GX, GY, R2.Take(R2S).ToArray(), S2.Take(S2S).ToArray(), Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+			Assert.False(SBECDSA.Unit.VerifyEx(Sha256("message!"), GX, GY, SR, SS, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+
+			// The public point encodes and decodes, compressed too.
+			byte[] Enc = new byte[33];
+			int EncLen = 33;
+			Assert.True(SBECCommon.__Global.PointToBuffer(Qx, Qy, Dom, ref Enc, ref EncLen, true, false));
+			byte[] BX = new byte[32], BY = new byte[32];
+			int BXS = 32, BYS = 32;
+			Assert.True(SBECCommon.__Global.BufferToPoint(Enc, Dom, ref BX, ref BXS, ref BY, ref BYS));
+			Assert.Equal(Qy, BY);
+		}
+
+		// ECDH on P-256 and on the binary curve sect163k1: both sides reach the same point.
+		[Theory]
+		[InlineData("2a8648ce3d030107")]
+		[InlineData("2b81040001")]
+		public void EcdhAgreement(string CurveOid)
+		{
+			SBECCommon.TElECDomainParameters Dom = new SBECCommon.TElECDomainParameters();
+			Dom.CurveOID = Hex(CurveOid);
+			Assert.True(Dom.Check());
+			byte[][] Keys = new byte[6][];
+			for (int k = 0; k < 2; k++)
+			{
+				byte[] D = new byte[32], X = new byte[32], Y = new byte[32];
+				int DS = 32, XS = 32, YS = 32;
+				Assert.True(SBECDSA.__Global.GenerateEx(Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, ref D, ref DS, ref X, ref XS, ref Y, ref YS));
+				Keys[k * 3] = D.Take(DS).ToArray(); Keys[k * 3 + 1] = X.Take(XS).ToArray(); Keys[k * 3 + 2] = Y.Take(YS).ToArray();
+			}
+			Func<byte[], SBMath.TLInt> L = B =>
+			{
+				SBMath.TLInt V;
+				SBMath.__Global.LCreate(out V);
+				byte[] Le = B.Reverse().Concat(new byte[4]).ToArray();
+				V.Length = Le.Length / 4;
+				V.Digits = Enumerable.Range(0, V.Length).Select(i => BitConverter.ToUInt32(Le, i * 4)).ToArray();
+				return V;
+			};
+			SBMath.TLInt Ax = null, Ay = null, Bx = null, By = null;
+			if (Dom.FieldType == SBECCommon.TElECDomainParameters.SB_EC_FLD_TYPE_FP)
+			{
+				SBECMath.__Global.ECPFpExpJA(L(Keys[4]), L(Keys[5]), L(Dom.P), L(Dom.A), L(Keys[0]), ref Ax, ref Ay, Dom.Field);
+				SBECMath.__Global.ECPFpExpJA(L(Keys[1]), L(Keys[2]), L(Dom.P), L(Dom.A), L(Keys[3]), ref Bx, ref By, Dom.Field);
+			}
+			else
+			{
+				SBECMath.__Global.ECPF2mPExpLDA(L(Keys[4]), L(Keys[5]), L(Dom.A), L(Dom.B), L(Dom.P), L(Keys[0]), ref Ax, ref Ay, Dom.Field);
+				SBECMath.__Global.ECPF2mPExpLDA(L(Keys[1]), L(Keys[2]), L(Dom.A), L(Dom.B), L(Dom.P), L(Keys[3]), ref Bx, ref By, Dom.Field);
+			}
+			Assert.Equal(Ax.Digits.Take(Ax.Length), Bx.Digits.Take(Bx.Length));
+			Assert.Equal(Ay.Digits.Take(Ay.Length), By.Digits.Take(By.Length));
+		}
 	}
 }
