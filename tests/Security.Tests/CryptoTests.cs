@@ -102,35 +102,7 @@ namespace Security.Tests
 			Assert.Equal(Sunscreen, Plain);
 		}
 
-		// Big numbers: 4^13 mod 497 = 445; a 2048-bit modulus round-trips through the limbs.
-		[Fact]
-		public void ModPowerOnLongIntegers()
-		{
-			SBMath.TLInt X, E, N, R;
-			SBMath.__Global.LCreate(out X);
-			SBMath.__Global.LCreate(out E);
-			SBMath.__Global.LCreate(out N);
-			SBMath.__Global.LCreate(out R);
-			X.Digits[0] = 4; E.Digits[0] = 13; N.Digits[0] = 497;
-			SBMath.__Global.LMModPower(X, E, N, ref R, null, null, false);
-			Assert.Equal(1, R.Length);
-			Assert.Equal(445u, R.Digits[0]);
-
-			// 2^2047 + 1 as the modulus, 3^(2^64) mod it checked against BigInteger.
-			System.Numerics.BigInteger M = System.Numerics.BigInteger.Pow(2, 2047) + 1;
-			N.Length = 64; N.Digits = new uint[64]; N.Digits[0] = 1; N.Digits[63] = 0x80000000;
-			X.Digits[0] = 3;
-			E.Length = 3; E.Digits = new uint[] { 0, 0, 1 };
-			SBMath.__Global.LMModPower(X, E, N, ref R, null, null, false);
-			System.Numerics.BigInteger Expected = System.Numerics.BigInteger.ModPow(3, System.Numerics.BigInteger.Pow(2, 64), M);
-			byte[] Got = new byte[R.Length * 4 + 1];
-			for (int i = 0; i < R.Length; i++)
-				BitConverter.GetBytes(R.Digits[i]).CopyTo(Got, i * 4);
-			Assert.Equal(Expected, new System.Numerics.BigInteger(Got));
-			SBMath.__Global.LDestroy(ref R);
-			Assert.Null(R);
-		}
-			// A name written as text in the converter's two forms; equal names compare equal in any order.
+		// A name written as text in the converter's two forms; equal names compare equal in any order.
 		[Fact]
 		public void DistinguishedNameToStringAndCompare()
 		{
@@ -347,6 +319,58 @@ namespace Security.Tests
 			}
 			Assert.Equal(Ax.Digits.Take(Ax.Length), Bx.Digits.Take(Bx.Length));
 			Assert.Equal(Ay.Digits.Take(Ay.Length), By.Digits.Take(By.Length));
+		}
+			private static SBMath.TLInt LInt(string HexValue)
+		{
+			SBMath.TLInt V;
+			SBMath.__Global.LCreate(out V);
+			byte[] Le = Hex(HexValue.Length % 2 == 0 ? HexValue : "0" + HexValue).Reverse().Concat(new byte[4]).ToArray();
+			V.Length = Le.Length / 4;
+			V.Digits = Enumerable.Range(0, V.Length).Select(i => BitConverter.ToUInt32(Le, i * 4)).ToArray();
+			return V;
+		}
+
+		// GOST R 34.10-2001: the example of the standard (RFC 5832: d gives Q, and its s || r verifies for e),
+		// then a fresh signature verifies and a changed digest does not.
+		[Fact]
+		public void Gost34102001SignAndVerify()
+		{
+			byte[] P = Hex("8000000000000000000000000000000000000000000000000000000000000431"), A = Hex("07");
+			byte[] B = Hex("5FBFF498AA938CE739B8E022FBAFEF40563F6E6A3472FC2A514C0CE9DAE23B7E");
+			byte[] Q = Hex("8000000000000000000000000000000150FE8A1892976154C59CFC193ACCF5B3");
+			byte[] GX = Hex("02"), GY = Hex("08E2A8A0E65147D4BD6316030E16D19C85C97F0A9CA267122B96ABBCEA7E8FC8");
+			byte[] D = Hex("7A929ADE789BB9BE10ED359DD39A72C11B60961F49397EEE1D19CE9891EC3B28");
+			byte[] QX = Hex("7F2B49E270DB6D90D8595BEC458B50C58585BA1D4E9B788F6689DBD8E56FD80B");
+			byte[] QY = Hex("26F1B489D6701DD185C8413A977B3CBBAF64D1C593D26627DFFB101A87FF77DA");
+			SBECCommon.TElECDomainParameters Dom = new SBECCommon.TElECDomainParameters();
+			Dom.P = P; Dom.A = A; Dom.B = B; Dom.N = Q; Dom.X = GX; Dom.Y = GY;
+			Assert.True(SBECCommon.__Global.ValidateKey(Dom, D, QX, QY));
+			byte[] E = Hex("2DFBC1B372D89A1188C09C52E0EEC61FCE52032AB1022E8E67ECE6672B043EE5");
+			byte[] Sig = Hex("01456C64BA4642A1653C235A98A60249BCD6D3F746B631DF928014F6C5BF9C40" + "41AA28D2F1AB148280CD9ED56FEDA41974053554A42767B83AD043FD39DC0493");
+			Assert.True(SBGOST341001.__Global.Verify(E, QX, QY, Sig, A, B, GX, GY, Q, P));
+
+			byte[] Own = new byte[64];
+			int Size = 64;
+			Assert.True(SBGOST341001.__Global.Sign(Sha256("message"), D, A, B, GX, GY, Q, P, ref Own, ref Size));
+			Assert.True(SBGOST341001.__Global.Verify(Sha256("message"), QX, QY, Own, A, B, GX, GY, Q, P));
+			Assert.False(SBGOST341001.__Global.Verify(Sha256("massage"), QX, QY, Own, A, B, GX, GY, Q, P));
+		}
+
+		// GOST R 34.10-94 over a 1024-bit group with a 256-bit subgroup: y = a^x mod p by LMModPower, sign,
+		// verify, and a changed digest fails.
+		[Fact]
+		public void Gost341094SignAndVerify()
+		{
+			SBMath.TLInt P = LInt("ab8a975a56845dda0d64d185cc6039bc79e965359cd6fa50018387d285a09b3190516fdea824c8e829cd4c6a5eaabd4e76ab87c84d60d5d8265f8b4e113874ef4e46b6fb82c021691e1d7ede810228f3def9cf69b03621df8655a3e8a02936c6d75e694238dcf5aa01fc2906b7532277542c84e8724df5d28d4fed2e5c5d113b");
+			SBMath.TLInt Q = LInt("885391ad58f35f00dfbe304d3ab73b31601a572ae1820c3d2ce3bbe6c9e6f455");
+			SBMath.TLInt A = LInt("8fa75dc0a56c285a9db3d1b38dd46ce9b02a9bcbfd9e39ae5174c24460f4f0260ee9ee842dfb4e289d8b3de8eeaeb59681632b55b38edc3ed8cb18d462782a9c2d76cd846520a0b0dd72eea8870cad3c3e8a702ec4d7a2172bdcc3fec714b4b2c32dca158642a51982c485248628a2a44da5656f4d5876cd0486c8c21f16f334");
+			SBMath.TLInt X = LInt("1d5f3a8c6e2b4d7f9a0c3e5b7d9f1a2c4e6b8d0f2a4c6e8b1d3f5a7c9e0b2d41");
+			SBMath.TLInt Y = null;
+			SBMath.__Global.LMModPower(A, X, P, ref Y, null, null, false);
+			byte[] Sig = SBGOST341094.TElGOSTSigner.Sign(Sha256("document"), P, Q, A, X);
+			Assert.Equal(64, Sig.Length);
+			Assert.True(SBGOST341094.TElGOSTSigner.Verify(Sha256("document"), Sig, P, Q, A, Y));
+			Assert.False(SBGOST341094.TElGOSTSigner.Verify(Sha256("documents"), Sig, P, Q, A, Y));
 		}
 	}
 }

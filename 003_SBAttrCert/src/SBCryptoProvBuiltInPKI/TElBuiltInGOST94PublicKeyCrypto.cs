@@ -8,6 +8,7 @@ using SBPublicKeyCrypto;
 using SBMath;
 using SBCryptoProvBuiltIn;
 using SBCryptoProvBuiltInHash;
+using SBGOST341094;
 
 #if !BUILDER_CS
 namespace SBCryptoProvBuiltInPKI
