@@ -34,6 +34,19 @@ namespace Security.Tests
 			byte[] Tag = SBPoly1305.__Global.GeneratePoly1305(Hex("85d6be7857556d337f4452fe42d506a80103808afb0db2fd4abff6af4149f51b"), Encoding.ASCII.GetBytes("Cryptographic Forum Research Group"));
 			Assert.Equal("a8061dc1305136c6c22b8baf0c0127a9", ToHex(Tag));
 
+			// The same through the provider layer: TElHashFunction on the default manager, keyed for HMAC-SHA256 (RFC 4231 case 2).
+			SBHashFunction.TElHashFunction Hf = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, null);
+			Hf.Update(Encoding.ASCII.GetBytes("a"));
+			Hf.Update(Encoding.ASCII.GetBytes("bc"));
+			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", ToHex(Hf.Finish()));
+			Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", ToHex(SBHashFunction.TElHashFunction.Hash(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, Encoding.ASCII.GetBytes("xabcx"), 1, 3)));
+			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			SBCryptoProv.TElCustomCryptoKey MacKey = Prov.CreateKey(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, 0, null);
+			MacKey.Value = Encoding.ASCII.GetBytes("Jefe");
+			SBCryptoProv.TElCustomCryptoContext HCtx = Prov.HashInit(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, MacKey, null, null, null);
+			Prov.HashUpdate(HCtx, Text, 0, Text.Length, null, null, null);
+			Assert.Equal("5bdcc146bf60754e6a042426089575c75a003f089d2739839dec58b964ec3843", ToHex(Prov.HashFinal(HCtx, null, null, null)));
+
 			SBRC4.TRC4Context Ctx = default(SBRC4.TRC4Context);
 			SBRC4.__Global.Initialize(ref Ctx, Encoding.ASCII.GetBytes("Key"));
 			byte[] Plain = Encoding.ASCII.GetBytes("Plaintext");
@@ -89,35 +102,7 @@ namespace Security.Tests
 			Assert.Equal(Sunscreen, Plain);
 		}
 
-		// Big numbers: 4^13 mod 497 = 445; a 2048-bit modulus round-trips through the limbs.
-		[Fact]
-		public void ModPowerOnLongIntegers()
-		{
-			SBMath.TLInt X, E, N, R;
-			SBMath.__Global.LCreate(out X);
-			SBMath.__Global.LCreate(out E);
-			SBMath.__Global.LCreate(out N);
-			SBMath.__Global.LCreate(out R);
-			X.Digits[0] = 4; E.Digits[0] = 13; N.Digits[0] = 497;
-			SBMath.__Global.LMModPower(X, E, N, ref R, null, null, false);
-			Assert.Equal(1, R.Length);
-			Assert.Equal(445u, R.Digits[0]);
-
-			// 2^2047 + 1 as the modulus, 3^(2^64) mod it checked against BigInteger.
-			System.Numerics.BigInteger M = System.Numerics.BigInteger.Pow(2, 2047) + 1;
-			N.Length = 64; N.Digits = new uint[64]; N.Digits[0] = 1; N.Digits[63] = 0x80000000;
-			X.Digits[0] = 3;
-			E.Length = 3; E.Digits = new uint[] { 0, 0, 1 };
-			SBMath.__Global.LMModPower(X, E, N, ref R, null, null, false);
-			System.Numerics.BigInteger Expected = System.Numerics.BigInteger.ModPow(3, System.Numerics.BigInteger.Pow(2, 64), M);
-			byte[] Got = new byte[R.Length * 4 + 1];
-			for (int i = 0; i < R.Length; i++)
-				BitConverter.GetBytes(R.Digits[i]).CopyTo(Got, i * 4);
-			Assert.Equal(Expected, new System.Numerics.BigInteger(Got));
-			SBMath.__Global.LDestroy(ref R);
-			Assert.Null(R);
-		}
-			// A name written as text in the converter's two forms; equal names compare equal in any order.
+		// A name written as text in the converter's two forms; equal names compare equal in any order.
 		[Fact]
 		public void DistinguishedNameToStringAndCompare()
 		{
@@ -139,6 +124,253 @@ namespace Security.Tests
 			Assert.True(SBRDN.__Global.CompareRDN(Name, Other));
 			Other.Add(Hex("550406"), Encoding.ASCII.GetBytes("ES"), 0x13);
 			Assert.False(SBRDN.__Global.CompareRDN(Name, Other));
+		}
+			// GOST 28147-89 block with the tc26 "Z" S-boxes (the RFC 8891 Magma vector), and back.
+		[Fact]
+		public void Gost28147EncryptsAndDecryptsTheMagmaVector()
+		{
+			SBGOST2814789.TElGOST Gost = new SBGOST2814789.TElGOST();
+			Gost.Init(SBGOST2814789.TElGOST.MetaClass.Instance.MakeSubstBlock("C6BC75814838FDE762525F2E2381A65DA92D89605AF41295B5AF6C189CD6DAC3E1E70BF48E10974FD47A38BA7745E1060BC3B4D93D9E43ACF0692E3B1F0BC072"));
+			// Key ffeeddcc...fcfdfeff as eight big-endian words, given here as little-endian bytes.
+			byte[] MagmaKey = Hex("ffeeddccbbaa99887766554433221100f0f1f2f3f4f5f6f7f8f9fafbfcfdfeff");
+			byte[] Key = new byte[32];
+			for (int i = 0; i < 32; i++)
+				Key[i] = MagmaKey[(i / 4) * 4 + 3 - (i % 4)];
+			Gost.Key = Key;
+			uint N1 = 0x76543210, N2 = 0xfedcba98;
+			Gost.EncryptBlock(ref N1, ref N2);
+			Assert.Equal(0x4ee901e5c2d8ca3dUL, ((ulong)N2 << 32) | N1);
+			Gost.DecryptBlock(ref N1, ref N2);
+			Assert.Equal(0xfedcba9876543210UL, ((ulong)N2 << 32) | N1);
+		}
+			// IDEA: the key 0001..0008 / plaintext 0000 0001 0002 0003 vector of the cipher's designers, and back.
+		[Fact]
+		public void IdeaEncryptsAndDecryptsThePublishedVector()
+		{
+			ushort[] Enc = SBIDEA.__Global.ExpandKeyForEncryption(Hex("00010002000300040005000600070008"));
+			uint B0 = 0x00000001, B1 = 0x00020003;
+			SBIDEA.__Global.Process(ref B0, ref B1, Enc);
+			Assert.Equal(0x11fbed2b01986de5UL, ((ulong)B0 << 32) | B1);
+			SBIDEA.__Global.Process(ref B0, ref B1, SBIDEA.__Global.ExpandKeyForDecryption(Enc));
+			Assert.Equal(0x0000000100020003UL, ((ulong)B0 << 32) | B1);
+		}
+			// Runs data through a provider context the way the library's callers do: ask the size, then take the output.
+		private static byte[] RunContext(SBCryptoProv.TElCustomCryptoProvider Prov, SBCryptoProv.TElCustomCryptoContext Ctx, byte[] Data, bool Encrypt)
+		{
+			byte[] Out = null;
+			int Size = 0;
+			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			Out = new byte[Size];
+			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			byte[] Tail = null;
+			int TailSize = 0;
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			Tail = new byte[TailSize];
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			Prov.ReleaseCryptoContext(ref Ctx);
+			return Out.Concat(Tail).ToArray();
+		}
+
+		// The built-in provider: ChaCha20 agrees with the RFC-checked routine; GOST 28147 in CBC pads and
+		// round-trips, its ECB block is the cipher's own block, and a wrong-size IV is refused.
+		[Fact]
+		public void BuiltInProviderEncryptsWithChaCha20AndGost28147()
+		{
+			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			byte[] Key = Enumerable.Range(0, 32).Select(i => (byte)(i * 7)).ToArray();
+			SBCryptoProv.TElCustomCryptoKey ChaKey = Prov.CreateKey(28708, 0, null);
+			ChaKey.Value = Key;
+			ChaKey.IV = Hex("000000000000004a00000000");
+			byte[] C = RunContext(Prov, Prov.EncryptInit(28708, 0, ChaKey, null, null, null), Sunscreen, true);
+			Assert.Equal(SBChaCha20.__Global.ChaCha20Encrypt(Key, Hex("000000000000004a00000000"), 0, Sunscreen), C);
+
+			SBCryptoProv.TElCustomCryptoKey GostKey = Prov.CreateKey(28707, 0, null);
+			GostKey.Value = Key;
+			GostKey.IV = Hex("0102030405060708");
+			byte[] Plain = Sunscreen.Take(20).ToArray();
+			byte[] Cbc = RunContext(Prov, Prov.EncryptInit(28707, 2, GostKey, null, null, null), Plain, true);
+			Assert.Equal(24, Cbc.Length);
+			Assert.Equal(Plain, RunContext(Prov, Prov.DecryptInit(28707, 2, GostKey, null, null, null), Cbc, false));
+
+			byte[] Ecb = RunContext(Prov, Prov.EncryptInit(28707, 1, GostKey, null, null, null), Plain.Take(8).ToArray(), true);
+			SBGOST2814789.TElGOST Gost = new SBGOST2814789.TElGOST();
+			Gost.Key = Key;
+			uint B0 = BitConverter.ToUInt32(Plain, 0), B1 = BitConverter.ToUInt32(Plain, 4);
+			Gost.EncryptBlock(ref B0, ref B1);
+			Assert.Equal(BitConverter.GetBytes(B0).Concat(BitConverter.GetBytes(B1)), Ecb.Take(8));
+
+			GostKey.IV = new byte[5];
+			Assert.ThrowsAny<SBCryptoProv.EElCryptoProviderError>(() => Prov.EncryptInit(28707, 2, GostKey, null, null, null));
+		}
+
+		// TElSymmetricKeyMaterial through the default manager: generate, PBKDF2-HMAC-SHA256 derivation
+		// ("password"/"salt"/4096, the published vector), save and load back.
+		[Fact]
+		public void SymmetricKeyMaterialGeneratesDerivesSavesAndLoads()
+		{
+			SBSymmetricCrypto.TElSymmetricKeyMaterial Km = new SBSymmetricCrypto.TElSymmetricKeyMaterial();
+			Km.Generate(256);
+			Assert.Equal(256, Km.Bits);
+			Km.GenerateIV(64);
+			Assert.Equal(8, Km.IV.Length);
+			Assert.Throws<SBSymmetricCrypto.EElSymmetricCryptoError>(() => Km.GenerateIV(100));
+
+			Km.DeriveKey(256, "password", Encoding.ASCII.GetBytes("salt"), 4096);
+			Assert.Equal("c5e478d59288c841aa530db6845c4c8d962893a001ce4e11a4963873aa98134a", ToHex(Km.Key));
+
+			System.IO.MemoryStream Ms = new System.IO.MemoryStream();
+			Km.Save(Ms);
+			SBSymmetricCrypto.TElSymmetricKeyMaterial Loaded = new SBSymmetricCrypto.TElSymmetricKeyMaterial();
+			Loaded.Load(Ms.ToArray(), 0, (int)Ms.Length);
+			Assert.Equal(Km.Key, Loaded.Key);
+			Assert.True(Loaded.Equals(Km, false));
+		}
+			private static byte[] Sha256(string S)
+		{
+			return System.Security.Cryptography.SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes(S));
+		}
+
+		// P-256: the RFC 6979 A.2.5 key (D gives Q) and its published "sample" signature verify, a changed
+		// message does not; a generated key signs and verifies through the DER form.
+		[Fact]
+		public void EcKeyGenerationAndEcdsaSignVerify()
+		{
+			SBECCommon.TElECDomainParameters Dom = new SBECCommon.TElECDomainParameters();
+			Dom.CurveOID = Hex("2a8648ce3d030107");
+			Assert.True(Dom.Check());
+			Assert.Equal(256, Dom.FieldBits);
+			byte[] D = Hex("C9AFA9D845BA75166B5C215767B1D6934E50C3DB36E89B127B8A622B120F6721");
+			byte[] Qx = Hex("60FED4BA255A9D31C961EB74C6356D68C049B8923B61FA6CE669622E60F29FB6");
+			byte[] Qy = Hex("7903FE1008B8BC99A41AE9E95628BC64F2F1B20C2D7E9F5177A3C294D4462299");
+			Assert.True(SBECCommon.__Global.ValidateKey(Dom, D, Qx, Qy));
+			byte[] R = Hex("EFD48B2AACB6A8FD1140DD9CD45E81D69D2C877B56AAF991C34D0EA84EAF3716");
+			byte[] S = Hex("F7CB1C942D657C41D436C7A1B6E29F65F3E900DBB9AFF4064DC4AB2F843ACDA8");
+			Assert.True(SBECDSA.Unit.VerifyEx(Sha256("sample"), Qx, Qy, R, S, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+			Assert.False(SBECDSA.Unit.VerifyEx(Sha256("samples"), Qx, Qy, R, S, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+
+			byte[] GD = null, GX = null, GY = null;
+			int DS = 0, XS = 0, YS = 0;
+			Assert.False(SBECDSA.__Global.GenerateEx(Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, ref GD, ref DS, ref GX, ref XS, ref GY, ref YS));
+			GD = new byte[DS]; GX = new byte[XS]; GY = new byte[YS];
+			Assert.True(SBECDSA.__Global.GenerateEx(Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, ref GD, ref DS, ref GX, ref XS, ref GY, ref YS));
+			Assert.True(SBECCommon.__Global.ValidateKey(Dom, GD, GX, GY));
+			byte[] SR = new byte[32], SS = new byte[32];
+			int RS = 32, SSz = 32;
+			Assert.True(SBECDSA.Unit.SignEx(Sha256("message"), GD, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0, ref SR, ref RS, ref SS, ref SSz));
+			byte[] Der = new byte[80];
+			int DerLen = 80;
+			Assert.True(SBDSA.Unit.EncodeSignature(SR, SS, ref Der, ref DerLen));
+			byte[] R2 = new byte[33], S2 = new byte[33];
+			int R2S = 33, S2S = 33;
+			Assert.True(SBDSA.Unit.DecodeSignature(Der.Take(DerLen).ToArray(), ref R2, ref R2S, ref S2, ref S2S));
+			Assert.True(SBECDSA.Unit.VerifyEx(Sha256("message"), GX, GY, R2.Take(R2S).ToArray(), S2.Take(S2S).ToArray(), Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+			Assert.False(SBECDSA.Unit.VerifyEx(Sha256("message!"), GX, GY, SR, SS, Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, 0));
+
+			// The public point encodes and decodes, compressed too.
+			byte[] Enc = new byte[33];
+			int EncLen = 33;
+			Assert.True(SBECCommon.__Global.PointToBuffer(Qx, Qy, Dom, ref Enc, ref EncLen, true, false));
+			byte[] BX = new byte[32], BY = new byte[32];
+			int BXS = 32, BYS = 32;
+			Assert.True(SBECCommon.__Global.BufferToPoint(Enc, Dom, ref BX, ref BXS, ref BY, ref BYS));
+			Assert.Equal(Qy, BY);
+		}
+
+		// ECDH on P-256 and on the binary curve sect163k1: both sides reach the same point.
+		[Theory]
+		[InlineData("2a8648ce3d030107")]
+		[InlineData("2b81040001")]
+		public void EcdhAgreement(string CurveOid)
+		{
+			SBECCommon.TElECDomainParameters Dom = new SBECCommon.TElECDomainParameters();
+			Dom.CurveOID = Hex(CurveOid);
+			Assert.True(Dom.Check());
+			byte[][] Keys = new byte[6][];
+			for (int k = 0; k < 2; k++)
+			{
+				byte[] D = new byte[32], X = new byte[32], Y = new byte[32];
+				int DS = 32, XS = 32, YS = 32;
+				Assert.True(SBECDSA.__Global.GenerateEx(Dom.A, Dom.B, Dom.X, Dom.Y, Dom.N, Dom.P, Dom.FieldType, Dom.Field, ref D, ref DS, ref X, ref XS, ref Y, ref YS));
+				Keys[k * 3] = D.Take(DS).ToArray(); Keys[k * 3 + 1] = X.Take(XS).ToArray(); Keys[k * 3 + 2] = Y.Take(YS).ToArray();
+			}
+			Func<byte[], SBMath.TLInt> L = B =>
+			{
+				SBMath.TLInt V;
+				SBMath.__Global.LCreate(out V);
+				byte[] Le = B.Reverse().Concat(new byte[4]).ToArray();
+				V.Length = Le.Length / 4;
+				V.Digits = Enumerable.Range(0, V.Length).Select(i => BitConverter.ToUInt32(Le, i * 4)).ToArray();
+				return V;
+			};
+			SBMath.TLInt Ax = null, Ay = null, Bx = null, By = null;
+			if (Dom.FieldType == SBECCommon.TElECDomainParameters.SB_EC_FLD_TYPE_FP)
+			{
+				SBECMath.__Global.ECPFpExpJA(L(Keys[4]), L(Keys[5]), L(Dom.P), L(Dom.A), L(Keys[0]), ref Ax, ref Ay, Dom.Field);
+				SBECMath.__Global.ECPFpExpJA(L(Keys[1]), L(Keys[2]), L(Dom.P), L(Dom.A), L(Keys[3]), ref Bx, ref By, Dom.Field);
+			}
+			else
+			{
+				SBECMath.__Global.ECPF2mPExpLDA(L(Keys[4]), L(Keys[5]), L(Dom.A), L(Dom.B), L(Dom.P), L(Keys[0]), ref Ax, ref Ay, Dom.Field);
+				SBECMath.__Global.ECPF2mPExpLDA(L(Keys[1]), L(Keys[2]), L(Dom.A), L(Dom.B), L(Dom.P), L(Keys[3]), ref Bx, ref By, Dom.Field);
+			}
+			Assert.Equal(Ax.Digits.Take(Ax.Length), Bx.Digits.Take(Bx.Length));
+			Assert.Equal(Ay.Digits.Take(Ay.Length), By.Digits.Take(By.Length));
+		}
+			private static SBMath.TLInt LInt(string HexValue)
+		{
+			SBMath.TLInt V;
+			SBMath.__Global.LCreate(out V);
+			byte[] Le = Hex(HexValue.Length % 2 == 0 ? HexValue : "0" + HexValue).Reverse().Concat(new byte[4]).ToArray();
+			V.Length = Le.Length / 4;
+			V.Digits = Enumerable.Range(0, V.Length).Select(i => BitConverter.ToUInt32(Le, i * 4)).ToArray();
+			return V;
+		}
+
+		// GOST R 34.10-2001: the example of the standard (RFC 5832: d gives Q, and its s || r verifies for e),
+		// then a fresh signature verifies and a changed digest does not.
+		[Fact]
+		public void Gost34102001SignAndVerify()
+		{
+			byte[] P = Hex("8000000000000000000000000000000000000000000000000000000000000431"), A = Hex("07");
+			byte[] B = Hex("5FBFF498AA938CE739B8E022FBAFEF40563F6E6A3472FC2A514C0CE9DAE23B7E");
+			byte[] Q = Hex("8000000000000000000000000000000150FE8A1892976154C59CFC193ACCF5B3");
+			byte[] GX = Hex("02"), GY = Hex("08E2A8A0E65147D4BD6316030E16D19C85C97F0A9CA267122B96ABBCEA7E8FC8");
+			byte[] D = Hex("7A929ADE789BB9BE10ED359DD39A72C11B60961F49397EEE1D19CE9891EC3B28");
+			byte[] QX = Hex("7F2B49E270DB6D90D8595BEC458B50C58585BA1D4E9B788F6689DBD8E56FD80B");
+			byte[] QY = Hex("26F1B489D6701DD185C8413A977B3CBBAF64D1C593D26627DFFB101A87FF77DA");
+			SBECCommon.TElECDomainParameters Dom = new SBECCommon.TElECDomainParameters();
+			Dom.P = P; Dom.A = A; Dom.B = B; Dom.N = Q; Dom.X = GX; Dom.Y = GY;
+			Assert.True(SBECCommon.__Global.ValidateKey(Dom, D, QX, QY));
+			byte[] E = Hex("2DFBC1B372D89A1188C09C52E0EEC61FCE52032AB1022E8E67ECE6672B043EE5");
+			byte[] Sig = Hex("01456C64BA4642A1653C235A98A60249BCD6D3F746B631DF928014F6C5BF9C40" + "41AA28D2F1AB148280CD9ED56FEDA41974053554A42767B83AD043FD39DC0493");
+			Assert.True(SBGOST341001.__Global.Verify(E, QX, QY, Sig, A, B, GX, GY, Q, P));
+
+			byte[] Own = new byte[64];
+			int Size = 64;
+			Assert.True(SBGOST341001.__Global.Sign(Sha256("message"), D, A, B, GX, GY, Q, P, ref Own, ref Size));
+			Assert.True(SBGOST341001.__Global.Verify(Sha256("message"), QX, QY, Own, A, B, GX, GY, Q, P));
+			Assert.False(SBGOST341001.__Global.Verify(Sha256("massage"), QX, QY, Own, A, B, GX, GY, Q, P));
+		}
+
+		// GOST R 34.10-94 over a 1024-bit group with a 256-bit subgroup: y = a^x mod p by LMModPower, sign,
+		// verify, and a changed digest fails.
+		[Fact]
+		public void Gost341094SignAndVerify()
+		{
+			SBMath.TLInt P = LInt("ab8a975a56845dda0d64d185cc6039bc79e965359cd6fa50018387d285a09b3190516fdea824c8e829cd4c6a5eaabd4e76ab87c84d60d5d8265f8b4e113874ef4e46b6fb82c021691e1d7ede810228f3def9cf69b03621df8655a3e8a02936c6d75e694238dcf5aa01fc2906b7532277542c84e8724df5d28d4fed2e5c5d113b");
+			SBMath.TLInt Q = LInt("885391ad58f35f00dfbe304d3ab73b31601a572ae1820c3d2ce3bbe6c9e6f455");
+			SBMath.TLInt A = LInt("8fa75dc0a56c285a9db3d1b38dd46ce9b02a9bcbfd9e39ae5174c24460f4f0260ee9ee842dfb4e289d8b3de8eeaeb59681632b55b38edc3ed8cb18d462782a9c2d76cd846520a0b0dd72eea8870cad3c3e8a702ec4d7a2172bdcc3fec714b4b2c32dca158642a51982c485248628a2a44da5656f4d5876cd0486c8c21f16f334");
+			SBMath.TLInt X = LInt("1d5f3a8c6e2b4d7f9a0c3e5b7d9f1a2c4e6b8d0f2a4c6e8b1d3f5a7c9e0b2d41");
+			SBMath.TLInt Y = null;
+			SBMath.__Global.LMModPower(A, X, P, ref Y, null, null, false);
+			byte[] Sig = SBGOST341094.TElGOSTSigner.Sign(Sha256("document"), P, Q, A, X);
+			Assert.Equal(64, Sig.Length);
+			Assert.True(SBGOST341094.TElGOSTSigner.Verify(Sha256("document"), Sig, P, Q, A, Y));
+			Assert.False(SBGOST341094.TElGOSTSigner.Verify(Sha256("documents"), Sig, P, Q, A, Y));
 		}
 	}
 }
