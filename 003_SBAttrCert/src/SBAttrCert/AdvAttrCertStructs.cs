@@ -594,14 +594,15 @@ namespace SBAttrCert
 			CTag = TElASN1ConstrainedTag.CreateInstance();
             try
             {
-                // The value is encoded and appended to FValues before the base writes the values.
-                // Its output therefore includes this encoding as its last value.
+                // The value is encoded into FValues, replacing what a load left there (the syntax
+                // holds one value), before the base writes the values.
                 FValue.SaveToTag(CTag);
                 int i = 0;
                 CTag.SaveToBuffer(ref V, 0, ref i);
                 SBUtils.__Global.SetLength(ref V, i);
                 CTag.SaveToBuffer(ref V, 0, ref i);
                 SBUtils.__Global.SetLength(ref V, i);
+                FValues.Clear();
                 FValues.Add(V);
             }
             finally

@@ -129,14 +129,15 @@ namespace SBAttrCert
 			L = ValuesTag.Count;
 			for (I = 0; I != L; I++) 
 			{
-				Child = (TElASN1SimpleTag)ValuesTag.GetField(I);
+				// a value may be constructed, so it is saved as the tag it is
+				TElASN1CustomTag Value = ValuesTag.GetField(I);
 				int VSize = 0;
 				// The first call passes a zero-size buffer so it only reports the needed size in
 				// VSize; the buffer is then sized and the second call writes the bytes. The same
 				// two-pass pattern is used wherever SaveToBuffer appears below.
-				Child.SaveToBuffer(ref V, 0, ref VSize);
+				Value.SaveToBuffer(ref V, 0, ref VSize);
 				SBUtils.__Global.SetLength(ref V, VSize);
-				Child.SaveToBuffer(ref V, 0, ref VSize);
+				Value.SaveToBuffer(ref V, 0, ref VSize);
 				SBUtils.__Global.SetLength(ref V, VSize);
 				FValues.Add(V);
 			}

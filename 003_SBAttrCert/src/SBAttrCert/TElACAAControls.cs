@@ -59,7 +59,7 @@ namespace SBAttrCert
 				throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
 			}
 			TElASN1SimpleTag STag;
-			STag = Tag.GetField(Tag.Count - 1);
+			STag = (TElASN1SimpleTag)Tag.GetField(Tag.Count - 1);
 			FPermitSpecified = SBASN1Tree.__Global.ASN1ReadBoolean(STag);
 			int i;
 			// Walks every field but the last; a repeated tag overwrites the earlier value and does
@@ -70,7 +70,7 @@ namespace SBAttrCert
 				switch (Tag.GetField(i).TagId)
 				{
 					case 2:
-						STag = Tag.GetField(i);
+						STag = (TElASN1SimpleTag)Tag.GetField(i);
 						FPathLenConstraint = SBASN1Tree.__Global.ASN1ReadInteger(STag);
 						break;
 					
@@ -78,7 +78,7 @@ namespace SBAttrCert
 						FPermittedAttrs = new TElACAttrSpec();
 						try
 						{
-							FPermittedAttrs.LoadFromTag(Tag.GetField(i));
+							FPermittedAttrs.LoadFromTag((TElASN1ConstrainedTag)Tag.GetField(i));
 						}
 						catch (System.Exception )
 						{
@@ -95,7 +95,7 @@ namespace SBAttrCert
 						FExcludedAttrs = new TElACAttrSpec();
 						try
 						{
-							FExcludedAttrs.LoadFromTag(Tag.GetField(i));
+							FExcludedAttrs.LoadFromTag((TElASN1ConstrainedTag)Tag.GetField(i));
 						}
 						catch (System.Exception )
 						{
@@ -121,21 +121,21 @@ namespace SBAttrCert
 			TElASN1SimpleTag stag;
 			if (FPathLenConstraint >= 0)
 			{
-				stag = Tag.GetField(Tag.AddField(false));
+				stag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 				SBASN1Tree.__Global.ASN1WriteInteger(stag, FPathLenConstraint);
 			}
 			TElASN1ConstrainedTag seq;
 			if (FPermittedAttrs != null)
 			{
-				seq = Tag.GetField(Tag.AddField(true));
+				seq = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 				FPermittedAttrs.SaveToTag(seq);
 			}
 			if (FExcludedAttrs != null)
 			{
-				seq = Tag.GetField(Tag.AddField(true));
+				seq = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 				FExcludedAttrs.SaveToTag(seq);
 			}
-			stag = Tag.GetField(Tag.AddField(false));
+			stag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 			SBASN1Tree.__Global.ASN1WriteBoolean(stag, FPermitSpecified);
 		}
 		

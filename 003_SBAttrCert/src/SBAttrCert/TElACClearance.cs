@@ -84,21 +84,23 @@ namespace SBAttrCert
 			TElASN1SimpleTag sTag;
 			TElASN1ConstrainedTag ctag;
 			TElASN1ConstrainedTag stag;
-			sTag = Tag.GetField(0);
+			sTag = (TElASN1SimpleTag)Tag.GetField(0);
 			if (!sTag.CheckType(128, false))
 			{
 				throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
 			}
 			FPolicyID = sTag.Content;
-			sTag = Tag.GetField(1);
+			sTag = (TElASN1SimpleTag)Tag.GetField(1);
 			if (!sTag.CheckType(129, false))
 			{
 				throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
 			}
+			// the class list reads its BIT STRING under the universal tag
+			sTag.TagId = 3;
 			FClassList.LoadFromTag(sTag);
 			if (Tag.Count == 3)
 			{
-				ctag = Tag.GetField(2);
+				ctag = (TElASN1ConstrainedTag)Tag.GetField(2);
 				if (!ctag.CheckType(49, true))
 				{
 					throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
@@ -108,7 +110,7 @@ namespace SBAttrCert
 				int stop = ctag.Count - 1;
 				for (i = 0; i <= stop; i++)
 				{
-					stag = ctag.GetField(i);
+					stag = (TElASN1ConstrainedTag)ctag.GetField(i);
 					SC = new TElACSecurityCategory();
 					// A category is added only after it loads; if it fails, it is freed and the
 					// categories already loaded stay in the list.
@@ -134,22 +136,25 @@ namespace SBAttrCert
 			TElASN1ConstrainedTag stag;
 			TElASN1SimpleTag ptag;
 			Tag.TagId = 48;
-			ptag = Tag.GetField(Tag.AddField(false));
+			ptag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
+			ptag.TagId = 128;
 			ptag.Content = FPolicyID;
-			ptag = Tag.GetField(Tag.AddField(false));
+			ptag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 			FClassList.SaveToTag(ptag);
+			// [1], as LoadFromTag reads it
+			ptag.TagId = 129;
 			// The category SET is left out when the list is empty, matching the two-field form the
 			// reader accepts.
 			if (FSecurityCategories.Count > 0)
 			{
-				tag = Tag.GetField(Tag.AddField(true));
+				tag = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 				tag.TagId = 49;
 				TElACSecurityCategory SC;
 				int i;
 				int stop = FSecurityCategories.Count - 1;
 				for (i = 0; i <= stop; i++)
 				{
-					stag = tag.GetField(tag.AddField(true));
+					stag = (TElASN1ConstrainedTag)tag.GetField(tag.AddField(true));
 					SC = FSecurityCategories[i] as TElACSecurityCategory;
 					SC.SaveToTag(stag);
 				}

@@ -63,7 +63,7 @@ namespace SBAttrCert
 				// result still falls through and is not rejected.
 				try
 				{
-					ctag = Tag.GetField(i);
+					ctag = (TElASN1ConstrainedTag)Tag.GetField(i);
 					i = i + 1;
 					success = FPolicyAuthority.LoadFromTag(ctag, false);
 				}
@@ -77,12 +77,12 @@ namespace SBAttrCert
 					}
 				}
 			}
-			ctag = Tag.GetField(i);
+			ctag = (TElASN1ConstrainedTag)Tag.GetField(i);
 			i = i + 1;
 			int stop = ctag.Count - 1;
 			for (j = 0; j <= stop; j++)
 			{
-				stag = ctag.GetField(j);
+				stag = (TElASN1SimpleTag)ctag.GetField(j);
 				// The first value's tag sets the type for all values; later values with other tags
 				// are decoded as that type, and values of an unknown type are skipped.
 				if (j == 0)
@@ -113,16 +113,16 @@ namespace SBAttrCert
 			TElASN1SimpleTag stag;
 			if (FPolicyAuthority != null)
 			{
-				ctag = Tag.GetField(Tag.AddField(true));
+				ctag = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 				FPolicyAuthority.SaveToTag(ctag);
 			}
-			ctag = Tag.GetField(Tag.AddField(true));
+			ctag = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 			ctag.TagId = 48;
 			int i;
 			int stop = FValues.Count - 1;
 			for (i = 0; i <= stop; i++)
 			{
-				stag = ctag.GetField(ctag.AddField(false));
+				stag = (TElASN1SimpleTag)ctag.GetField(ctag.AddField(false));
 				stag.TagId = (byte) FValuesType;
 				if (FValuesType == 4)
 				{

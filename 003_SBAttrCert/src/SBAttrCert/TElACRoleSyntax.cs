@@ -55,7 +55,7 @@ namespace SBAttrCert
 			int stop = Tag.Count - 1;
 			for (i = 0; i <= stop; i++)
 			{
-				STag = Tag.GetField(i);
+				STag = (TElASN1ConstrainedTag)Tag.GetField(i);
 				if (STag.TagId == 128)
 				{
 					// A repeated authority field replaces the earlier object without freeing it.
@@ -83,7 +83,7 @@ namespace SBAttrCert
 					{
 						throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
 					}
-					CTag = STag.GetField(0);
+					CTag = (TElASN1ConstrainedTag)STag.GetField(0);
 					FRoleAuthority = new TElGeneralNames();
 					if (!FRoleAuthority.LoadFromTag(CTag, false))
 					{
@@ -99,8 +99,8 @@ namespace SBAttrCert
 					{
 						throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
 					}
-					CTag = STag.GetField(0);
-					NameLoaded = FRoleName.LoadFromTag(CTag);
+					// the name inside may be a primitive one (a URI, a DNS name ...)
+					NameLoaded = FRoleName.LoadFromTag(STag.GetField(0));
 					if (!NameLoaded)
 					{
 						throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
@@ -118,8 +118,8 @@ namespace SBAttrCert
 		}
 		
 		/// <summary>
-		/// Always writes the implicit form, retagging after SaveToTag because SaveToTag sets its
-		/// own tag id.
+		/// Writes the explicit forms [0] and [1], each wrapping one element, which LoadFromTag
+		/// reads back (a constructed tag can not carry the primitive ids 128 and 129).
 		/// </summary>
 		public void  SaveToTag(TElASN1ConstrainedTag Tag)
 		{
@@ -128,13 +128,14 @@ namespace SBAttrCert
 			TElASN1SimpleTag stag;
 			if (FRoleAuthority != null)
 			{
-				ctag = Tag.GetField(Tag.AddField(true));
-				FRoleAuthority.SaveToTag(ctag);
-				ctag.TagId = 128;
+				ctag = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
+				ctag.TagId = 160;
+				FRoleAuthority.SaveToTag((TElASN1ConstrainedTag)ctag.GetField(ctag.AddField(true)));
 			}
-			stag = Tag.GetField(Tag.AddField(false));
+			ctag = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
+			ctag.TagId = 161;
+			stag = (TElASN1SimpleTag)ctag.GetField(ctag.AddField(false));
 			FRoleName.SaveToTag(stag);
-			stag.TagId = 129;
 		}
 		
 		public TElGeneralNames RoleAuthority

@@ -50,7 +50,7 @@ namespace SBAttrCert
 				throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
 			}
 			TElASN1SimpleTag sTag;
-			sTag = Tag.GetField(0);
+			sTag = (TElASN1SimpleTag)Tag.GetField(0);
 			if (!sTag.CheckType(128, false))
 			{
 				throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
@@ -75,7 +75,7 @@ namespace SBAttrCert
 			}
 			else
 			{
-				FValue = content.Content;
+				FValue = ((TElASN1SimpleTag)content).Content;
 			}
 		}
 		
@@ -83,9 +83,11 @@ namespace SBAttrCert
 		{
 			Tag.TagId = 48;
 			TElASN1SimpleTag sTag;
-			sTag = Tag.GetField(Tag.AddField(false));
+			sTag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
+			sTag.TagId = 128;
 			sTag.Content = FType;
-			sTag = Tag.GetField(Tag.AddField(false));
+			sTag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
+			sTag.TagId = 129;
 			sTag.Content = FValue;
 			// A constructed value already holds its own header, so a header is written only when
 			// SimpleValue is set.

@@ -51,7 +51,7 @@ namespace SBAttrCert
 			{
 				throw new EElAttrCertificateError("Wrong attribute certificate format", 37377, 0);
 			}
-			TElASN1ConstrainedTag tag;
+			TElASN1CustomTag tag;
 			tag = Tag.GetField(0);
 			// The first two fields are always service then ident; position alone decides which is
 			// which.
@@ -67,7 +67,7 @@ namespace SBAttrCert
 			if (Tag.Count == 3)
 			{
 				TElASN1SimpleTag stag;
-				stag = Tag.GetField(2);
+				stag = (TElASN1SimpleTag)Tag.GetField(2);
 				// The third field is not type-checked, and its content is taken as raw bytes.
 				FAuthInfo = SBUtils.__Global.StringOfBytes(stag.Content);
 			}
@@ -77,15 +77,16 @@ namespace SBAttrCert
 		{
 			Tag.TagId = 48;
 			TElASN1SimpleTag stag;
-			stag = Tag.GetField(Tag.AddField(false));
+			stag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 			FService.SaveToTag(stag);
-			stag = Tag.GetField(Tag.AddField(false));
+			stag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 			FIdent.SaveToTag(stag);
 			// An empty or null auth info is left out, so it reads back as empty and not as a
 			// present empty field.
 			if (((FAuthInfo != null)?FAuthInfo.Length:0) > 0)
 			{
-				stag = Tag.GetField(Tag.AddField(false));
+				stag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
+				stag.TagId = 4;
 				stag.Content = SBUtils.__Global.BytesOfString(FAuthInfo);
 			}
 		}

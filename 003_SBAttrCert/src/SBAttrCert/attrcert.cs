@@ -19,16 +19,17 @@ namespace SBAttrCert
 		internal const string SMandatoryFieldMissing = "Mandatory certificate field is missing";
 		internal const string SWrongFieldValue = "Wrong certificate field value";
 
-		public static readonly SBConstants.TByteArrayConst SB_OID_ATTRIBUTE_CERT = (SBConstants.TByteArrayConst) "";
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AUDIT_IDENTITY = (SBConstants.TByteArrayConst) "";
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_PROXYING = (SBConstants.TByteArrayConst) "";
+		// The OIDs of RFC 5755 (id-pe 1.3.6.1.5.5.7.1, id-aca 1.3.6.1.5.5.7.10) and X.509 (2.5.4.58)
+		public static readonly SBConstants.TByteArrayConst SB_OID_ATTRIBUTE_CERT = (SBConstants.TByteArrayConst) ("" + (char) 85 + (char) 4 + (char) 58);
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AUDIT_IDENTITY = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 1 + (char) 4);
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_PROXYING = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 1 + (char) 10);
 		public static readonly SBConstants.TByteArrayConst SB_OID_AC_TARGET_INFORMATION = (SBConstants.TByteArrayConst) ("" + (char) 85 + (char) 29 + (char) 55);
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AA_CONTROLS = (SBConstants.TByteArrayConst) "";
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AUTHENTICATION_INFO = (SBConstants.TByteArrayConst) "";
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_ACCESS_IDENTITY = (SBConstants.TByteArrayConst) "";
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_CHARGING_IDENTITY = (SBConstants.TByteArrayConst) "";
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_GROUP = (SBConstants.TByteArrayConst) "";
-		public static readonly SBConstants.TByteArrayConst SB_OID_AC_ENC_ATTRS = (SBConstants.TByteArrayConst) "";
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AA_CONTROLS = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 1 + (char) 6);
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AUTHENTICATION_INFO = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 10 + (char) 1);
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_ACCESS_IDENTITY = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 10 + (char) 2);
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_CHARGING_IDENTITY = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 10 + (char) 3);
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_GROUP = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 10 + (char) 4);
+		public static readonly SBConstants.TByteArrayConst SB_OID_AC_ENC_ATTRS = (SBConstants.TByteArrayConst) ("" + (char) 43 + (char) 6 + (char) 1 + (char) 5 + (char) 5 + (char) 7 + (char) 10 + (char) 6);
 		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AT_ROLE = (SBConstants.TByteArrayConst) ("" + (char) 85 + (char) 4 + (char) 72);
 		public static readonly SBConstants.TByteArrayConst SB_OID_AC_AT_CLEARANCE = (SBConstants.TByteArrayConst) ("" + (char) 85 + (char) 1 + (char) 5 + (char) 55);
 		public static readonly SBConstants.TByteArrayConst SB_OID_AC_NO_REV_AVAIL = (SBConstants.TByteArrayConst) ("" + (char) 85 + (char) 29 + (char) 56);
