@@ -372,5 +372,48 @@ namespace Security.Tests
 			Assert.True(SBGOST341094.TElGOSTSigner.Verify(Sha256("document"), Sig, P, Q, A, Y));
 			Assert.False(SBGOST341094.TElGOSTSigner.Verify(Sha256("documents"), Sig, P, Q, A, Y));
 		}
+			// SRP-6a (RFC 5054, 1024-bit group): x of the appendix B example, then client and server reach the
+		// same secret; a wrong password gives another one and a zero client value is refused.
+		[Fact]
+		public void SrpClientAndServerAgree()
+		{
+			byte[] Salt = Hex("BEB25379D1A8581EB5A727673A2441EE");
+			SBSRP.TSRPContext Server = default(SBSRP.TSRPContext), Client = default(SBSRP.TSRPContext);
+			SBSRP.__Global.SrpInitContext(ref Server);
+			SBSRP.__Global.SrpInitContext(ref Client);
+			SBMath.TLInt X = null;
+			SBSRP.__Global.SrpPrepareClientX("alice", "password123", Salt, ref X);
+			Assert.Equal("94b7555aabe9127cc58ccf4993db6cf84d16c124", ToHex(SBSRP.__Global.SrpLIntToBytesImplicit(X)));
+
+			SBMath.TLInt N = null, G = null, V = null;
+			SBMath.__Global.LCreate(out N); SBMath.__Global.LCreate(out G);
+			SBSRP.__Global.LInitBytes(N, SBSRP.__Global.TSRPPrimes_1024);
+			SBSRP.__Global.LInitBytes(G, new byte[] { 2 });
+			SBMath.__Global.LMModPower(G, X, N, ref V, null, null, false);
+
+			SBSRP.__Global.LInitBytes(Server.N, SBSRP.__Global.TSRPPrimes_1024);
+			SBSRP.__Global.LInitBytes(Server.G, new byte[] { 2 });
+			SBSRP.__Global.LInitBytes(Server.V, SBSRP.__Global.LIntToBytes(V));
+			Server.Salt = Salt;
+			SBSRP.__Global.SrpServerInit(ref Server);
+
+			Func<string, byte[]> ClientSecret = Password =>
+			{
+				SBSRP.__Global.LInitBytes(Client.N, SBSRP.__Global.TSRPPrimes_1024);
+				SBSRP.__Global.LInitBytes(Client.G, new byte[] { 2 });
+				SBSRP.__Global.LInitBytes(Client.B, SBSRP.__Global.SrpLIntToBytesImplicit(Server.B));
+				SBSRP.__Global.SrpPrepareClientX("alice", Password, Salt, ref Client.X);
+				SBSRP.__Global.SrpPrepareClientKeyTLS(ref Client);
+				SBSRP.__Global.LInitBytes(Server.A, SBSRP.__Global.SrpLIntToBytesImplicit(Client.A));
+				SBSRP.__Global.SrpPrepareServerKeyTLS(ref Server);
+				return SBSRP.__Global.SrpLIntToBytesImplicit(Client.S);
+			};
+			Assert.Equal(ClientSecret("password123"), SBSRP.__Global.SrpLIntToBytesImplicit(Server.S));
+			Assert.NotEqual(ClientSecret("password124"), SBSRP.__Global.SrpLIntToBytesImplicit(Server.S));
+
+			SBSRP.__Global.LInitBytes(Server.A, new byte[] { 0 });
+			Assert.Throws<SBUtils.ESecureBlackboxError>(() => SBSRP.__Global.SrpPrepareServerKeyTLS(ref Server));
+			SBSRP.__Global.SrpDestroyContext(ref Server);
+		}
 	}
 }
