@@ -361,9 +361,9 @@ namespace Security.Tests
 		[Fact]
 		public void Gost341094SignAndVerify()
 		{
-			SBMath.TLInt P = LInt("ab8a975a56845dda0d64d185cc6039bc79e965359cd6fa50018387d285a09b3190516fdea824c8e829cd4c6a5eaabd4e76ab87c84d60d5d8265f8b4e113874ef4e46b6fb82c021691e1d7ede810228f3def9cf69b03621df8655a3e8a02936c6d75e694238dcf5aa01fc2906b7532277542c84e8724df5d28d4fed2e5c5d113b");
+			SBMath.TLInt P = LInt(Group1024P);
 			SBMath.TLInt Q = LInt("885391ad58f35f00dfbe304d3ab73b31601a572ae1820c3d2ce3bbe6c9e6f455");
-			SBMath.TLInt A = LInt("8fa75dc0a56c285a9db3d1b38dd46ce9b02a9bcbfd9e39ae5174c24460f4f0260ee9ee842dfb4e289d8b3de8eeaeb59681632b55b38edc3ed8cb18d462782a9c2d76cd846520a0b0dd72eea8870cad3c3e8a702ec4d7a2172bdcc3fec714b4b2c32dca158642a51982c485248628a2a44da5656f4d5876cd0486c8c21f16f334");
+			SBMath.TLInt A = LInt(Group1024G);
 			SBMath.TLInt X = LInt("1d5f3a8c6e2b4d7f9a0c3e5b7d9f1a2c4e6b8d0f2a4c6e8b1d3f5a7c9e0b2d41");
 			SBMath.TLInt Y = null;
 			SBMath.__Global.LMModPower(A, X, P, ref Y, null, null, false);
@@ -414,6 +414,39 @@ namespace Security.Tests
 			SBSRP.__Global.LInitBytes(Server.A, new byte[] { 0 });
 			Assert.Throws<SBUtils.ESecureBlackboxError>(() => SBSRP.__Global.SrpPrepareServerKeyTLS(ref Server));
 			SBSRP.__Global.SrpDestroyContext(ref Server);
+		}
+			private const string Group1024P = "ab8a975a56845dda0d64d185cc6039bc79e965359cd6fa50018387d285a09b3190516fdea824c8e829cd4c6a5eaabd4e76ab87c84d60d5d8265f8b4e113874ef4e46b6fb82c021691e1d7ede810228f3def9cf69b03621df8655a3e8a02936c6d75e694238dcf5aa01fc2906b7532277542c84e8724df5d28d4fed2e5c5d113b";
+		private const string Group1024G = "8fa75dc0a56c285a9db3d1b38dd46ce9b02a9bcbfd9e39ae5174c24460f4f0260ee9ee842dfb4e289d8b3de8eeaeb59681632b55b38edc3ed8cb18d462782a9c2d76cd846520a0b0dd72eea8870cad3c3e8a702ec4d7a2172bdcc3fec714b4b2c32dca158642a51982c485248628a2a44da5656f4d5876cd0486c8c21f16f334";
+
+		// DH: both sides' LMModPower give one secret. ElGamal: encrypt/decrypt, the pair's DER form
+		// round-trips, a signature verifies and fails for another message.
+		[Fact]
+		public void DiffieHellmanAndElGamal()
+		{
+			SBMath.TLInt P = LInt(Group1024P), G = LInt(Group1024G);
+			SBMath.TLInt Xa = LInt("5a17c3e9"), Xb = LInt("c0ffee1234567890"), Ya = null, Yb = null, Sa = null, Sb = null;
+			SBMath.__Global.LMModPower(G, Xa, P, ref Ya, null, null, false);
+			SBMath.__Global.LMModPower(G, Xb, P, ref Yb, null, null, false);
+			SBMath.__Global.LMModPower(Yb, Xa, P, ref Sa, null, null, false);
+			SBMath.__Global.LMModPower(Ya, Xb, P, ref Sb, null, null, false);
+			Assert.Equal(SBSRP.__Global.LIntToBytes(Sa), SBSRP.__Global.LIntToBytes(Sb));
+
+			SBMath.TLInt M = LInt("48656c6c6f20456c47616d616c"), A = null, B = null, D = null;
+			SBElgamal.__Global.Encrypt(M, P, G, Ya, ref A, ref B);
+			byte[] Blob = new byte[300];
+			int Size = 300;
+			Assert.True(SBElgamal.__Global.EncodeResult(SBSRP.__Global.SrpLIntToBytesImplicit(A), SBSRP.__Global.SrpLIntToBytesImplicit(B), ref Blob, ref Size));
+			byte[] A2 = new byte[200], B2 = new byte[200];
+			int AS = 200, BS = 200;
+			Assert.True(SBElgamal.__Global.DecodeResult(Blob.Take(Size).ToArray(), ref A2, ref AS, ref B2, ref BS));
+			SBMath.TLInt A3 = LInt(ToHex(A2.Take(AS).ToArray())), B3 = LInt(ToHex(B2.Take(BS).ToArray()));
+			SBElgamal.__Global.Decrypt(P, Xa, A3, B3, ref D);
+			Assert.Equal("48656c6c6f20456c47616d616c", ToHex(SBSRP.__Global.SrpLIntToBytesImplicit(D)));
+
+			SBMath.TLInt R = null, S = null;
+			SBElgamal.__Global.Sign(M, P, G, Xa, ref R, ref S);
+			Assert.True(SBElgamal.__Global.Verify(M, P, G, Ya, R, S));
+			Assert.False(SBElgamal.__Global.Verify(LInt("48656c6c6f20456c47616d616d"), P, G, Ya, R, S));
 		}
 	}
 }

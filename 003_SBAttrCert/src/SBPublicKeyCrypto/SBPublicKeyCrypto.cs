@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using SBSharedResource;
 using SBTypes;
 using SBUtils;
-using SBXMLDefs;
 using SBASN1;
 using SBASN1Tree;
 using SBAlgorithmIdentifier;
@@ -676,7 +675,7 @@ namespace SBPublicKeyCrypto
 			// Existing key data is cleared first, so a failed parse leaves the material empty
 			// rather than half old.
 			_self.Clear();
-			Arr = SBXMLDefs.__Global.ParseXmlString(Str, "ElGamalKeyValue", SBXMLDefs.__Global.xmlElGamalParamNames);
+			Arr = SBPublicKeyCrypto.__Global.ParseXmlString(Str, "ElGamalKeyValue", SBPublicKeyCrypto.__Global.xmlElGamalParamNames);
 			// The parser must return exactly six entries; indexes 0 to 3 are used as P, G, Y and
 			// X.
 			if (SBUtils.__Global.Length(Arr) != 6)
