@@ -239,6 +239,13 @@ namespace Security.Tests
 		[Fact]
 		public void EcKeyGenerationAndEcdsaSignVerify()
 		{
+			// Every named curve's base point is on its curve and has the stated order.
+			foreach (string Oid in new[] { "2a8648ce3d030101", "2b81040021", "2b81040022", "2b81040023", "2b8104000a", "2b8104001b", "2a850302022300", "2a850302022301", "2a850302022302", "2a850302022303" })
+			{
+				SBECCommon.TElECDomainParameters Named = new SBECCommon.TElECDomainParameters();
+				Named.CurveOID = Hex(Oid);
+				Assert.True(Named.Check(), Oid);
+			}
 			SBECCommon.TElECDomainParameters Dom = new SBECCommon.TElECDomainParameters();
 			Dom.CurveOID = Hex("2a8648ce3d030107");
 			Assert.True(Dom.Check());
