@@ -17,8 +17,14 @@ namespace StubServers
 					Console.WriteLine("socket server on 127.0.0.1:" + socket.Port + " serving " + args[2]);
 					Thread.Sleep(Timeout.Infinite);
 					return 0;
+				case "rest":      // rest PORT DIR
+					RestServer rest = new RestServer(int.Parse(args[1]), args[2]);
+					rest.Start();
+					Console.WriteLine("REST server on http://127.0.0.1:" + rest.Port + "/ keeping its files in " + args[2]);
+					Thread.Sleep(Timeout.Infinite);
+					return 0;
 				default:
-					Console.Error.WriteLine("usage: StubServers socket PORT DIR");
+					Console.Error.WriteLine("usage: StubServers socket|rest PORT DIR");
 					return 2;
 			}
 		}
