@@ -75,6 +75,10 @@ namespace PDAClient.REST
         {
             if (string.IsNullOrEmpty(body) || !body.TrimStart().StartsWith("{"))
                 return null;
+            // The parser counts each buffer as progress (DBInstance.ProgressInc); an error reply is
+            // not, and the bar may not have its range yet (Progress then divides by zero).
+            clsProgressBar bar = DBInstance.ProgressBar;
+            DBInstance.ProgressBar = null;
             try
             {
                 JsonServerException jse = new JsonServerException();
@@ -87,6 +91,10 @@ namespace PDAClient.REST
             catch (Exception)
             {
                 return null;
+            }
+            finally
+            {
+                DBInstance.ProgressBar = bar;
             }
         }
     }
