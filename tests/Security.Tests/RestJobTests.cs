@@ -42,7 +42,7 @@ namespace Security.Tests
             HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
             HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
             HHSUtils2.EnsureDataAndLogDirectories();
-            HHSConsts.userName = "clerk";
+            HHSConsts.userName = "v1001clerk";
             HHSConsts.pwd = "1234";
             HHSConsts.USE_MIVAZO = false;
             frmCentral.CancelWebOperationInProgress = false;
@@ -171,7 +171,7 @@ namespace Security.Tests
         [Fact]
         public void RefusedPostIsShownAndKeepsTheWorkTable()
         {
-            HHSConsts.userName = "nightshift";   // may use site 2 only
+            HHSConsts.userName = "v3003night";   // may use site 2 only
             HHSConsts.pwd = "5678";
             SQLCEDeliveryWorkTable dsd = DBInstance.DeliveryWorkTable("B2002", true, "1");
             dsd.SaveDelivery(DeliveryLine(dsd, "012345678905", "1001", 2), false);
