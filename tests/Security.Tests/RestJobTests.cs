@@ -92,6 +92,10 @@ namespace Security.Tests
             host.Invoke(new MethodInvoker(host.Close));
             ui.Join(10000);
             try { Directory.Delete(serverDir, true); } catch (IOException) { }
+            // The databases and the log stay where the first test of the process put them.
+            if (Directory.GetFiles(root, "*.SDF", SearchOption.AllDirectories).Length == 0
+                && Directory.GetFiles(root, "*.log", SearchOption.AllDirectories).Length == 0)
+                try { Directory.Delete(root, true); } catch (IOException) { }
         }
 
         // The message list's text, its wrapped lines joined again.
