@@ -672,7 +672,6 @@ namespace PDAClient
                 }
                 sqinfo.useItemGroupID_bool = !useDeptRange;
                 sqinfo.ItemGroupID = useDeptRange ? "" : itemGroupID;
-                sqinfo.fetched_bool = true;
                 DBInstance.MainDB.SaveSiteQueryInfo(sqinfo);
                 bOk = true;
             }
