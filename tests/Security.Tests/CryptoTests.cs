@@ -308,7 +308,7 @@ namespace Security.Tests
 			{
 				SBMath.TLInt V;
 				SBMath.__Global.LCreate(out V);
-				byte[] Le = B.Reverse().Concat(new byte[4]).ToArray();
+				byte[] Le = Enumerable.Reverse(B).Concat(new byte[4]).ToArray();
 				V.Length = Le.Length / 4;
 				V.Digits = Enumerable.Range(0, V.Length).Select(i => BitConverter.ToUInt32(Le, i * 4)).ToArray();
 				return V;
@@ -331,7 +331,7 @@ namespace Security.Tests
 		{
 			SBMath.TLInt V;
 			SBMath.__Global.LCreate(out V);
-			byte[] Le = Hex(HexValue.Length % 2 == 0 ? HexValue : "0" + HexValue).Reverse().Concat(new byte[4]).ToArray();
+			byte[] Le = Enumerable.Reverse(Hex(HexValue.Length % 2 == 0 ? HexValue : "0" + HexValue)).Concat(new byte[4]).ToArray();
 			V.Length = Le.Length / 4;
 			V.Digits = Enumerable.Range(0, V.Length).Select(i => BitConverter.ToUInt32(Le, i * 4)).ToArray();
 			return V;
