@@ -7,6 +7,11 @@ using SBLicenseManager;
 using SBTimer;
 using SBUtils;
 using Xunit;
+#if T1_ASN1_DICT
+using System.Collections.Generic;
+using SBDictionary;
+using SBExprEval;
+#endif
 
 namespace Security.Tests
 {
@@ -86,4 +91,52 @@ namespace Security.Tests
 			}
 		}
 	}
+
+#if T1_ASN1_DICT
+	public class SBDictionaryExprTests
+	{
+		[Fact]
+		public void DictionaryAddFindRemove()
+		{
+			TElDictionary d = new TElDictionary();
+			List<object> deleted = new List<object>();
+			d.OnDeleteValue += (s, v) => deleted.Add(v);
+			for (int i = 0; i < 100; i++)
+				Assert.True(d.Add("k" + i, i));
+			Assert.False(d.Add("k5", -1));
+			Assert.True(d.Add(new byte[] { 1, 2 }, "bytes"));
+			Assert.Equal(101, d.Count);
+			for (int i = 0; i < 100; i++)
+				Assert.Equal(i, d.GetItem("k" + i));
+			Assert.Equal("bytes", d.GetItem(new byte[] { 1, 2 }));
+			d.SetItem("k5", 55);
+			Assert.True(d.Remove("k7"));
+			Assert.False(d.Remove("k7"));
+			Assert.False(d.ContainsKey("k7"));
+			Assert.True(d.Remove(new byte[] { 1, 2 }));
+			Assert.Equal(new object[] { 7, "bytes" }, deleted);
+			object v = null;
+			Assert.True(d.TryGetValue("k5", ref v));
+			Assert.Equal(55, v);
+			Assert.True(d.Add("new", 1));
+			Assert.Equal(100, d.Count);
+		}
+
+		[Fact]
+		public void ExpressionWithVariablesAndFunctionsThroughEvents()
+		{
+			TElBuiltinExpressionEvaluator e = new TElBuiltinExpressionEvaluator();
+			e.OnVariableNeeded += (object s, string name, ref object value) => value = name == "x" ? (object)4.0 : null;
+			e.OnFunctionCall += (object s, string name, object[] args, ref object value) =>
+				value = name == "Twice" ? (object)(2 * Convert.ToDouble(args[0])) : null;
+			e.Variables.Add("y", 3.0);
+			e.Expression = "Twice(x) + y * 2 - Abs(-1)";
+			Assert.Equal(13.0, e.ResultValue);
+			e.Expression = "x > 3 and StringContains('abc', \"b\")";
+			Assert.Equal(true, e.ResultValue);
+			Assert.ThrowsAny<EElExprEvalError>(() => e.Expression = "1 2");
+			Assert.ThrowsAny<EElExprEvalError>(() => e.Expression = "(1 + 2");
+		}
+	}
+#endif
 }
