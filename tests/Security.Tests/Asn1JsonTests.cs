@@ -4,14 +4,11 @@ using System.IO;
 using System.Linq;
 using SBJSON;
 using Xunit;
-#if T1_ASN1_DICT
 using SBASN1;
 using SBASN1Tree;
-#endif
 
 namespace Security.Tests
 {
-#if T1_ASN1_DICT
 	public class SBAsn1Tests
 	{
 		// SEQUENCE { INTEGER 5, OCTET STRING (200 bytes, long length form), [0] { BOOLEAN TRUE }, NULL }
@@ -122,7 +119,6 @@ namespace Security.Tests
 			Assert.Equal(SBASN1.__Global.ERROR_ASN1_UNEXPECTED_STREAM_END, e.ErrorCode);
 		}
 	}
-#endif
 
 	public class SBJsonTests
 	{

@@ -7,11 +7,9 @@ using SBLicenseManager;
 using SBTimer;
 using SBUtils;
 using Xunit;
-#if T1_ASN1_DICT
 using System.Collections.Generic;
 using SBDictionary;
 using SBExprEval;
-#endif
 
 namespace Security.Tests
 {
@@ -92,7 +90,6 @@ namespace Security.Tests
 		}
 	}
 
-#if T1_ASN1_DICT
 	public class SBDictionaryExprTests
 	{
 		[Fact]
@@ -138,5 +135,4 @@ namespace Security.Tests
 			Assert.ThrowsAny<EElExprEvalError>(() => e.Expression = "(1 + 2");
 		}
 	}
-#endif
 }

@@ -105,7 +105,7 @@ namespace SBDictionary
 				}
 				while (I != stop_);
 			}
-			object tempResizeArray_ = FEntries;
+			TElDictionaryEntry[] tempResizeArray_ = FEntries;
 			SBUtils.__Global.SetLength(ref tempResizeArray_, Size);
 			FEntries = (TElDictionaryEntry[])tempResizeArray_;
 
@@ -186,7 +186,7 @@ namespace SBDictionary
 			int i = 0;
 			int Old = (FBuckets == null ? 0 : FBuckets.Length);
 			SBUtils.__Global.SetLength(ref FBuckets, NewSize);
-			object tempResizeArray_ = FEntries;
+			TElDictionaryEntry[] tempResizeArray_ = FEntries;
 			SBUtils.__Global.SetLength(ref tempResizeArray_, NewSize);
 			FEntries = ((TElDictionaryEntry[])tempResizeArray_);
 			int d = NewSize - 1;
@@ -499,7 +499,7 @@ namespace SBDictionary
 			else
 			{
 				SBUtils.__Global.SetLength(ref FBuckets, 0);
-				object tempResizeArray_ = FEntries;
+				TElDictionaryEntry[] tempResizeArray_ = FEntries;
 				SBUtils.__Global.SetLength(ref tempResizeArray_, 0);
 				FEntries = ((TElDictionaryEntry[])tempResizeArray_);
 			}
@@ -527,7 +527,7 @@ namespace SBDictionary
 				while (I != stop_);
 			}
 			SBUtils.__Global.SetLength(ref FBuckets, 0);
-			object tempResizeArray_ = FEntries;
+			TElDictionaryEntry[] tempResizeArray_ = FEntries;
 			SBUtils.__Global.SetLength(ref tempResizeArray_, 0);
 			FEntries = ((TElDictionaryEntry[])tempResizeArray_);
 			FCount = 0;

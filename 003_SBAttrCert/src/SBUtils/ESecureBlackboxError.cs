@@ -90,6 +90,17 @@ namespace SBUtils
 			FErrorCode = AErrorCode;
 		}
 
+		public ESecureBlackboxError(string Message, int Code, int Fake = 0) : base(Message)
+		{
+			FErrorCode = Code;
+		}
+
+		public ESecureBlackboxError(string Message, int Code, bool InsertCodeToErrorMessage, int Fake = 0)
+			: base(InsertCodeToErrorMessage ? Message + " (error code " + Code.ToString() + ")" : Message)
+		{
+			FErrorCode = Code;
+		}
+
 		public int ErrorCode
 		{
 			get { return FErrorCode; }
