@@ -3,15 +3,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using PDAClient.Composition;
-using PDAClient.Composition.Interfaces;
-using PDAClient.Model;
 using PDAClient.Models;
-using PDAClient.Models.DTO;
-using PDAClient.Resources;
 using Symbol.Barcode;
 using Symbol.Exceptions;
-using HtmlTagName = PDAClient.HTMLUtils.HtmlTagName;
 
 namespace PDAClient
 {
