@@ -17,6 +17,7 @@ using SBASN1Tree;
 
 using static SBUtils.__Global;
 using static SBASN1Tree.__Global;
+using static SBASN1.__Global;
 using static SBX509Ext.__Global;
 
 namespace SBX509Ext
