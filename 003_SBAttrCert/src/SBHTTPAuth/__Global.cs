@@ -4,28 +4,8 @@ using SBUtils;
 using SBStrUtils;
 using SBConstants;
 using SBStringList;
-using SBMath;
-using SBASN1;
-using SBASN1Tree;
-using SBX509;
-using SBAlgorithmIdentifier;
-using SBPublicKeyCrypto;
 using SBEncoding;
-using SBRC4;
-using SBHMAC;
-using SBRandom;
-using SBCryptoProv;
-using SBCryptoProvManager;
-using SBDSA;
-using SBCryptoProvDefault;
-using SBWinCertStorage;
 using SBSSPI;
-using SBHashFunction;
-using SBCryptoProvBuiltIn;
-using SBPEM;
-using SBCryptoProvBuiltInPKI;
-using SBPKCS7;
-using SBRDN;
 namespace SBHTTPAuth
 {
 	using TSByteArray = System.Byte[];

@@ -90,6 +90,20 @@ namespace SBUtils
 			FErrorCode = AErrorCode;
 		}
 
+		/// <summary>
+		/// Message-first forms; Fake only tells these apart from the code-first ones and is not kept.
+		/// </summary>
+		public ESecureBlackboxError(string Message, int Code, int Fake) : base(Message)
+		{
+			FErrorCode = Code;
+		}
+
+		public ESecureBlackboxError(string Message, int Code, bool InsertCodeToErrorMessage, int Fake)
+			: base(InsertCodeToErrorMessage ? Message + " (error code " + Code.ToString() + ")" : Message)
+		{
+			FErrorCode = Code;
+		}
+
 		public int ErrorCode
 		{
 			get { return FErrorCode; }
