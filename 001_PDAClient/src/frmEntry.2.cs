@@ -509,7 +509,7 @@ namespace PDAClient
                 {
                     if (bKeyedUpc)
                     {
-                        if (lookupMode == LookupMode.scan)
+                        if (lookupMode == LookupMode.scanned)
                         {
                             ReinitForScan();
                         }
@@ -792,7 +792,7 @@ namespace PDAClient
                             HHSConsts.InScanCycle = false;
                         }
 
-                        if (lookupMode == LookupMode.scan)
+                        if (lookupMode == LookupMode.scanned)
                         {
                             ReinitForScan();
                         }
@@ -963,7 +963,7 @@ namespace PDAClient
 
                 // Scan lookups skip these enable steps here; for every other mode they run even
                 // after an error, so the form's editable fields match what was loaded.
-                if (lookupMode != LookupMode.scan)
+                if (lookupMode != LookupMode.scanned)
                 {
                     this.EnableRedemptions();
                     this.EnableListAndMargin();
