@@ -34,6 +34,19 @@ namespace Security.Tests
 			byte[] Tag = SBPoly1305.__Global.GeneratePoly1305(Hex("85d6be7857556d337f4452fe42d506a80103808afb0db2fd4abff6af4149f51b"), Encoding.ASCII.GetBytes("Cryptographic Forum Research Group"));
 			Assert.Equal("a8061dc1305136c6c22b8baf0c0127a9", ToHex(Tag));
 
+			// The same through the provider layer: TElHashFunction on the default manager, keyed for HMAC-SHA256 (RFC 4231 case 2).
+			SBHashFunction.TElHashFunction Hf = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, null);
+			Hf.Update(Encoding.ASCII.GetBytes("a"));
+			Hf.Update(Encoding.ASCII.GetBytes("bc"));
+			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", ToHex(Hf.Finish()));
+			Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", ToHex(SBHashFunction.TElHashFunction.Hash(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, Encoding.ASCII.GetBytes("xabcx"), 1, 3)));
+			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			SBCryptoProv.TElCustomCryptoKey MacKey = Prov.CreateKey(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, 0, null);
+			MacKey.Value = Encoding.ASCII.GetBytes("Jefe");
+			SBCryptoProv.TElCustomCryptoContext HCtx = Prov.HashInit(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, MacKey, null, null, null);
+			Prov.HashUpdate(HCtx, Text, 0, Text.Length, null, null, null);
+			Assert.Equal("5bdcc146bf60754e6a042426089575c75a003f089d2739839dec58b964ec3843", ToHex(Prov.HashFinal(HCtx, null, null, null)));
+
 			SBRC4.TRC4Context Ctx = default(SBRC4.TRC4Context);
 			SBRC4.__Global.Initialize(ref Ctx, Encoding.ASCII.GetBytes("Key"));
 			byte[] Plain = Encoding.ASCII.GetBytes("Plaintext");
@@ -139,6 +152,110 @@ namespace Security.Tests
 			Assert.True(SBRDN.__Global.CompareRDN(Name, Other));
 			Other.Add(Hex("550406"), Encoding.ASCII.GetBytes("ES"), 0x13);
 			Assert.False(SBRDN.__Global.CompareRDN(Name, Other));
+		}
+			// GOST 28147-89 block with the tc26 "Z" S-boxes (the RFC 8891 Magma vector), and back.
+		[Fact]
+		public void Gost28147EncryptsAndDecryptsTheMagmaVector()
+		{
+			SBGOST2814789.TElGOST Gost = new SBGOST2814789.TElGOST();
+			Gost.Init(SBGOST2814789.TElGOST.MetaClass.Instance.MakeSubstBlock("C6BC75814838FDE762525F2E2381A65DA92D89605AF41295B5AF6C189CD6DAC3E1E70BF48E10974FD47A38BA7745E1060BC3B4D93D9E43ACF0692E3B1F0BC072"));
+			// Key ffeeddcc...fcfdfeff as eight big-endian words, given here as little-endian bytes.
+			byte[] MagmaKey = Hex("ffeeddccbbaa99887766554433221100f0f1f2f3f4f5f6f7f8f9fafbfcfdfeff");
+			byte[] Key = new byte[32];
+			for (int i = 0; i < 32; i++)
+				Key[i] = MagmaKey[(i / 4) * 4 + 3 - (i % 4)];
+			Gost.Key = Key;
+			uint N1 = 0x76543210, N2 = 0xfedcba98;
+			Gost.EncryptBlock(ref N1, ref N2);
+			Assert.Equal(0x4ee901e5c2d8ca3dUL, ((ulong)N2 << 32) | N1);
+			Gost.DecryptBlock(ref N1, ref N2);
+			Assert.Equal(0xfedcba9876543210UL, ((ulong)N2 << 32) | N1);
+		}
+			// IDEA: the key 0001..0008 / plaintext 0000 0001 0002 0003 vector of the cipher's designers, and back.
+		[Fact]
+		public void IdeaEncryptsAndDecryptsThePublishedVector()
+		{
+			ushort[] Enc = SBIDEA.__Global.ExpandKeyForEncryption(Hex("00010002000300040005000600070008"));
+			uint B0 = 0x00000001, B1 = 0x00020003;
+			SBIDEA.__Global.Process(ref B0, ref B1, Enc);
+			Assert.Equal(0x11fbed2b01986de5UL, ((ulong)B0 << 32) | B1);
+			SBIDEA.__Global.Process(ref B0, ref B1, SBIDEA.__Global.ExpandKeyForDecryption(Enc));
+			Assert.Equal(0x0000000100020003UL, ((ulong)B0 << 32) | B1);
+		}
+			// Runs data through a provider context the way the library's callers do: ask the size, then take the output.
+		private static byte[] RunContext(SBCryptoProv.TElCustomCryptoProvider Prov, SBCryptoProv.TElCustomCryptoContext Ctx, byte[] Data, bool Encrypt)
+		{
+			byte[] Out = null;
+			int Size = 0;
+			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			Out = new byte[Size];
+			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Out, 0, ref Size, null, null, null);
+			byte[] Tail = null;
+			int TailSize = 0;
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			Tail = new byte[TailSize];
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Tail, 0, ref TailSize, null, null, null);
+			Prov.ReleaseCryptoContext(ref Ctx);
+			return Out.Concat(Tail).ToArray();
+		}
+
+		// The built-in provider: ChaCha20 agrees with the RFC-checked routine; GOST 28147 in CBC pads and
+		// round-trips, its ECB block is the cipher's own block, and a wrong-size IV is refused.
+		[Fact]
+		public void BuiltInProviderEncryptsWithChaCha20AndGost28147()
+		{
+			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			byte[] Key = Enumerable.Range(0, 32).Select(i => (byte)(i * 7)).ToArray();
+			SBCryptoProv.TElCustomCryptoKey ChaKey = Prov.CreateKey(28708, 0, null);
+			ChaKey.Value = Key;
+			ChaKey.IV = Hex("000000000000004a00000000");
+			byte[] C = RunContext(Prov, Prov.EncryptInit(28708, 0, ChaKey, null, null, null), Sunscreen, true);
+			Assert.Equal(SBChaCha20.__Global.ChaCha20Encrypt(Key, Hex("000000000000004a00000000"), 0, Sunscreen), C);
+
+			SBCryptoProv.TElCustomCryptoKey GostKey = Prov.CreateKey(28707, 0, null);
+			GostKey.Value = Key;
+			GostKey.IV = Hex("0102030405060708");
+			byte[] Plain = Sunscreen.Take(20).ToArray();
+			byte[] Cbc = RunContext(Prov, Prov.EncryptInit(28707, 2, GostKey, null, null, null), Plain, true);
+			Assert.Equal(24, Cbc.Length);
+			Assert.Equal(Plain, RunContext(Prov, Prov.DecryptInit(28707, 2, GostKey, null, null, null), Cbc, false));
+
+			byte[] Ecb = RunContext(Prov, Prov.EncryptInit(28707, 1, GostKey, null, null, null), Plain.Take(8).ToArray(), true);
+			SBGOST2814789.TElGOST Gost = new SBGOST2814789.TElGOST();
+			Gost.Key = Key;
+			uint B0 = BitConverter.ToUInt32(Plain, 0), B1 = BitConverter.ToUInt32(Plain, 4);
+			Gost.EncryptBlock(ref B0, ref B1);
+			Assert.Equal(BitConverter.GetBytes(B0).Concat(BitConverter.GetBytes(B1)), Ecb.Take(8));
+
+			GostKey.IV = new byte[5];
+			Assert.ThrowsAny<SBCryptoProv.EElCryptoProviderError>(() => Prov.EncryptInit(28707, 2, GostKey, null, null, null));
+		}
+
+		// TElSymmetricKeyMaterial through the default manager: generate, PBKDF2-HMAC-SHA256 derivation
+		// ("password"/"salt"/4096, the published vector), save and load back.
+		[Fact]
+		public void SymmetricKeyMaterialGeneratesDerivesSavesAndLoads()
+		{
+			SBSymmetricCrypto.TElSymmetricKeyMaterial Km = new SBSymmetricCrypto.TElSymmetricKeyMaterial();
+			Km.Generate(256);
+			Assert.Equal(256, Km.Bits);
+			Km.GenerateIV(64);
+			Assert.Equal(8, Km.IV.Length);
+			Assert.Throws<SBSymmetricCrypto.EElSymmetricCryptoError>(() => Km.GenerateIV(100));
+
+			Km.DeriveKey(256, "password", Encoding.ASCII.GetBytes("salt"), 4096);
+			Assert.Equal("c5e478d59288c841aa530db6845c4c8d962893a001ce4e11a4963873aa98134a", ToHex(Km.Key));
+
+			System.IO.MemoryStream Ms = new System.IO.MemoryStream();
+			Km.Save(Ms);
+			SBSymmetricCrypto.TElSymmetricKeyMaterial Loaded = new SBSymmetricCrypto.TElSymmetricKeyMaterial();
+			Loaded.Load(Ms.ToArray(), 0, (int)Ms.Length);
+			Assert.Equal(Km.Key, Loaded.Key);
+			Assert.True(Loaded.Equals(Km, false));
 		}
 	}
 }

@@ -298,6 +298,43 @@ namespace Security.Tests
 			Assert.True(server.Wait(5000));
 		}
 
+		/// <summary>
+		/// A DNS server answering one A query with 127.0.0.1 (RFC 1035 message layout).
+		/// </summary>
+		static Task DnsServer(UdpClient u) => Task.Run(() =>
+		{
+			u.Client.ReceiveTimeout = 5000;
+			var from = new IPEndPoint(IPAddress.Any, 0);
+			byte[] q = u.Receive(ref from);
+			int end = 12;
+			while (q[end] != 0) end += q[end] + 1;
+			end += 5;
+			var r = new System.Collections.Generic.List<byte>();
+			r.AddRange(new byte[] { q[0], q[1], 0x81, 0x80, 0, 1, 0, 1, 0, 0, 0, 0 });
+			r.AddRange(q.Skip(12).Take(end - 12));
+			r.AddRange(new byte[] { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 127, 0, 0, 1 });
+			u.Send(r.ToArray(), r.Count, from);
+			u.Close();
+		});
+
+		[Fact]
+		public void SocketResolvesNameThroughItsDnsSettings()
+		{
+			var echo = Listen();
+			var dns = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+			var servers = Task.WhenAll(EchoServer(echo), DnsServer(dns));
+			var sock = new SBSocket.TElSocket();
+			sock.DNS.Enabled = true;
+			sock.DNS.Port = (ushort)((IPEndPoint)dns.Client.LocalEndPoint).Port;
+			sock.DNS.Servers.Add("127.0.0.1");
+			sock.Address = "echo.test";
+			sock.Port = PortOf(echo);
+			Assert.Equal(0, sock.Connect(5000));
+			Assert.Equal("127.0.0.1", sock.RemoteAddress);
+			sock.Close(true);
+			Assert.True(servers.Wait(5000));
+		}
+
 		[Fact]
 		public void SocketConnectsThroughHttpConnectProxy()
 		{
