@@ -84,7 +84,6 @@ namespace Security.Tests
 			Assert.True(f.Complete);
 		}
 
-#if SBSOCKET_IN_BUILD
 		static string Md5Hex(string s) =>
 			string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(s)).Select(b => b.ToString("x2")));
 
@@ -114,6 +113,29 @@ namespace Security.Tests
 			Assert.Contains("401", e.Message);
 		}
 
+		static string Param(string header, string name) =>
+			System.Text.RegularExpressions.Regex.Match(header, "[ ,]" + name + "=\"?([^\",]*)\"?").Groups[1].Value;
+
+		[Fact]
+		public void HttpDigestHeaderFollowsRfc2617()
+		{
+			const string realm = "testrealm@host.com", nonce = "dcd98b7102dd2f0e8b11d0f600bfb0c093";
+			Func<string, string, string> response = (nc, cnonce) => Md5Hex(Md5Hex("Mufasa:" + realm + ":Circle Of Life") + ":" + nonce + ":" + nc + ":" + cnonce + ":auth:" + Md5Hex("GET:/dir/index.html"));
+			Assert.Equal("6629fae49393a05397450978507c4ef1", response("00000001", "0a4f113b"));
+			var seq = new SBHTTPAuth.AUTH_SEQ { RequestURI = "/dir/index.html", RequestMethod = 2 };
+			string header = null;
+			bool more = false;
+			Assert.True(SBHTTPAuth.__Global.AddAuthorizationHeader(ref header, "Digest", "realm=\"" + realm + "\", qop=\"auth,auth-int\", nonce=\"" + nonce + "\", opaque=\"5ccc069c403ebaf9f0171e9517f40e41\"",
+				"Mufasa", "Circle Of Life", ref more, false, ref seq));
+			Assert.False(more);
+			Assert.StartsWith("Authorization: Digest username=\"Mufasa\", realm=\"" + realm + "\"", header);
+			Assert.Equal("/dir/index.html", Param(header, "uri"));
+			Assert.Equal("5ccc069c403ebaf9f0171e9517f40e41", Param(header, "opaque"));
+			Assert.Equal("00000001", Param(header, "nc"));
+			Assert.Equal(response("00000001", Param(header, "cnonce")), Param(header, "response"));
+		}
+
+#if SBSOCKET_IN_BUILD
 		// ---- small servers on 127.0.0.1, each serving one connection within a bounded time ----
 
 		static TcpListener Listen()
