@@ -135,6 +135,15 @@ namespace Security.Tests
 			Assert.Equal(response("00000001", Param(header, "cnonce")), Param(header, "response"));
 		}
 
+		[Fact]
+		public void PunycodeConvertsOnlyInternationalNames()
+		{
+			Assert.Equal("xn--bcher-kva.example", SBPunycode.__Global.ToASCII("b\u00fccher.example"));
+			Assert.Equal("b\u00fccher.example", SBPunycode.__Global.ToUnicode("xn--bcher-kva.example"));
+			Assert.Equal("127.0.0.1", SBPunycode.__Global.ToASCII("127.0.0.1"));
+			Assert.Equal("::1", SBPunycode.__Global.ToUnicode("::1"));
+		}
+
 #if SBSOCKET_IN_BUILD
 		// ---- small servers on 127.0.0.1, each serving one connection within a bounded time ----
 
