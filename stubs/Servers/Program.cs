@@ -23,13 +23,14 @@ namespace StubServers
 					Console.WriteLine("REST server on http://127.0.0.1:" + rest.Port + "/ keeping its files in " + args[2]);
 					Thread.Sleep(Timeout.Infinite);
 					return 0;
-				default:
-					Console.Error.WriteLine("usage: StubServers socket|rest PORT DIR");
 				case "printer":   // printer PORT FILE
 					PrinterServer printer = new PrinterServer(int.Parse(args[1]), args[2]);
 					printer.Start();
 					Console.WriteLine("printer on 127.0.0.1:" + printer.Port + " keeping what it receives in " + args[2]);
-					Console.Error.WriteLine("usage: StubServers socket PORT DIR | printer PORT FILE");
+					Thread.Sleep(Timeout.Infinite);
+					return 0;
+				default:
+					Console.Error.WriteLine("usage: StubServers socket PORT DIR | rest PORT DIR | printer PORT FILE");
 					return 2;
 			}
 		}

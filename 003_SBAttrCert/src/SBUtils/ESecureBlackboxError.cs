@@ -90,17 +90,15 @@ namespace SBUtils
 			FErrorCode = AErrorCode;
 		}
 
-		public ESecureBlackboxError(string Message, int Code, int Fake = 0) : base(Message)
 		/// <summary>
 		/// Message-first forms; Fake only tells these apart from the code-first ones and is not kept.
 		/// </summary>
-		public ESecureBlackboxError(string Message, int Code, int Fake) : base(Message)
+		public ESecureBlackboxError(string Message, int Code, int Fake = 0) : base(Message)
 		{
 			FErrorCode = Code;
 		}
 
 		public ESecureBlackboxError(string Message, int Code, bool InsertCodeToErrorMessage, int Fake = 0)
-		public ESecureBlackboxError(string Message, int Code, bool InsertCodeToErrorMessage, int Fake)
 			: base(InsertCodeToErrorMessage ? Message + " (error code " + Code.ToString() + ")" : Message)
 		{
 			FErrorCode = Code;
