@@ -124,6 +124,24 @@ namespace Security.Tests
 			Assert.True(SBRDN.__Global.CompareRDN(Name, Other));
 			Other.Add(Hex("550406"), Encoding.ASCII.GetBytes("ES"), 0x13);
 			Assert.False(SBRDN.__Global.CompareRDN(Name, Other));
+
+			// ASN.1: a Name with a two-valued RDN (as another library writes it) reads and writes back the same.
+			byte[] Der = Hex("3038310b30090603550406130245533119300a060355040b0c03446576300b060355040a0c0441636d65310e300c06035504030c054a6f73c3a9");
+			SBASN1Tree.TElASN1ConstrainedTag Root = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
+			Assert.True(Root.LoadFromBuffer(Der));
+			SBRDN.TElRelativeDistinguishedName Read = new SBRDN.TElRelativeDistinguishedName();
+			Assert.True(Read.LoadFromTag((SBASN1Tree.TElASN1ConstrainedTag)Root.GetField(0)));
+			Assert.Equal("/C=ES/OU=Dev/O=Acme/CN=Jos\u00e9", Read.SaveToDNString());
+			Assert.Equal(Read.get_Groups(1), Read.get_Groups(2));
+			SBASN1Tree.TElASN1ConstrainedTag Out = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
+			Read.SaveToTag(Out);
+			byte[] Buf = null;
+			int Size = 0;
+			Out.SaveToBuffer(ref Buf, ref Size);
+			Buf = new byte[Size];
+			Out.SaveToBuffer(ref Buf, ref Size);
+			Assert.Equal(Der, Buf.Take(Size).ToArray());
+			Assert.False(Read.LoadFromTag((SBASN1Tree.TElASN1ConstrainedTag)((SBASN1Tree.TElASN1ConstrainedTag)Root.GetField(0)).GetField(0)));
 		}
 			// GOST 28147-89 block with the tc26 "Z" S-boxes (the RFC 8891 Magma vector), and back.
 		[Fact]
@@ -454,6 +472,97 @@ namespace Security.Tests
 			SBElgamal.__Global.Sign(M, P, G, Xa, ref R, ref S);
 			Assert.True(SBElgamal.__Global.Verify(M, P, G, Ya, R, S));
 			Assert.False(SBElgamal.__Global.Verify(LInt("48656c6c6f20456c47616d616d"), P, G, Ya, R, S));
+		}
+			// The users database: a user added with a password checks good and bad passwords, and the file
+		// saved under one password loads back under it and is refused under another.
+		[Fact]
+		public void UsersDatabaseChecksPasswordsAndSavesAndLoads()
+		{
+			string File = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "users-" + Guid.NewGuid().ToString("N") + ".dat");
+			try
+			{
+				SBUsers.TElUsers Users = new SBUsers.TElUsers(null);
+				Users.OnCreateNewUser += () => new SBUsers.TElCustomUser("");
+				SBUsers.TElCustomUser Alice = new SBUsers.TElCustomUser("alice");
+				Alice.Password = "s3cret";
+				Users.AddUser(Alice);
+				Assert.True(Users.IsValidPassword("ALICE", "s3cret"));
+				Assert.False(Users.IsValidPassword("alice", "secret"));
+				Assert.Throws<SBUsers.EElUserStorageError>(() => Users.AddUser(new SBUsers.TElCustomUser("Alice")));
+				Users.Save(File, "file-pass");
+
+				SBUsers.TElUsers Loaded = new SBUsers.TElUsers(null);
+				Loaded.OnCreateNewUser += () => new SBUsers.TElCustomUser("");
+				Loaded.Load(File, "file-pass");
+				Assert.Equal(1, Loaded.Count);
+				Assert.True(Loaded.IsValidPassword("alice", "s3cret"));
+				Assert.False(Loaded.IsValidPassword("alice", "wrong"));
+				SBUsers.TElUsers Wrong = new SBUsers.TElUsers(null);
+				Wrong.OnCreateNewUser += () => new SBUsers.TElCustomUser("");
+				try { Wrong.Load(File, "other-pass"); } catch (Exception) { }
+				Assert.False(Wrong.IsValidPassword("alice", "s3cret"));
+			}
+			finally
+			{
+				System.IO.File.Delete(File);
+			}
+		}
+
+		// The DC node tree: values, a list and a name saved with the default encoding and read back.
+		[Fact]
+		public void DcNodeTreeSavesAndLoads()
+		{
+			SBDCEnc.TElDCNode Root = new SBDCEnc.TElDCNode();
+			Root.Name = "request";
+			Root.AddNode("operation", "sign");
+			Root.AddNode("count", 42);
+			Root.AddNode("detached", true);
+			SBStringList.TElStringList List = new SBStringList.TElStringList();
+			List.Add("a"); List.Add("b");
+			Root.AddNode("items", List, "item");
+			SBRDN.TElRelativeDistinguishedName Name = new SBRDN.TElRelativeDistinguishedName();
+			Name.Add(Hex("550403"), Encoding.ASCII.GetBytes("Signer"), 0x13);
+			Root.AddNode("subject", Name, "attr");
+			System.IO.MemoryStream Ms = new System.IO.MemoryStream();
+			Root.SaveToStream(Ms, null);
+
+			Ms.Position = 0;
+			SBDCEnc.TElDCNode Back = new SBDCEnc.TElDCNode();
+			Back.LoadFromStream(Ms, 0, null);
+			Assert.Equal("request", Back.Name);
+			Assert.Equal("sign", Back.ReadString("operation", "", true));
+			Assert.Equal(42, Back.ReadInteger("count", 0, true));
+			Assert.True(Back.ReadBoolean("detached", false, true));
+			SBStringList.TElStringList Items = new SBStringList.TElStringList();
+			Back.ReadStringList("items", Items, true);
+			Assert.Equal(new[] { "a", "b" }, new[] { Items[0], Items[1] });
+			SBRDN.TElRelativeDistinguishedName Subject = new SBRDN.TElRelativeDistinguishedName();
+			Back.ReadRDN("subject", Subject, true);
+			Assert.True(SBRDN.__Global.CompareRDN(Name, Subject));
+			Assert.Throws<SBDCEnc.EElDCEncodingError>(() => Back.ReadString("missing", "", true));
+			Assert.Throws<SBDCEnc.EElDCEncodingError>(() => new SBDCEnc.TElDCNode().LoadFromStream(new System.IO.MemoryStream(new byte[] { 1, 2, 3, 4, 5 }), 0, null));
+		}
+
+		// Algorithm identifiers: RSA gets NULL parameters, ECDSA none, a named and an explicit curve
+		// (openssl's encoding of P-256) read and write back the same.
+		[Fact]
+		public void AlgorithmIdentifiersToAndFromAsn1()
+		{
+			Assert.Equal("300d06092a864886f70d01010b0500", ToHex(SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateByAlgorithm(8).WriteToBuffer()));
+			Assert.Equal("300a06082a8648ce3d040302", ToHex(SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateByAlgorithm(18).WriteToBuffer()));
+			SBAlgorithmIdentifier.TElECAlgorithmIdentifier Ec = new SBAlgorithmIdentifier.TElECAlgorithmIdentifier();
+			Ec.Curve = Hex("2a8648ce3d030107");
+			Assert.Equal("301306072a8648ce3d020106082a8648ce3d030107", ToHex(Ec.WriteToBuffer()));
+
+			string Explicit = "3082010306072a8648ce3d02013081f7020101302c06072a8648ce3d0101022100ffffffff00000001000000000000000000000000ffffffffffffffffffffffff305b0420ffffffff00000001000000000000000000000000fffffffffffffffffffffffc04205ac635d8aa3a93e7b3ebbd55769886bc651d06b0cc53b0f63bce3c3e27d2604b031500c49d360886e704936a6678e1139d26b7819f7e900441046b17d1f2e12c4247f8bce6e563a440f277037d812deb33a0f4a13945d898c2964fe342e2fe1a7f9b8ee7eb4a7c0f9e162bce33576b315ececbb6406837bf51f5022100ffffffff00000000ffffffffffffffffbce6faada7179e84f3b9cac2fc632551020101";
+			SBASN1Tree.TElASN1ConstrainedTag Root = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
+			Assert.True(Root.LoadFromBuffer(Hex(Explicit)));
+			SBAlgorithmIdentifier.TElAlgorithmIdentifier Read = SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromTag((SBASN1Tree.TElASN1ConstrainedTag)Root.GetField(0));
+			SBAlgorithmIdentifier.TElECAlgorithmIdentifier ReadEc = Assert.IsType<SBAlgorithmIdentifier.TElECAlgorithmIdentifier>(Read);
+			Assert.True(ReadEc.SpecifiedCurve);
+			Assert.Equal("ffffffff00000000ffffffffffffffffbce6faada7179e84f3b9cac2fc632551", ToHex(ReadEc.N));
+			Assert.Equal(Explicit, ToHex(Read.WriteToBuffer()));
+			Assert.False(Read.Equals(Ec));
 		}
 	}
 }
