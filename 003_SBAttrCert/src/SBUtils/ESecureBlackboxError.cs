@@ -90,6 +90,9 @@ namespace SBUtils
 			FErrorCode = AErrorCode;
 		}
 
+		/// <summary>
+		/// Message-first forms; Fake only tells these apart from the code-first ones and is not kept.
+		/// </summary>
 		public ESecureBlackboxError(string Message, int Code, int Fake = 0) : base(Message)
 		{
 			FErrorCode = Code;
