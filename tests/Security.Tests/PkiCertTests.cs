@@ -12,60 +12,13 @@ using SBAttrCert;
 
 namespace Security.Tests
 {
-	// Certificates made by openssl at test time: a CA and a leaf it signs, with the extensions the library reads.
-	public class PkiCertFixture : IDisposable
+	internal static class PkiCertLoad
 	{
-		public readonly string Dir = Path.Combine(Path.GetTempPath(), "pkitest-" + Guid.NewGuid().ToString("N"));
-
-		public PkiCertFixture()
-		{
-			Directory.CreateDirectory(Dir);
-			File.WriteAllText(Path.Combine(Dir, "leaf.ext"),
-				"basicConstraints=critical,CA:FALSE\nkeyUsage=critical,digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth,clientAuth\n" +
-				"subjectAltName=DNS:www.example.com,email:admin@example.com,IP:192.0.2.7,URI:https://example.com/\n" +
-				"crlDistributionPoints=URI:http://crl.example.com/ca.crl\nauthorityInfoAccess=OCSP;URI:http://ocsp.example.com/\n" +
-				"subjectKeyIdentifier=hash\nauthorityKeyIdentifier=keyid\n");
-			Run("req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj /C=US/O=Test\\ Org/CN=Test\\ CA -sha256");
-			Run("req -x509 -newkey rsa:2048 -nodes -keyout other.key -out other.pem -days 30 -subj /C=US/O=Test\\ Org/CN=Test\\ CA -sha256");
-			Run("req -newkey rsa:2048 -nodes -keyout leaf.key -out leaf.csr -subj /C=DE/ST=Berlin/L=Berlin/O=Leaf\\ GmbH/OU=Web/CN=www.example.com/emailAddress=admin@example.com");
-			Run("x509 -req -in leaf.csr -CA ca.pem -CAkey ca.key -set_serial 0x00DEADBEEF01 -days 10 -sha256 -extfile leaf.ext -out leaf.pem");
-			Run("x509 -in leaf.pem -outform DER -out leaf.der");
-			// a CA database, the leaf revoked for key compromise, and a CRL
-			File.WriteAllText(Path.Combine(Dir, "index.txt"), "");
-			File.WriteAllText(Path.Combine(Dir, "crlnumber"), "05\n");
-			File.WriteAllText(Path.Combine(Dir, "ca.cnf"), "[ca]\ndefault_ca=d\n[d]\ndatabase=index.txt\ncrlnumber=crlnumber\ndefault_md=sha256\ndefault_crl_days=7\ncertificate=ca.pem\nprivate_key=ca.key\n");
-			Run("ca -config ca.cnf -revoke leaf.pem -crl_reason keyCompromise");
-			Run("ca -config ca.cnf -gencrl -out crl.pem");
-			Run("crl -in crl.pem -outform DER -out crl.der");
-		}
-
-		public void Run(string Args)
-		{
-			var Psi = new ProcessStartInfo("/bin/sh", "-c \"openssl " + Args.Replace("\"", "\\\"") + "\"") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
-			using (var P = Process.Start(Psi))
-			{
-				string Err = P.StandardError.ReadToEnd();
-				P.StandardOutput.ReadToEnd();
-				Assert.True(P.WaitForExit(60000));
-				Assert.True(P.ExitCode == 0, "openssl " + Args + ": " + Err);
-			}
-		}
-
-		public byte[] Read(string Name)
-		{
-			return File.ReadAllBytes(Path.Combine(Dir, Name));
-		}
-
-		public TElX509Certificate LoadPem(string Name)
+		public static TElX509Certificate LoadPem(this PkiCertFixture F, string Name)
 		{
 			var C = new TElX509Certificate();
-			Assert.Equal(0, C.LoadFromBufferPEM(Read(Name), ""));
+			Assert.Equal(0, C.LoadFromBufferPEM(F.Read(Name), ""));
 			return C;
-		}
-
-		public void Dispose()
-		{
-			Directory.Delete(Dir, true);
 		}
 	}
 
