@@ -305,8 +305,8 @@ namespace SBCryptoProv
 		/// </summary>
 		public abstract void EncryptUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
 		public abstract void DecryptUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
-		public abstract void SignUpdate(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
-		public abstract void VerifyUpdate(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
+		public abstract void SignUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
+		public abstract void VerifyUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
 		public abstract void HashUpdate(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
 
 		/// <summary>
@@ -317,9 +317,10 @@ namespace SBCryptoProv
 		public abstract void DecryptFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
 		public abstract void SignFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
 		/// <summary>
-		/// Returns 0 for a good signature, another value for a bad one.
+		/// Returns 0 for a good signature, another value for a bad one; output (a recovered
+		/// message) is handed over as by the other Final calls.
 		/// </summary>
-		public abstract int VerifyFinal(TElCustomCryptoContext Context, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
+		public abstract int VerifyFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
 		public abstract byte[] HashFinal(TElCustomCryptoContext Context, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData);
 
 		/// <summary>

@@ -409,12 +409,12 @@ namespace SBCryptoProvBuiltIn
 			CipherFinal(Context, ref Buffer, Index, ref Size);
 		}
 
-		public override void SignUpdate(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
+		public override void SignUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
 			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
 
-		public override void VerifyUpdate(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
+		public override void VerifyUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
 			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
@@ -424,7 +424,7 @@ namespace SBCryptoProvBuiltIn
 			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
 
-		public override int VerifyFinal(TElCustomCryptoContext Context, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
+		public override int VerifyFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
 			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}

@@ -352,8 +352,8 @@ namespace SBCryptoProvBuiltInPKI
 			{
 				// Both sign and verify are rejected before the key is checked, so
 				// GetSupportsSigning stays false.
-				case TSBBuiltInPublicKeyOperation.pkoVerify:  
-				case TSBBuiltInPublicKeyOperation.pkoSign: 
+				case TSBBuiltInPublicKeyOperation.opVerify:  
+				case TSBBuiltInPublicKeyOperation.opSign: 
 					throw new EElBuiltInCryptoProviderError("Not a signing algorithm");
 				default:
 					break;
@@ -365,8 +365,8 @@ namespace SBCryptoProvBuiltInPKI
 			switch (Operation)
 			{
 
-				case TSBBuiltInPublicKeyOperation.pkoEncrypt:  
-				case TSBBuiltInPublicKeyOperation.pkoDecrypt: 
+				case TSBBuiltInPublicKeyOperation.opEncrypt:  
+				case TSBBuiltInPublicKeyOperation.opDecrypt: 
 					// Input longer than the key length in bytes is refused for encrypt and
 					// decrypt. Other operations return the size without this check.
 					if ( InSize > BytesBits )

@@ -11,7 +11,8 @@ namespace SBCryptoProvBuiltInPKI
 		opEncrypt,
 		opDecrypt,
 		opSign,
-		opVerify
+		opVerify,
+		opUnwrapKey
 	}
 
 	/// <summary>

@@ -91,5 +91,13 @@ namespace SBCustomCrypto
 		{
 			get { return GetValid(); }
 		}
+
+		/// <summary>
+		/// The provider key that holds the material.
+		/// </summary>
+		public SBCryptoProv.TElCustomCryptoKey Key
+		{
+			get { return FKey; }
+		}
 	}
 }

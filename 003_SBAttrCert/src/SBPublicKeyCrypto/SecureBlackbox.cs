@@ -221,8 +221,8 @@ namespace SBPublicKeyCrypto
 }
 namespace SBPublicKeyCrypto
 {
+	using SBCustomCrypto;
 	using TSBProviderID = Int32;
-	using TSBProviderKey = SBProviderKey.TElProviderKey;
 	[SBTypes.PopulateAsyncMethods(true)]
 	public partial class TElGOST94KeyMaterial : TElPublicKeyMaterial
 	{

@@ -14,6 +14,12 @@ using SBPublicKeyCrypto;
 using SBStrUtils;
 using SBTypes;
 using SBUtils;
+using static SBUtils.__Global;
+using static SBConstants.__Global;
+using static SBStrUtils.__Global;
+using static SBCryptoProv.__Global;
+using static SBCryptoProvUtils.__Global;
+using static SBECCommon.__Global;
 
 namespace SBPublicKeyCrypto
 {
