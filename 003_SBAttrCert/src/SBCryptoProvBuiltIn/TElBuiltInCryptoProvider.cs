@@ -197,6 +197,10 @@ namespace SBCryptoProvBuiltIn
 	{
 		internal TElBuiltInSymmetricCrypto FCipher;
 		internal TElBuiltInHashFunction FHash;
+		// The public-key operation object (from SBCryptoProvBuiltInPKI) and the operation kind.
+		internal object FPublicKeyCrypto;
+		internal int FPublicKeyOperation;
+		internal int FVerifyResult;
 		internal byte[] FPending;
 
 		public TElBuiltInCryptoContext(TElCustomCryptoProvider Provider) : base(Provider)
@@ -209,8 +213,11 @@ namespace SBCryptoProvBuiltIn
 				FCipher.Destroy();
 			if (FHash != null)
 				FHash.Destroy();
+			if (FPublicKeyCrypto is TSBDisposableBase)
+				((TSBDisposableBase)FPublicKeyCrypto).Destroy();
 			FCipher = null;
 			FHash = null;
+			FPublicKeyCrypto = null;
 			base.Destroy();
 		}
 	}
@@ -218,11 +225,65 @@ namespace SBCryptoProvBuiltIn
 	/// <summary>
 	/// The provider that does the work in managed code: symmetric ciphers through its cipher
 	/// factory (TElBuiltInSymmetricCryptoFactory and its subclasses), digests and MACs through
-	/// TElBuiltInHashFunction.
+	/// TElBuiltInHashFunction, public-key keys and operations through the classes of
+	/// SBCryptoProvBuiltInPKI (the partial methods below, which that unit gives; without it
+	/// public-key algorithms are refused).
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElBuiltInCryptoProvider : TElCustomCryptoProvider
+	public partial class TElBuiltInCryptoProvider : TElCustomCryptoProvider
 	{
+		// Operation kinds of a public-key context.
+		internal const int PKOpEncrypt = 0, PKOpDecrypt = 1, PKOpSign = 2, PKOpVerify = 3;
+
+		partial void PublicKeyAlgorithmSupported(int Algorithm, ref bool Result);
+		partial void CreatePublicKey(int Algorithm, ref TElCustomCryptoKey Result);
+		partial void PublicKeyInit(TElBuiltInCryptoContext Ctx, int Algorithm, TElCustomCryptoKey Key, bool Detached, byte[] SigBuffer, int SigIndex, int SigSize, TElCPParameters Params);
+		partial void PublicKeyUpdate(TElBuiltInCryptoContext Ctx, byte[] Buffer, int Index, int Size);
+		partial void PublicKeyFinal(TElBuiltInCryptoContext Ctx, ref byte[] Output, ref int VerifyResult);
+
+		private bool IsPublicKey(int Algorithm)
+		{
+			bool Result = false;
+			PublicKeyAlgorithmSupported(Algorithm, ref Result);
+			return Result;
+		}
+
+		private TElBuiltInCryptoContext PublicKeyStart(int Algorithm, TElCustomCryptoKey Key, int Operation, bool Detached, byte[] SigBuffer, int SigIndex, int SigSize, TElCPParameters Params)
+		{
+			if (!IsPublicKey(Algorithm))
+				throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
+			TElBuiltInCryptoContext Ctx = new TElBuiltInCryptoContext(this);
+			Ctx.Algorithm = Algorithm;
+			Ctx.FPublicKeyOperation = Operation;
+			PublicKeyInit(Ctx, Algorithm, Key, Detached, SigBuffer, SigIndex, SigSize, Params);
+			return Ctx;
+		}
+
+		private bool PublicKeyUpdateIf(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, ref int OutSize)
+		{
+			TElBuiltInCryptoContext Ctx = Context as TElBuiltInCryptoContext;
+			if (Ctx == null || Ctx.FPublicKeyCrypto == null)
+				return false;
+			PublicKeyUpdate(Ctx, Buffer, Index, Size);
+			OutSize = 0;
+			return true;
+		}
+
+		private bool PublicKeyFinalIf(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size, ref int VerifyResult)
+		{
+			TElBuiltInCryptoContext Ctx = Context as TElBuiltInCryptoContext;
+			if (Ctx == null || Ctx.FPublicKeyCrypto == null)
+				return false;
+			if (Ctx.FPending == null)
+			{
+				byte[] Output = new byte[0];
+				PublicKeyFinal(Ctx, ref Output, ref Ctx.FVerifyResult);
+				Ctx.FPending = Output;
+			}
+			VerifyResult = Ctx.FVerifyResult;
+			Deliver(Ctx, ref Buffer, Index, ref Size);
+			return true;
+		}
 		protected const int SymmetricKeyAlgorithm = 28706;
 		protected const int AEADChaCha20MacAlgorithm = 29462;
 
@@ -261,7 +322,7 @@ namespace SBCryptoProvBuiltIn
 
 		public override bool IsAlgorithmSupported(int Algorithm, int Mode)
 		{
-			return IsSymmetric(Algorithm, Mode) || TElBuiltInHashFunction.IsAlgorithmSupported(Algorithm);
+			return IsSymmetric(Algorithm, Mode) || TElBuiltInHashFunction.IsAlgorithmSupported(Algorithm) || IsPublicKey(Algorithm);
 		}
 
 		public override bool IsAlgorithmSupported(byte[] AlgOID, byte[] AlgParams, int Mode)
@@ -275,6 +336,10 @@ namespace SBCryptoProvBuiltIn
 				return new TElBuiltInSymmetricCryptoKey(this, Algorithm);
 			if (TElBuiltInHashFunction.IsAlgorithmSupported(Algorithm))
 				return new TElBuiltInMACKey(this);
+			TElCustomCryptoKey Result = null;
+			CreatePublicKey(Algorithm, ref Result);
+			if (Result != null)
+				return Result;
 			throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
 		}
 
@@ -322,25 +387,25 @@ namespace SBCryptoProvBuiltIn
 		public override TElCustomCryptoContext EncryptInit(int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
 			if (!IsSymmetric(Algorithm, Mode))
-				throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
+				return PublicKeyStart(Algorithm, Key, PKOpEncrypt, false, null, 0, 0, Params);
 			return SymmetricInit(Algorithm, Mode, Key, true);
 		}
 
 		public override TElCustomCryptoContext DecryptInit(int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
 			if (!IsSymmetric(Algorithm, Mode))
-				throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
+				return PublicKeyStart(Algorithm, Key, PKOpDecrypt, false, null, 0, 0, Params);
 			return SymmetricInit(Algorithm, Mode, Key, false);
 		}
 
 		public override TElCustomCryptoContext SignInit(int Algorithm, TElCustomCryptoKey Key, bool Detached, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
+			return PublicKeyStart(Algorithm, Key, PKOpSign, Detached, null, 0, 0, Params);
 		}
 
 		public override TElCustomCryptoContext VerifyInit(int Algorithm, TElCustomCryptoKey Key, byte[] SigBuffer, int SigIndex, int SigSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
+			return PublicKeyStart(Algorithm, Key, PKOpVerify, true, SigBuffer, SigIndex, SigSize, Params);
 		}
 
 		public override TElCustomCryptoContext HashInit(int Algorithm, TElCustomCryptoKey Key, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
@@ -375,6 +440,8 @@ namespace SBCryptoProvBuiltIn
 
 		private void CipherUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize)
 		{
+			if (PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, ref OutSize))
+				return;
 			TElBuiltInCryptoContext Ctx = Checked(Context, true);
 			if (Ctx.FPending == null)
 				Ctx.FPending = Ctx.FCipher.Update(InBuffer, InIndex, InSize);
@@ -383,6 +450,9 @@ namespace SBCryptoProvBuiltIn
 
 		private void CipherFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size)
 		{
+			int Verify = 0;
+			if (PublicKeyFinalIf(Context, ref Buffer, Index, ref Size, ref Verify))
+				return;
 			TElBuiltInCryptoContext Ctx = Checked(Context, true);
 			if (Ctx.FPending == null)
 				Ctx.FPending = Ctx.FCipher.Finish(null, 0, 0);
@@ -411,22 +481,29 @@ namespace SBCryptoProvBuiltIn
 
 		public override void SignUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
+			if (!PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, ref OutSize))
+				throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
 
 		public override void VerifyUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
+			if (!PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, ref OutSize))
+				throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
 
 		public override void SignFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
+			int Verify = 0;
+			if (!PublicKeyFinalIf(Context, ref Buffer, Index, ref Size, ref Verify))
+				throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
 
 		public override int VerifyFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int Index, ref int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
+			int Verify = 0;
+			if (!PublicKeyFinalIf(Context, ref Buffer, Index, ref Size, ref Verify))
+				throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
+			return Verify;
 		}
 
 		public override void HashUpdate(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
