@@ -7,12 +7,13 @@ namespace SBCryptoProvBuiltIn
 	// The built-in provider's public-key part: keys and operations of SBCryptoProvBuiltInPKI.
 	public partial class TElBuiltInCryptoProvider
 	{
-		private const int AlgEC = 29701, AlgECDSA = 29702, AlgECDH = 29705, AlgGOST94 = 29700, AlgGOST2001 = 29706, AlgDH = 29703;
+		private const int AlgRSA = 29697, AlgEC = 29701, AlgECDSA = 29702, AlgECDH = 29705, AlgGOST94 = 29700, AlgGOST2001 = 29706, AlgDH = 29703;
 
 		private static TElBuiltInPublicKeyCrypto.MetaClass[] PublicKeyClasses()
 		{
 			return new TElBuiltInPublicKeyCrypto.MetaClass[]
 			{
+				TElBuiltInRSAPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInECDSAPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInECDHPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInDHPublicKeyCrypto.MetaClass.Instance,
@@ -41,6 +42,9 @@ namespace SBCryptoProvBuiltIn
 		{
 			switch (Algorithm)
 			{
+				case AlgRSA:
+					Result = new TElBuiltInRSACryptoKey(this);
+					break;
 				case AlgEC:
 				case AlgECDSA:
 				case AlgECDH:
@@ -62,6 +66,10 @@ namespace SBCryptoProvBuiltIn
 				throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
 			TElBuiltInPublicKeyCrypto Crypto = (TElBuiltInPublicKeyCrypto)Cls.@new(Algorithm == AlgEC ? ((Ctx.FPublicKeyOperation >= PKOpSign) ? AlgECDSA : AlgECDH) : Algorithm);
 			Crypto.KeyMaterial = Key;
+			if (Crypto is TElBuiltInRSAPublicKeyCrypto && Params != null)
+				for (int i = 0; i < Params.Count; i++)
+					if (SBUtils.__Global.CompareContent(Params.get_OIDs(i), SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM))
+						((TElBuiltInRSAPublicKeyCrypto)Crypto).HashOID = Params[i];
 			switch (Ctx.FPublicKeyOperation)
 			{
 				case PKOpEncrypt: Crypto.EncryptInit(); break;

@@ -492,6 +492,31 @@ namespace SBPublicKeyCrypto
 			return VerifyFinal();
 		}
 
+		/// <summary>
+		/// Verifies the signature read from SigStream over the data read from InStream (Count 0
+		/// reads to the end).
+		/// </summary>
+		public TSBPublicKeyVerificationResult VerifyDetached(Stream InStream, Stream SigStream, long InCount = 0, long SigCount = 0)
+		{
+			byte[] Data = ReadAll(InStream, InCount);
+			byte[] Sig = ReadAll(SigStream, SigCount);
+			return VerifyDetached(Data, 0, Data.Length, Sig, 0, Sig.Length);
+		}
+
+		private static byte[] ReadAll(Stream S, long Count)
+		{
+			MemoryStream M = new MemoryStream();
+			byte[] Buf = new byte[8192];
+			long Left = (Count > 0) ? Count : long.MaxValue;
+			int N;
+			while (Left > 0 && (N = S.Read(Buf, 0, (int)Math.Min(Buf.Length, Left))) > 0)
+			{
+				M.Write(Buf, 0, N);
+				Left -= N;
+			}
+			return M.ToArray();
+		}
+
 		public virtual MetaClass GetMetaClass()
 		{
 			return MetaClass.Instance;
@@ -507,6 +532,18 @@ namespace SBPublicKeyCrypto
 		{
 			get { return FInputIsHash; }
 			set { FInputIsHash = value; }
+		}
+
+		public TSBPublicKeyCryptoEncoding InputEncoding
+		{
+			get { return FInputEncoding; }
+			set { FInputEncoding = value; }
+		}
+
+		public TSBPublicKeyCryptoEncoding OutputEncoding
+		{
+			get { return FOutputEncoding; }
+			set { FOutputEncoding = value; }
 		}
 
 		public bool SupportsEncryption
@@ -578,6 +615,7 @@ namespace SBPublicKeyCrypto
 
 		protected virtual void RegisterDefaultClasses()
 		{
+			RegisterClass(TElRSAPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElGOST94PublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElElGamalPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElDHPublicKeyCrypto.MetaClass.Instance);

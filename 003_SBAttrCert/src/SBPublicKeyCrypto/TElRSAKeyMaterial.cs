@@ -1,0 +1,434 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using SBUtils;
+using SBCryptoProv;
+using SBCustomCrypto;
+
+namespace SBPublicKeyCrypto
+{
+	/// <summary>
+	/// RSA key material (the provider's key 29697). LoadPublic takes the PKCS #1 RSAPublicKey
+	/// (or, unless RawPublicKey is set, a SubjectPublicKeyInfo around it); LoadSecret the PKCS #1
+	/// RSAPrivateKey.
+	/// </summary>
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class TElRSAKeyMaterial : TElPublicKeyMaterial
+	{
+		protected bool FRawPublicKey;
+
+		public TElRSAKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
+		{
+			FKey = FProvider.CreateKey(29697, 0, null);
+		}
+
+		public TElRSAKeyMaterial(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov) : base(Manager, Prov)
+		{
+			FKey = FProvider.CreateKey(29697, 0, null);
+		}
+
+		public TElRSAKeyMaterial() : this((TElCustomCryptoProvider)null)
+		{
+		}
+
+		private static byte[] Der(byte Tag, byte[] Content)
+		{
+			int L = Content.Length;
+			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
+			return SBUtils.__Global.SBConcatArrays(H, Content);
+		}
+
+		private static byte[] DerUInt(byte[] V, int Index, int Size)
+		{
+			byte[] B = SBUtils.__Global.TrimLeadingZeros(SBUtils.__Global.CloneArray(V, Index, Size));
+			if (B.Length == 0 || (B[0] & 0x80) != 0)
+				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
+			return Der(2, B);
+		}
+
+		// The RSAPublicKey inside a SubjectPublicKeyInfo, or the data itself.
+		private static byte[] Unwrap(byte[] Buffer, int Index, int Size)
+		{
+			SBASN1Tree.TElASN1ConstrainedTag Root = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
+			if (Root.LoadFromBuffer(SBUtils.__Global.CloneArray(Buffer, Index, Size)) && Root.Count == 1 && Root.GetField(0).CheckType(0x30, true))
+			{
+				SBASN1Tree.TElASN1ConstrainedTag Spki = (SBASN1Tree.TElASN1ConstrainedTag)Root.GetField(0);
+				if (Spki.Count == 2 && Spki.GetField(0).CheckType(0x30, true) && Spki.GetField(1).CheckType(3, false))
+				{
+					byte[] Bits = ((SBASN1Tree.TElASN1SimpleTag)Spki.GetField(1)).Content;
+					return SBUtils.__Global.CloneArray(Bits, 1, Bits.Length - 1);
+				}
+			}
+			return SBUtils.__Global.CloneArray(Buffer, Index, Size);
+		}
+
+		public override void LoadPublic(byte[] Buffer, int Index, int Size)
+		{
+			byte[] Key = FRawPublicKey ? SBUtils.__Global.CloneArray(Buffer, Index, Size) : Unwrap(Buffer, Index, Size);
+			FKey.ImportPublic(Key, 0, Key.Length, null);
+		}
+
+		/// <summary>
+		/// Loads the public key from its modulus and public exponent (big-endian).
+		/// </summary>
+		public void LoadPublic(byte[] Modulus, int ModulusIndex, int ModulusSize, byte[] Exponent, int ExponentIndex, int ExponentSize)
+		{
+			byte[] Key = Der(0x30, SBUtils.__Global.SBConcatArrays(DerUInt(Modulus, ModulusIndex, ModulusSize), DerUInt(Exponent, ExponentIndex, ExponentSize)));
+			FKey.ImportPublic(Key, 0, Key.Length, null);
+		}
+
+		public override void LoadSecret(byte[] Buffer, int Index, int Size)
+		{
+			FKey.ImportSecret(Buffer, Index, Size, null);
+		}
+
+		public override void SavePublic(ref byte[] Buffer, int Index, ref int Size)
+		{
+			FKey.ExportPublic(ref Buffer, Index, ref Size, null);
+		}
+
+		public override void SaveSecret(ref byte[] Buffer, int Index, ref int Size)
+		{
+			FKey.ExportSecret(ref Buffer, Index, ref Size, null);
+		}
+
+		public override void Assign(TElKeyMaterial Source)
+		{
+			if (!(Source is TElRSAKeyMaterial))
+				throw new EElPublicKeyCryptoError(__Global.SInvalidKeyMaterialType);
+			FProvider.ReleaseKey(ref FKey);
+			FKey = Source.FKey.CryptoProvider.CloneKey(Source.FKey);
+			FRawPublicKey = ((TElRSAKeyMaterial)Source).FRawPublicKey;
+		}
+
+		public override TElKeyMaterial Clone()
+		{
+			TElRSAKeyMaterial Result = new TElRSAKeyMaterial(FProvider);
+			Result.Assign(this);
+			return Result;
+		}
+
+		public override void ClearPublic()
+		{
+			FKey.ClearPublic();
+		}
+
+		public override void ClearSecret()
+		{
+			FKey.ClearSecret();
+		}
+
+		/// <summary>
+		/// When set, LoadPublic takes only the bare RSAPublicKey.
+		/// </summary>
+		public bool RawPublicKey
+		{
+			get { return FRawPublicKey; }
+			set { FRawPublicKey = value; }
+		}
+
+		public override TElPublicKeyMaterial.MetaClass GetMetaClass()
+		{
+			return TElRSAKeyMaterial.MetaClass.fInstance;
+		}
+
+		[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+		public new class MetaClass : TElPublicKeyMaterial.MetaClass
+		{
+			internal static readonly new TElRSAKeyMaterial.MetaClass fInstance = new TElRSAKeyMaterial.MetaClass();
+
+			public override Type ActualType
+			{
+				get { return typeof(TElRSAKeyMaterial); }
+			}
+
+			public override object @new(TElCustomCryptoProvider Prov)
+			{
+				return new TElRSAKeyMaterial(Prov);
+			}
+
+			public override object @new(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov)
+			{
+				return new TElRSAKeyMaterial(Manager, Prov);
+			}
+
+			public override object @new()
+			{
+				return new TElRSAKeyMaterial();
+			}
+		}
+	}
+
+	/// <summary>
+	/// DSA key material (the provider's key 29698); the built-in provider has no DSA keys, so
+	/// making one is refused there.
+	/// </summary>
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class TElDSAKeyMaterial : TElPublicKeyMaterial
+	{
+		public TElDSAKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
+		{
+			FKey = FProvider.CreateKey(29698, 0, null);
+		}
+	}
+
+	/// <summary>
+	/// RSA signatures and encryption (PKCS #1 v1.5) through the provider. The signature
+	/// algorithm picks the digest (SHA-1 for plain RSA); UseAlgorithmPrefix signs the digest
+	/// inside its DigestInfo, else bare.
+	/// </summary>
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class TElRSAPublicKeyCrypto : TElPublicKeyCrypto
+	{
+		protected bool FUseAlgorithmPrefix = true;
+		protected byte[] FSpool;
+		protected byte[] FSignature;
+		protected bool FDetached;
+
+		public TElRSAPublicKeyCrypto(int Alg, TElCustomCryptoProvider CryptoProvider = null) : base(CryptoProvider)
+		{
+			if (!MetaClass.fInstance.IsAlgorithmSupported(Alg))
+				throw new EElPublicKeyCryptoError(88081, __Global.SUnsupportedAlgorithmInt, Alg);
+			FHashAlg = HashOf(Alg);
+		}
+
+		public TElRSAPublicKeyCrypto(byte[] OID, TElCustomCryptoProvider CryptoProvider = null) : this(SBConstants.__Global.GetAlgorithmByOID(OID, false), CryptoProvider)
+		{
+		}
+
+		public TElRSAPublicKeyCrypto(int Alg, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) : this(Alg, CryptoProvider)
+		{
+			FCryptoProviderManager = Manager;
+		}
+
+		public TElRSAPublicKeyCrypto(TElCustomCryptoProvider CryptoProvider) : this(0, CryptoProvider)
+		{
+		}
+
+		public TElRSAPublicKeyCrypto() : this(0, (TElCustomCryptoProvider)null)
+		{
+		}
+
+		// The digest a signature algorithm names.
+		private static int HashOf(int Alg)
+		{
+			switch (Alg)
+			{
+				case 2: return SBConstants.__Global.SB_ALGORITHM_DGST_MD5;
+				case 7: return SBConstants.__Global.SB_ALGORITHM_DGST_SHA224;
+				case 8: return SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+				case 9: return SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
+				case 10: return SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
+				case 13: return SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160;
+				default: return SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+			}
+		}
+
+		protected internal override bool GetSupportsEncryption() { return true; }
+		protected internal override bool GetSupportsSigning() { return true; }
+
+		protected internal override void SetKeyMaterial(TElPublicKeyMaterial Material)
+		{
+			if (!(Material is TElRSAKeyMaterial))
+				throw new EElPublicKeyCryptoError(__Global.SInvalidKeyMaterialType);
+			FKeyMaterial = Material;
+		}
+
+		protected internal override void AdjustContextProps(TElCPParameters Params)
+		{
+			if (FUseAlgorithmPrefix)
+				Params.Add(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBConstants.__Global.GetOIDByHashAlgorithm(FHashAlg), 0);
+		}
+
+		private byte[] Digest()
+		{
+			if (FInputIsHash)
+				return FSpool;
+			return SBHashFunction.TElHashFunction.Hash(FHashAlg, FSpool, 0, FSpool.Length);
+		}
+
+		// Runs one provider operation on Data and returns its output.
+		private byte[] Run(TElCustomCryptoContext Ctx, byte[] Data, bool Verify, ref int VerifyResult)
+		{
+			TElCustomCryptoProvider Prov = Ctx.CryptoProvider;
+			byte[] Tmp = null;
+			int Size = 0;
+			if (Verify)
+				Prov.VerifyUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
+			else
+				Prov.SignUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
+			byte[] Out = null;
+			Size = 0;
+			if (Verify)
+			{
+				VerifyResult = Prov.VerifyFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+				return new byte[0];
+			}
+			Prov.SignFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+			Out = new byte[Size];
+			Prov.SignFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+			return SBUtils.__Global.CloneArray(Out, 0, Size);
+		}
+
+		protected internal override void SignInit(bool Detached)
+		{
+			if (FKeyMaterial == null || !FKeyMaterial.SecretKey)
+				throw new EElPublicKeyCryptoError(__Global.SBadKeyMaterial);
+			FSpool = new byte[0];
+			FDetached = Detached;
+		}
+
+		protected internal override void SignUpdate(byte[] Buffer, int Index, int Size)
+		{
+			FSpool = SBUtils.__Global.SBConcatArrays(FSpool, SBUtils.__Global.CloneArray(Buffer, Index, Size));
+		}
+
+		protected internal override void SignFinal()
+		{
+			TElCPParameters Params = new TElCPParameters();
+			AdjustContextProps(Params);
+			TElCustomCryptoContext Ctx = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoSignDetached, 29697, Params).SignInit(29697, FKeyMaterial.FKey, true, Params, null, null);
+			int Unused = 0;
+			byte[] Sig = Run(Ctx, Digest(), false, ref Unused);
+			Ctx.CryptoProvider.ReleaseCryptoContext(ref Ctx);
+			WriteToOutput(Sig, 0, Sig.Length);
+		}
+
+		protected internal override void VerifyInit(bool Detached, byte[] Signature, int Index, int SigSize)
+		{
+			if (FKeyMaterial == null || !FKeyMaterial.PublicKey)
+				throw new EElPublicKeyCryptoError(__Global.SBadKeyMaterial);
+			FSpool = new byte[0];
+			FSignature = SBUtils.__Global.CloneArray(Signature, Index, SigSize);
+		}
+
+		protected internal override void VerifyUpdate(byte[] Buffer, int Index, int Size)
+		{
+			SignUpdate(Buffer, Index, Size);
+		}
+
+		protected internal override TSBPublicKeyVerificationResult VerifyFinal()
+		{
+			TElCPParameters Params = new TElCPParameters();
+			AdjustContextProps(Params);
+			TElCustomCryptoContext Ctx = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoVerifyDetached, 29697, Params).VerifyInit(29697, FKeyMaterial.FKey, FSignature, 0, FSignature.Length, Params, null, null);
+			int Result = 1;
+			Run(Ctx, Digest(), true, ref Result);
+			Ctx.CryptoProvider.ReleaseCryptoContext(ref Ctx);
+			return (Result == 0) ? TSBPublicKeyVerificationResult.pkvrSuccess : TSBPublicKeyVerificationResult.pkvrInvalidSignature;
+		}
+
+		private byte[] Cipher(bool Encrypt, byte[] Data)
+		{
+			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(Encrypt ? TSBPublicKeyOperation.pkoEncrypt : TSBPublicKeyOperation.pkoDecrypt, 29697, null);
+			TElCustomCryptoContext Ctx = Encrypt ? Prov.EncryptInit(29697, 0, FKeyMaterial.FKey, null, null, null) : Prov.DecryptInit(29697, 0, FKeyMaterial.FKey, null, null, null);
+			byte[] Tmp = null;
+			int Size = 0;
+			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
+			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
+			byte[] Out = null;
+			Size = 0;
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+			Out = new byte[Size];
+			if (Encrypt) Prov.EncryptFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+			else Prov.DecryptFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+			Prov.ReleaseCryptoContext(ref Ctx);
+			return SBUtils.__Global.CloneArray(Out, 0, Size);
+		}
+
+		protected internal override void EncryptInit()
+		{
+			if (FKeyMaterial == null || !FKeyMaterial.PublicKey)
+				throw new EElPublicKeyCryptoError(__Global.SBadKeyMaterial);
+			FSpool = new byte[0];
+		}
+
+		protected internal override void EncryptUpdate(byte[] Buffer, int Index, int Size)
+		{
+			SignUpdate(Buffer, Index, Size);
+		}
+
+		protected internal override void EncryptFinal()
+		{
+			byte[] C = Cipher(true, FSpool);
+			WriteToOutput(C, 0, C.Length);
+		}
+
+		protected internal override void DecryptInit()
+		{
+			if (FKeyMaterial == null || !FKeyMaterial.SecretKey)
+				throw new EElPublicKeyCryptoError(__Global.SBadKeyMaterial);
+			FSpool = new byte[0];
+		}
+
+		protected internal override void DecryptUpdate(byte[] Buffer, int Index, int Size)
+		{
+			SignUpdate(Buffer, Index, Size);
+		}
+
+		protected internal override void DecryptFinal()
+		{
+			byte[] P = Cipher(false, FSpool);
+			WriteToOutput(P, 0, P.Length);
+		}
+
+		/// <summary>
+		/// Whether the digest is signed inside its DigestInfo (PKCS #1) or bare.
+		/// </summary>
+		public bool UseAlgorithmPrefix
+		{
+			get { return FUseAlgorithmPrefix; }
+			set { FUseAlgorithmPrefix = value; }
+		}
+
+		public override TElPublicKeyCrypto.MetaClass GetMetaClass()
+		{
+			return TElRSAPublicKeyCrypto.MetaClass.fInstance;
+		}
+
+		[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+		public new class MetaClass : TElPublicKeyCrypto.MetaClass
+		{
+			internal static readonly new TElRSAPublicKeyCrypto.MetaClass fInstance = new TElRSAPublicKeyCrypto.MetaClass();
+
+			public static new TElRSAPublicKeyCrypto.MetaClass Instance
+			{
+				get { return fInstance; }
+			}
+
+			public override Type ActualType
+			{
+				get { return typeof(TElRSAPublicKeyCrypto); }
+			}
+
+			// RSA itself (0 and 29697) and the PKCS #1 v1.5 signature algorithms.
+			protected internal override bool IsAlgorithmSupported(int Alg)
+			{
+				switch (Alg)
+				{
+					case 0: case 29697: case 2: case 3: case 7: case 8: case 9: case 10: case 13:
+						return true;
+					default:
+						return false;
+				}
+			}
+
+			protected internal override bool IsAlgorithmSupported(byte[] OID)
+			{
+				return IsAlgorithmSupported(SBConstants.__Global.GetAlgorithmByOID(OID, false));
+			}
+
+			protected internal override string GetName() { return "RSA"; }
+			protected internal override string GetDescription() { return "RSA PKCS #1 v1.5 signatures and encryption."; }
+
+			public override object @new(byte[] OID, TElCustomCryptoProvider CryptoProvider) { return new TElRSAPublicKeyCrypto(OID, CryptoProvider); }
+			public override object @new(int Alg, TElCustomCryptoProvider CryptoProvider) { return new TElRSAPublicKeyCrypto(Alg, CryptoProvider); }
+			public override object @new(TElCustomCryptoProvider CryptoProvider) { return new TElRSAPublicKeyCrypto(CryptoProvider); }
+			public override object @new(byte[] OID, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) { return new TElRSAPublicKeyCrypto(SBConstants.__Global.GetAlgorithmByOID(OID, false), Manager, CryptoProvider); }
+			public override object @new(int Alg, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) { return new TElRSAPublicKeyCrypto(Alg, Manager, CryptoProvider); }
+			public override object @new(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) { return new TElRSAPublicKeyCrypto(0, Manager, CryptoProvider); }
+			public override object @new() { return new TElRSAPublicKeyCrypto(); }
+		}
+	}
+}
