@@ -40,7 +40,18 @@ namespace Security.Tests
 			Hf.Update(Encoding.ASCII.GetBytes("bc"));
 			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", ToHex(Hf.Finish()));
 			Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", ToHex(SBHashFunction.TElHashFunction.Hash(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, Encoding.ASCII.GetBytes("xabcx"), 1, 3)));
+			// GOST R 34.11-94: "abc" with the CryptoPro parameters (the default), two blocks with the test parameters.
+			SBHashFunction.TElHashFunction Gost = new SBHashFunction.TElHashFunction(28940, null);
+			Gost.Update(Abc);
+			Assert.Equal("b285056dbf18d7392d7677369524dd14747459ed8143997e163b2986f92fd42c", ToHex(Gost.Finish()));
 			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			SBCryptoProv.TElCPParameters TestSet = new SBCryptoProv.TElCPParameters();
+			TestSet.Add(SBCryptoProv.__Global.SB_CTXPROP_GOSTR3411_1994_PARAMSET, Hex("2a850302021e00"), 0);
+			SBCryptoProv.TElCustomCryptoContext GCtx = Prov.HashInit(28940, null, TestSet, null, null);
+			byte[] Fox = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
+			Prov.HashUpdate(GCtx, Fox, 0, 20, null, null, null);
+			Prov.HashUpdate(GCtx, Fox, 20, Fox.Length - 20, null, null, null);
+			Assert.Equal("77b7fa410c9ac58a25f49bca7d0468c9296529315eaca76bd1a10f376d1f4294", ToHex(Prov.HashFinal(GCtx, null, null, null)));
 			SBCryptoProv.TElCustomCryptoKey MacKey = Prov.CreateKey(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, 0, null);
 			MacKey.Value = Encoding.ASCII.GetBytes("Jefe");
 			SBCryptoProv.TElCustomCryptoContext HCtx = Prov.HashInit(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, MacKey, null, null, null);

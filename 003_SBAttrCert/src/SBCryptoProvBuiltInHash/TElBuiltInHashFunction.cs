@@ -9,8 +9,8 @@ namespace SBCryptoProvBuiltInHash
 {
 	/// <summary>
 	/// A running digest for the built-in provider: MD5, SHA-1, SHA-256/384/512 and RIPEMD-160 by
-	/// the framework; with a key (its Value) the HMAC of that digest, and Poly1305 with a 32-byte
-	/// key. Update adds data, Finish returns the digest and starts over.
+	/// the framework; with a key (its Value) the HMAC of that digest, Poly1305 with a 32-byte
+	/// key, and GOST R 34.11-94 (its parameter set from SB_CTXPROP_GOSTR3411_1994_PARAMSET). Update adds data, Finish returns the digest and starts over.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class TElBuiltInHashFunction : TSBDisposableBase
@@ -19,6 +19,8 @@ namespace SBCryptoProvBuiltInHash
 		protected byte[] FKey;
 		protected HashAlgorithm FHash;
 		protected MemoryStream FPolyData;
+		private TElGOSTR341194Hash FGOSTHash;
+		private string FGOSTSBoxes = TElGOSTR341194Hash.CryptoProSBoxes;
 
 		public TElBuiltInHashFunction(int Algorithm, TElCPParameters Params, TElCustomCryptoKey Key) : base()
 		{
@@ -26,6 +28,12 @@ namespace SBCryptoProvBuiltInHash
 				throw new EElHashFunctionUnsupportedError(88081, "Unsupported hash algorithm ({0})", Algorithm);
 			FAlgorithm = Algorithm;
 			FKey = (Key != null) ? SBUtils.__Global.CloneArray(Key.Value) : null;
+			// GOST R 34.11-94 takes its parameter set (CryptoPro unless the test set is named).
+			if (Params != null)
+				for (int i = 0; i < Params.Count; i++)
+					if (SBUtils.__Global.CompareContent(Params.get_OIDs(i), SBCryptoProv.__Global.SB_CTXPROP_GOSTR3411_1994_PARAMSET) &&
+						SBUtils.__Global.CompareContent(Params[i], new byte[] { 0x2A, 0x85, 0x03, 0x02, 0x02, 0x1E, 0x00 }))
+						FGOSTSBoxes = TElGOSTR341194Hash.TestSBoxes;
 			Reset();
 		}
 
@@ -40,6 +48,7 @@ namespace SBCryptoProvBuiltInHash
 				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512:
 				case SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160:
 				case 28942:
+				case 28940:
 					return true;
 				default:
 					return false;
@@ -66,8 +75,11 @@ namespace SBCryptoProvBuiltInHash
 				FHash.Dispose();
 			FHash = null;
 			FPolyData = null;
+			FGOSTHash = null;
 			if (FAlgorithm == 28942)
 				FPolyData = new MemoryStream();
+			else if (FAlgorithm == 28940)
+				FGOSTHash = new TElGOSTR341194Hash(FGOSTSBoxes);
 			else
 				FHash = CreateAlgorithm();
 		}
@@ -78,6 +90,8 @@ namespace SBCryptoProvBuiltInHash
 				return;
 			if (FPolyData != null)
 				FPolyData.Write(Buffer, Index, Size);
+			else if (FGOSTHash != null)
+				FGOSTHash.Update(Buffer, Index, Size);
 			else
 				FHash.TransformBlock(Buffer, Index, Size, null, 0);
 		}
@@ -90,6 +104,8 @@ namespace SBCryptoProvBuiltInHash
 			byte[] Result;
 			if (FPolyData != null)
 				Result = SBPoly1305.__Global.GeneratePoly1305(FKey, FPolyData.ToArray());
+			else if (FGOSTHash != null)
+				Result = FGOSTHash.Finish();
 			else
 			{
 				FHash.TransformFinalBlock(new byte[0], 0, 0);
