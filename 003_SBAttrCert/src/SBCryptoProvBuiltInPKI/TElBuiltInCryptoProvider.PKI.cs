@@ -66,10 +66,17 @@ namespace SBCryptoProvBuiltIn
 				throw new EElBuiltInCryptoProviderError(88081, "Unsupported algorithm ({0})", Algorithm);
 			TElBuiltInPublicKeyCrypto Crypto = (TElBuiltInPublicKeyCrypto)Cls.@new(Algorithm == AlgEC ? ((Ctx.FPublicKeyOperation >= PKOpSign) ? AlgECDSA : AlgECDH) : Algorithm);
 			Crypto.KeyMaterial = Key;
-			if (Crypto is TElBuiltInRSAPublicKeyCrypto && Params != null)
+			// The digest named in the context properties: RSA wraps the given digest in its
+			// DigestInfo, ECDSA hashes the data with it.
+			if (Params != null)
 				for (int i = 0; i < Params.Count; i++)
 					if (SBUtils.__Global.CompareContent(Params.get_OIDs(i), SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM))
-						((TElBuiltInRSAPublicKeyCrypto)Crypto).HashOID = Params[i];
+					{
+						if (Crypto is TElBuiltInRSAPublicKeyCrypto)
+							((TElBuiltInRSAPublicKeyCrypto)Crypto).HashOID = Params[i];
+						else if (Crypto is TElBuiltInECDSAPublicKeyCrypto)
+							((TElBuiltInECDSAPublicKeyCrypto)Crypto).HashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Params[i]);
+					}
 			switch (Ctx.FPublicKeyOperation)
 			{
 				case PKOpEncrypt: Crypto.EncryptInit(); break;

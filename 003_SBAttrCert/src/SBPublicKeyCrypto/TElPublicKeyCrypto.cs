@@ -616,6 +616,7 @@ namespace SBPublicKeyCrypto
 		protected virtual void RegisterDefaultClasses()
 		{
 			RegisterClass(TElRSAPublicKeyCrypto.MetaClass.Instance);
+			RegisterClass(TElECDSAPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElGOST94PublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElElGamalPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElDHPublicKeyCrypto.MetaClass.Instance);
