@@ -47,7 +47,7 @@ namespace Security.Tests
 			Assert.InRange((Der.ValidTo - Der.ValidFrom).TotalDays, 9.99, 10.01);
 			Assert.InRange((DateTime.UtcNow - Der.ValidFrom).TotalMinutes, -5, 60);
 			Assert.Equal(0, Der.PublicKeyAlgorithm);
-			Assert.NotNull(Der.KeyMaterial);
+			Assert.Equal(2048, Der.KeyMaterial.Bits);
 			// extensions
 			TElCertificateExtensions E = Der.Extensions;
 			foreach (var Flag in new[] { TSBExtensionIncludedFlags.eiBasicConstraints, TSBExtensionIncludedFlags.eiKeyUsage, TSBExtensionIncludedFlags.eiExtKeyUsage, TSBExtensionIncludedFlags.eiSubjectAlternativeName, TSBExtensionIncludedFlags.eiCRLDistributionPoints, TSBExtensionIncludedFlags.eiAuthorityInformationAccess, TSBExtensionIncludedFlags.eiSubjectKeyIdentifier, TSBExtensionIncludedFlags.eiAuthorityKeyIdentifier })
@@ -88,6 +88,12 @@ namespace Security.Tests
 			// not the issuer by name
 			Assert.False(Ca.ValidateWithCA(Leaf));
 			Assert.False(Leaf.Validate());
+			// the same with EC keys
+			var EcLeaf = F.LoadPem("ecleaf.pem");
+			var EcCa = F.LoadPem("ecca.pem");
+			Assert.Equal(21, EcLeaf.PublicKeyAlgorithm);
+			Assert.True(EcCa.Validate() && EcLeaf.ValidateWithCA(EcCa));
+			Assert.False(EcLeaf.ValidateWithCA(Ca));
 		}
 	}
 

@@ -93,33 +93,50 @@ namespace Security.Tests
 			return Enumerable.Range(0, Len).Select(i => (byte)(V >> (8 * (Len - 1 - i)))).ToArray();
 		}
 
+		// Two A records and their RRSIG by Key; Sign gets the canonical bytes of RFC 4034 3.1.8.1.
+		private static TElDNSResourceRecordSet SignedSet(TElDNSPublicKeyRecord Key, Func<byte[], byte[]> Sign)
+		{
+			var Set = new TElDNSResourceRecordSet();
+			foreach (string Ip in new[] { "192.0.2.20", "192.0.2.3" })
+			{
+				var A = (TElDNSIPv4AddressRecord)Set.Add(TSBDNSResourceType.dnsIPv4Address);
+				A.Name = "WWW.example.com"; A.ResourceClass = 1; A.TimeToLive = 60; A.Address = Ip;
+			}
+			var Sig = (TElDNSSignatureRecord)Set.Add(TSBDNSResourceType.dnsSignature);
+			DateTime Inc = new DateTime(DateTime.UtcNow.Year - 1, 1, 1, 0, 0, 0, DateTimeKind.Utc), Exp = Inc.AddYears(3);
+			Sig.Name = "www.example.com"; Sig.ResourceClass = 1; Sig.CoveredType = TSBDNSResourceType.dnsIPv4Address; Sig.Algorithm = Key.Algorithm; Sig.Labels = 3;
+			Sig.OriginalTTL = 3600; Sig.Inception = Inc; Sig.Expiration = Exp; Sig.KeyTag = Key.KeyTag; Sig.Signer = "example.com";
+			long Epoch(DateTime D) => (long)(D - new DateTime(1970, 1, 1)).TotalSeconds;
+			byte[] Signed = Be(1, 2).Concat(new byte[] { Key.Algorithm, 3 }).Concat(Be(3600, 4)).Concat(Be(Epoch(Exp), 4)).Concat(Be(Epoch(Inc), 4)).Concat(Be(Key.KeyTag, 2)).Concat(Name("example.com"))
+				.Concat(new[] { "192.0.2.3", "192.0.2.20" }.SelectMany(Ip => Name("www.example.com").Concat(Be(1, 2)).Concat(Be(1, 2)).Concat(Be(3600, 4)).Concat(Be(4, 2)).Concat(Ip.Split('.').Select(byte.Parse)))).ToArray();
+			Sig.Signature = Sign(Signed);
+			return Set;
+		}
+
 		[Fact]
 		public void RrsigOverAnRrsetVerifiesWithItsDnskey()
 		{
 			using (var Rsa = new RSACryptoServiceProvider(1024))
+			using (var Dsa = new DSACryptoServiceProvider(1024))
 			{
 				RSAParameters P = Rsa.ExportParameters(false);
 				var Key = new TElDNSPublicKeyRecord { Name = "example.com", Flags = 256, Protocol = 3, Algorithm = 8, PublicKey = new[] { (byte)P.Exponent.Length }.Concat(P.Exponent).Concat(P.Modulus).ToArray() };
-				var Set = new TElDNSResourceRecordSet();
-				foreach (string Ip in new[] { "192.0.2.20", "192.0.2.3" })
-				{
-					var A = (TElDNSIPv4AddressRecord)Set.Add(TSBDNSResourceType.dnsIPv4Address);
-					A.Name = "WWW.example.com"; A.ResourceClass = 1; A.TimeToLive = 60; A.Address = Ip;
-				}
-				var Sig = (TElDNSSignatureRecord)Set.Add(TSBDNSResourceType.dnsSignature);
-				DateTime Inc = new DateTime(DateTime.UtcNow.Year - 1, 1, 1, 0, 0, 0, DateTimeKind.Utc), Exp = Inc.AddYears(3);
-				Sig.Name = "www.example.com"; Sig.ResourceClass = 1; Sig.CoveredType = TSBDNSResourceType.dnsIPv4Address; Sig.Algorithm = 8; Sig.Labels = 3;
-				Sig.OriginalTTL = 3600; Sig.Inception = Inc; Sig.Expiration = Exp; Sig.KeyTag = Key.KeyTag; Sig.Signer = "example.com";
-				long Epoch(DateTime D) => (long)(D - new DateTime(1970, 1, 1)).TotalSeconds;
-				byte[] Signed = Be(1, 2).Concat(new byte[] { 8, 3 }).Concat(Be(3600, 4)).Concat(Be(Epoch(Exp), 4)).Concat(Be(Epoch(Inc), 4)).Concat(Be(Key.KeyTag, 2)).Concat(Name("example.com"))
-					.Concat(new[] { "192.0.2.3", "192.0.2.20" }.SelectMany(Ip => Name("www.example.com").Concat(Be(1, 2)).Concat(Be(1, 2)).Concat(Be(3600, 4)).Concat(Be(4, 2)).Concat(Ip.Split('.').Select(byte.Parse)))).ToArray();
-				Sig.Signature = Rsa.SignData(Signed, "SHA256");
+				var Set = SignedSet(Key, D => Rsa.SignData(D, "SHA256"));
+				var Sig = (TElDNSSignatureRecord)Set[2];
 				Assert.Equal(0, Set.Verify(Sig, Key));
 				// a changed record, or a key of another tag, fails
 				((TElDNSIPv4AddressRecord)Set[0]).Address = "192.0.2.21";
 				Assert.Equal(SBDNSSECConsts.__Global.SB_DNS_VERIFY_INVALID_SIGNATURE, Set.Verify(Sig, Key));
 				Key.Flags = 257;
 				Assert.Equal(SBDNSSECConsts.__Global.SB_DNS_VERIFY_INVALID_KEY, Set.Verify(Sig, Key));
+				// DSA (RFC 2536): key T, Q, P, G, Y; signature T, R, S
+				DSAParameters Q = Dsa.ExportParameters(false);
+				byte T = (byte)((Q.P.Length - 64) / 8);
+				var DKey = new TElDNSPublicKeyRecord { Name = "example.com", Flags = 256, Protocol = 3, Algorithm = 3, PublicKey = new[] { T }.Concat(Q.Q).Concat(Q.P).Concat(Q.G).Concat(Q.Y).ToArray() };
+				var DSet = SignedSet(DKey, D => new[] { T }.Concat(Dsa.SignData(D)).ToArray());
+				Assert.Equal(0, DSet.Verify((TElDNSSignatureRecord)DSet[2], DKey));
+				((TElDNSIPv4AddressRecord)DSet[1]).Address = "192.0.2.4";
+				Assert.Equal(SBDNSSECConsts.__Global.SB_DNS_VERIFY_INVALID_SIGNATURE, DSet.Verify((TElDNSSignatureRecord)DSet[2], DKey));
 			}
 		}
 	}

@@ -55,6 +55,10 @@ namespace Security.Tests
 			Run("req -newkey rsa:2048 -nodes -keyout leaf.key -out leaf.csr -subj /C=DE/ST=Berlin/L=Berlin/O=Leaf\\ GmbH/OU=Web/CN=www.example.com/emailAddress=admin@example.com");
 			Run("x509 -req -in leaf.csr -CA ca.pem -CAkey ca.key -set_serial 0x00DEADBEEF01 -days 10 -sha256 -extfile leaf.ext -out leaf.pem");
 			Run("x509 -in leaf.pem -outform DER -out leaf.der");
+			// an EC (P-256, ECDSA-SHA256) CA and leaf
+			Run("req -x509 -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -keyout ecca.key -out ecca.pem -days 30 -subj /CN=EC\\ CA -sha256");
+			Run("req -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -keyout ecleaf.key -out ecleaf.csr -subj /CN=ec.example.com");
+			Run("x509 -req -in ecleaf.csr -CA ecca.pem -CAkey ecca.key -set_serial 7 -days 10 -sha256 -out ecleaf.pem");
 			// a CA database, the leaf revoked for key compromise, and a CRL
 			File.WriteAllText(Path.Combine(Dir, "index.txt"), "");
 			File.WriteAllText(Path.Combine(Dir, "crlnumber"), "05\n");
