@@ -55,6 +55,9 @@ namespace Security.Tests
 			Run("req -newkey rsa:2048 -nodes -keyout leaf.key -out leaf.csr -subj /C=DE/ST=Berlin/L=Berlin/O=Leaf\\ GmbH/OU=Web/CN=www.example.com/emailAddress=admin@example.com");
 			Run("x509 -req -in leaf.csr -CA ca.pem -CAkey ca.key -set_serial 0x00DEADBEEF01 -days 10 -sha256 -extfile leaf.ext -out leaf.pem");
 			Run("x509 -in leaf.pem -outform DER -out leaf.der");
+			// a CA with name constraints
+			Run("req -x509 -newkey rsa:2048 -nodes -keyout nc.key -out nc.pem -days 30 -subj /CN=NC -addext 'nameConstraints=critical,permitted;DNS:example.com,permitted;email:example.com,permitted;IP:192.0.2.0/255.255.255.0,excluded;DNS:bad.example.com'");
+			Run("x509 -in nc.pem -outform DER -out nc.der");
 			// an EC (P-256, ECDSA-SHA256) CA and leaf
 			Run("req -x509 -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -keyout ecca.key -out ecca.pem -days 30 -subj /CN=EC\\ CA -sha256");
 			Run("req -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -keyout ecleaf.key -out ecleaf.csr -subj /CN=ec.example.com");
@@ -133,6 +136,22 @@ namespace Security.Tests
 				Assert.Equal(Value, ((TElASN1SimpleTag)Again.GetField(Again.Count - 1)).Content);
 				Assert.Equal(Orig.Count, Again.Count);
 			}
+			// name constraints of a CA, against the leaf's names and others
+			var NcRoot = TElASN1ConstrainedTag.CreateInstance();
+			Assert.True(NcRoot.LoadFromBuffer(F.Read("nc.der")));
+			var NcTbs = (TElASN1ConstrainedTag)((TElASN1ConstrainedTag)NcRoot.GetField(0)).GetField(0);
+			var NcList = (TElASN1ConstrainedTag)((TElASN1ConstrainedTag)NcTbs.GetField(NcTbs.Count - 1)).GetField(0);
+			var Nc = new TElCertificateExtensions();
+			Assert.True(Nc.LoadFromTag(NcList));
+			Assert.True((Nc.Included & (int)SBX509.TSBExtensionIncludedFlags.eiNameConstraints) != 0);
+			Assert.Equal(new[] { 3, 1 }, new[] { Nc.NameConstraints.PermittedCount, Nc.NameConstraints.ExcludedCount });
+			Assert.True(Nc.NameConstraints.AreNamesAcceptable(null, San));
+			TElGeneralNames Dns(string D) { var G = new TElGeneralNames(); G.Add(); G[0].NameType = TSBGeneralName.gnDNSName; G[0].DNSName = D; return G; }
+			Assert.False(Nc.NameConstraints.AreNamesAcceptable(null, Dns("bad.example.com")));
+			Assert.False(Nc.NameConstraints.AreNamesAcceptable(null, Dns("example.org")));
+			Assert.True(Nc.NameConstraints.AreNamesAcceptable(null, Dns("a.b.example.com")));
+			var NcOrig = (TElASN1ConstrainedTag)NcList.GetField(Enumerable.Range(0, NcList.Count).Single(i => ((TElASN1SimpleTag)((TElASN1ConstrainedTag)NcList.GetField(i)).GetField(0)).Content.SequenceEqual((byte[])SBX509Ext.__Global.SB_CERT_OID_NAME_CONSTRAINTS)));
+			Assert.Equal(((TElASN1SimpleTag)NcOrig.GetField(NcOrig.Count - 1)).Content, Nc.NameConstraints.Value);
 			// a directory name and an IPv6 address survive a round of their own
 			var Names = new TElGeneralNames();
 			Names.Add();

@@ -734,18 +734,19 @@ namespace SBX509Ext
 		protected internal TElAuthorityInformationAccessExtension FAuthorityInformationAccess = new TElAuthorityInformationAccessExtension();
 		protected internal TElNetscapeCertTypeExtension FNetscapeCertType = new TElNetscapeCertTypeExtension();
 		protected internal TElOCSPNoCheckExtension FOCSPNoCheck = new TElOCSPNoCheckExtension();
+		protected internal TElNameConstraintsExtension FNameConstraints = new TElNameConstraintsExtension();
 		protected internal ArrayList FOtherList = new ArrayList();
 
 		private TElCustomExtension[] Known()
 		{
-			return new TElCustomExtension[] { FAuthorityKeyIdentifier, FSubjectKeyIdentifier, FKeyUsage, FPrivateKeyUsagePeriod, FSubjectAlternativeName, FIssuerAlternativeName, FBasicConstraints, FExtendedKeyUsage, FCRLDistributionPoints, FAuthorityInformationAccess, FNetscapeCertType, FOCSPNoCheck };
+			return new TElCustomExtension[] { FAuthorityKeyIdentifier, FSubjectKeyIdentifier, FKeyUsage, FPrivateKeyUsagePeriod, FSubjectAlternativeName, FIssuerAlternativeName, FBasicConstraints, FExtendedKeyUsage, FCRLDistributionPoints, FAuthorityInformationAccess, FNetscapeCertType, FOCSPNoCheck, FNameConstraints };
 		}
 
 		private static readonly TSBExtensionIncludedFlags[] KnownFlags = new TSBExtensionIncludedFlags[] {
 			TSBExtensionIncludedFlags.eiAuthorityKeyIdentifier, TSBExtensionIncludedFlags.eiSubjectKeyIdentifier, TSBExtensionIncludedFlags.eiKeyUsage,
 			TSBExtensionIncludedFlags.eiPrivateKeyUsagePeriod, TSBExtensionIncludedFlags.eiSubjectAlternativeName, TSBExtensionIncludedFlags.eiIssuerAlternativeName,
 			TSBExtensionIncludedFlags.eiBasicConstraints, TSBExtensionIncludedFlags.eiExtKeyUsage, TSBExtensionIncludedFlags.eiCRLDistributionPoints,
-			TSBExtensionIncludedFlags.eiAuthorityInformationAccess, TSBExtensionIncludedFlags.eiNetscapeCertType, TSBExtensionIncludedFlags.eiOcspNoCheck };
+			TSBExtensionIncludedFlags.eiAuthorityInformationAccess, TSBExtensionIncludedFlags.eiNetscapeCertType, TSBExtensionIncludedFlags.eiOcspNoCheck, TSBExtensionIncludedFlags.eiNameConstraints };
 
 		public override void Destroy()
 		{
@@ -859,5 +860,6 @@ namespace SBX509Ext
 		public TElAuthorityInformationAccessExtension AuthorityInformationAccess { get { return FAuthorityInformationAccess; } }
 		public TElNetscapeCertTypeExtension NetscapeCertType { get { return FNetscapeCertType; } }
 		public TElOCSPNoCheckExtension OCSPNoCheck { get { return FOCSPNoCheck; } }
+		public TElNameConstraintsExtension NameConstraints { get { return FNameConstraints; } }
 	}
 }
