@@ -51,6 +51,8 @@ namespace SBAlgorithmIdentifier
 				return new TElGOST3411WithGOST3410AlgorithmIdentifier();
 			if (Is(OID, SBConstants.__Global.SB_OID_DH))
 				return new TElDHAlgorithmIdentifier();
+			if (Is(OID, SBConstants.__Global.SB_OID_DSA))
+				return new TElDSAAlgorithmIdentifier();
 			return new TElAlgorithmIdentifier();
 		}
 
@@ -534,6 +536,54 @@ namespace SBAlgorithmIdentifier
 		{
 			SetOID(SBConstants.__Global.SB_OID_DH);
 		}
+	}
+
+	/// <summary>
+	/// The DSA public-key identifier: its domain parameters P, Q, G (Dss-Parms), when given.
+	/// </summary>
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class TElDSAAlgorithmIdentifier : TElAlgorithmIdentifier
+	{
+		protected byte[] FP = new byte[0], FQ = new byte[0], FG = new byte[0];
+
+		public TElDSAAlgorithmIdentifier() : base()
+		{
+			SetOID(SBConstants.__Global.SB_OID_DSA);
+		}
+
+		protected override bool LoadParameters(TElASN1CustomTag Params)
+		{
+			FP = FQ = FG = new byte[0];
+			if (Params == null || Params.CheckType(5, false))
+				return true;
+			if (!Params.CheckType(0x30, true))
+				return false;
+			TElASN1ConstrainedTag S = (TElASN1ConstrainedTag)Params;
+			if (S.Count != 3 || !S.GetField(0).CheckType(2, false) || !S.GetField(1).CheckType(2, false) || !S.GetField(2).CheckType(2, false))
+				return false;
+			FP = __Global.ReadASN1TagData((TElASN1SimpleTag)S.GetField(0));
+			FQ = __Global.ReadASN1TagData((TElASN1SimpleTag)S.GetField(1));
+			FG = __Global.ReadASN1TagData((TElASN1SimpleTag)S.GetField(2));
+			return true;
+		}
+
+		protected override void SaveParameters(TElASN1ConstrainedTag Seq)
+		{
+			if (FP.Length == 0)
+				return;
+			TElASN1ConstrainedTag S = (TElASN1ConstrainedTag)Seq.GetField(Seq.AddField(true));
+			S.TagId = 0x30;
+			foreach (byte[] V in new byte[][] { FP, FQ, FG })
+			{
+				TElASN1SimpleTag I = (TElASN1SimpleTag)S.GetField(S.AddField(false));
+				I.TagId = 2;
+				__Global.WriteASN1TagData(I, V);
+			}
+		}
+
+		public byte[] P { get { return FP; } set { FP = SBUtils.__Global.CloneArray(value); } }
+		public byte[] Q { get { return FQ; } set { FQ = SBUtils.__Global.CloneArray(value); } }
+		public byte[] G { get { return FG; } set { FG = SBUtils.__Global.CloneArray(value); } }
 	}
 
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]

@@ -7,13 +7,14 @@ namespace SBCryptoProvBuiltIn
 	// The built-in provider's public-key part: keys and operations of SBCryptoProvBuiltInPKI.
 	public partial class TElBuiltInCryptoProvider
 	{
-		private const int AlgRSA = 29697, AlgEC = 29701, AlgECDSA = 29702, AlgECDH = 29705, AlgGOST94 = 29700, AlgGOST2001 = 29706, AlgDH = 29703;
+		private const int AlgRSA = 29697, AlgDSA = 29698, AlgEC = 29701, AlgECDSA = 29702, AlgECDH = 29705, AlgGOST94 = 29700, AlgGOST2001 = 29706, AlgDH = 29703;
 
 		private static TElBuiltInPublicKeyCrypto.MetaClass[] PublicKeyClasses()
 		{
 			return new TElBuiltInPublicKeyCrypto.MetaClass[]
 			{
 				TElBuiltInRSAPublicKeyCrypto.MetaClass.Instance,
+				TElBuiltInDSAPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInECDSAPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInECDHPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInDHPublicKeyCrypto.MetaClass.Instance,
@@ -44,6 +45,9 @@ namespace SBCryptoProvBuiltIn
 			{
 				case AlgRSA:
 					Result = new TElBuiltInRSACryptoKey(this);
+					break;
+				case AlgDSA:
+					Result = new TElBuiltInDSACryptoKey(this);
 					break;
 				case AlgEC:
 				case AlgECDSA:

@@ -617,6 +617,7 @@ namespace SBPublicKeyCrypto
 		{
 			RegisterClass(TElRSAPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElECDSAPublicKeyCrypto.MetaClass.Instance);
+			RegisterClass(TElDSAPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElGOST94PublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElElGamalPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElDHPublicKeyCrypto.MetaClass.Instance);

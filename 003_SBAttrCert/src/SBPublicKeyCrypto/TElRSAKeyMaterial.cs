@@ -160,15 +160,227 @@ namespace SBPublicKeyCrypto
 	}
 
 	/// <summary>
-	/// DSA key material (the provider's key 29698); the built-in provider has no DSA keys, so
-	/// making one is refused there.
+	/// DSA key material (the provider's key 29698). The domain P, Q, G comes from the key's
+	/// algorithm identifier (LoadParameters) or with the secret key; LoadPublic takes the public
+	/// value Y as a DER INTEGER (a certificate's key bits), LoadSecret the provider's secret form.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class TElDSAKeyMaterial : TElPublicKeyMaterial
 	{
+		protected byte[] FP = new byte[0], FQ = new byte[0], FG = new byte[0];
+
 		public TElDSAKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
 		{
 			FKey = FProvider.CreateKey(29698, 0, null);
+		}
+
+		public TElDSAKeyMaterial(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov) : base(Manager, Prov)
+		{
+			FKey = FProvider.CreateKey(29698, 0, null);
+		}
+
+		public TElDSAKeyMaterial() : this((TElCustomCryptoProvider)null)
+		{
+		}
+
+		private static byte[] Der(byte Tag, byte[] Content)
+		{
+			int L = Content.Length;
+			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
+			return SBUtils.__Global.SBConcatArrays(H, Content);
+		}
+
+		private static byte[] DerUInt(byte[] V)
+		{
+			byte[] B = SBUtils.__Global.TrimLeadingZeros(V);
+			if (B.Length == 0 || (B[0] & 0x80) != 0)
+				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
+			return Der(2, B);
+		}
+
+		public override void LoadParameters(SBAlgorithmIdentifier.TElAlgorithmIdentifier AlgorithmIdentifier)
+		{
+			SBAlgorithmIdentifier.TElDSAAlgorithmIdentifier Id = AlgorithmIdentifier as SBAlgorithmIdentifier.TElDSAAlgorithmIdentifier;
+			if (Id == null)
+				throw new EElPublicKeyCryptoError(__Global.SInvalidAlgorithmIdentifier);
+			FP = Id.P; FQ = Id.Q; FG = Id.G;
+		}
+
+		public override void SaveParameters(SBAlgorithmIdentifier.TElAlgorithmIdentifier AlgorithmIdentifier)
+		{
+			SBAlgorithmIdentifier.TElDSAAlgorithmIdentifier Id = AlgorithmIdentifier as SBAlgorithmIdentifier.TElDSAAlgorithmIdentifier;
+			if (Id == null)
+				throw new EElPublicKeyCryptoError(__Global.SInvalidAlgorithmIdentifier);
+			Id.P = FP; Id.Q = FQ; Id.G = FG;
+		}
+
+		public override void LoadPublic(byte[] Buffer, int Index, int Size)
+		{
+			if (Size < 2 || Buffer[Index] != 2)
+				throw new EElPublicKeyCryptoError(__Global.SInvalidPublicKey);
+			byte[] Key = Der(0x30, SBUtils.__Global.SBConcatArrays(DerUInt(FP), DerUInt(FQ), SBUtils.__Global.SBConcatArrays(DerUInt(FG), SBUtils.__Global.CloneArray(Buffer, Index, Size))));
+			FKey.ImportPublic(Key, 0, Key.Length, null);
+		}
+
+		public override void LoadSecret(byte[] Buffer, int Index, int Size)
+		{
+			FKey.ImportSecret(Buffer, Index, Size, null);
+		}
+
+		public override void SavePublic(ref byte[] Buffer, int Index, ref int Size)
+		{
+			FKey.ExportPublic(ref Buffer, Index, ref Size, null);
+		}
+
+		public override void SaveSecret(ref byte[] Buffer, int Index, ref int Size)
+		{
+			FKey.ExportSecret(ref Buffer, Index, ref Size, null);
+		}
+
+		public override TElPublicKeyMaterial.MetaClass GetMetaClass()
+		{
+			return TElDSAKeyMaterial.MetaClass.fInstance;
+		}
+
+		[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+		public new class MetaClass : TElPublicKeyMaterial.MetaClass
+		{
+			internal static readonly new TElDSAKeyMaterial.MetaClass fInstance = new TElDSAKeyMaterial.MetaClass();
+
+			public override Type ActualType { get { return typeof(TElDSAKeyMaterial); } }
+			public override object @new(TElCustomCryptoProvider Prov) { return new TElDSAKeyMaterial(Prov); }
+			public override object @new(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov) { return new TElDSAKeyMaterial(Manager, Prov); }
+			public override object @new() { return new TElDSAKeyMaterial(); }
+		}
+	}
+
+	/// <summary>
+	/// DSA signatures (DER) through the provider; the signature algorithm picks the digest,
+	/// which is computed here (SHA-1 for plain DSA).
+	/// </summary>
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class TElDSAPublicKeyCrypto : TElPublicKeyCrypto
+	{
+		protected byte[] FSpool;
+		protected byte[] FSignature;
+
+		public TElDSAPublicKeyCrypto(int Alg, TElCustomCryptoProvider CryptoProvider = null) : base(CryptoProvider)
+		{
+			if (!MetaClass.fInstance.IsAlgorithmSupported(Alg))
+				throw new EElPublicKeyCryptoError(88081, __Global.SUnsupportedAlgorithmInt, Alg);
+			FHashAlg = (Alg == 34) ? SBConstants.__Global.SB_ALGORITHM_DGST_SHA224 : (Alg == 35) ? SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 : SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+		}
+
+		public TElDSAPublicKeyCrypto(int Alg, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) : this(Alg, CryptoProvider)
+		{
+			FCryptoProviderManager = Manager;
+		}
+
+		public TElDSAPublicKeyCrypto() : this(4, (TElCustomCryptoProvider)null)
+		{
+		}
+
+		protected internal override bool GetSupportsSigning() { return true; }
+
+		protected internal override void SetKeyMaterial(TElPublicKeyMaterial Material)
+		{
+			if (!(Material is TElDSAKeyMaterial))
+				throw new EElPublicKeyCryptoError(__Global.SInvalidKeyMaterialType);
+			FKeyMaterial = Material;
+		}
+
+		private byte[] Digest()
+		{
+			return FInputIsHash ? FSpool : SBHashFunction.TElHashFunction.Hash(FHashAlg, FSpool, 0, FSpool.Length);
+		}
+
+		protected internal override void SignInit(bool Detached)
+		{
+			if (FKeyMaterial == null || !FKeyMaterial.SecretKey)
+				throw new EElPublicKeyCryptoError(__Global.SBadKeyMaterial);
+			FSpool = new byte[0];
+		}
+
+		protected internal override void SignUpdate(byte[] Buffer, int Index, int Size)
+		{
+			FSpool = SBUtils.__Global.SBConcatArrays(FSpool, SBUtils.__Global.CloneArray(Buffer, Index, Size));
+		}
+
+		protected internal override void SignFinal()
+		{
+			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoSignDetached, 29698, null);
+			TElCustomCryptoContext Ctx = Prov.SignInit(29698, FKeyMaterial.FKey, true, null, null, null);
+			byte[] D = Digest(), Tmp = null, Sig = null;
+			int Size = 0;
+			Prov.SignUpdate(Ctx, D, 0, D.Length, ref Tmp, 0, ref Size, null, null, null);
+			Size = 0;
+			Prov.SignFinal(Ctx, ref Sig, 0, ref Size, null, null, null);
+			Sig = new byte[Size];
+			Prov.SignFinal(Ctx, ref Sig, 0, ref Size, null, null, null);
+			Prov.ReleaseCryptoContext(ref Ctx);
+			WriteToOutput(Sig, 0, Size);
+		}
+
+		protected internal override void VerifyInit(bool Detached, byte[] Signature, int Index, int SigSize)
+		{
+			if (FKeyMaterial == null || !FKeyMaterial.PublicKey)
+				throw new EElPublicKeyCryptoError(__Global.SBadKeyMaterial);
+			FSpool = new byte[0];
+			FSignature = SBUtils.__Global.CloneArray(Signature, Index, SigSize);
+		}
+
+		protected internal override void VerifyUpdate(byte[] Buffer, int Index, int Size)
+		{
+			SignUpdate(Buffer, Index, Size);
+		}
+
+		protected internal override TSBPublicKeyVerificationResult VerifyFinal()
+		{
+			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoVerifyDetached, 29698, null);
+			TElCustomCryptoContext Ctx = Prov.VerifyInit(29698, FKeyMaterial.FKey, FSignature, 0, FSignature.Length, null, null, null);
+			byte[] D = Digest(), Tmp = null, Out = null;
+			int Size = 0;
+			Prov.VerifyUpdate(Ctx, D, 0, D.Length, ref Tmp, 0, ref Size, null, null, null);
+			Size = 0;
+			int R = Prov.VerifyFinal(Ctx, ref Out, 0, ref Size, null, null, null);
+			Prov.ReleaseCryptoContext(ref Ctx);
+			return (R == 0) ? TSBPublicKeyVerificationResult.pkvrSuccess : TSBPublicKeyVerificationResult.pkvrInvalidSignature;
+		}
+
+		public override TElPublicKeyCrypto.MetaClass GetMetaClass()
+		{
+			return TElDSAPublicKeyCrypto.MetaClass.fInstance;
+		}
+
+		[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+		public new class MetaClass : TElPublicKeyCrypto.MetaClass
+		{
+			internal static readonly new TElDSAPublicKeyCrypto.MetaClass fInstance = new TElDSAPublicKeyCrypto.MetaClass();
+
+			public static new TElDSAPublicKeyCrypto.MetaClass Instance { get { return fInstance; } }
+			public override Type ActualType { get { return typeof(TElDSAPublicKeyCrypto); } }
+
+			// DSA, dsa-with-SHA1, -SHA224, -SHA256.
+			protected internal override bool IsAlgorithmSupported(int Alg)
+			{
+				return Alg == 4 || Alg == 5 || Alg == 34 || Alg == 35 || Alg == 29698;
+			}
+
+			protected internal override bool IsAlgorithmSupported(byte[] OID)
+			{
+				return IsAlgorithmSupported(SBConstants.__Global.GetAlgorithmByOID(OID, false));
+			}
+
+			protected internal override string GetName() { return "DSA"; }
+			protected internal override string GetDescription() { return "DSA signatures."; }
+
+			public override object @new(byte[] OID, TElCustomCryptoProvider CryptoProvider) { return new TElDSAPublicKeyCrypto(SBConstants.__Global.GetAlgorithmByOID(OID, false), CryptoProvider); }
+			public override object @new(int Alg, TElCustomCryptoProvider CryptoProvider) { return new TElDSAPublicKeyCrypto(Alg, CryptoProvider); }
+			public override object @new(TElCustomCryptoProvider CryptoProvider) { return new TElDSAPublicKeyCrypto(4, CryptoProvider); }
+			public override object @new(byte[] OID, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) { return new TElDSAPublicKeyCrypto(SBConstants.__Global.GetAlgorithmByOID(OID, false), Manager, CryptoProvider); }
+			public override object @new(int Alg, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) { return new TElDSAPublicKeyCrypto(Alg, Manager, CryptoProvider); }
+			public override object @new(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) { return new TElDSAPublicKeyCrypto(4, Manager, CryptoProvider); }
+			public override object @new() { return new TElDSAPublicKeyCrypto(); }
 		}
 	}
 
