@@ -259,12 +259,15 @@ namespace SBCryptoProvBuiltIn
 			return Ctx;
 		}
 
-		private bool PublicKeyUpdateIf(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, ref int OutSize)
+		// Public-key operations give no output before the final call. Callers ask first with no
+		// output buffer (the size query) and then pass one; the data is taken on that second call.
+		private bool PublicKeyUpdateIf(TElCustomCryptoContext Context, byte[] Buffer, int Index, int Size, byte[] OutBuffer, ref int OutSize)
 		{
 			TElBuiltInCryptoContext Ctx = Context as TElBuiltInCryptoContext;
 			if (Ctx == null || Ctx.FPublicKeyCrypto == null)
 				return false;
-			PublicKeyUpdate(Ctx, Buffer, Index, Size);
+			if (OutBuffer != null)
+				PublicKeyUpdate(Ctx, Buffer, Index, Size);
 			OutSize = 0;
 			return true;
 		}
@@ -440,7 +443,7 @@ namespace SBCryptoProvBuiltIn
 
 		private void CipherUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize)
 		{
-			if (PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, ref OutSize))
+			if (PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, OutBuffer, ref OutSize))
 				return;
 			TElBuiltInCryptoContext Ctx = Checked(Context, true);
 			if (Ctx.FPending == null)
@@ -481,13 +484,13 @@ namespace SBCryptoProvBuiltIn
 
 		public override void SignUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			if (!PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, ref OutSize))
+			if (!PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, OutBuffer, ref OutSize))
 				throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
 
 		public override void VerifyUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize, TElCPParameters Params, TSBProgressFunc ProgressFunc, object ProgressData)
 		{
-			if (!PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, ref OutSize))
+			if (!PublicKeyUpdateIf(Context, InBuffer, InIndex, InSize, OutBuffer, ref OutSize))
 				throw new EElBuiltInCryptoProviderError(88074, "Invalid context");
 		}
 

@@ -7,7 +7,7 @@ namespace SBCryptoProvBuiltIn
 	// The built-in provider's public-key part: keys and operations of SBCryptoProvBuiltInPKI.
 	public partial class TElBuiltInCryptoProvider
 	{
-		private const int AlgRSA = 29697, AlgDSA = 29698, AlgEC = 29701, AlgECDSA = 29702, AlgECDH = 29705, AlgGOST94 = 29700, AlgGOST2001 = 29706, AlgDH = 29703;
+		private const int AlgRSA = 29697, AlgDSA = 29698, AlgElGamal = 29699, AlgEC = 29701, AlgECDSA = 29702, AlgECDH = 29705, AlgGOST94 = 29700, AlgGOST2001 = 29706, AlgDH = 29703;
 
 		private static TElBuiltInPublicKeyCrypto.MetaClass[] PublicKeyClasses()
 		{
@@ -15,6 +15,7 @@ namespace SBCryptoProvBuiltIn
 			{
 				TElBuiltInRSAPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInDSAPublicKeyCrypto.MetaClass.Instance,
+				TElBuiltInElGamalPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInECDSAPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInECDHPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInDHPublicKeyCrypto.MetaClass.Instance,
@@ -49,6 +50,9 @@ namespace SBCryptoProvBuiltIn
 				case AlgDSA:
 					Result = new TElBuiltInDSACryptoKey(this);
 					break;
+				case AlgElGamal:
+					Result = new TElBuiltInElGamalCryptoKey(this);
+					break;
 				case AlgEC:
 				case AlgECDSA:
 				case AlgECDH:
@@ -80,6 +84,8 @@ namespace SBCryptoProvBuiltIn
 							((TElBuiltInRSAPublicKeyCrypto)Crypto).HashOID = Params[i];
 						else if (Crypto is TElBuiltInECDSAPublicKeyCrypto)
 							((TElBuiltInECDSAPublicKeyCrypto)Crypto).HashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Params[i]);
+						else if (Crypto is TElBuiltInElGamalPublicKeyCrypto)
+							((TElBuiltInElGamalPublicKeyCrypto)Crypto).HashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Params[i]);
 					}
 			switch (Ctx.FPublicKeyOperation)
 			{

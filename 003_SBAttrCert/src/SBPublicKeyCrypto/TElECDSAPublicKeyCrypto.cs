@@ -68,7 +68,7 @@ namespace SBPublicKeyCrypto
 
 		protected internal override void SignUpdate(byte[] Buffer, int Index, int Size)
 		{
-			byte[] Tmp = null;
+			byte[] Tmp = new byte[0];
 			int OutSize = 0;
 			FContext.CryptoProvider.SignUpdate(FContext, Buffer, Index, Size, ref Tmp, 0, ref OutSize, null, null, null);
 		}
@@ -95,7 +95,7 @@ namespace SBPublicKeyCrypto
 
 		protected internal override void VerifyUpdate(byte[] Buffer, int Index, int Size)
 		{
-			byte[] Tmp = null;
+			byte[] Tmp = new byte[0];
 			int OutSize = 0;
 			FContext.CryptoProvider.VerifyUpdate(FContext, Buffer, Index, Size, ref Tmp, 0, ref OutSize, null, null, null);
 		}

@@ -310,7 +310,7 @@ namespace SBPublicKeyCrypto
 		{
 			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoSignDetached, 29698, null);
 			TElCustomCryptoContext Ctx = Prov.SignInit(29698, FKeyMaterial.FKey, true, null, null, null);
-			byte[] D = Digest(), Tmp = null, Sig = null;
+			byte[] D = Digest(), Tmp = new byte[0], Sig = null;
 			int Size = 0;
 			Prov.SignUpdate(Ctx, D, 0, D.Length, ref Tmp, 0, ref Size, null, null, null);
 			Size = 0;
@@ -338,7 +338,7 @@ namespace SBPublicKeyCrypto
 		{
 			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoVerifyDetached, 29698, null);
 			TElCustomCryptoContext Ctx = Prov.VerifyInit(29698, FKeyMaterial.FKey, FSignature, 0, FSignature.Length, null, null, null);
-			byte[] D = Digest(), Tmp = null, Out = null;
+			byte[] D = Digest(), Tmp = new byte[0], Out = null;
 			int Size = 0;
 			Prov.VerifyUpdate(Ctx, D, 0, D.Length, ref Tmp, 0, ref Size, null, null, null);
 			Size = 0;
@@ -463,7 +463,7 @@ namespace SBPublicKeyCrypto
 		private byte[] Run(TElCustomCryptoContext Ctx, byte[] Data, bool Verify, ref int VerifyResult)
 		{
 			TElCustomCryptoProvider Prov = Ctx.CryptoProvider;
-			byte[] Tmp = null;
+			byte[] Tmp = new byte[0];
 			int Size = 0;
 			if (Verify)
 				Prov.VerifyUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
@@ -534,7 +534,7 @@ namespace SBPublicKeyCrypto
 		{
 			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(Encrypt ? TSBPublicKeyOperation.pkoEncrypt : TSBPublicKeyOperation.pkoDecrypt, 29697, null);
 			TElCustomCryptoContext Ctx = Encrypt ? Prov.EncryptInit(29697, 0, FKeyMaterial.FKey, null, null, null) : Prov.DecryptInit(29697, 0, FKeyMaterial.FKey, null, null, null);
-			byte[] Tmp = null;
+			byte[] Tmp = new byte[0];
 			int Size = 0;
 			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
 			else Prov.DecryptUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
