@@ -53,6 +53,9 @@ namespace SBCryptoProvBuiltIn
 				case AlgElGamal:
 					Result = new TElBuiltInElGamalCryptoKey(this);
 					break;
+				case AlgDH:
+					Result = new TElBuiltInDHCryptoKey(this);
+					break;
 				case AlgEC:
 				case AlgECDSA:
 				case AlgECDH:
