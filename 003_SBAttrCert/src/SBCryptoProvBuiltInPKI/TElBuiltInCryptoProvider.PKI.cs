@@ -19,7 +19,8 @@ namespace SBCryptoProvBuiltIn
 				TElBuiltInECDSAPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInECDHPublicKeyCrypto.MetaClass.Instance,
 				TElBuiltInDHPublicKeyCrypto.MetaClass.Instance,
-				TElBuiltInGOST94PublicKeyCrypto.MetaClass.Instance
+				TElBuiltInGOST94PublicKeyCrypto.MetaClass.Instance,
+				TElBuiltInGOST2001PublicKeyCrypto.MetaClass.Instance
 			};
 		}
 

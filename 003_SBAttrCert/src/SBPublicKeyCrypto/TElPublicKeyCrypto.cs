@@ -618,6 +618,7 @@ namespace SBPublicKeyCrypto
 			RegisterClass(TElRSAPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElECDSAPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElDSAPublicKeyCrypto.MetaClass.Instance);
+			RegisterClass(TElGOST2001PublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElGOST94PublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElElGamalPublicKeyCrypto.MetaClass.Instance);
 			RegisterClass(TElDHPublicKeyCrypto.MetaClass.Instance);
