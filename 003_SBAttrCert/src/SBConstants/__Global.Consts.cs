@@ -32,6 +32,9 @@ namespace SBConstants
 		public const int SB_ALGORITHM_PK_SRP = 29704;
 		public const int SB_ALGORITHM_PK_ECDH = 29705;
 		public const int SB_ALGORITHM_PK_GOST_R3410_2001 = 29706;
+		// Certificate codes, the numbers GetSigAlgorithmByOID / GetPKAlgorithmByOID give.
+		public const int SB_CERT_ALGORITHM_RECOMMENDED_ECDSA = 16;
+		public const int SB_CERT_ALGORITHM_GOST_R3410_2001 = 24;
 
 		public static readonly TByteArrayConst CRLFByteArray = (TByteArrayConst)"\r\n";
 		public static readonly TByteArrayConst LFLFByteArray = (TByteArrayConst)"\n\n";

@@ -164,8 +164,6 @@ namespace SBUtils
 		/// </summary>
 		public static void ReleaseArray<T>(ref T[] Arr)
 		{
-			if (Arr != null)
-				Array.Clear(Arr, 0, Arr.Length);
 			Arr = new T[0];
 		}
 
