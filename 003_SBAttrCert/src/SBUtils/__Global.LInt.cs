@@ -41,6 +41,13 @@ namespace SBUtils
 				Buf[Size - 1 - i] = (byte)(A.Digits[i / 4] >> (8 * (i % 4)));
 		}
 
+		public static void LIntToPointer(TLInt A, ref byte[] Buf)
+		{
+			int Size = A.Length * 4;
+			Buf = new byte[Size];
+			LIntToPointer(A, ref Buf, ref Size);
+		}
+
 		/// <summary>
 		/// Significant bits of the big-endian number in Buf[Offset .. Offset + Count).
 		/// </summary>
