@@ -1,4 +1,3 @@
-#if SBPUBLICKEYCRYPTO_IN_BUILD
 using System;
 using System.Linq;
 using System.Text;
@@ -60,4 +59,3 @@ namespace Security.Tests
 		}
 	}
 }
-#endif
