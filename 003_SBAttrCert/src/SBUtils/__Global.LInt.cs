@@ -1,94 +1,78 @@
 using System;
-using System.Numerics;
+using SBMath;
 
 namespace SBUtils
 {
-	/// <summary>
-	/// Long integers (SBMath.TLInt) to and from big-endian byte strings, and the bit length of
-	/// such a string.
-	/// </summary>
 	public partial class __Global
 	{
 		/// <summary>
-		/// A = the unsigned big-endian number in the first Size bytes of P.
+		/// Reads Size big-endian bytes of Buf into the long integer A (created when null).
 		/// </summary>
-		public static void PointerToLInt(ref SBMath.TLInt A, byte[] P, int Size)
+		public static void PointerToLInt(ref TLInt A, byte[] Buf, int Size)
 		{
 			if (A == null)
 				SBMath.__Global.LCreate(out A);
-			int Len = (P == null) ? 0 : Math.Min(Size, P.Length);
-			byte[] Le = new byte[Len + 1];
-			for (int I = 0; I < Len; I++)
-				Le[I] = P[Len - 1 - I];
-			SBMath.__Global.LFromBigInteger(A, new BigInteger(Le));
+			int Limbs = Math.Max(1, (Size + 3) / 4);
+			uint[] Digits = new uint[Limbs];
+			for (int i = 0; i < Size; i++)
+				Digits[i / 4] |= (uint)Buf[Size - 1 - i] << (8 * (i % 4));
+			while (Limbs > 1 && Digits[Limbs - 1] == 0)
+				Limbs--;
+			A.Digits = Digits;
+			A.Length = Limbs;
+			A.Sign = false;
 		}
 
-		public static void PointerToLInt(ref SBMath.TLInt A, byte[] P)
+		public static void PointerToLInt(ref TLInt A, byte[] Buf)
 		{
-			PointerToLInt(ref A, P, (P == null) ? 0 : P.Length);
-		}
-
-		private static byte[] LIntBytes(SBMath.TLInt A)
-		{
-			byte[] Le = BigInteger.Abs(SBMath.__Global.LToBigInteger(A)).ToByteArray();
-			int Len = Le.Length;
-			while (Len > 1 && Le[Len - 1] == 0)
-				Len--;
-			byte[] Result = new byte[Len];
-			for (int I = 0; I < Len; I++)
-				Result[I] = Le[Len - 1 - I];
-			return Result;
+			PointerToLInt(ref A, Buf, Buf == null ? 0 : Buf.Length);
 		}
 
 		/// <summary>
-		/// Writes A big-endian, without leading zeros (at least one byte), at the start of P and
-		/// sets Size to the count written; when Size is smaller than that, only Size is set.
+		/// Writes A as A.Length * 4 big-endian bytes (the top limb's leading zeros kept) and sets
+		/// Size to that count.
 		/// </summary>
-		public static void LIntToPointer(SBMath.TLInt A, ref byte[] P, ref int Size)
+		public static void LIntToPointer(TLInt A, ref byte[] Buf, ref int Size)
 		{
-			byte[] Bytes = LIntBytes(A);
-			if (P == null || Size < Bytes.Length || P.Length < Bytes.Length)
-			{
-				Size = Bytes.Length;
-				return;
-			}
-			SBMove(Bytes, 0, P, 0, Bytes.Length);
-			Size = Bytes.Length;
+			Size = A.Length * 4;
+			if (Buf == null || Buf.Length < Size)
+				Array.Resize(ref Buf, Size);
+			for (int i = 0; i < Size; i++)
+				Buf[Size - 1 - i] = (byte)(A.Digits[i / 4] >> (8 * (i % 4)));
 		}
 
-		public static void LIntToPointer(SBMath.TLInt A, ref byte[] P)
+		public static void LIntToPointer(TLInt A, ref byte[] Buf)
 		{
-			P = LIntBytes(A);
+			int Size = A.Length * 4;
+			Buf = new byte[Size];
+			LIntToPointer(A, ref Buf, ref Size);
 		}
 
 		/// <summary>
-		/// The bit length of the big-endian number in Buffer[Index .. Index + Size - 1].
+		/// Significant bits of the big-endian number in Buf[Offset .. Offset + Count).
 		/// </summary>
-		public static int BufferBitCount(byte[] Buffer, int Index, int Size)
+		public static int BufferBitCount(byte[] Buf, int Offset, int Count)
 		{
-			int I = Index;
-			int End = Index + Size;
-			while (I < End && Buffer[I] == 0)
-				I++;
-			if (I == End)
+			int i = 0;
+			while (i < Count && Buf[Offset + i] == 0)
+				i++;
+			if (i == Count)
 				return 0;
-			int Bits = (End - I - 1) * 8;
-			for (int B = Buffer[I]; B != 0; B >>= 1)
-				Bits++;
+			int Bits = (Count - i) * 8;
+			for (byte b = Buf[Offset + i]; (b & 0x80) == 0; b <<= 1)
+				Bits--;
 			return Bits;
 		}
 
 		/// <summary>
-		/// Releases three arrays; with ZeroMemory their contents are wiped first.
+		/// With Wipe the contents (key material) are zeroed before the arrays are let go.
 		/// </summary>
-		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, bool ZeroMemory)
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, bool Wipe)
 		{
-			if (ZeroMemory)
-			{
+			if (Wipe)
 				foreach (byte[] A in new byte[][] { A1, A2, A3 })
 					if (A != null)
 						Array.Clear(A, 0, A.Length);
-			}
 			ReleaseArrays(ref A1, ref A2, ref A3);
 		}
 	}
