@@ -172,16 +172,20 @@ namespace Security.Tests
 			Gost.DecryptBlock(ref N1, ref N2);
 			Assert.Equal(0xfedcba9876543210UL, ((ulong)N2 << 32) | N1);
 		}
-			// IDEA: the key 0001..0008 / plaintext 0000 0001 0002 0003 vector of the cipher's designers, and back.
+			// IDEA through the built-in cipher class (ECB): the key 0001..0008 / plaintext 0000 0001 0002 0003
+			// vector of the cipher's designers, and back.
 		[Fact]
 		public void IdeaEncryptsAndDecryptsThePublishedVector()
 		{
-			ushort[] Enc = SBIDEA.__Global.ExpandKeyForEncryption(Hex("00010002000300040005000600070008"));
-			uint B0 = 0x00000001, B1 = 0x00020003;
-			SBIDEA.__Global.Process(ref B0, ref B1, Enc);
-			Assert.Equal(0x11fbed2b01986de5UL, ((ulong)B0 << 32) | B1);
-			SBIDEA.__Global.Process(ref B0, ref B1, SBIDEA.__Global.ExpandKeyForDecryption(Enc));
-			Assert.Equal(0x0000000100020003UL, ((ulong)B0 << 32) | B1);
+			SBCryptoProv.TElCustomCryptoKey Key = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider().CreateKey(28706, 0, null);
+			Key.Value = Hex("00010002000300040005000600070008");
+			SBCryptoProvBuiltInSym.TElBuiltInIDEASymmetricCrypto Idea = new SBCryptoProvBuiltInSym.TElBuiltInIDEASymmetricCrypto(SBCryptoProvBuiltInSym.TSBBuiltInSymmetricCryptoMode.cmECB);
+			Idea.KeyMaterial = Key;
+			Idea.InitializeEncryption();
+			byte[] C = Idea.Finish(Hex("0000000100020003"), 0, 8);
+			Assert.Equal(Hex("11fbed2b01986de5"), C);
+			Idea.InitializeDecryption();
+			Assert.Equal(Hex("0000000100020003"), Idea.Finish(C, 0, 8));
 		}
 			// Runs data through a provider context the way the library's callers do: ask the size, then take the output.
 		private static byte[] RunContext(SBCryptoProv.TElCustomCryptoProvider Prov, SBCryptoProv.TElCustomCryptoContext Ctx, byte[] Data, bool Encrypt)

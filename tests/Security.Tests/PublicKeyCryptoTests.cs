@@ -6,7 +6,7 @@ using Xunit;
 namespace Security.Tests
 {
 	// RSA and ECDSA through SBPublicKeyCrypto and the built-in provider, on keys and signatures
-	// another library made. Compiled once SBPublicKeyCrypto and SBCryptoProvBuiltInPKI join the build.
+	// another library made, and DSA and ECDSA on generated keys.
 	public class PublicKeyCryptoTests
 	{
 		private static byte[] Hex(string S)
@@ -56,6 +56,33 @@ namespace Security.Tests
 			byte[] Sig = Hex("3045022100974b726ccd1517d5d84132809ece9c089f11d8f7f4d5cd859fbe78668fac8112022008dc3a3611fc07fdc6baee66d2426192d7564bd9d8867bf5e49c00719d77ea4b");
 			Assert.Equal(SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess, Verify.VerifyDetached(Msg, 0, Msg.Length, Sig, 0, Sig.Length));
 			Assert.Equal(SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrInvalidSignature, Verify.VerifyDetached(Msg, 0, 4, Sig, 0, Sig.Length));
+
+			// A key generated on the same curve signs; the signature verifies, and fails on a changed byte.
+			SBPublicKeyCrypto.TElECKeyMaterial Own = new SBPublicKeyCrypto.TElECKeyMaterial();
+			Own.CurveOID = Hex("2a8648ce3d030107");
+			Own.Generate();
+			SignVerifyTamper(new SBPublicKeyCrypto.TElECDSAPublicKeyCrypto(18), Own);
+		}
+
+		// DSA (dsa-with-sha1) on a generated key: sign, verify, a changed byte fails.
+		[Fact]
+		public void DsaSignsAndVerifies()
+		{
+			SBPublicKeyCrypto.TElDSAKeyMaterial Key = new SBPublicKeyCrypto.TElDSAKeyMaterial();
+			Key.Generate(1024);
+			SignVerifyTamper(new SBPublicKeyCrypto.TElDSAPublicKeyCrypto(), Key);
+		}
+
+		private static void SignVerifyTamper(SBPublicKeyCrypto.TElPublicKeyCrypto Crypto, SBPublicKeyCrypto.TElPublicKeyMaterial Key)
+		{
+			Crypto.KeyMaterial = Key;
+			byte[] Sig = new byte[256];
+			int SigSize = Sig.Length;
+			Crypto.SignDetached(Msg, 0, Msg.Length, ref Sig, 0, ref SigSize);
+			Assert.Equal(SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess, Crypto.VerifyDetached(Msg, 0, Msg.Length, Sig, 0, SigSize));
+			byte[] Tampered = (byte[])Msg.Clone();
+			Tampered[0] ^= 1;
+			Assert.Equal(SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrInvalidSignature, Crypto.VerifyDetached(Tampered, 0, Tampered.Length, Sig, 0, SigSize));
 		}
 	}
 }
