@@ -17,6 +17,12 @@ namespace StubServers
 					Console.WriteLine("socket server on 127.0.0.1:" + socket.Port + " serving " + args[2]);
 					Thread.Sleep(Timeout.Infinite);
 					return 0;
+				case "rest":      // rest PORT DIR
+					RestServer rest = new RestServer(int.Parse(args[1]), args[2]);
+					rest.Start();
+					Console.WriteLine("REST server on http://127.0.0.1:" + rest.Port + "/ keeping its files in " + args[2]);
+					Thread.Sleep(Timeout.Infinite);
+					return 0;
 				case "printer":   // printer PORT FILE
 					PrinterServer printer = new PrinterServer(int.Parse(args[1]), args[2]);
 					printer.Start();
@@ -24,7 +30,7 @@ namespace StubServers
 					Thread.Sleep(Timeout.Infinite);
 					return 0;
 				default:
-					Console.Error.WriteLine("usage: StubServers socket PORT DIR | printer PORT FILE");
+					Console.Error.WriteLine("usage: StubServers socket PORT DIR | rest PORT DIR | printer PORT FILE");
 					return 2;
 			}
 		}
