@@ -26,7 +26,8 @@ namespace Security.Tests
         static readonly object setupLock = new object();
 
         // The program's folders and its main database in a temp directory (unless another test of
-        // this run has already set them up: the database handle is the process's).
+        // this run has already set them up: the database handle is the process's), the folders
+        // made again if that test has removed them.
         static string TempDir(string name)
         {
             lock (setupLock)
@@ -38,8 +39,8 @@ namespace Security.Tests
                     Directory.CreateDirectory(Path.Combine(root, "session"));
                     HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
                     HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
-                    HHSUtils2.EnsureDataAndLogDirectories();
                 }
+                HHSUtils2.EnsureDataAndLogDirectories();
             }
             string dir = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
