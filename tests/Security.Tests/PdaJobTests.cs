@@ -42,12 +42,15 @@ namespace Security.Tests
             // The one-copy lock of this start lives in the test's own directory.
             Environment.SetEnvironmentVariable("COREDLL_SESSION_DIR", Path.Combine(root, "session"));
             Directory.CreateDirectory(Path.Combine(root, "session"));
-            // The database handle is the process's: its folder is set here only if no test did.
+            // The database handle is the process's: its folder is set here only if no test did,
+            // and the data path (where frmPickSite reads the files) is kept on the databases' folder.
             if (HHSConsts.DATA_PATH == HHSConsts.DEFAULT_DATA_PATH)
             {
                 HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
                 HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
             }
+            HHSUtils2.EnsureDataAndLogDirectories();
+            HHSConsts.DATA_PATH = Path.GetDirectoryName(DBInstance.MainDB.connectionString.Replace("Data Source='", "").TrimEnd('\'')) + "/";
             HHSUtils2.EnsureDataAndLogDirectories();
             foreach (WorkTableEntry entry in DBInstance.MainDB.GetWorkTableEntries())
             {
