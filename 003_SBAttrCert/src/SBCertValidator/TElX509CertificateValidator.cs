@@ -513,7 +513,7 @@ namespace SBCertValidator
 						// null.
 						for(j = 0; j <= Matching.Extensions.OtherCount - 1; j++)
 						{
-							if (Matching.Extensions[j].Critical)
+							if (Matching.Extensions.get_OtherExtensions(j).Critical)
 							{
 								CriticalExts = false;
 								break;
@@ -2149,7 +2149,7 @@ namespace SBCertValidator
 
 					if (SignerCertificate != null)
 					{
-						if (CRL.Validate(SignerCertificate) != TSBCRLStatus.csSUCCESS)
+						if (CRL.Validate(SignerCertificate) != 0)
 						{
 							Self.GetDefaultLogger().AddLogEntry("Failed to validate CRL signature");
 							return Result;

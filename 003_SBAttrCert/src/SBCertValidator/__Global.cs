@@ -23,7 +23,6 @@ using SBHashFunction;
 using SBCryptoProvBuiltIn;
 using SBPEM;
 using SBCryptoProvBuiltInPKI;
-using SBPKCS7;
 using SBRDN;
 namespace SBCertValidator
 {
@@ -161,28 +160,28 @@ namespace SBCertValidator
 			TSBX509CrossCertificationValidationStrategy _switchExpr0 = Strategy;
 			switch (_switchExpr0)
 			{
-				case TSBX509CrossCertificationValidationStrategy.ccvsOptimistic:
+				case TSBX509CrossCertificationValidationStrategy.csvsOptimistic:
 
 				{
 					result = "Optimistic";
 				} break;
 				
 				
-				case TSBX509CrossCertificationValidationStrategy.ccvsPessimistic:
+				case TSBX509CrossCertificationValidationStrategy.csvsPessimistic:
 
 				{
 					result = "Pessimistic";
 				} break;
 				
 				
-				case TSBX509CrossCertificationValidationStrategy.ccvsSmart:
+				case TSBX509CrossCertificationValidationStrategy.csvsSmart:
 
 				{
 					result = "Smart";
 				} break;
 				
 				
-				case TSBX509CrossCertificationValidationStrategy.ccvsNoCrossCertification:
+				case TSBX509CrossCertificationValidationStrategy.csvsNoCrossCertification:
 
 				{
 					result = "No Cross Certification";
