@@ -131,6 +131,8 @@ namespace Security.Tests
 			Assert.Throws<EElCertStorageError>(() => Store.Remove(5));
 			Copy.Clear();
 			Assert.Equal(0, Copy.Count);
+			// the keychain storage is refused away from macOS, before its licence check
+			Assert.Throws<EElCertStorageError>(() => new SBAppleCertStorage.TElAppleCertStorage());
 		}
 
 		[Fact]

@@ -57,6 +57,7 @@ namespace SBAppleCertStorage
 		private const uint SEC_KEY_IMPORT_EXPORT_PARAMS_VERSION = 1;
 
 		private TElStringList FKeychains;
+		private TSBDisposableObjectList FList;
 		private IntPtr[] FKeychainsRefs;
 		private ArrayList FKeychainIndexes;
 		private IntPtr[] FCertRefs;

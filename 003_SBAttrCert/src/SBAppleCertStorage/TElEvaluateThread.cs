@@ -26,13 +26,13 @@ namespace SBAppleCertStorage
 		private void ResToStr()
 		{
 			switch (FRes) {
-				case SB_SecTrustResultType.sectInvalid: FResStr = "Invalid settings or result"; break;
-				case SB_SecTrustResultType.sectProceed: FResStr = "Valid (implicitly or excplicitly by user)"; break;
-				case SB_SecTrustResultType.sectDeny: FResStr = "Not valid (implicitly or excplicitly by user)"; break;
-				case SB_SecTrustResultType.sectUnspecified: FResStr = "Implicitly valid (user intent wasnot explicitly specified)"; break;
-				case SB_SecTrustResultType.sectRecoverableTrustFailure: FResStr = "Not valid (trust policy failure; user could set as trusted explicitly)"; break;
-				case SB_SecTrustResultType.sectFatalTrustFailure: FResStr = "Not valid (trust failure; user could not set as trusted explicitly)"; break;
-				case SB_SecTrustResultType.sectOtherError: FResStr = "Not trust evaluation error"; break;
+				case SB_SecTrustResultType.SB_kSecTrustResultInvalid: FResStr = "Invalid settings or result"; break;
+				case SB_SecTrustResultType.SB_kSecTrustResultProceed: FResStr = "Valid (implicitly or excplicitly by user)"; break;
+				case SB_SecTrustResultType.SB_kSecTrustResultDeny: FResStr = "Not valid (implicitly or excplicitly by user)"; break;
+				case SB_SecTrustResultType.SB_kSecTrustResultUnspecified: FResStr = "Implicitly valid (user intent wasnot explicitly specified)"; break;
+				case SB_SecTrustResultType.SB_kSecTrustResultRecoverableTrustFailure: FResStr = "Not valid (trust policy failure; user could set as trusted explicitly)"; break;
+				case SB_SecTrustResultType.SB_kSecTrustResultFatalTrustFailure: FResStr = "Not valid (trust failure; user could not set as trusted explicitly)"; break;
+				case SB_SecTrustResultType.SB_kSecTrustResultOtherError: FResStr = "Not trust evaluation error"; break;
 			}
 		}
 

@@ -143,7 +143,10 @@ namespace SBAppleCommon
 		SB_kSecWritePermStatus = 0x0004,
 		SB_UnlockWritePermStatus = 0x0005,
 		SB_ReadWritePermStatus = 0x0006,
-		SB_UnlockReadWritePermStatus = 0x0007
+		SB_UnlockReadWritePermStatus = 0x0007,
+		// The storage's keychain deletion tests for this status too; it is given the next bit
+		// after the unlock/read/write ones.
+		SB_kSecPromptRequiredStatus = 0x0008
 	};
 
 	/// <summary>
