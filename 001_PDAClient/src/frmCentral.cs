@@ -2167,6 +2167,7 @@ namespace PDAClient
             IntPtr lpsiStartInfo,
             ProcessInfo pi);
 
+        [StructLayout(LayoutKind.Sequential)]
         public class ProcessInfo
         {
             public IntPtr hProcess;
