@@ -26,7 +26,8 @@ namespace Security.Tests
         static readonly object setupLock = new object();
 
         // The program's folders and its main database in a temp directory (unless another test of
-        // this run has already set them up: the database handle is the process's).
+        // this run has already set them up: the database handle is the process's), the folders
+        // made again if that test has removed them.
         static string TempDir(string name)
         {
             lock (setupLock)
@@ -38,8 +39,8 @@ namespace Security.Tests
                     Directory.CreateDirectory(Path.Combine(root, "session"));
                     HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
                     HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
-                    HHSUtils2.EnsureDataAndLogDirectories();
                 }
+                HHSUtils2.EnsureDataAndLogDirectories();
             }
             string dir = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -129,13 +130,20 @@ namespace Security.Tests
             }
         }
 
-        // This thread's message loop as its SynchronizationContext. Mono's WindowsFormsSynchronizationContext
+        // This thread's message loop as its SynchronizationContext, kept while the thread's forms
+        // are made. Mono's WindowsFormsSynchronizationContext (which the forms install when let)
         // posts to the first UI thread of the process, which an earlier test's window may have ended.
         class ThreadContext : SynchronizationContext
         {
             readonly Control marshal = new Control();
 
             public ThreadContext() { marshal.CreateControl(); }
+
+            public static void Install()
+            {
+                SynchronizationContext.SetSynchronizationContext(new ThreadContext());
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+            }
             public override void Post(SendOrPostCallback d, object state) { marshal.BeginInvoke(d, state); }
             public override void Send(SendOrPostCallback d, object state) { marshal.Invoke(d, state); }
         }
@@ -258,7 +266,7 @@ namespace Security.Tests
             BarcodeScanner scanner = null;
             Thread ui = new Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new ThreadContext());
+                ThreadContext.Install();
                 scanner = BarcodeScannerFacade.GetBarcodeScanner();
                 form = new frmList(table, scanner);
                 HHSUtils2.ShowDialog(form);
@@ -272,7 +280,7 @@ namespace Security.Tests
                     Thread.Sleep(100);
                 Assert.NotNull(form);
                 Assert.IsType<PDAClient.SymbolScanner.SymbolBarcodeScanner>(scanner);
-                WaitOn(form, () => form.Visible, "frmList did not show");
+                WaitOn(form, () => Field<Label>(form, "lblTitle").Text == "Scan Item to Find", "frmList did not load");
 
                 // UPC-A with its check digit, which the program's scanner code drops (as the work table keeps UPCs)
                 File.AppendAllText(feed, "UPCA|040000000013\n");
@@ -281,7 +289,7 @@ namespace Security.Tests
                 {
                     DataView view = Field<DataGrid>(form, "dtGridUPC").DataSource as DataView;
                     found = view == null ? null : view.Cast<DataRowView>().Select(r => r["UPC"] + " " + r["Descrip"]).ToArray();
-                    return Field<Label>(form, "lblTitle").Text == "Items Found";
+                    return found != null && Field<Label>(form, "lblTitle").Text == "Items Found";
                 }, "the scan did not reach frmList's Find");
                 Assert.Equal("04000000001", Field<TextBox>(form, "txtFindUPC").Text);
                 Assert.Equal(new[] { "04000000001 Gum" }, found);
@@ -290,7 +298,161 @@ namespace Security.Tests
             }
             finally
             {
+                if (ui.IsAlive && form != null && form.IsHandleCreated)
+                    form.BeginInvoke((MethodInvoker)form.Close);
                 BarcodeScannerFacade.CloseScanner();
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+            }
+        }
+
+        const string Item = "[{\"ID\":\"07310000401\",\"pksize\":\"1\",\"UPC\":\"07310000401\",\"upc_pack_size\":\"1\","
+            + "\"Description\":\"Sparkling Water 1L\",\"UnitCost\":\"0.80\",\"UnitList\":\"1.79\",\"OpenQty\":\"4\",\"dept\":\"5\","
+            + "\"subdept\":\"1\",\"vendor_id\":\"V1\",\"crv_id\":\"\"}]";
+
+        // A fetched site, its inventory and its department, saved as Fetch -> Site Data saves what
+        // the server sends.
+        static void FetchedSiteWithItem(int site, string json)
+        {
+            PDAClient.Models.JsonSiteMappingModel sites = new PDAClient.Models.JsonSiteMappingModel();
+            int fields = sites.SetUpRawFieldList();
+            sites.CacheBuffer(sites.ReplaceRawFieldNames("[{\"site_no\":\"" + site + "\",\"location_num\":\"" + site + "\",\"site_name\":\"Devices\"}]"));
+            sites.CacheBuffers(new System.Collections.Generic.List<string>(), fields, true);
+            DBInstance.MainDB.SaveSiteMappingData(sites);
+            PDAClient.Models.JsonSiteInventory items = new PDAClient.Models.JsonSiteInventory();
+            fields = items.SetUpRawFieldList();
+            items.CacheBuffer(items.ReplaceRawFieldNames(json));
+            items.CacheBuffers(new System.Collections.Generic.List<string>(), fields, true);
+            Assert.True(DBInstance.SiteDB(site).SaveSiteQueryData(items));
+            PDAClient.Models.JsonDepartments departments = new PDAClient.Models.JsonDepartments();
+            fields = departments.SetUpRawFieldList();
+            departments.CacheBuffer(departments.ReplaceRawFieldNames("[{\"AccountId\":\"5\",\"Name\":\"Beverages\"}]"));
+            departments.CacheBuffers(new System.Collections.Generic.List<string>(), fields, true);
+            Assert.True(DBInstance.SiteDB(site).SaveDepartmentsData(departments));
+            PDAClient.Models.SiteQueryInfo query = DBInstance.MainDB.GetSiteQueryInfo(site);
+            query.siteno_int = site;
+            DBInstance.MainDB.SaveSiteQueryInfo(query);
+            DBInstance.MainDB.SetSiteDataFetched(site, true);
+        }
+
+        /// <summary>
+        /// Verify Code: a scan reaches frmVerify's lookup in the site's inventory (through
+        /// BarcodeScannerFacade and SymbolBarcodeScanner), and its Print button prints the looked-up
+        /// price and description on the paired Zebra QLn200.
+        /// </summary>
+        [Fact]
+        public void ScanInVerifyCodeLooksUpTheItemAndPrintPrintsItsLabel()
+        {
+            string dir = TempDir("verify");
+            string feed = Path.Combine(dir, "scanner.feed");
+            File.WriteAllText(feed, "");
+            Environment.SetEnvironmentVariable("SYMBOL_SCANNER_FEED", feed);
+            FetchedSiteWithItem(733, Item);
+            PrinterServer[] printers = BluetoothPrinters(dir, ZebraAddress, "QLN200 XXQLJ123456");
+            ChoosePrinter("Zebra QLn200 Bluetooth", "gap", ZebraAddress, "QLN200 XXQLJ123456");
+
+            frmVerify form = null;
+            Thread ui = new Thread(() =>
+            {
+                ThreadContext.Install();
+                form = new frmVerify("733");
+                HHSUtils2.ShowDialog(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            try
+            {
+                for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(form);
+                WaitOn(form, () => form.Visible, "frmVerify did not show");
+
+                File.AppendAllText(feed, "UPCA|073100004018\n");
+                string[] shown = null;
+                WaitOn(form, () =>
+                {
+                    shown = new[] { form.txtUPC.Text, Field<TextBox>(form, "txtDesc").Text, Field<TextBox>(form, "txtList").Text };
+                    return shown[1] != "";
+                }, "the scan did not reach frmVerify's lookup");
+                Assert.Equal(new[] { "07310000401", "Sparkling Water 1L", "1.79" }, shown);
+
+                form.BeginInvoke((MethodInvoker)delegate { Field<Button>(form, "btnPrint").PerformClick(); });
+                Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 1.79\r\nLEFT\r\nTEXT 5 0 0 90 Sparkling Water 1L\r\n"
+                    + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE UPCA 1 1 50 0 137 073100004018\r\nFORM\r\nPRINT\r\n",
+                    WaitForFile(Path.Combine(dir, "printer0.prn"), "PRINT\r\n"));
+                form.BeginInvoke((MethodInvoker)form.Close);
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "frmVerify did not close");
+            }
+            finally
+            {
+                if (ui.IsAlive && form != null && form.IsHandleCreated)
+                    form.BeginInvoke((MethodInvoker)form.Close);
+                BarcodeScannerFacade.CloseScanner();
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+                foreach (PrinterServer p in printers) p.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// New Inventory's entry screen: a scan reaches frmEntry's lookup, and Print saves the line
+        /// with its quantity and prints the item's label on the paired Epson TM-P60.
+        /// </summary>
+        [Fact]
+        public void ScanInFrmEntryThenPrintSavesTheLineAndPrintsItsLabel()
+        {
+            string dir = TempDir("entry");
+            string feed = Path.Combine(dir, "scanner.feed");
+            File.WriteAllText(feed, "");
+            Environment.SetEnvironmentVariable("SYMBOL_SCANNER_FEED", feed);
+            FetchedSiteWithItem(733, Item);
+            string count = "C" + DateTime.Now.ToString("HHmmssfff");
+            SQLCEInventoryWorkTable table = DBInstance.InventoryWorkTable(count, true, "733");
+            PrinterServer[] printers = BluetoothPrinters(dir, EpsonAddress, "EPSON TM-P60_A1B2C3");
+            ChoosePrinter("Epson TM-P60 Bluetooth", "gap", EpsonAddress, "EPSON TM-P60_A1B2C3");
+
+            frmEntry form = null;
+            Thread ui = new Thread(() =>
+            {
+                ThreadContext.Install();
+                form = new frmEntry(null, "733", count, "0", "", PDAClient.Models.DSDHeaderModel.ChangeListTypes.None,
+                    PDAClient.Models.DSDHeaderModel.TrackRedemptionTypes.None, HHSConsts.RecordTypes.Inventory, 0, 1, 1);
+                HHSUtils2.ShowDialog(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            try
+            {
+                for (int i = 0; i < 300 && (form == null || !form.IsHandleCreated); i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(form);
+                WaitOn(form, () => form.Visible, "frmEntry did not show");
+
+                File.AppendAllText(feed, "UPCA|073100004018\n");
+                WaitOn(form, () => Field<TextBox>(form, "txtDesc").Text == "Sparkling Water 1L", "the scan did not reach frmEntry's lookup");
+                form.BeginInvoke((MethodInvoker)delegate
+                {
+                    Field<TextBox>(form, "txtQty").Text = "3";
+                    Field<Button>(form, "btnPrint").PerformClick();
+                });
+
+                string printed = WaitForFile(Path.Combine(dir, "printer0.prn"), "\x1C(L\x02\x00\x42\x31");
+                Assert.Contains("1.79\x1B\x64\x01", printed);
+                Assert.Contains("Sparkling Water 1L", printed);
+                Assert.Contains("\x1Dk\x41\x0B" + "07310000401\x1C(L", printed);
+                DataRow line = table.GetInventoryView().Tables[0].Rows.Cast<DataRow>().Single();
+                Assert.Equal("07310000401", line["UPC"]);
+                Assert.Equal(3.0, Convert.ToDouble(line["Qty"]));
+                form.BeginInvoke((MethodInvoker)form.Close);
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "frmEntry did not close");
+            }
+            finally
+            {
+                if (ui.IsAlive && form != null && form.IsHandleCreated)
+                    form.BeginInvoke((MethodInvoker)form.Close);
+                BarcodeScannerFacade.CloseScanner();
+                WindowsFormsSynchronizationContext.AutoInstall = true;
+                foreach (PrinterServer p in printers) p.Dispose();
             }
         }
 
@@ -335,12 +497,16 @@ namespace Security.Tests
                     psi.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Path.GetDirectoryName(testDll), "libttysignals.so");
                     using (Process run = Process.Start(psi))
                     {
-                        Thread stderr = new Thread(() => run.StandardError.ReadToEnd()) { IsBackground = true };
-                        stderr.Start();
-                        string output = run.StandardOutput.ReadToEnd();
-                        if (!run.WaitForExit(120000))
+                        StringBuilder output = new StringBuilder();
+                        run.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                        run.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                        run.BeginOutputReadLine();
+                        run.BeginErrorReadLine();
+                        bool ended = run.WaitForExit(120000);
+                        if (!ended)
                             run.Kill();
-                        Assert.True(run.ExitCode == 0, output);
+                        lock (output)
+                            Assert.True(ended && run.ExitCode == 0, output.ToString());
                     }
                     Assert.Equal("! 0 200 200 241 1\r\nRIGHT\r\nTEXT 4 3 0 0 10.00\r\nLEFT\r\nTEXT 5 0 0 90 Sparkling Water\r\n"
                         + "CENTER\r\nBARCODE-TEXT 0 2 5\r\nBARCODE 128 1 1 50 0 137 40063813339\r\nFORM\r\nPRINT\r\n"
