@@ -276,10 +276,10 @@ namespace SBMessages
                 try
                 {
                     Tag.TagId = 0x30;
-                    TElASN1SimpleTag ASN1Tag = Tag.GetField(Tag.AddField(false));
+                    TElASN1SimpleTag ASN1Tag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
                     ASN1Tag.TagId = 0x04;
                     ASN1Tag.Content = IV;
-                    ASN1Tag = Tag.GetField(Tag.AddField(false));
+                    ASN1Tag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
                     ASN1Tag.TagId = 0x06;
                     ASN1Tag.Content = this.FGOSTParamSet;
                     int Sz = 0;

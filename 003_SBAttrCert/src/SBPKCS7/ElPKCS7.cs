@@ -344,7 +344,7 @@ namespace SBPKCS7
             try
             {
                 contentInfo.TagId = 48;
-                content = contentInfo.GetField(contentInfo.AddField(false));
+                content = (TElASN1SimpleTag)contentInfo.GetField(contentInfo.AddField(false));
                 content.TagId = 6;
                 // When no content type has been set, the type defaults to the PKCS#7 data OID.
                 if (FContentType != null && FContentType.Length > 0)
@@ -365,17 +365,17 @@ namespace SBPKCS7
                     // constructed tag.
                     if (FOwner.UseImplicitContent)
                     {
-                        content = contentInfo.GetField(contentInfo.AddField(false));
+                        content = (TElASN1SimpleTag)contentInfo.GetField(contentInfo.AddField(false));
                         content.TagId = 160;
                         self.DataSource.CloneVirtual(content.DataSource);
                     }
                     else
                     {
-                        tbsData = contentInfo.GetField(contentInfo.AddField(true));
+                        tbsData = (TElASN1ConstrainedTag)contentInfo.GetField(contentInfo.AddField(true));
                         tbsData.TagId = 160;
                         tbsData.UndefSize = FOwner.UseUndefSize;
 
-                        content = tbsData.GetField(tbsData.AddField(false));
+                        content = (TElASN1SimpleTag)tbsData.GetField(tbsData.AddField(false));
                         content.TagId = 4;
                         self.DataSource.CloneVirtual(content.DataSource);
                     }
