@@ -252,7 +252,7 @@ namespace SBPKCS7
             byte[] Result = null;
             try
             {
-                SBASN1Tree.TElASN1ConstrainedTag SetTag = SBASN1Tree.TElASN1CustomTag.op_Implicit(RootTag.GetField(RootTag.AddField(true)));
+                SBASN1Tree.TElASN1ConstrainedTag SetTag = RootTag; // the elements are loaded as fields of the SEQUENCE itself
                 SetTag.TagId = 48;
                 byte[] EncodedObj = Ts.EncodedTimestamp;
                 // The encoded timestamp is parsed as a single ASN.1 element and becomes the first
@@ -263,7 +263,7 @@ namespace SBPKCS7
                 if (((Ts.EncodedCRL != null) ? Ts.EncodedCRL.Length : 0) > 0)
                 {
                     EncodedObj = Ts.EncodedCRL;
-                    SetTag = SBASN1Tree.TElASN1CustomTag.op_Implicit(RootTag.GetField(RootTag.AddField(true)));
+                    SetTag = RootTag;
                     SetTag.LoadFromBuffer(EncodedObj, 0, (EncodedObj != null) ? EncodedObj.Length : 0);
                 }
 

@@ -22,8 +22,9 @@ namespace SBPKCS7Utils
 			Tag.TagId = TagID;
 			for (i = 0; i <= encoded.Length - 1; i++)
 			{
-				TElASN1ConstrainedTag Attr = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
-				Attr.LoadFromBufferSingle(encoded[i]);
+				TElASN1SimpleTag Attr = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
+				Attr.WriteHeader = false;
+				Attr.Content = encoded[i];
 			}
 		}
 
