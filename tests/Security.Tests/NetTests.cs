@@ -144,7 +144,6 @@ namespace Security.Tests
 			Assert.Equal("::1", SBPunycode.__Global.ToUnicode("::1"));
 		}
 
-#if SBSOCKET_IN_BUILD
 		// ---- small servers on 127.0.0.1, each serving one connection within a bounded time ----
 
 		static TcpListener Listen()
@@ -407,6 +406,5 @@ namespace Security.Tests
 			AssertEcho(sock, PortOf(echo), "hello socks");
 			Assert.True(servers.Wait(5000));
 		}
-#endif
 	}
 }
