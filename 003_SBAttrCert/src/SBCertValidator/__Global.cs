@@ -23,6 +23,7 @@ using SBHashFunction;
 using SBCryptoProvBuiltIn;
 using SBPEM;
 using SBCryptoProvBuiltInPKI;
+using SBPKCS7;
 using SBRDN;
 namespace SBCertValidator
 {
