@@ -39,6 +39,7 @@ namespace Security.Tests
 			Run("ca -config ca.cnf -revoke revoked.pem -crl_reason keyCompromise");
 			Run("ca -config ca.cnf -gencrl -out crl.pem");
 			Run("crl -in crl.pem -outform DER -out crl.der");
+			Run("ocsp -index index.txt -rsigner ca.pem -rkey ca.key -CA ca.pem -issuer ca.pem -cert revoked.pem -respout known.der -ndays 1");
 		}
 
 		public void Run(string Args)
@@ -225,6 +226,30 @@ namespace Security.Tests
 			Trusted.Add(Root, false);
 			V.AddTrustedCertificates(Trusted);
 			return V;
+		}
+
+		[Fact]
+		public void AKnownOcspResponseRevokesOnlyTheCertificateItNames()
+		{
+			TElX509Certificate Ca = F.Cert("ca");
+			var Resp = new TElOCSPResponse();
+			byte[] Der = File.ReadAllBytes(Path.Combine(F.Dir, "known.der"));
+			Assert.Equal(0, Resp.Load(Der, 0, Der.Length));
+			var V = Validator(Ca);
+			V.CheckCRL = false;
+			V.AddKnownOCSPResponses(Resp);
+			int Revocations = 0;
+			V.OnOCSPError += (object Sender, TElX509Certificate Certificate, string Location, TElOCSPClient Client, int ErrorCode) => { if (ErrorCode == SBCertValidator.__Global.SB_VALIDATOR_OCSP_ERROR_CERT_REVOKED) Revocations++; };
+			TSBCertificateValidity Validity = TSBCertificateValidity.cvOk;
+			int Reason = 0;
+			V.Validate(F.Cert("revoked"), null, false, DateTime.UtcNow, ref Validity, ref Reason);
+			Assert.Equal(TSBCertificateValidity.cvInvalid, Validity);
+			Assert.Equal((int)TSBCertificateValidityReason.cvrRevoked, Reason);
+			Assert.Equal(1, Revocations);
+			Assert.Single(V.UsedOCSPResponses);
+			V.Validate(F.Cert("leaf"), null, false, DateTime.UtcNow, ref Validity, ref Reason);
+			Assert.Equal(TSBCertificateValidity.cvOk, Validity);
+			Assert.Equal(1, Revocations);
 		}
 
 		[Fact]
