@@ -13,6 +13,7 @@ namespace SBX509
 		public const int SB_X509_ERROR_BUFFER_TOO_SMALL = 0x1902;
 		public const int SB_X509_ERROR_NO_PRIVATE_KEY = 0x1903;
 		public const int SB_X509_ERROR_UNSUPPORTED_KEY = 0x1904;
+		public const int SB_X509_ERROR_PFX_NOT_SUPPORTED = 0x1905;
 
 		/// <summary>
 		/// Reads a PKCS #12 (PFX) file: its certificate, and its RSA private key when there is
@@ -50,7 +51,9 @@ namespace SBX509
 		/// Writes the certificate with its RSA private key as a PKCS #12 (PFX) file protected by
 		/// Password (the framework writes it), into Buffer from StartIndex. Size gets the length;
 		/// when Buffer is too short nothing is written and SB_X509_ERROR_BUFFER_TOO_SMALL is
-		/// returned. Without a private key Size is 0 (SB_X509_ERROR_NO_PRIVATE_KEY).
+		/// returned. Without a private key Size is 0 (SB_X509_ERROR_NO_PRIVATE_KEY); so it is
+		/// where the framework cannot write PKCS #12 (Mono's X509Certificate2 reads it but does
+		/// not export it: SB_X509_ERROR_PFX_NOT_SUPPORTED).
 		/// </summary>
 		public int SaveToBufferPFX(ref byte[] Buffer, int StartIndex, ref int Size, string Password)
 		{
@@ -93,8 +96,16 @@ namespace SBX509
 				RSACryptoServiceProvider Rsa = new RSACryptoServiceProvider();
 				Rsa.ImportParameters(P);
 				X509Certificate2 Cert = new X509Certificate2(CertificateBinary);
-				Cert.PrivateKey = Rsa;
-				Data = Cert.Export(X509ContentType.Pfx, Password);
+				try
+				{
+					Cert.PrivateKey = Rsa;
+					Data = Cert.Export(X509ContentType.Pfx, Password);
+				}
+				catch (PlatformNotSupportedException)
+				{
+					Size = 0;
+					return SB_X509_ERROR_PFX_NOT_SUPPORTED;
+				}
 			}
 			finally
 			{
