@@ -49,7 +49,7 @@ namespace Security.Tests
 				"basicConstraints=critical,CA:FALSE\nkeyUsage=critical,digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth,clientAuth\n" +
 				"subjectAltName=DNS:www.example.com,email:admin@example.com,IP:192.0.2.7,URI:https://example.com/\n" +
 				"crlDistributionPoints=URI:http://crl.example.com/ca.crl\nauthorityInfoAccess=OCSP;URI:http://ocsp.example.com/\n" +
-				"subjectKeyIdentifier=hash\nauthorityKeyIdentifier=keyid\n");
+				"subjectKeyIdentifier=hash\nauthorityKeyIdentifier=keyid\ncertificatePolicies=1.2.3.4\n");
 			Run("req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj /C=US/O=Test\\ Org/CN=Test\\ CA -sha256");
 			Run("req -x509 -newkey rsa:2048 -nodes -keyout other.key -out other.pem -days 30 -subj /C=US/O=Test\\ Org/CN=Test\\ CA -sha256");
 			Run("req -newkey rsa:2048 -nodes -keyout leaf.key -out leaf.csr -subj /C=DE/ST=Berlin/L=Berlin/O=Leaf\\ GmbH/OU=Web/CN=www.example.com/emailAddress=admin@example.com");
@@ -113,7 +113,7 @@ namespace Security.Tests
 			var List = (TElASN1ConstrainedTag)((TElASN1ConstrainedTag)Tbs.GetField(Tbs.Count - 1)).GetField(0);
 			var E = new TElCertificateExtensions();
 			Assert.True(E.LoadFromTag(List));
-			Assert.Equal(0, E.OtherCount);
+			Assert.Equal(1, E.OtherCount);
 			Assert.True(E.BasicConstraints.Critical && !E.BasicConstraints.CA && E.KeyUsage.Critical);
 			Assert.True(E.ExtendedKeyUsage.ServerAuthentication && E.ExtendedKeyUsage.ClientAuthentication && E.ExtendedKeyUsage.TotalUsageCount == 2);
 			var San = E.SubjectAlternativeName.Content;

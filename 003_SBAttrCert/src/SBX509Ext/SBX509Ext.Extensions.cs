@@ -804,11 +804,13 @@ namespace SBX509Ext
 				else
 				{
 					Target = new TElCustomExtension();
-					Target.OID = OID;
 					FOtherList.Add(Target);
 				}
 				Target.Critical = Critical;
+				// Setting the value clears the extension, OID included, so the OID comes after it.
 				Target.Value = Value;
+				if (Found < 0)
+					Target.OID = OID;
 			}
 			return true;
 		}
