@@ -75,21 +75,8 @@ namespace SBCryptoProvBuiltInPKI
 			FX = SBUtils.__Global.CloneArray(Buffer, StartIndex, Size);
 		}
 
-		private static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
-		{
-			if (Size == 0 || Buffer == null)
-				Size = Value.Length;
-			else if (Size >= Value.Length)
-			{
-				Size = Value.Length;
-				SBUtils.__Global.SBMove(Value, 0, Buffer, StartIndex, Size);
-			}
-			else
-				throw new EElBuiltInCryptoProviderError(88080, "Buffer too small");
-		}
-
-		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { Export(FY, ref Buffer, StartIndex, ref Size); }
-		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { Export(FX, ref Buffer, StartIndex, ref Size); }
+		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { TElBuiltInRSACryptoKey.Export(FY, ref Buffer, StartIndex, ref Size); }
+		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { TElBuiltInRSACryptoKey.Export(FX, ref Buffer, StartIndex, ref Size); }
 
 		public override TElCustomCryptoKey Clone(TElCPParameters Params = null)
 		{

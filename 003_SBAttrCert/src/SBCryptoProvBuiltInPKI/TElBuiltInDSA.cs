@@ -21,21 +21,6 @@ namespace SBCryptoProvBuiltInPKI
 		{
 		}
 
-		private static byte[] Der(byte Tag, byte[] Content)
-		{
-			int L = Content.Length;
-			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
-			return SBUtils.__Global.SBConcatArrays(H, Content);
-		}
-
-		private static byte[] DerInt(BigInteger V)
-		{
-			byte[] B = TElBuiltInRSACryptoKey.Bytes(V);
-			if ((B[0] & 0x80) != 0)
-				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
-			return Der(2, B);
-		}
-
 		protected override bool GetIsPublic() { return !FY.IsZero; }
 		protected override bool GetIsSecret() { return !FX.IsZero; }
 		protected override bool GetIsExportable() { return true; }
@@ -82,36 +67,23 @@ namespace SBCryptoProvBuiltInPKI
 			Import(Buffer, StartIndex, Size, true);
 		}
 
-		private static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
-		{
-			if (Size == 0 || Buffer == null)
-				Size = Value.Length;
-			else if (Size >= Value.Length)
-			{
-				Size = Value.Length;
-				SBUtils.__Global.SBMove(Value, 0, Buffer, StartIndex, Size);
-			}
-			else
-				throw new EElBuiltInCryptoProviderError(88080, "Buffer too small");
-		}
-
 		private byte[] Encode(bool Secret)
 		{
-			byte[] Body = SBUtils.__Global.SBConcatArrays(DerInt(FP), DerInt(FQ), DerInt(FG));
-			Body = SBUtils.__Global.SBConcatArrays(Body, DerInt(FY));
+			byte[] Body = SBUtils.__Global.SBConcatArrays(TElBuiltInRSACryptoKey.DerInt(FP), TElBuiltInRSACryptoKey.DerInt(FQ), TElBuiltInRSACryptoKey.DerInt(FG));
+			Body = SBUtils.__Global.SBConcatArrays(Body, TElBuiltInRSACryptoKey.DerInt(FY));
 			if (Secret)
-				Body = SBUtils.__Global.SBConcatArrays(Body, DerInt(FX));
-			return Der(0x30, Body);
+				Body = SBUtils.__Global.SBConcatArrays(Body, TElBuiltInRSACryptoKey.DerInt(FX));
+			return TElBuiltInRSACryptoKey.Der(0x30, Body);
 		}
 
 		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
 		{
-			Export(Encode(false), ref Buffer, StartIndex, ref Size);
+			TElBuiltInRSACryptoKey.Export(Encode(false), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
 		{
-			Export(Encode(true), ref Buffer, StartIndex, ref Size);
+			TElBuiltInRSACryptoKey.Export(Encode(true), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override TElCustomCryptoKey Clone(TElCPParameters Params = null)

@@ -43,14 +43,14 @@ namespace SBCryptoProvBuiltInPKI
 			return R;
 		}
 
-		private static byte[] Der(byte Tag, byte[] Content)
+		internal static byte[] Der(byte Tag, byte[] Content)
 		{
 			int L = Content.Length;
 			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
 			return SBUtils.__Global.SBConcatArrays(H, Content);
 		}
 
-		private static byte[] DerInt(BigInteger V)
+		internal static byte[] DerInt(BigInteger V)
 		{
 			byte[] B = Bytes(V);
 			if ((B[0] & 0x80) != 0)
@@ -144,7 +144,8 @@ namespace SBCryptoProvBuiltInPKI
 			FN = V[1]; FE = V[2]; FD = V[3]; FP = V[4]; FQ = V[5]; FDP = V[6]; FDQ = V[7]; FQInv = V[8];
 		}
 
-		private static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
+		// Value to Buffer at StartIndex; a null Buffer or zero Size only asks for the size.
+		internal static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
 		{
 			if (Size == 0 || Buffer == null)
 				Size = Value.Length;
