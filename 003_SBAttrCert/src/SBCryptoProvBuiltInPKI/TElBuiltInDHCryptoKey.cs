@@ -2,7 +2,6 @@ using System;
 using System.Numerics;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBMath;
 using SBCryptoProv;
 using SBCryptoProvBuiltIn;
 
@@ -20,19 +19,6 @@ namespace SBCryptoProvBuiltInPKI
 
 		public TElBuiltInDHCryptoKey(TElCustomCryptoProvider CryptoProvider) : base(CryptoProvider)
 		{
-		}
-
-		internal static TLInt L(byte[] V)
-		{
-			TLInt R;
-			SBMath.__Global.LCreate(out R);
-			SBMath.__Global.LFromBigInteger(R, TElBuiltInRSACryptoKey.Int(V ?? new byte[0], 0, (V == null) ? 0 : V.Length));
-			return R;
-		}
-
-		internal static byte[] B(TLInt V)
-		{
-			return TElBuiltInRSACryptoKey.Bytes(SBMath.__Global.LToBigInteger(V));
 		}
 
 		protected override bool GetIsPublic() { return FP.Length > 0 && FG.Length > 0; }
@@ -54,6 +40,12 @@ namespace SBCryptoProvBuiltInPKI
 		/// A new X and its Y in the group P, G already set (Bits is not used).
 		/// </summary>
 		public override void Generate(int Bits, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		{
+			GeneratePair(FP, FG, out FX, out FY);
+		}
+
+		// A random X in 2..P-2 and Y = G^X mod P; the ElGamal key makes its pair here too.
+		internal static void GeneratePair(byte[] FP, byte[] FG, out byte[] FX, out byte[] FY)
 		{
 			if (FP.Length == 0 || FG.Length == 0)
 				throw new EElBuiltInCryptoProviderError(88077, "Invalid key parameters");

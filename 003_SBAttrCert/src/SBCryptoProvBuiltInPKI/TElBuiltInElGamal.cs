@@ -55,14 +55,7 @@ namespace SBCryptoProvBuiltInPKI
 		/// </summary>
 		public override void Generate(int Bits, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
-			if (FP.Length == 0 || FG.Length == 0)
-				throw new EElBuiltInCryptoProviderError(88077, "Invalid key parameters");
-			BigInteger P = TElBuiltInRSACryptoKey.Int(FP, 0, FP.Length);
-			byte[] Rnd = new byte[FP.Length + 8];
-			SBRandom.__Global.SBRndGenerate(Rnd, 0, Rnd.Length);
-			BigInteger X = TElBuiltInRSACryptoKey.Int(Rnd, 0, Rnd.Length) % (P - 3) + 2;
-			FX = TElBuiltInRSACryptoKey.Bytes(X);
-			FY = TElBuiltInRSACryptoKey.Bytes(BigInteger.ModPow(TElBuiltInRSACryptoKey.Int(FG, 0, FG.Length), X, P));
+			TElBuiltInDHCryptoKey.GeneratePair(FP, FG, out FX, out FY);
 		}
 
 		public override void ImportPublic(byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null)
