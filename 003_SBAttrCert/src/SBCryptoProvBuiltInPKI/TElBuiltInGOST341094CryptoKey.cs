@@ -24,24 +24,7 @@ namespace SBCryptoProvBuiltInPKI
 
 		private static BigInteger Int(byte[] V)
 		{
-			if (V == null || V.Length == 0)
-				return BigInteger.Zero;
-			byte[] R = new byte[V.Length + 1];
-			for (int i = 0; i < V.Length; i++)
-				R[i] = V[V.Length - 1 - i];
-			return new BigInteger(R);
-		}
-
-		private static byte[] Bytes(BigInteger V)
-		{
-			byte[] B = V.ToByteArray();
-			int L = B.Length;
-			while (L > 1 && B[L - 1] == 0)
-				L--;
-			byte[] R = new byte[L];
-			for (int i = 0; i < L; i++)
-				R[i] = B[L - 1 - i];
-			return R;
+			return TElBuiltInRSACryptoKey.Int(V, 0, (V == null) ? 0 : V.Length);
 		}
 
 		protected override bool GetIsPublic() { return FY.Length > 0; }
@@ -77,8 +60,8 @@ namespace SBCryptoProvBuiltInPKI
 				SBRandom.__Global.SBRndGenerate(Buf, 0, Buf.Length);
 				X = Int(Buf) % Q;
 			} while (X.IsZero);
-			FX = Bytes(X);
-			FY = Bytes(BigInteger.ModPow(Int(FA), X, P));
+			FX = TElBuiltInRSACryptoKey.Bytes(X);
+			FY = TElBuiltInRSACryptoKey.Bytes(BigInteger.ModPow(Int(FA), X, P));
 		}
 
 		public override void ImportPublic(byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null)
@@ -90,7 +73,7 @@ namespace SBCryptoProvBuiltInPKI
 		{
 			FX = SBUtils.__Global.CloneArray(Buffer, StartIndex, Size);
 			if (FP.Length > 0 && FA.Length > 0)
-				FY = Bytes(BigInteger.ModPow(Int(FA), Int(FX), Int(FP)));
+				FY = TElBuiltInRSACryptoKey.Bytes(BigInteger.ModPow(Int(FA), Int(FX), Int(FP)));
 		}
 
 		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
