@@ -4,59 +4,22 @@
 // commands (ESC/POS, CPCL) can be read back from there.
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace StubServers
 {
-	public class PrinterServer : IDisposable
+	public class PrinterServer : TcpStubServer
 	{
-		readonly TcpListener listener;
 		readonly string file;
 		readonly object fileLock = new object();
-		volatile bool stopping;
 
-		public PrinterServer(int port, string file)
+		public PrinterServer(int port, string file) : base(port)
 		{
 			this.file = Path.GetFullPath(file);
-			listener = new TcpListener(IPAddress.Loopback, port);
-		}
-
-		public int Port
-		{
-			get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
-		}
-
-		public void Start()
-		{
-			listener.Start();
-			Thread t = new Thread(AcceptLoop);
-			t.IsBackground = true;
-			t.Start();
-		}
-
-		public void Dispose()
-		{
-			stopping = true;
-			listener.Stop();
-		}
-
-		void AcceptLoop()
-		{
-			while (!stopping)
-			{
-				TcpClient client;
-				try { client = listener.AcceptTcpClient(); }
-				catch (Exception) { return; }
-				Thread t = new Thread(() => Serve(client));
-				t.IsBackground = true;
-				t.Start();
-			}
 		}
 
 		// Each link appends what it receives; each piece is on disk before the next read.
-		void Serve(TcpClient client)
+		protected override void Serve(TcpClient client)
 		{
 			byte[] buf = new byte[4096];
 			int n;

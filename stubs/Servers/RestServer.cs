@@ -15,7 +15,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -23,7 +22,7 @@ using System.Web.Script.Serialization;
 
 namespace StubServers
 {
-	public class RestServer : IDisposable
+	public class RestServer : TcpStubServer
 	{
 		// The fields of each reply record, as the program's parsers (Models/JsonSiteMappingModel.cs) read them.
 		static readonly Dictionary<string, string[]> replyFields = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
@@ -46,10 +45,8 @@ namespace StubServers
 			{ "Inventories", new[] { "line_id", "ref_no", "upc_code", "pack_size", "unit_qty" } },
 		};
 
-		readonly TcpListener listener;
 		readonly string dir, data;
 		readonly object fileLock = new object();
-		volatile bool stopping;
 
 		class Request
 		{
@@ -65,51 +62,23 @@ namespace StubServers
 			public byte[] body = new byte[0];
 		}
 
-		public RestServer(int port, string dir)
+		public RestServer(int port, string dir) : base(port)
 		{
 			this.dir = Path.GetFullPath(dir);
 			data = Path.Combine(Path.GetDirectoryName(typeof(RestServer).Assembly.Location), "restdata");
-			listener = new TcpListener(IPAddress.Loopback, port);
 		}
 
-		public int Port
-		{
-			get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
-		}
-
-		public void Start()
+		public override void Start()
 		{
 			Directory.CreateDirectory(dir);
 			string users = Path.Combine(dir, "users.txt");
 			if (!File.Exists(users))
 				File.Copy(Path.Combine(data, "users.txt"), users);
-			listener.Start();
-			Thread t = new Thread(AcceptLoop);
-			t.IsBackground = true;
-			t.Start();
-		}
-
-		public void Dispose()
-		{
-			stopping = true;
-			listener.Stop();
-		}
-
-		void AcceptLoop()
-		{
-			while (!stopping)
-			{
-				TcpClient client;
-				try { client = listener.AcceptTcpClient(); }
-				catch (Exception) { return; }
-				Thread t = new Thread(() => Serve(client));
-				t.IsBackground = true;
-				t.Start();
-			}
+			base.Start();
 		}
 
 		// One request a connection (the program asks for none to be kept alive).
-		void Serve(TcpClient client)
+		protected override void Serve(TcpClient client)
 		{
 			try
 			{

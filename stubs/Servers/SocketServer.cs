@@ -4,23 +4,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
 namespace StubServers
 {
-	public class SocketServer : IDisposable
+	public class SocketServer : TcpStubServer
 	{
 		public const int Chunk = 1023;   // the client's MAXREAD: files go out in pieces of this size
 		public const int Gap = 100;      // ms before each write, so that the client takes each message by itself
 		static readonly char[] trim = "\r\n\t\0 ".ToCharArray();
 
-		readonly TcpListener listener;
 		readonly string dir;
 		readonly List<string> users = new List<string>();
-		volatile bool stopping;
 
 		class Session
 		{
@@ -31,47 +28,14 @@ namespace StubServers
 			public FileStream upFile;
 		}
 
-		public SocketServer(int port, string dir)
+		public SocketServer(int port, string dir) : base(port)
 		{
 			this.dir = Path.GetFullPath(dir);
-			listener = new TcpListener(IPAddress.Loopback, port);
-		}
-
-		public int Port
-		{
-			get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
-		}
-
-		public void Start()
-		{
-			listener.Start();
-			Thread t = new Thread(AcceptLoop);
-			t.IsBackground = true;
-			t.Start();
-		}
-
-		public void Dispose()
-		{
-			stopping = true;
-			listener.Stop();
-		}
-
-		void AcceptLoop()
-		{
-			while (!stopping)
-			{
-				TcpClient client;
-				try { client = listener.AcceptTcpClient(); }
-				catch (Exception) { return; }
-				Thread t = new Thread(() => Serve(client));
-				t.IsBackground = true;
-				t.Start();
-			}
 		}
 
 		// Each read is one message of the client (it writes one per send), except the body of a DATAFILE,
 		// which is taken by its stated size.
-		void Serve(TcpClient client)
+		protected override void Serve(TcpClient client)
 		{
 			Session s = new Session();
 			byte[] buf = new byte[8192];
