@@ -175,9 +175,7 @@ namespace SBCRLStorage
 	/// </summary>
 	public static class __Global
 	{
-		private static TElCRLManager G_CRLManager;
-		private static int G_CRLManagerUseCount;
-		private static readonly object G_Lock = new object();
+		private static readonly TSBSharedInstance<TElCRLManager> G_CRLManager = new TSBSharedInstance<TElCRLManager>();
 
 		/// <summary>
 		/// The shared manager, made on first use; each call must be paired with a
@@ -185,13 +183,7 @@ namespace SBCRLStorage
 		/// </summary>
 		public static TElCRLManager CRLManagerAddRef()
 		{
-			lock (G_Lock)
-			{
-				if (G_CRLManager == null)
-					G_CRLManager = new TElCRLManager();
-				G_CRLManagerUseCount++;
-				return G_CRLManager;
-			}
+			return G_CRLManager.AddRef();
 		}
 
 		/// <summary>
@@ -199,17 +191,7 @@ namespace SBCRLStorage
 		/// </summary>
 		public static void CRLManagerRelease()
 		{
-			lock (G_Lock)
-			{
-				if (G_CRLManagerUseCount > 0)
-					G_CRLManagerUseCount--;
-				if ((G_CRLManagerUseCount == 0) && (G_CRLManager != null))
-				{
-					object Tmp = G_CRLManager;
-					SBUtils.__Global.FreeAndNil(ref Tmp);
-					G_CRLManager = null;
-				}
-			}
+			G_CRLManager.Release();
 		}
 	}
 }

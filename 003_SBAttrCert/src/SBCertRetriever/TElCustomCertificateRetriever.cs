@@ -93,34 +93,16 @@ namespace SBCertRetriever
 	/// </summary>
 	public static class __Global
 	{
-		private static TElCertificateRetrieverManager G_Manager;
-		private static int G_ManagerUseCount;
-		private static readonly object G_Lock = new object();
+		private static readonly TSBSharedInstance<TElCertificateRetrieverManager> G_Manager = new TSBSharedInstance<TElCertificateRetrieverManager>();
 
 		public static TElCertificateRetrieverManager CertificateRetrieverManagerAddRef()
 		{
-			lock (G_Lock)
-			{
-				if (G_Manager == null)
-					G_Manager = new TElCertificateRetrieverManager();
-				G_ManagerUseCount++;
-				return G_Manager;
-			}
+			return G_Manager.AddRef();
 		}
 
 		public static void CertificateRetrieverManagerRelease()
 		{
-			lock (G_Lock)
-			{
-				if (G_ManagerUseCount > 0)
-					G_ManagerUseCount--;
-				if ((G_ManagerUseCount == 0) && (G_Manager != null))
-				{
-					object Tmp = G_Manager;
-					SBUtils.__Global.FreeAndNil(ref Tmp);
-					G_Manager = null;
-				}
-			}
+			G_Manager.Release();
 		}
 	}
 }

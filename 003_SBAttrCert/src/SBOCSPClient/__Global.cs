@@ -20,9 +20,7 @@ namespace SBOCSPClient
 		internal static readonly byte[] OID_SHA384 = new byte[] { 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x02 };
 		internal static readonly byte[] OID_SHA512 = new byte[] { 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x03 };
 
-		private static TElOCSPClientManager G_Manager;
-		private static int G_ManagerUseCount;
-		private static readonly object G_Lock = new object();
+		private static readonly TSBSharedInstance<TElOCSPClientManager> G_Manager = new TSBSharedInstance<TElOCSPClientManager>();
 
 		/// <summary>
 		/// The shared client manager, made on first use; each call must be paired with an
@@ -30,28 +28,12 @@ namespace SBOCSPClient
 		/// </summary>
 		public static TElOCSPClientManager OCSPClientManagerAddRef()
 		{
-			lock (G_Lock)
-			{
-				if (G_Manager == null)
-					G_Manager = new TElOCSPClientManager();
-				G_ManagerUseCount++;
-				return G_Manager;
-			}
+			return G_Manager.AddRef();
 		}
 
 		public static void OCSPClientManagerRelease()
 		{
-			lock (G_Lock)
-			{
-				if (G_ManagerUseCount > 0)
-					G_ManagerUseCount--;
-				if ((G_ManagerUseCount == 0) && (G_Manager != null))
-				{
-					object Tmp = G_Manager;
-					SBUtils.__Global.FreeAndNil(ref Tmp);
-					G_Manager = null;
-				}
-			}
+			G_Manager.Release();
 		}
 
 		/// <summary>
