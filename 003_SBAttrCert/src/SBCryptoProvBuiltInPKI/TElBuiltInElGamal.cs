@@ -225,13 +225,7 @@ namespace SBCryptoProvBuiltInPKI
 				WriteToOutput(Sig, 0, Sig.Length);
 				FFinished = true;
 			}
-			if (Buffer == null || Size < FOutput.Length)
-			{
-				Size = FOutput.Length;
-				return;
-			}
-			Size = FOutput.Length;
-			SBUtils.__Global.SBMove(FOutput, 0, Buffer, StartIndex, Size);
+			CopyOutput(ref Buffer, StartIndex, ref Size);
 		}
 
 		public override void VerifyInit(bool Detached, byte[] Signature, int Index, int SigSize)

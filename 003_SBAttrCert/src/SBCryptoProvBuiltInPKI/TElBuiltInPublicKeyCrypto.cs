@@ -72,6 +72,21 @@ namespace SBCryptoProvBuiltInPKI
 				FOutput = SBUtils.__Global.SBConcatArrays(FOutput, SBUtils.__Global.CloneArray(Buffer, Index, Size));
 		}
 
+		/// <summary>
+		/// Copies the output to Buffer at StartIndex; a null Buffer or one smaller than the output
+		/// only gets the size (a signature's Final, asked again with room, copies it then).
+		/// </summary>
+		protected void CopyOutput(ref byte[] Buffer, int StartIndex, ref int Size)
+		{
+			if (Buffer == null || Size < FOutput.Length)
+			{
+				Size = FOutput.Length;
+				return;
+			}
+			Size = FOutput.Length;
+			SBUtils.__Global.SBMove(FOutput, 0, Buffer, StartIndex, Size);
+		}
+
 		private static Exception Unsupported()
 		{
 			return new SBCryptoProvBuiltIn.EElBuiltInCryptoProviderError(88067, "Unsupported operation");
