@@ -73,7 +73,7 @@ namespace SBCryptoProvBuiltInPKI
 			Body = SBUtils.__Global.SBConcatArrays(Body, TElBuiltInRSACryptoKey.DerInt(FY));
 			if (Secret)
 				Body = SBUtils.__Global.SBConcatArrays(Body, TElBuiltInRSACryptoKey.DerInt(FX));
-			return TElBuiltInRSACryptoKey.Der(0x30, Body);
+			return SBASN1.__Global.WritePrimitive(0x30, Body);
 		}
 
 		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)

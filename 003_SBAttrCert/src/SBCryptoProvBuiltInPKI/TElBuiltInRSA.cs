@@ -43,19 +43,9 @@ namespace SBCryptoProvBuiltInPKI
 			return R;
 		}
 
-		internal static byte[] Der(byte Tag, byte[] Content)
-		{
-			int L = Content.Length;
-			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
-			return SBUtils.__Global.SBConcatArrays(H, Content);
-		}
-
 		internal static byte[] DerInt(BigInteger V)
 		{
-			byte[] B = Bytes(V);
-			if ((B[0] & 0x80) != 0)
-				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
-			return Der(2, B);
+			return SBASN1.__Global.WriteInteger(Bytes(V));
 		}
 
 		// The INTEGERs of a DER SEQUENCE of INTEGERs, or null for data of another shape.
@@ -160,7 +150,7 @@ namespace SBCryptoProvBuiltInPKI
 
 		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
 		{
-			Export(Der(0x30, SBUtils.__Global.SBConcatArrays(DerInt(FN), DerInt(FE))), ref Buffer, StartIndex, ref Size);
+			Export(SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(DerInt(FN), DerInt(FE))), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
@@ -168,7 +158,7 @@ namespace SBCryptoProvBuiltInPKI
 			byte[] Body = DerInt(BigInteger.Zero);
 			foreach (BigInteger V in new[] { FN, FE, FD, FP, FQ, FDP, FDQ, FQInv })
 				Body = SBUtils.__Global.SBConcatArrays(Body, DerInt(V));
-			Export(Der(0x30, Body), ref Buffer, StartIndex, ref Size);
+			Export(SBASN1.__Global.WritePrimitive(0x30, Body), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override TElCustomCryptoKey Clone(TElCPParameters Params = null)

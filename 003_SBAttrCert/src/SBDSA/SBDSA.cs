@@ -10,36 +10,14 @@ namespace SBDSA
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public partial class __Global
 	{
-		private static byte[] DerInteger(byte[] V)
-		{
-			if (V == null || V.Length == 0)
-				V = new byte[1];
-			int i = 0;
-			while (i < V.Length - 1 && V[i] == 0)
-				i++;
-			byte[] T = SBUtils.__Global.CloneArray(V, i, V.Length - i);
-			if ((T[0] & 0x80) != 0)
-				T = SBUtils.__Global.SBConcatArrays((byte)0, T);
-			return SBUtils.__Global.SBConcatArrays(DerHeader(2, T.Length), T);
-		}
-
-		private static byte[] DerHeader(byte Tag, int Len)
-		{
-			if (Len < 128)
-				return new byte[] { Tag, (byte)Len };
-			if (Len < 256)
-				return new byte[] { Tag, 0x81, (byte)Len };
-			return new byte[] { Tag, 0x82, (byte)(Len >> 8), (byte)Len };
-		}
-
 		/// <summary>
 		/// Writes the DER signature of R and S (big-endian) into Sig; a too small Sig (or Size)
 		/// only gets Size set. True when written.
 		/// </summary>
 		public static bool EncodeSignature(byte[] R, byte[] S, ref byte[] Sig, ref int Size)
 		{
-			byte[] Body = SBUtils.__Global.SBConcatArrays(DerInteger(R), DerInteger(S));
-			byte[] All = SBUtils.__Global.SBConcatArrays(DerHeader(0x30, Body.Length), Body);
+			byte[] Body = SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(R), SBASN1.__Global.WriteInteger(S));
+			byte[] All = SBASN1.__Global.WritePrimitive(0x30, Body);
 			if (Sig == null || Size < All.Length || Sig.Length < All.Length)
 			{
 				Size = All.Length;

@@ -148,13 +148,6 @@ namespace SBECDSA
 			return RX % Order == Rv;
 		}
 
-		private static byte[] Der(byte Tag, byte[] Content)
-		{
-			int L = Content.Length;
-			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
-			return SBUtils.__Global.SBConcatArrays(H, Content);
-		}
-
 		/// <summary>
 		/// The ECPrivateKey structure of RFC 5915 (version 1, D, the named curve's OID, the
 		/// uncompressed public point); false for an unknown curve.
@@ -164,10 +157,10 @@ namespace SBECDSA
 			SBECCommon.__Global.TNamedCurve C = SBECCommon.__Global.FindCurve(Curve);
 			if (C == null || D == null || D.Length == 0)
 				return false;
-			byte[] Body = SBUtils.__Global.SBConcatArrays(new byte[] { 2, 1, 1 }, Der(4, D), Der(0xA0, Der(6, C.OID)));
+			byte[] Body = SBUtils.__Global.SBConcatArrays(new byte[] { 2, 1, 1 }, SBASN1.__Global.WritePrimitive(4, D), SBASN1.__Global.WritePrimitive(0xA0, SBASN1.__Global.WritePrimitive(6, C.OID)));
 			if (Qx != null && Qx.Length > 0 && Qy != null && Qy.Length > 0)
-				Body = SBUtils.__Global.SBConcatArrays(Body, Der(0xA1, Der(3, SBUtils.__Global.SBConcatArrays(0, 4, SBUtils.__Global.SBConcatArrays(Qx, Qy)))));
-			byte[] All = Der(0x30, Body);
+				Body = SBUtils.__Global.SBConcatArrays(Body, SBASN1.__Global.WritePrimitive(0xA1, SBASN1.__Global.WritePrimitive(3, SBUtils.__Global.SBConcatArrays(0, 4, SBUtils.__Global.SBConcatArrays(Qx, Qy)))));
+			byte[] All = SBASN1.__Global.WritePrimitive(0x30, Body);
 			if (!Fits(OutBuffer, OutSize, All.Length))
 			{
 				OutSize = All.Length;

@@ -31,21 +31,6 @@ namespace SBPublicKeyCrypto
 		{
 		}
 
-		private static byte[] Der(byte Tag, byte[] Content)
-		{
-			int L = Content.Length;
-			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
-			return SBUtils.__Global.SBConcatArrays(H, Content);
-		}
-
-		private static byte[] DerUInt(byte[] V, int Index, int Size)
-		{
-			byte[] B = SBUtils.__Global.TrimLeadingZeros(SBUtils.__Global.CloneArray(V, Index, Size));
-			if (B.Length == 0 || (B[0] & 0x80) != 0)
-				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
-			return Der(2, B);
-		}
-
 		// The RSAPublicKey inside a SubjectPublicKeyInfo, or the data itself.
 		private static byte[] Unwrap(byte[] Buffer, int Index, int Size)
 		{
@@ -73,7 +58,7 @@ namespace SBPublicKeyCrypto
 		/// </summary>
 		public void LoadPublic(byte[] Modulus, int ModulusIndex, int ModulusSize, byte[] Exponent, int ExponentIndex, int ExponentSize)
 		{
-			byte[] Key = Der(0x30, SBUtils.__Global.SBConcatArrays(DerUInt(Modulus, ModulusIndex, ModulusSize), DerUInt(Exponent, ExponentIndex, ExponentSize)));
+			byte[] Key = SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(SBUtils.__Global.CloneArray(Modulus, ModulusIndex, ModulusSize)), SBASN1.__Global.WriteInteger(SBUtils.__Global.CloneArray(Exponent, ExponentIndex, ExponentSize))));
 			FKey.ImportPublic(Key, 0, Key.Length, null);
 		}
 
@@ -183,21 +168,6 @@ namespace SBPublicKeyCrypto
 		{
 		}
 
-		private static byte[] Der(byte Tag, byte[] Content)
-		{
-			int L = Content.Length;
-			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
-			return SBUtils.__Global.SBConcatArrays(H, Content);
-		}
-
-		private static byte[] DerUInt(byte[] V)
-		{
-			byte[] B = SBUtils.__Global.TrimLeadingZeros(V);
-			if (B.Length == 0 || (B[0] & 0x80) != 0)
-				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
-			return Der(2, B);
-		}
-
 		public override void LoadParameters(SBAlgorithmIdentifier.TElAlgorithmIdentifier AlgorithmIdentifier)
 		{
 			SBAlgorithmIdentifier.TElDSAAlgorithmIdentifier Id = AlgorithmIdentifier as SBAlgorithmIdentifier.TElDSAAlgorithmIdentifier;
@@ -218,7 +188,7 @@ namespace SBPublicKeyCrypto
 		{
 			if (Size < 2 || Buffer[Index] != 2)
 				throw new EElPublicKeyCryptoError(__Global.SInvalidPublicKey);
-			byte[] Key = Der(0x30, SBUtils.__Global.SBConcatArrays(DerUInt(FP), DerUInt(FQ), SBUtils.__Global.SBConcatArrays(DerUInt(FG), SBUtils.__Global.CloneArray(Buffer, Index, Size))));
+			byte[] Key = SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(FP), SBASN1.__Global.WriteInteger(FQ), SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(FG), SBUtils.__Global.CloneArray(Buffer, Index, Size))));
 			FKey.ImportPublic(Key, 0, Key.Length, null);
 		}
 

@@ -39,10 +39,10 @@ namespace SBX509
 				return SB_X509_ERROR_UNSUPPORTED_KEY;
 			RSAParameters P = Rsa.ExportParameters(true);
 			// The secret form of an RSA key is the PKCS #1 RSAPrivateKey.
-			byte[] Der = PfxDer(0x30, SBUtils.__Global.SBConcatArrays(
-				SBUtils.__Global.SBConcatArrays(PfxDerUInt(new byte[] { 0 }), PfxDerUInt(P.Modulus), PfxDerUInt(P.Exponent)),
-				SBUtils.__Global.SBConcatArrays(PfxDerUInt(P.D), PfxDerUInt(P.P), PfxDerUInt(P.Q)),
-				SBUtils.__Global.SBConcatArrays(PfxDerUInt(P.DP), PfxDerUInt(P.DQ), PfxDerUInt(P.InverseQ))));
+			byte[] Der = SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(
+				SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(new byte[] { 0 }), SBASN1.__Global.WriteInteger(P.Modulus), SBASN1.__Global.WriteInteger(P.Exponent)),
+				SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(P.D), SBASN1.__Global.WriteInteger(P.P), SBASN1.__Global.WriteInteger(P.Q)),
+				SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(P.DP), SBASN1.__Global.WriteInteger(P.DQ), SBASN1.__Global.WriteInteger(P.InverseQ))));
 			KeyMaterial.LoadSecret(Der, 0, Der.Length);
 			return 0;
 		}
@@ -134,21 +134,6 @@ namespace SBX509
 			byte[] Result = new byte[Length];
 			System.Buffer.BlockCopy(V, 0, Result, Length - V.Length, V.Length);
 			return Result;
-		}
-
-		private static byte[] PfxDer(byte Tag, byte[] Content)
-		{
-			int L = Content.Length;
-			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
-			return SBUtils.__Global.SBConcatArrays(H, Content);
-		}
-
-		private static byte[] PfxDerUInt(byte[] V)
-		{
-			byte[] B = SBUtils.__Global.TrimLeadingZeros(V);
-			if ((B.Length == 0) || ((B[0] & 0x80) != 0))
-				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
-			return PfxDer(2, B);
 		}
 	}
 }
