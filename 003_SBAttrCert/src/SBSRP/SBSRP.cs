@@ -114,34 +114,17 @@ namespace SBSRP
 
 		private static byte[] Bytes(BigInteger V)
 		{
-			byte[] B = V.ToByteArray();
-			int L = B.Length;
-			while (L > 1 && B[L - 1] == 0)
-				L--;
-			byte[] R = new byte[L];
-			for (int i = 0; i < L; i++)
-				R[i] = B[L - 1 - i];
-			return R;
+			return SBCryptoProvBuiltInPKI.TElBuiltInRSACryptoKey.Bytes(V);
 		}
 
 		private static byte[] Pad(BigInteger V, int Len)
 		{
-			byte[] B = Bytes(V);
-			if (B.Length >= Len)
-				return B;
-			byte[] R = new byte[Len];
-			Array.Copy(B, 0, R, Len - B.Length, B.Length);
-			return R;
+			return SBCryptoProvBuiltInPKI.TElBuiltInRSACryptoKey.Bytes(V, Len);
 		}
 
 		private static BigInteger FromBytes(byte[] B)
 		{
-			if (B == null || B.Length == 0)
-				return BigInteger.Zero;
-			byte[] R = new byte[B.Length + 1];
-			for (int i = 0; i < B.Length; i++)
-				R[i] = B[B.Length - 1 - i];
-			return new BigInteger(R);
+			return SBECCommon.__Global.ToInt(B);
 		}
 
 		private static byte[] Sha1(params byte[][] Parts)
