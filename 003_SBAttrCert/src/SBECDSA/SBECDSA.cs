@@ -15,19 +15,6 @@ namespace SBECDSA
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public partial class __Global
 	{
-		private static TElECDomainParameters Domain(byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P, int FieldType)
-		{
-			TElECDomainParameters D = new TElECDomainParameters();
-			D.A = A; D.B = B; D.X = X; D.Y = Y; D.N = N; D.P = P;
-			D.FieldType = FieldType;
-			return D;
-		}
-
-		private static bool Fits(byte[] Buf, int Size, int Need)
-		{
-			return Buf != null && Size >= Need && Buf.Length >= Need;
-		}
-
 		// A uniformly random integer in [1, N - 1].
 		private static BigInteger RandomScalar(BigInteger N)
 		{
@@ -47,11 +34,11 @@ namespace SBECDSA
 		/// </summary>
 		public static bool GenerateEx(byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P, int FieldType, int Field, ref byte[] D, ref int DSize, ref byte[] QX, ref int QXSize, ref byte[] QY, ref int QYSize)
 		{
-			TElECDomainParameters Dom = Domain(A, B, X, Y, N, P, FieldType);
+			TElECDomainParameters Dom = SBECCommon.__Global.Domain(A, B, X, Y, N, P, FieldType);
 			int DLen = (Dom.GetSubgroupBits() + 7) / 8, QLen = (Dom.GetFieldBits() + 7) / 8;
 			if (DLen == 0 || QLen == 0)
 				return false;
-			if (!Fits(D, DSize, DLen) || !Fits(QX, QXSize, QLen) || !Fits(QY, QYSize, QLen))
+			if (!SBECCommon.__Global.Fits(D, DSize, DLen) || !SBECCommon.__Global.Fits(QX, QXSize, QLen) || !SBECCommon.__Global.Fits(QY, QYSize, QLen))
 			{
 				DSize = DLen; QXSize = QLen; QYSize = QLen;
 				return false;
@@ -97,12 +84,12 @@ namespace SBECDSA
 		/// </summary>
 		public static bool SignEx(byte[] Hash, byte[] D, byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P, int FieldType, int Field, int Customized, ref byte[] R, ref int RSize, ref byte[] S, ref int SSize)
 		{
-			TElECDomainParameters Dom = Domain(A, B, X, Y, N, P, FieldType);
+			TElECDomainParameters Dom = SBECCommon.__Global.Domain(A, B, X, Y, N, P, FieldType);
 			BigInteger Order = SBECCommon.__Global.ToInt(N), Priv = SBECCommon.__Global.ToInt(D);
 			int Len = (Dom.GetSubgroupBits() + 7) / 8;
 			if (Len == 0 || Priv.IsZero || Priv >= Order)
 				return false;
-			if (!Fits(R, RSize, Len) || !Fits(S, SSize, Len))
+			if (!SBECCommon.__Global.Fits(R, RSize, Len) || !SBECCommon.__Global.Fits(S, SSize, Len))
 			{
 				RSize = Len; SSize = Len;
 				return false;
@@ -131,7 +118,7 @@ namespace SBECDSA
 		/// </summary>
 		public static bool VerifyEx(byte[] Hash, byte[] QX, byte[] QY, byte[] R, byte[] S, byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P, int FieldType, int Field, int Customized)
 		{
-			TElECDomainParameters Dom = Domain(A, B, X, Y, N, P, FieldType);
+			TElECDomainParameters Dom = SBECCommon.__Global.Domain(A, B, X, Y, N, P, FieldType);
 			BigInteger Order = SBECCommon.__Global.ToInt(N), Rv = SBECCommon.__Global.ToInt(R), Sv = SBECCommon.__Global.ToInt(S);
 			if (Order.IsZero || Rv.IsZero || Sv.IsZero || Rv >= Order || Sv >= Order)
 				return false;
@@ -161,7 +148,7 @@ namespace SBECDSA
 			if (Qx != null && Qx.Length > 0 && Qy != null && Qy.Length > 0)
 				Body = SBUtils.__Global.SBConcatArrays(Body, SBASN1.__Global.WritePrimitive(0xA1, SBASN1.__Global.WritePrimitive(3, SBUtils.__Global.SBConcatArrays(0, 4, SBUtils.__Global.SBConcatArrays(Qx, Qy)))));
 			byte[] All = SBASN1.__Global.WritePrimitive(0x30, Body);
-			if (!Fits(OutBuffer, OutSize, All.Length))
+			if (!SBECCommon.__Global.Fits(OutBuffer, OutSize, All.Length))
 			{
 				OutSize = All.Length;
 				return false;
@@ -232,7 +219,7 @@ namespace SBECDSA
 			if (C == null)
 				return false;
 			int QLen = (QV == null) ? 0 : QV.Length / 2;
-			if (!Fits(D, DSize, DV.Length) || (QLen > 0 && (!Fits(Qx, QxSize, QLen) || !Fits(Qy, QySize, QLen))))
+			if (!SBECCommon.__Global.Fits(D, DSize, DV.Length) || (QLen > 0 && (!SBECCommon.__Global.Fits(Qx, QxSize, QLen) || !SBECCommon.__Global.Fits(Qy, QySize, QLen))))
 			{
 				DSize = DV.Length; QxSize = QLen; QySize = QLen;
 				return false;

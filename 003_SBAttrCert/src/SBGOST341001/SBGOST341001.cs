@@ -14,19 +14,6 @@ namespace SBGOST341001
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public partial class __Global
 	{
-		private static TElECDomainParameters Domain(byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P)
-		{
-			TElECDomainParameters D = new TElECDomainParameters();
-			D.A = A; D.B = B; D.X = X; D.Y = Y; D.N = N; D.P = P;
-			D.FieldType = TElECDomainParameters.SB_EC_FLD_TYPE_FP;
-			return D;
-		}
-
-		private static bool Fits(byte[] Buf, int Size, int Need)
-		{
-			return Buf != null && Size >= Need && Buf.Length >= Need;
-		}
-
 		private static BigInteger RandomScalar(BigInteger Q)
 		{
 			int Len = (int)((SBECMath.__Global.BitLength(Q) + 7) / 8);
@@ -42,11 +29,11 @@ namespace SBGOST341001
 
 		public static bool Generate(byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P, int Field, ref byte[] D, ref int DSize, ref byte[] QX, ref int QXSize, ref byte[] QY, ref int QYSize)
 		{
-			TElECDomainParameters Dom = Domain(A, B, X, Y, N, P);
+			TElECDomainParameters Dom = SBECCommon.__Global.Domain(A, B, X, Y, N, P, TElECDomainParameters.SB_EC_FLD_TYPE_FP);
 			int DLen = (Dom.GetSubgroupBits() + 7) / 8, QLen = (Dom.GetFieldBits() + 7) / 8;
 			if (DLen == 0 || QLen == 0)
 				return false;
-			if (!Fits(D, DSize, DLen) || !Fits(QX, QXSize, QLen) || !Fits(QY, QYSize, QLen))
+			if (!SBECCommon.__Global.Fits(D, DSize, DLen) || !SBECCommon.__Global.Fits(QX, QXSize, QLen) || !SBECCommon.__Global.Fits(QY, QYSize, QLen))
 			{
 				DSize = DLen; QXSize = QLen; QYSize = QLen;
 				return false;
@@ -73,12 +60,12 @@ namespace SBGOST341001
 		/// </summary>
 		public static bool Sign(byte[] Digest, byte[] D, byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P, ref byte[] Signature, ref int SigSize)
 		{
-			TElECDomainParameters Dom = Domain(A, B, X, Y, N, P);
+			TElECDomainParameters Dom = SBECCommon.__Global.Domain(A, B, X, Y, N, P, TElECDomainParameters.SB_EC_FLD_TYPE_FP);
 			BigInteger Q = SBECCommon.__Global.ToInt(N), Priv = SBECCommon.__Global.ToInt(D);
 			int Len = (Dom.GetSubgroupBits() + 7) / 8;
 			if (Len == 0 || Priv.IsZero || Priv >= Q)
 				return false;
-			if (!Fits(Signature, SigSize, 2 * Len))
+			if (!SBECCommon.__Global.Fits(Signature, SigSize, 2 * Len))
 			{
 				SigSize = 2 * Len;
 				return false;
@@ -107,7 +94,7 @@ namespace SBGOST341001
 		/// </summary>
 		public static bool Verify(byte[] Digest, byte[] QX, byte[] QY, byte[] Signature, byte[] A, byte[] B, byte[] X, byte[] Y, byte[] N, byte[] P)
 		{
-			TElECDomainParameters Dom = Domain(A, B, X, Y, N, P);
+			TElECDomainParameters Dom = SBECCommon.__Global.Domain(A, B, X, Y, N, P, TElECDomainParameters.SB_EC_FLD_TYPE_FP);
 			BigInteger Q = SBECCommon.__Global.ToInt(N);
 			int Len = (Dom.GetSubgroupBits() + 7) / 8;
 			if (Signature == null || Signature.Length != 2 * Len || Q.IsZero)
