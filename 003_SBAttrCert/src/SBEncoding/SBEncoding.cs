@@ -41,14 +41,7 @@ namespace SBEncoding
 		public static bool Base64Encode(byte[] InBuf, ref byte[] OutBuf, ref int OutSize, bool WrapLines)
 		{
 			byte[] Text = Encoding.ASCII.GetBytes(Base64EncodeArray(InBuf, WrapLines));
-			if (SBUtils.__Global.Length(OutBuf) < Text.Length)
-			{
-				OutSize = Text.Length;
-				return false;
-			}
-			Array.Copy(Text, 0, OutBuf, 0, Text.Length);
-			OutSize = Text.Length;
-			return true;
+			return SBUtils.__Global.CopyOut(Text, ref OutBuf, ref OutSize);
 		}
 
 		/// <summary>
@@ -87,14 +80,7 @@ namespace SBEncoding
 			int Code = DecodeText(S, out Data);
 			if (Code != BASE64_DECODE_OK)
 				return Code;
-			if (SBUtils.__Global.Length(OutBuf) < Data.Length)
-			{
-				OutSize = Data.Length;
-				return BASE64_DECODE_NOT_ENOUGH_SPACE;
-			}
-			Array.Copy(Data, 0, OutBuf, 0, Data.Length);
-			OutSize = Data.Length;
-			return BASE64_DECODE_OK;
+			return SBUtils.__Global.CopyOut(Data, ref OutBuf, ref OutSize) ? BASE64_DECODE_OK : BASE64_DECODE_NOT_ENOUGH_SPACE;
 		}
 
 		private static int DecodeText(string S, out byte[] Data)

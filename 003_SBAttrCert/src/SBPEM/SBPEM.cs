@@ -62,14 +62,7 @@ namespace SBPEM
 				sb.Append(Body, i, Math.Min(64, Body.Length - i)).Append('\n');
 			sb.Append(EndMark).Append(Header).Append(Dashes).Append('\n');
 			byte[] Text = SBUtils.__Global.BytesOfString(sb.ToString());
-			if (SBUtils.__Global.Length(OutBuf) < Text.Length)
-			{
-				OutSize = Text.Length;
-				return false;
-			}
-			Array.Copy(Text, 0, OutBuf, 0, Text.Length);
-			OutSize = Text.Length;
-			return true;
+			return SBUtils.__Global.CopyOut(Text, ref OutBuf, ref OutSize);
 		}
 
 		/// <summary>
@@ -167,14 +160,7 @@ namespace SBPEM
 			}
 
 			Header = Label;
-			if (SBUtils.__Global.Length(OutBuf) < Data.Length)
-			{
-				OutSize = Data.Length;
-				return PEM_DECODE_RESULT_NOT_ENOUGH_SPACE;
-			}
-			Array.Copy(Data, 0, OutBuf, 0, Data.Length);
-			OutSize = Data.Length;
-			return PEM_DECODE_RESULT_OK;
+			return SBUtils.__Global.CopyOut(Data, ref OutBuf, ref OutSize) ? PEM_DECODE_RESULT_OK : PEM_DECODE_RESULT_NOT_ENOUGH_SPACE;
 		}
 
 		public static void RaisePEMError(int ErrorCode)

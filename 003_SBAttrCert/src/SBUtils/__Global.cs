@@ -259,6 +259,22 @@ namespace SBUtils
 				((IDisposable)Tmp).Dispose();
 		}
 
+		/// <summary>
+		/// Copies Data to the start of OutBuf and sets OutSize to its length; when OutBuf is too
+		/// small, only OutSize is set (to the size needed) and false comes back.
+		/// </summary>
+		internal static bool CopyOut(byte[] Data, ref byte[] OutBuf, ref int OutSize)
+		{
+			if (Length(OutBuf) < Data.Length)
+			{
+				OutSize = Data.Length;
+				return false;
+			}
+			Array.Copy(Data, 0, OutBuf, 0, Data.Length);
+			OutSize = Data.Length;
+			return true;
+		}
+
 		public static void SBMove(byte[] Src, int SrcOffset, byte[] Dest, int DestOffset, int Count)
 		{
 			if (Count <= 0)
