@@ -9,30 +9,30 @@ namespace StubServers
 		public static int Main(string[] args)
 		{
 			string kind = args.Length > 0 ? args[0] : "";
+			TcpStubServer server;
+			string started;    // {0} the port, {1} the folder or file
 			switch (kind)
 			{
 				case "socket":    // socket PORT DIR
-					SocketServer socket = new SocketServer(int.Parse(args[1]), args[2]);
-					socket.Start();
-					Console.WriteLine("socket server on 127.0.0.1:" + socket.Port + " serving " + args[2]);
-					Thread.Sleep(Timeout.Infinite);
-					return 0;
+					server = new SocketServer(int.Parse(args[1]), args[2]);
+					started = "socket server on 127.0.0.1:{0} serving {1}";
+					break;
 				case "rest":      // rest PORT DIR
-					RestServer rest = new RestServer(int.Parse(args[1]), args[2]);
-					rest.Start();
-					Console.WriteLine("REST server on http://127.0.0.1:" + rest.Port + "/ keeping its files in " + args[2]);
-					Thread.Sleep(Timeout.Infinite);
-					return 0;
+					server = new RestServer(int.Parse(args[1]), args[2]);
+					started = "REST server on http://127.0.0.1:{0}/ keeping its files in {1}";
+					break;
 				case "printer":   // printer PORT FILE
-					PrinterServer printer = new PrinterServer(int.Parse(args[1]), args[2]);
-					printer.Start();
-					Console.WriteLine("printer on 127.0.0.1:" + printer.Port + " keeping what it receives in " + args[2]);
-					Thread.Sleep(Timeout.Infinite);
-					return 0;
+					server = new PrinterServer(int.Parse(args[1]), args[2]);
+					started = "printer on 127.0.0.1:{0} keeping what it receives in {1}";
+					break;
 				default:
 					Console.Error.WriteLine("usage: StubServers socket PORT DIR | rest PORT DIR | printer PORT FILE");
 					return 2;
 			}
+			server.Start();
+			Console.WriteLine(started, server.Port, args[2]);
+			Thread.Sleep(Timeout.Infinite);
+			return 0;
 		}
 	}
 }
