@@ -2,7 +2,6 @@ using System;
 using System.Numerics;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBMath;
 using SBCryptoProv;
 using SBCryptoProvBuiltIn;
 
@@ -20,19 +19,6 @@ namespace SBCryptoProvBuiltInPKI
 
 		public TElBuiltInDHCryptoKey(TElCustomCryptoProvider CryptoProvider) : base(CryptoProvider)
 		{
-		}
-
-		internal static TLInt L(byte[] V)
-		{
-			TLInt R;
-			SBMath.__Global.LCreate(out R);
-			SBMath.__Global.LFromBigInteger(R, TElBuiltInRSACryptoKey.Int(V ?? new byte[0], 0, (V == null) ? 0 : V.Length));
-			return R;
-		}
-
-		internal static byte[] B(TLInt V)
-		{
-			return TElBuiltInRSACryptoKey.Bytes(SBMath.__Global.LToBigInteger(V));
 		}
 
 		protected override bool GetIsPublic() { return FP.Length > 0 && FG.Length > 0; }
@@ -55,6 +41,12 @@ namespace SBCryptoProvBuiltInPKI
 		/// </summary>
 		public override void Generate(int Bits, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
+			GeneratePair(FP, FG, out FX, out FY);
+		}
+
+		// A random X in 2..P-2 and Y = G^X mod P; the ElGamal key makes its pair here too.
+		internal static void GeneratePair(byte[] FP, byte[] FG, out byte[] FX, out byte[] FY)
+		{
 			if (FP.Length == 0 || FG.Length == 0)
 				throw new EElBuiltInCryptoProviderError(88077, "Invalid key parameters");
 			BigInteger P = TElBuiltInRSACryptoKey.Int(FP, 0, FP.Length);
@@ -75,21 +67,8 @@ namespace SBCryptoProvBuiltInPKI
 			FX = SBUtils.__Global.CloneArray(Buffer, StartIndex, Size);
 		}
 
-		private static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
-		{
-			if (Size == 0 || Buffer == null)
-				Size = Value.Length;
-			else if (Size >= Value.Length)
-			{
-				Size = Value.Length;
-				SBUtils.__Global.SBMove(Value, 0, Buffer, StartIndex, Size);
-			}
-			else
-				throw new EElBuiltInCryptoProviderError(88080, "Buffer too small");
-		}
-
-		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { Export(FY, ref Buffer, StartIndex, ref Size); }
-		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { Export(FX, ref Buffer, StartIndex, ref Size); }
+		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { TElBuiltInRSACryptoKey.Export(FY, ref Buffer, StartIndex, ref Size); }
+		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { TElBuiltInRSACryptoKey.Export(FX, ref Buffer, StartIndex, ref Size); }
 
 		public override TElCustomCryptoKey Clone(TElCPParameters Params = null)
 		{

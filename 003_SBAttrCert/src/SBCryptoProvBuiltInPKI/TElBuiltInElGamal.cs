@@ -55,14 +55,7 @@ namespace SBCryptoProvBuiltInPKI
 		/// </summary>
 		public override void Generate(int Bits, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
-			if (FP.Length == 0 || FG.Length == 0)
-				throw new EElBuiltInCryptoProviderError(88077, "Invalid key parameters");
-			BigInteger P = TElBuiltInRSACryptoKey.Int(FP, 0, FP.Length);
-			byte[] Rnd = new byte[FP.Length + 8];
-			SBRandom.__Global.SBRndGenerate(Rnd, 0, Rnd.Length);
-			BigInteger X = TElBuiltInRSACryptoKey.Int(Rnd, 0, Rnd.Length) % (P - 3) + 2;
-			FX = TElBuiltInRSACryptoKey.Bytes(X);
-			FY = TElBuiltInRSACryptoKey.Bytes(BigInteger.ModPow(TElBuiltInRSACryptoKey.Int(FG, 0, FG.Length), X, P));
+			TElBuiltInDHCryptoKey.GeneratePair(FP, FG, out FX, out FY);
 		}
 
 		public override void ImportPublic(byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null)
@@ -75,21 +68,8 @@ namespace SBCryptoProvBuiltInPKI
 			FX = SBUtils.__Global.CloneArray(Buffer, StartIndex, Size);
 		}
 
-		private static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
-		{
-			if (Size == 0 || Buffer == null)
-				Size = Value.Length;
-			else if (Size >= Value.Length)
-			{
-				Size = Value.Length;
-				SBUtils.__Global.SBMove(Value, 0, Buffer, StartIndex, Size);
-			}
-			else
-				throw new EElBuiltInCryptoProviderError(88080, "Buffer too small");
-		}
-
-		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { Export(FY, ref Buffer, StartIndex, ref Size); }
-		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { Export(FX, ref Buffer, StartIndex, ref Size); }
+		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { TElBuiltInRSACryptoKey.Export(FY, ref Buffer, StartIndex, ref Size); }
+		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null) { TElBuiltInRSACryptoKey.Export(FX, ref Buffer, StartIndex, ref Size); }
 
 		public override TElCustomCryptoKey Clone(TElCPParameters Params = null)
 		{
@@ -245,13 +225,7 @@ namespace SBCryptoProvBuiltInPKI
 				WriteToOutput(Sig, 0, Sig.Length);
 				FFinished = true;
 			}
-			if (Buffer == null || Size < FOutput.Length)
-			{
-				Size = FOutput.Length;
-				return;
-			}
-			Size = FOutput.Length;
-			SBUtils.__Global.SBMove(FOutput, 0, Buffer, StartIndex, Size);
+			CopyOutput(ref Buffer, StartIndex, ref Size);
 		}
 
 		public override void VerifyInit(bool Detached, byte[] Signature, int Index, int SigSize)

@@ -43,19 +43,9 @@ namespace SBCryptoProvBuiltInPKI
 			return R;
 		}
 
-		private static byte[] Der(byte Tag, byte[] Content)
+		internal static byte[] DerInt(BigInteger V)
 		{
-			int L = Content.Length;
-			byte[] H = (L < 128) ? new byte[] { Tag, (byte)L } : (L < 256) ? new byte[] { Tag, 0x81, (byte)L } : new byte[] { Tag, 0x82, (byte)(L >> 8), (byte)L };
-			return SBUtils.__Global.SBConcatArrays(H, Content);
-		}
-
-		private static byte[] DerInt(BigInteger V)
-		{
-			byte[] B = Bytes(V);
-			if ((B[0] & 0x80) != 0)
-				B = SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, B);
-			return Der(2, B);
+			return SBASN1.__Global.WriteInteger(Bytes(V));
 		}
 
 		// The INTEGERs of a DER SEQUENCE of INTEGERs, or null for data of another shape.
@@ -144,7 +134,8 @@ namespace SBCryptoProvBuiltInPKI
 			FN = V[1]; FE = V[2]; FD = V[3]; FP = V[4]; FQ = V[5]; FDP = V[6]; FDQ = V[7]; FQInv = V[8];
 		}
 
-		private static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
+		// Value to Buffer at StartIndex; a null Buffer or zero Size only asks for the size.
+		internal static void Export(byte[] Value, ref byte[] Buffer, int StartIndex, ref int Size)
 		{
 			if (Size == 0 || Buffer == null)
 				Size = Value.Length;
@@ -159,7 +150,7 @@ namespace SBCryptoProvBuiltInPKI
 
 		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
 		{
-			Export(Der(0x30, SBUtils.__Global.SBConcatArrays(DerInt(FN), DerInt(FE))), ref Buffer, StartIndex, ref Size);
+			Export(SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(DerInt(FN), DerInt(FE))), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
@@ -167,7 +158,7 @@ namespace SBCryptoProvBuiltInPKI
 			byte[] Body = DerInt(BigInteger.Zero);
 			foreach (BigInteger V in new[] { FN, FE, FD, FP, FQ, FDP, FDQ, FQInv })
 				Body = SBUtils.__Global.SBConcatArrays(Body, DerInt(V));
-			Export(Der(0x30, Body), ref Buffer, StartIndex, ref Size);
+			Export(SBASN1.__Global.WritePrimitive(0x30, Body), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override TElCustomCryptoKey Clone(TElCPParameters Params = null)
@@ -350,13 +341,7 @@ namespace SBCryptoProvBuiltInPKI
 				WriteToOutput(S, 0, S.Length);
 				FFinished = true;
 			}
-			if (Buffer == null || Size < FOutput.Length)
-			{
-				Size = FOutput.Length;
-				return;
-			}
-			Size = FOutput.Length;
-			SBUtils.__Global.SBMove(FOutput, 0, Buffer, StartIndex, Size);
+			CopyOutput(ref Buffer, StartIndex, ref Size);
 		}
 
 		public override void VerifyInit(bool Detached, byte[] Signature, int Index, int SigSize)
