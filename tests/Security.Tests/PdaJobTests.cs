@@ -43,14 +43,15 @@ namespace Security.Tests
             Environment.SetEnvironmentVariable("COREDLL_SESSION_DIR", Path.Combine(root, "session"));
             Directory.CreateDirectory(Path.Combine(root, "session"));
             // The database handle is the process's: its folder is set here only if no test did,
-            // and the data path (where frmPickSite reads the files) is kept on the databases' folder.
+            // and the data path (where frmPickSite reads the files) is kept on the site database's folder.
             if (HHSConsts.DATA_PATH == HHSConsts.DEFAULT_DATA_PATH)
             {
                 HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
                 HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
             }
             HHSUtils2.EnsureDataAndLogDirectories();
-            HHSConsts.DATA_PATH = Path.GetDirectoryName(DBInstance.MainDB.connectionString.Replace("Data Source='", "").TrimEnd('\'')) + "/";
+            string dataPath = Path.GetDirectoryName(DBInstance.SiteDB(Site).connectionString.Replace("Data Source='", "").TrimEnd('\'').Replace('\\', '/')) + "/";
+            HHSConsts.DATA_PATH = dataPath;
             HHSUtils2.EnsureDataAndLogDirectories();
             foreach (WorkTableEntry entry in DBInstance.MainDB.GetWorkTableEntries())
             {
@@ -69,6 +70,7 @@ namespace Security.Tests
                 Thread.Sleep(100);
             central = HHSConsts.MainForm;
             Assert.NotNull(central);
+            HHSConsts.DATA_PATH = dataPath;     // Main moves it to the flash folder when there is one
             Thread.Sleep(500);
         }
 
