@@ -42,6 +42,7 @@ namespace Security.Tests
             // The one-copy lock of this start lives in the test's own directory.
             Environment.SetEnvironmentVariable("COREDLL_SESSION_DIR", Path.Combine(root, "session"));
             Directory.CreateDirectory(Path.Combine(root, "session"));
+            Directory.CreateDirectory(HHSUtils2.FLASH_PATH);   // the handheld's flash store, which a device always has
             // The database handle is the process's: its folder is set here only if no test did,
             // and the data path (where frmPickSite reads the files) is kept on the site database's folder.
             if (HHSConsts.DATA_PATH == HHSConsts.DEFAULT_DATA_PATH)

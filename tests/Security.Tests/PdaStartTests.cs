@@ -22,6 +22,7 @@ namespace Security.Tests
             // The program's folders and its one-copy lock live in the test's own directory.
             Environment.SetEnvironmentVariable("COREDLL_SESSION_DIR", Path.Combine(root, "session"));
             Directory.CreateDirectory(Path.Combine(root, "session"));
+            Directory.CreateDirectory(HHSUtils2.FLASH_PATH);   // the handheld's flash store, which a device always has
             HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
             HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
             HHSUtils2.EnsureDataAndLogDirectories();

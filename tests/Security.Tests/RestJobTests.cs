@@ -32,6 +32,7 @@ namespace Security.Tests
         public RestJobTests()
         {
             root = Path.Combine(Path.GetTempPath(), "restjobs-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(HHSUtils2.FLASH_PATH);   // the handheld's flash store, where a dropped work table's database is compacted
             serverDir = Path.Combine(root, "server");
             server = new RestServer(0, serverDir);
             server.Start();
