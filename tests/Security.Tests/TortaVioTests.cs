@@ -233,7 +233,7 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void StopCancelRequestedStopsAFetch()
+		public void StopCancelRequestedStopsAFetchAndTheNextSessionFetches()
 		{
 			byte[] body = new byte[5 * Util.MAXREAD];
 			new Random(3).NextBytes(body);
@@ -256,6 +256,12 @@ namespace Security.Tests
 				Util.ProgressChanged -= onProgress;
 				Util.StopCancelRequested = false;
 			}
+			Util.CloseAll();                          // as ConnectToServer: close, then log on anew
+			Util.dataWatcherThread.Join(2000);
+			Login();
+			Fetch("BINARYFILE|big.bin", "RSP|CLEARTOFETCHBINARY|big.bin");
+			Until(() => (Flags & (int)states.FileFetched) != 0, "fetch after the cancel");
+			Assert.Equal(body, File.ReadAllBytes(Util.FilePath + "big.bin"));
 		}
 
 		[Fact]

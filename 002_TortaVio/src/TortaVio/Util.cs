@@ -616,6 +616,7 @@ namespace TortaVio
 			availEvent       = null;
 			TheRead          = null;
 			StopCancel = false;
+			BinaryFile = false;
 
 			// Flush any pending remains ....
 			if (theN_Stream != null)
