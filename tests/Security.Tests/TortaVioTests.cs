@@ -77,6 +77,16 @@ namespace Security.Tests
 			Util.checkQueues();
 		}
 
+		// Logs on and announces name (DATAFILE); the server clears it to be sent.
+		void ClearToSend(string name, long size)
+		{
+			Login();
+			Util.checkQueues();
+			Assert.True(Util.NetSendCommand("DATAFILE|" + name + "|" + size));
+			Until(() => Pending("RSP|CLEARTOSEND|"), "clear to send");
+			Util.checkQueues();
+		}
+
 		[Fact]
 		public void LoginRepliesTurnOnAvailableAndLoggedOn()
 		{
@@ -220,16 +230,31 @@ namespace Security.Tests
 				text.Append("1234567890123," + i + ",2.50\n");
 			File.WriteAllText(local, text.ToString());
 			long size = new FileInfo(local).Length;
-			Login();
-			Util.checkQueues();
-			Assert.True(Util.NetSendCommand("DATAFILE|INV0001.txt|" + size));
-			Until(() => Pending("RSP|CLEARTOSEND|"), "clear to send");
-			Util.checkQueues();
+			ClearToSend("INV0001.txt", size);
 			Assert.True((Flags & (int)states.SendingFile) != 0);
 			Assert.True(Util.WriteIt(local, size, true));
 			Assert.Equal("XFERCOMPLETE", Util.pendingMessages[Util.pendingMessages.Count - 1]);
 			Until(() => Pending("RESULT|FILECOMPLETE|INV0001.txt"), "file complete");
 			Assert.Equal(text.ToString(), File.ReadAllText(Path.Combine(dir, "INV0001.txt")));
+		}
+
+		[Fact]
+		public void ACancelledTextSendDoesNotReportSuccess()
+		{
+			string local = Util.FilePath + "INV0002.txt";
+			File.WriteAllText(local, new string('7', 3 * Util.MAXREAD));
+			Util.evProgChgHandler onProgress = v => { Util.StopCancel = true; return v; };   // as PendingCommands stops a job
+			ClearToSend("INV0002.txt", 3 * Util.MAXREAD);
+			Util.ProgressChanged += onProgress;
+			try
+			{
+				Assert.False(Util.WriteIt(local, 3 * Util.MAXREAD, true));
+				Assert.DoesNotContain("XFERCOMPLETE", Util.pendingMessages.ToArray());   // nothing to mark it sent
+			}
+			finally
+			{
+				Util.ProgressChanged -= onProgress;
+			}
 		}
 
 		[Fact]

@@ -633,6 +633,7 @@ namespace TortaVio
 			theN_Stream    = null;
 			tenv.pptStream = null;
 			tenv.myClient  = null;
+			writer         = null;
 
 			// Remove event 'observers' ....
 			TAgent          -= new Util.evExitHandler (OnThreadExitFlagChanged);
@@ -816,6 +817,8 @@ namespace TortaVio
 						}
 						AsciiFile.Close();
 						AsciiFile = null;
+						if (StopCancel)
+							return false;
 					}
 					else
 					{
