@@ -87,6 +87,12 @@ namespace Security.Tests
 			Util.checkQueues();
 		}
 
+		static bool Arrived(string name, byte[] body)
+		{
+			FileInfo f = new FileInfo(Util.FilePath + name);
+			return f.Exists && f.Length == body.Length;
+		}
+
 		[Fact]
 		public void LoginRepliesTurnOnAvailableAndLoggedOn()
 		{
@@ -287,6 +293,32 @@ namespace Security.Tests
 			Fetch("BINARYFILE|big.bin", "RSP|CLEARTOFETCHBINARY|big.bin");
 			Until(() => (Flags & (int)states.FileFetched) != 0, "fetch after the cancel");
 			Assert.Equal(body, File.ReadAllBytes(Util.FilePath + "big.bin"));
+		}
+
+		[Fact]
+		public void TwoFetchesInARowThroughTheQueueBothArriveWhole()
+		{
+			byte[] one = new byte[1500], two = new byte[2500];
+			new Random(1).NextBytes(one);
+			new Random(2).NextBytes(two);
+			File.WriteAllBytes(Path.Combine(dir, "one.bin"), one);
+			File.WriteAllBytes(Path.Combine(dir, "two.bin"), two);
+			Util.evMsgHandler onMessage = v => { Util.ProcessServerResponse(Util.getPending(ref Util.pendingMessages)); return true; };
+			Util.messageAvailable += onMessage;
+			try
+			{
+				Login();
+				Fetch("BINARYFILE|one.bin", "RSP|CLEARTOFETCHBINARY|one.bin");
+				Until(() => Arrived("one.bin", one), "first fetch");
+				Fetch("BINARYFILE|two.bin", "RSP|CLEARTOFETCHBINARY|two.bin");   // the queue is handled with the offer
+				Until(() => Arrived("two.bin", two), "second fetch");
+				Assert.Equal(one, File.ReadAllBytes(Util.FilePath + "one.bin"));
+				Assert.Equal(two, File.ReadAllBytes(Util.FilePath + "two.bin"));
+			}
+			finally
+			{
+				Util.messageAvailable -= onMessage;
+			}
 		}
 
 		[Fact]

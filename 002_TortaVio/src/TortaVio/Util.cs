@@ -1000,7 +1000,7 @@ namespace TortaVio
 											_errMsg = "      >> " + longString;
 											errorFlag = true;
 										}
-										else if (rdstring != "XFERCOMPLETE")
+										else if (rstatus != 0 || longString != "XFERCOMPLETE")   // an XFERCOMPLETE after a completed transfer is not queued
 											msg_Queue.Add(longString);
 										break;
 								}
@@ -1182,10 +1182,9 @@ namespace TortaVio
 							bw.Close();
 							if (mustExit && rstatus != 0)
 							{
-								// Completion is both queued as a message and processed at once,
-								// which moves READING_F1 to READING_F2 and fires fFetchEvent.
+								// Completion is processed at once, which moves READING_F1 to
+								// READING_F2 and fires fFetchEvent.
 								_thisMsg = "XFERCOMPLETE";
-								msg_Queue.Add(_thisMsg);
 								ProcessServerResponse(_thisMsg);
 							}
 						}
