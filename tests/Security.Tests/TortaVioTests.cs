@@ -264,6 +264,20 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void BinarySendArrivesWholeWhateverItsBytes()
+		{
+			// It starts with a 4-byte UTF-8 sequence and ends with a lone 0xC3 after one full piece.
+			byte[] body = Encoding.ASCII.GetBytes(new string('b', Util.MAXREAD + 1));
+			new byte[] { 0xF0, 0x9F, 0x98, 0x80 }.CopyTo(body, 0);
+			body[Util.MAXREAD] = 0xC3;
+			File.WriteAllBytes(Util.FilePath + "PIC0001.bin", body);
+			ClearToSend("PIC0001.bin", body.Length);
+			Assert.True(Util.WriteIt(Util.FilePath + "PIC0001.bin", body.Length, false));
+			Until(() => Pending("RESULT|FILECOMPLETE|PIC0001.bin"), "file complete");
+			Assert.Equal(body, File.ReadAllBytes(Path.Combine(dir, "PIC0001.bin")));
+		}
+
+		[Fact]
 		public void StopCancelRequestedStopsAFetchAndTheNextSessionFetches()
 		{
 			byte[] body = new byte[5 * Util.MAXREAD];

@@ -823,7 +823,7 @@ namespace TortaVio
 					else
 					{
 						bloob.Initialize();
-						while (BinaryFile.PeekChar() != -1)
+						while (BFile.Position < BFile.Length)
 						{
 							if ((howMuch = BinaryFile.Read(bloob, 0, MAXREAD)) > 0)
 							{
