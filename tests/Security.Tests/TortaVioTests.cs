@@ -77,6 +77,22 @@ namespace Security.Tests
 			Util.checkQueues();
 		}
 
+		// Logs on and announces name (DATAFILE); the server clears it to be sent.
+		void ClearToSend(string name, long size)
+		{
+			Login();
+			Util.checkQueues();
+			Assert.True(Util.NetSendCommand("DATAFILE|" + name + "|" + size));
+			Until(() => Pending("RSP|CLEARTOSEND|"), "clear to send");
+			Util.checkQueues();
+		}
+
+		static bool Arrived(string name, byte[] body)
+		{
+			FileInfo f = new FileInfo(Util.FilePath + name);
+			return f.Exists && f.Length == body.Length;
+		}
+
 		[Fact]
 		public void LoginRepliesTurnOnAvailableAndLoggedOn()
 		{
@@ -220,11 +236,7 @@ namespace Security.Tests
 				text.Append("1234567890123," + i + ",2.50\n");
 			File.WriteAllText(local, text.ToString());
 			long size = new FileInfo(local).Length;
-			Login();
-			Util.checkQueues();
-			Assert.True(Util.NetSendCommand("DATAFILE|INV0001.txt|" + size));
-			Until(() => Pending("RSP|CLEARTOSEND|"), "clear to send");
-			Util.checkQueues();
+			ClearToSend("INV0001.txt", size);
 			Assert.True((Flags & (int)states.SendingFile) != 0);
 			Assert.True(Util.WriteIt(local, size, true));
 			Assert.Equal("XFERCOMPLETE", Util.pendingMessages[Util.pendingMessages.Count - 1]);
@@ -233,7 +245,40 @@ namespace Security.Tests
 		}
 
 		[Fact]
-		public void StopCancelRequestedStopsAFetch()
+		public void ACancelledTextSendDoesNotReportSuccess()
+		{
+			string local = Util.FilePath + "INV0002.txt";
+			File.WriteAllText(local, new string('7', 3 * Util.MAXREAD));
+			Util.evProgChgHandler onProgress = v => { Util.StopCancel = true; return v; };   // as PendingCommands stops a job
+			ClearToSend("INV0002.txt", 3 * Util.MAXREAD);
+			Util.ProgressChanged += onProgress;
+			try
+			{
+				Assert.False(Util.WriteIt(local, 3 * Util.MAXREAD, true));
+				Assert.DoesNotContain("XFERCOMPLETE", Util.pendingMessages.ToArray());   // nothing to mark it sent
+			}
+			finally
+			{
+				Util.ProgressChanged -= onProgress;
+			}
+		}
+
+		[Fact]
+		public void BinarySendArrivesWholeWhateverItsBytes()
+		{
+			// It starts with a 4-byte UTF-8 sequence and ends with a lone 0xC3 after one full piece.
+			byte[] body = Encoding.ASCII.GetBytes(new string('b', Util.MAXREAD + 1));
+			new byte[] { 0xF0, 0x9F, 0x98, 0x80 }.CopyTo(body, 0);
+			body[Util.MAXREAD] = 0xC3;
+			File.WriteAllBytes(Util.FilePath + "PIC0001.bin", body);
+			ClearToSend("PIC0001.bin", body.Length);
+			Assert.True(Util.WriteIt(Util.FilePath + "PIC0001.bin", body.Length, false));
+			Until(() => Pending("RESULT|FILECOMPLETE|PIC0001.bin"), "file complete");
+			Assert.Equal(body, File.ReadAllBytes(Path.Combine(dir, "PIC0001.bin")));
+		}
+
+		[Fact]
+		public void StopCancelRequestedStopsAFetchAndTheNextSessionFetches()
 		{
 			byte[] body = new byte[5 * Util.MAXREAD];
 			new Random(3).NextBytes(body);
@@ -255,6 +300,38 @@ namespace Security.Tests
 				Util.StopCancelChanged -= agree;
 				Util.ProgressChanged -= onProgress;
 				Util.StopCancelRequested = false;
+			}
+			Util.CloseAll();                          // as ConnectToServer: close, then log on anew
+			Util.dataWatcherThread.Join(2000);
+			Login();
+			Fetch("BINARYFILE|big.bin", "RSP|CLEARTOFETCHBINARY|big.bin");
+			Until(() => (Flags & (int)states.FileFetched) != 0, "fetch after the cancel");
+			Assert.Equal(body, File.ReadAllBytes(Util.FilePath + "big.bin"));
+		}
+
+		[Fact]
+		public void TwoFetchesInARowThroughTheQueueBothArriveWhole()
+		{
+			byte[] one = new byte[1500], two = new byte[2500];
+			new Random(1).NextBytes(one);
+			new Random(2).NextBytes(two);
+			File.WriteAllBytes(Path.Combine(dir, "one.bin"), one);
+			File.WriteAllBytes(Path.Combine(dir, "two.bin"), two);
+			Util.evMsgHandler onMessage = v => { Util.ProcessServerResponse(Util.getPending(ref Util.pendingMessages)); return true; };
+			Util.messageAvailable += onMessage;
+			try
+			{
+				Login();
+				Fetch("BINARYFILE|one.bin", "RSP|CLEARTOFETCHBINARY|one.bin");
+				Until(() => Arrived("one.bin", one), "first fetch");
+				Fetch("BINARYFILE|two.bin", "RSP|CLEARTOFETCHBINARY|two.bin");   // the queue is handled with the offer
+				Until(() => Arrived("two.bin", two), "second fetch");
+				Assert.Equal(one, File.ReadAllBytes(Util.FilePath + "one.bin"));
+				Assert.Equal(two, File.ReadAllBytes(Util.FilePath + "two.bin"));
+			}
+			finally
+			{
+				Util.messageAvailable -= onMessage;
 			}
 		}
 

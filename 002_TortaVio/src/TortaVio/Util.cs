@@ -616,6 +616,7 @@ namespace TortaVio
 			availEvent       = null;
 			TheRead          = null;
 			StopCancel = false;
+			BinaryFile = false;
 
 			// Flush any pending remains ....
 			if (theN_Stream != null)
@@ -632,6 +633,7 @@ namespace TortaVio
 			theN_Stream    = null;
 			tenv.pptStream = null;
 			tenv.myClient  = null;
+			writer         = null;
 
 			// Remove event 'observers' ....
 			TAgent          -= new Util.evExitHandler (OnThreadExitFlagChanged);
@@ -815,11 +817,13 @@ namespace TortaVio
 						}
 						AsciiFile.Close();
 						AsciiFile = null;
+						if (StopCancel)
+							return false;
 					}
 					else
 					{
 						bloob.Initialize();
-						while (BinaryFile.PeekChar() != -1)
+						while (BFile.Position < BFile.Length)
 						{
 							if ((howMuch = BinaryFile.Read(bloob, 0, MAXREAD)) > 0)
 							{
@@ -996,7 +1000,7 @@ namespace TortaVio
 											_errMsg = "      >> " + longString;
 											errorFlag = true;
 										}
-										else if (rdstring != "XFERCOMPLETE")
+										else if (rstatus != 0 || longString != "XFERCOMPLETE")   // an XFERCOMPLETE after a completed transfer is not queued
 											msg_Queue.Add(longString);
 										break;
 								}
@@ -1178,10 +1182,9 @@ namespace TortaVio
 							bw.Close();
 							if (mustExit && rstatus != 0)
 							{
-								// Completion is both queued as a message and processed at once,
-								// which moves READING_F1 to READING_F2 and fires fFetchEvent.
+								// Completion is processed at once, which moves READING_F1 to
+								// READING_F2 and fires fFetchEvent.
 								_thisMsg = "XFERCOMPLETE";
-								msg_Queue.Add(_thisMsg);
 								ProcessServerResponse(_thisMsg);
 							}
 						}
