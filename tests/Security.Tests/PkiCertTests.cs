@@ -178,6 +178,29 @@ namespace Security.Tests
 			Assert.Equal(new DateTime(2060, 1, 1), Back.NextUpdate);
 			Assert.True(Back.SameCRL(Own, false));
 		}
+
+		[Fact]
+		public void CrlReadSavedAndReadAgainKeepsItsExtensions()
+		{
+			// openssl's CRL with freshestCRL, and entries with an invalidity date and a hold instruction
+			File.WriteAllText(Path.Combine(F.Dir, "ext.txt"), "R\t300101000000Z\t240101000000Z,keyTime,20240102030405Z\t0A\tunknown\t/CN=a\nR\t300101000000Z\t240101000000Z,holdInstruction,holdInstructionCallIssuer\t0B\tunknown\t/CN=b\n");
+			File.WriteAllText(Path.Combine(F.Dir, "ext.cnf"), File.ReadAllText(Path.Combine(F.Dir, "ca.cnf")).Replace("index.txt", "ext.txt") + "crl_extensions=x\n[x]\nfreshestCRL=URI:http://crl.example.com/delta.crl\n");
+			F.Run("ca -config ext.cnf -gencrl -out ext.pem");
+			F.Run("crl -in ext.pem -outform DER -out ext.der");
+			var Crl = new PkiOpenCRL();
+			Assert.Equal(0, Crl.Parse(F.Read("ext.der")));
+			byte[] Tbs = Crl.Tbs(new byte[] { 0x30, 0x0D, 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x0B, 0x05, 0x00 });
+			TElASN1ConstrainedTag Root = TElASN1ConstrainedTag.CreateInstance();
+			Assert.True(Root.LoadFromBuffer(F.Read("ext.der")));
+			Assert.Equal(((TElASN1ConstrainedTag)Root.GetField(0)).GetField(0).TagSize, Tbs.Length);
+			var Back = new PkiOpenCRL();
+			Assert.Equal(0, Back.Parse(SBASN1.__Global.WriteArraySequence(new byte[][] { Tbs })));
+			Assert.Equal(new byte[] { 0x55, 0x1D, 0x2E }, Back.Extensions.get_OtherExtensions(0).OID);
+			Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5), Back[0].Extensions.InvalidityDate);
+			// the hold instruction (an entry's other extension) is written with its OID
+			Assert.Contains("0603551D17", BitConverter.ToString(Tbs).Replace("-", ""));
+			Assert.Equal(TSBRevocationReason.crCertificateHold, Back[1].Extensions.ReasonCode.Reason);
+		}
 	}
 
 	// Attribute certificate info (RFC 5755) made with the library, written and read back; the certificate's own load and check refuse without a licence.

@@ -297,9 +297,9 @@ namespace SBCRL
 					}
 				}
 				TElCustomExtension Other = new TElCustomExtension();
-				Other.OID = OID;
 				Other.Critical = Critical;
 				Other.Value = Value;
+				Other.OID = OID;
 				FOthers.Add(Other);
 			});
 		}
@@ -427,9 +427,9 @@ namespace SBCRL
 				else
 				{
 					TElCustomExtension Other = new TElCustomExtension();
-					Other.OID = OID;
 					Other.Critical = Critical;
 					Other.Value = Value;
+					Other.OID = OID;
 					FOthers.Add(Other);
 				}
 			});
@@ -443,8 +443,8 @@ namespace SBCRL
 			if ((FIncluded & (int)TElCrlEntryExtensions.ceInvalidityDate) != 0)
 			{
 				TElCustomExtension E = new TElCustomExtension();
-				E.OID = CRLExt.OID_INVALIDITY_DATE;
 				E.Value = SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_GENERALIZEDTIME, SBUtils.__Global.BytesOfString(SBUtils.__Global.DateTimeToGeneralizedTime(FInvalidityDate)));
+				E.OID = CRLExt.OID_INVALIDITY_DATE;
 				E.SaveToTag((TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true)));
 			}
 			for (int I = 0; I < FOthers.Count; I++)
