@@ -220,6 +220,19 @@ namespace Security.Tests
 			ChaKey.IV = Hex("000000000000004a00000000");
 			byte[] C = RunContext(Prov, Prov.EncryptInit(28708, 0, ChaKey, null, null, null), Sunscreen, true);
 			Assert.Equal(SBChaCha20.__Global.ChaCha20Encrypt(Key, Hex("000000000000004a00000000"), 0, Sunscreen), C);
+			// 1000 bytes in pieces of 100, 455 and 445 give the bytes of one call
+			byte[] Data = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
+			SBCryptoProv.TElCustomCryptoContext ChaCtx = Prov.EncryptInit(28708, 0, ChaKey, null, null, null);
+			byte[] Pieces = new byte[0];
+			foreach (int[] P in new[] { new[] { 0, 100 }, new[] { 100, 455 }, new[] { 555, 445 } })
+			{
+				byte[] Out = new byte[P[1]];
+				int Size = P[1];
+				Prov.EncryptUpdate(ChaCtx, Data, P[0], P[1], ref Out, 0, ref Size, null, null, null);
+				Pieces = Pieces.Concat(Out.Take(Size)).ToArray();
+			}
+			Assert.Equal(RunContext(Prov, Prov.EncryptInit(28708, 0, ChaKey, null, null, null), Data, true), Pieces);
+			Prov.ReleaseCryptoContext(ref ChaCtx);
 
 			SBCryptoProv.TElCustomCryptoKey GostKey = Prov.CreateKey(28707, 0, null);
 			GostKey.Value = Key;

@@ -412,6 +412,20 @@ public class TElBuiltInChaCha20SymmetricCrypto : TElBuiltInSymmetricCrypto
     
     
     protected uint FCounter;
+    // The keystream bytes used since encryption or decryption was initialized.
+    protected long FPosition;
+
+    // Runs Data through the keystream from FPosition on, so data in pieces gives the bytes one call gives.
+    private byte[] ChaCha20At(byte[] Data)
+    {
+        int Skip = (int)(FPosition % 64);
+        byte[] Padded = new byte[Skip + Data.Length];
+        SBUtils.__Global.SBMove(Data, 0, Padded, Skip, Data.Length);
+        byte[] Result = SBChaCha20.__Global.ChaCha20Encrypt(FKeyMaterial.Value, FNonce, FCounter + (uint)(FPosition / 64), Padded);
+        FPosition += Data.Length;
+        return SBUtils.__Global.CloneArray(Result, Skip, Data.Length);
+    }
+
     protected override void SetKeyMaterial(SBCryptoProv.TElCustomCryptoKey Material)
     {
         // The key must be exactly 32 bytes. No IV check is made here; the nonce comes from FNonce.
@@ -433,13 +447,11 @@ public class TElBuiltInChaCha20SymmetricCrypto : TElBuiltInSymmetricCrypto
                 SBUtils.__Global.SetLength(ref input, Size);
                 SBUtils.__Global.SetLength(ref tmp, Size);
                 SBUtils.__Global.SBMove(Buffer, Index, input, 0, Size);
-                // FCounter is passed but never advanced. Every call starts the keystream at the
-                // same counter value, so each call must use its own nonce or counter.
-                tmp = SBChaCha20.__Global.ChaCha20Encrypt(FKeyMaterial.Value, FNonce, FCounter, input);
+                tmp = ChaCha20At(input);
                 SBUtils.__Global.SBMove(tmp, 0, OutBuffer, OutIndex, Size);
             }
             else
-                OutBuffer = SBChaCha20.__Global.ChaCha20Encrypt(FKeyMaterial.Value, FNonce, FCounter, Buffer);
+                OutBuffer = ChaCha20At(Buffer);
         } finally {
             // The temporary arrays are released even when encryption throws.
             SBUtils.__Global.ReleaseArrays(ref input, ref tmp);
@@ -456,11 +468,11 @@ public class TElBuiltInChaCha20SymmetricCrypto : TElBuiltInSymmetricCrypto
                 SBUtils.__Global.SetLength(ref input, Size);
                 SBUtils.__Global.SetLength(ref tmp, Size);
                 SBUtils.__Global.SBMove(Buffer, Index, input, 0, Size);
-                tmp = SBChaCha20.__Global.ChaCha20Decrypt(FKeyMaterial.Value, FNonce, FCounter, input);
+                tmp = ChaCha20At(input);
                 SBUtils.__Global.SBMove(tmp, 0, OutBuffer, OutIndex, Size);
             }
             else
-                OutBuffer = SBChaCha20.__Global.ChaCha20Decrypt(FKeyMaterial.Value, FNonce, FCounter, Buffer);
+                OutBuffer = ChaCha20At(Buffer);
         } finally {
             SBUtils.__Global.ReleaseArrays(ref input, ref tmp);
         }
@@ -468,14 +480,16 @@ public class TElBuiltInChaCha20SymmetricCrypto : TElBuiltInSymmetricCrypto
 
     /// <summary>
     /// ChaCha20 has no key schedule to precompute. The key is read from FKeyMaterial on each block
-    /// call.
+    /// call; initializing starts the keystream again at Counter.
     /// </summary>
     protected override void ExpandKeyForEncryption()
     {
+        FPosition = 0;
     }
 
     protected override void ExpandKeyForDecryption()
     {
+        FPosition = 0;
     }
 
     protected internal static bool StreamCipher()
@@ -540,7 +554,7 @@ public class TElBuiltInChaCha20SymmetricCrypto : TElBuiltInSymmetricCrypto
     }
 
     /// <summary>
-    /// Setting Counter changes where the keystream starts for every later call. Both ends must
+    /// Setting Counter changes where the keystream starts for every later message. Both ends must
     /// agree on this value.
     /// </summary>
     public uint Counter
