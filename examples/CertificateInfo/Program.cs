@@ -16,16 +16,24 @@ class Program
 		}
 		byte[] Data = File.ReadAllBytes(args[0]);
 		TElX509Certificate Cert = new TElX509Certificate();
-		if (Encoding.ASCII.GetString(Data, 0, Math.Min(Data.Length, 64)).Contains("-----BEGIN"))
+		try
 		{
-			if (Cert.LoadFromBufferPEM(Data, "") != 0)
+			if (Encoding.ASCII.GetString(Data, 0, Math.Min(Data.Length, 64)).Contains("-----BEGIN"))
 			{
-				Console.Error.WriteLine("not a PEM certificate: " + args[0]);
-				return 1;
+				if (Cert.LoadFromBufferPEM(Data, "") != 0)
+				{
+					Console.Error.WriteLine("not a PEM certificate: " + args[0]);
+					return 1;
+				}
 			}
+			else
+				Cert.LoadFromBuffer(Data);
 		}
-		else
-			Cert.LoadFromBuffer(Data);
+		catch (EElCertificateError)
+		{
+			Console.Error.WriteLine("not a certificate: " + args[0]);
+			return 1;
+		}
 
 		Console.WriteLine("Subject:    " + Cert.SubjectRDN.SaveToDNString());
 		Console.WriteLine("Issuer:     " + Cert.IssuerRDN.SaveToDNString());
