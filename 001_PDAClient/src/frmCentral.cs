@@ -1663,6 +1663,7 @@ namespace PDAClient
             // The cancel flag is reset before the thread starts, so a cancel from a previous run
             // cannot stop this fetch.
             CancelWebOperationInProgress = false;
+            WebRequestState.Continue = true;
 
             WebOperationThread = new Thread(new ThreadStart(GetSiteData));
             // WebOperationRunning is set before Start, because the Send handlers and
@@ -1941,6 +1942,7 @@ namespace PDAClient
             // set before the thread starts.
             sendRecordType = HHSConsts.RecordTypes.Inventory;
             CancelWebOperationInProgress = false;
+            WebRequestState.Continue = true;
 
             WebOperationThread = new Thread(new ThreadStart(PostScannedData));
             WebOperationRunning = true;
@@ -1982,6 +1984,7 @@ namespace PDAClient
             // Same handoff as inventory sending, but with the Delivery record type.
             sendRecordType = HHSConsts.RecordTypes.Delivery;
             CancelWebOperationInProgress = false;
+            WebRequestState.Continue = true;
 
             WebOperationThread = new Thread(new ThreadStart(PostScannedData));
             WebOperationRunning = true;
@@ -2286,6 +2289,7 @@ namespace PDAClient
             // The web check runs on a worker thread. The flags are reset before Start so the new
             // thread never sees a stale cancel or abort state.
             CancelWebOperationInProgress = false;
+            WebRequestState.Continue = true;
 
             WebOperationThread = new Thread(new ThreadStart(VersionCheckWithLogin));
             WebOperationRunning = true;

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using PDAClient;
 using PDAClient.Models;
 using PDAClient.REST;
+using StubServers;
 using Xunit;
 
 namespace Security.Tests
@@ -18,12 +19,13 @@ namespace Security.Tests
     /// The jobs of the main window as a person does them: the program is started by its Main (-d)
     /// on its own UI thread, a site's data is saved through the program's JSON parsing and
     /// SQLCEHHSDBUtils save methods from the JSON text below (as a fetch leaves it), then menus,
-    /// keys and buttons drive frmCentral and the forms it opens.
+    /// keys and buttons drive frmCentral and the forms it opens; Fetch and Send reach the REST stand-in.
     /// </summary>
     public class PdaJobTests : IDisposable
     {
         const int Site = 7;
-        const string Sites = "[{\"site_no\":7,\"location_num\":\"0707\",\"site_name\":\"Test Market\"}]";
+        // Site 1 (0101) is the REST stand-in's, fetched or sent to by the tests of those jobs.
+        const string Sites = "[{\"site_no\":7,\"location_num\":\"0707\",\"site_name\":\"Test Market\"},{\"site_no\":1,\"location_num\":\"0101\",\"site_name\":\"Main Street Market\"}]";
         // UPCs as the inventory holds them: UPC-A without its check digit; the gum is UPC-E 04963406.
         const string Inventory = "[{\"ID\":\"01234567890\",\"pksize\":1,\"UPC\":\"01234567890\",\"upc_pack_size\":1,\"Description\":\"Spring Water\",\"UnitCost\":0.45,\"UnitList\":0.99,\"OpenQty\":48,\"dept\":12,\"subdept\":1,\"vendor_id\":\"V100\",\"vendor_item\":\"SW\",\"crv_id\":\"\"},"
             + "{\"ID\":\"01234567890\",\"pksize\":24,\"UPC\":\"01234567890\",\"upc_pack_size\":24,\"Description\":\"Spring Water 24pk\",\"UnitCost\":10.80,\"UnitList\":21.99,\"OpenQty\":2,\"dept\":12,\"subdept\":1,\"vendor_id\":\"V100\",\"vendor_item\":\"SW\",\"crv_id\":\"\"},"
@@ -35,6 +37,8 @@ namespace Security.Tests
 
         readonly Thread main;
         readonly frmCentral central;
+        RestServer rest;
+        string restDir, urlFile;
 
         public PdaJobTests()
         {
@@ -49,6 +53,8 @@ namespace Security.Tests
             {
                 HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
                 HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
+                HHSConsts.VERSION_TXT_PATH = HHSConsts.INSTALL_PATH + "version.txt";
+                HHSConsts.AVAILABLE_TXT_PATH = HHSConsts.INSTALL_PATH + "available.txt";
             }
             HHSUtils2.EnsureDataAndLogDirectories();
             string dataPath = Path.GetDirectoryName(DBInstance.SiteDB(Site).connectionString.Replace("Data Source='", "").TrimEnd('\'').Replace('\\', '/')) + "/";
@@ -59,11 +65,24 @@ namespace Security.Tests
                 DBInstance.MainDB.DeleteWorkTable(entry);
                 DBInstance.SiteDB(entry.siteNo).DeleteWorkTable(entry);
             }
+            // As a new process has them: no progress bar of an earlier start's window, and (after the
+            // parsing below made reply states) the web layer's Continue flag not yet set.
+            DBInstance.ProgressBar = null;
             FetchedSite();
             DBInstance.MainDB.SaveSetting("AllowNewItems", "Allow");
 
             HHSConsts.MainForm = null;
-            main = new Thread(() => typeof(frmCentral).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "-d" } }));
+            WebRequestState.Continue = false;
+            main = new Thread(() =>
+            {
+                // Mono posts every Windows Forms synchronization context's work to one control of
+                // the process, made on the first UI thread; a start has it on its own UI thread,
+                // as in a new process (else the web thread's transfers wait for a thread that has ended).
+                Control poster = new Control();
+                poster.CreateControl();
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, poster);
+                typeof(frmCentral).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "-d" } });
+            });
             main.SetApartmentState(ApartmentState.STA);
             main.IsBackground = true;
             main.Start();
@@ -91,6 +110,35 @@ namespace Security.Tests
                     break;
             }
             main.Join(30000);
+            if (rest != null)
+            {
+                rest.Dispose();
+                File.Delete(urlFile);
+                HHSConsts.USE_MIVAZO = true;
+            }
+        }
+
+        // The REST stand-in, the program pointed at it by its URL file, on the program's other
+        // HTTP path (the default one is refused at the licence check).
+        void StartRestServer()
+        {
+            restDir = Path.Combine(Path.GetTempPath(), "pdarest-" + Guid.NewGuid().ToString("N"));
+            rest = new RestServer(0, restDir);
+            rest.Start();
+            urlFile = Path.Combine(Path.GetDirectoryName(typeof(HHSUtils2).Assembly.Location), HHSConsts.URL_FILE);
+            File.WriteAllText(urlFile, "http://127.0.0.1:" + rest.Port + "/\n");
+            HHSConsts.USE_MIVAZO = false;
+        }
+
+        string[] Messages() { return On(() => frmCentral.listboxMessage.Items.Cast<object>().Select(o => o.ToString().Trim()).ToArray()); }
+
+        // Waits until the web operation a menu started (it is running once the menu handler
+        // has run) has ended.
+        void WaitForWebOperation()
+        {
+            for (int i = 0; i < 600 && frmCentral.WebOperationRunning; i++)
+                Thread.Sleep(100);
+            Thread.Sleep(500);
         }
 
         // What Fetch -> Site Data leaves behind: each reply parsed as FetchJson does it and saved.
@@ -98,7 +146,7 @@ namespace Security.Tests
         {
             foreach (string other in DBInstance.MainDB.SiteNumberStrings(true))
                 DBInstance.MainDB.SetSiteDataFetched(int.Parse(other), false);
-            Parse(new JsonSiteMappingModel(), m => m.SetUpRawFieldList(), Sites, m => DBInstance.MainDB.SaveSiteMappingData(m) == 1);
+            Parse(new JsonSiteMappingModel(), m => m.SetUpRawFieldList(), Sites, m => DBInstance.MainDB.SaveSiteMappingData(m) == 2);
             SQLCEHHSDBUtils db = DBInstance.SiteDB(Site);
             Parse(new JsonSiteInventory(), m => m.SetUpRawFieldList(), Inventory, db.SaveSiteQueryData);
             Parse(new JsonVendors(), m => m.SetUpRawFieldList(), Vendors, db.SaveVendorData);
@@ -111,6 +159,7 @@ namespace Security.Tests
             UserSite user = DBInstance.MainDB.GetUserSite();
             user.site_no_int = Site;
             DBInstance.MainDB.SaveUserSite(user);
+            DBInstance.MainDB.SetCurrentSiteNumber(Site.ToString());
         }
 
         static void Parse<T>(T model, Func<T, int> fields, string json, Func<T, bool> save) where T : clsJsonParse
@@ -133,7 +182,7 @@ namespace Security.Tests
         // Starts what a click starts without waiting for the dialog it opens.
         void Click(Control control)
         {
-            central.BeginInvoke(new MethodInvoker(() => ((Button)control).PerformClick()));
+            control.BeginInvoke(new MethodInvoker(() => ((Button)control).PerformClick()));   // on the thread of the control's form
             Thread.Sleep(500);
         }
 
@@ -291,6 +340,64 @@ namespace Security.Tests
             TypeInto(verify, "txtUPC", "99999999999\r");
             Assert.Equal(new[] { "ITEM NOT FOUND", "" }, new[] { Text(verify, "txtDesc"), Text(verify, "txtList") });
             Click(Field(verify, "btnClose"));
+        }
+
+        // The login (and for a fetch the department range) in frmCredentials, the site typed
+        // into Site #, then its Fetch/Send button; returns once the web operation has ended.
+        void LogIn(bool deptRange)
+        {
+            frmCredentials login = Wait<frmCredentials>();
+            login.Invoke((MethodInvoker)(() =>
+            {
+                Field(login, "txtUserName").Text = "v1001clerk";
+                Field(login, "txtPassword").Text = "1234";
+                if (deptRange)
+                {
+                    ((RadioButton)Field(login, "optUseDeptRange")).Checked = true;
+                    Field(login, "txtStartDept").Text = "12";
+                    Field(login, "txtEndDept").Text = "12.99";
+                }
+            }));
+            TypeInto(login, "cboSiteNumber", "0101");
+            Click(Field(login, "cmdFetchSend"));
+            WaitForWebOperation();
+        }
+
+        [Fact]
+        public void FetchSiteDataLogsInAndSavesTheSiteTheFirstTimeAfterAStart()
+        {
+            StartRestServer();
+            Menu("Fetch", "Site Data");
+            LogIn(true);
+
+            Assert.DoesNotContain(Messages(), m => m.Contains("Cancelled."));
+            Assert.Equal(new[] { "1001/1", "1001/24", "1002/1" }, DBInstance.SiteDB(1).ExecuteQuery("SELECT ID, pksize FROM inventory ORDER BY ID, pksize").Tables[0].Rows.Cast<DataRow>().Select(r => r[0] + "/" + r[1]));
+            Assert.True(DBInstance.MainDB.SiteHasInventory("1"));
+        }
+
+        [Fact]
+        public void SendDeliveriesPostsTheDeliveriesTheFirstTimeAfterAStartAndDropsThem()
+        {
+            StartRestServer();
+            SQLCEDeliveryWorkTable dsd = DBInstance.DeliveryWorkTable("A1001", true, "1");
+            dsd.SaveDelivery(new Delivery { line_id = dsd.NewLineID(), invoice_no = dsd.FilteredName(), upc_code = "01234567890", description = "Spring Water 500ml", department = 12.01f,
+                vendor_id = "V100", id = "01234567890", pack_size = 1, upc_pack_size_orig = 1, unit_cost = 0.45f, unit_list = 0.99f, unit_qty = 6,
+                vendor_item = "", redemptionID = "", fileDate = dsd.FileDate() }, false);
+            SQLCEInventoryWorkTable inv = DBInstance.InventoryWorkTable("C7", true, "1");
+            inv.SaveInventory(new Inventory { line_id = inv.NewLineID(), ref_no = "C7", upc_code = "03600029145", description = "Cola 12oz Can", department = 12.02f,
+                vendor_id = "V100", id = "03600029145", pack_size = 1, upc_pack_size_orig = 1, unit_cost = 0.38f, unit_list = 1.25f, unit_qty = 40,
+                redemptionID = "", fileDate = inv.FileDate() }, false);
+
+            Menu("Send", "Deliveries");
+            LogIn(false);
+
+            Assert.Contains(Messages(), m => m.Contains("Upload for site complete."));
+            string posted = File.ReadAllText(Path.Combine(restDir, "Deliveries", "1", "0001.json"));
+            Assert.Contains("\"upc_code\":\"01234567890\"", posted);
+            Assert.Contains("\"unit_qty\":6", posted);
+            // the inventory waits for its own Send
+            Assert.Equal(new[] { "C7" }, DBInstance.MainDB.GetWorkTableEntries(1).Select(e => e.Name));
+            Assert.False(Directory.Exists(Path.Combine(restDir, "Inventories")));
         }
 
         [Fact]

@@ -153,27 +153,6 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void SendPostsEachWorkTableOfTheKindAndDropsIt()
-        {
-            SQLCEDeliveryWorkTable dsd = DBInstance.DeliveryWorkTable("A1001", true, "1");
-            dsd.SaveDelivery(DeliveryLine(dsd, "012345678905", "1001", 6), false);
-            SQLCEInventoryWorkTable inv = DBInstance.InventoryWorkTable("C7", true, "1");
-            inv.SaveInventory(new Inventory { line_id = inv.NewLineID(), ref_no = "C7", upc_code = "036000291452", description = "Cola 12oz Can", department = 12.02f,
-                vendor_id = "V100", id = "1002", pack_size = 1, upc_pack_size_orig = 1, unit_cost = 0.38f, unit_list = 1.25f, unit_qty = 40,
-                redemptionID = "", fileDate = inv.FileDate() }, false);
-
-            Assert.True(HHSUtils2.PostScannedPackages(HHSConsts.RecordTypes.Delivery, 1, pBar));
-            string posted = File.ReadAllText(ServerFile("Deliveries", "1", "0001.json"));
-            Assert.Contains("\"upc_code\":\"012345678905\"", posted);
-            Assert.Contains("\"unit_qty\":6", posted);
-            Assert.Equal(new[] { "C7" }, DBInstance.MainDB.GetWorkTableEntries(1).Select(e => e.Name));   // the inventory waits for its own Send
-
-            Assert.True(HHSUtils2.PostScannedPackages(HHSConsts.RecordTypes.Inventory, 1, pBar));
-            Assert.Contains("\"upc_code\":\"036000291452\"", File.ReadAllText(ServerFile("Inventories", "1", "0001.json")));
-            Assert.Empty(DBInstance.MainDB.GetWorkTableEntries(1));
-        }
-
-        [Fact]
         public void RefusedPostIsShownAndKeepsTheWorkTable()
         {
             HHSConsts.userName = "v3003night";   // may use site 2 only
