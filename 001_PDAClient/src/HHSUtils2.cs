@@ -765,6 +765,8 @@ namespace PDAClient
                 updateFiles.MenuMessage = "";
                 updateFiles.State = UpdateState.UpToDate;
                 updateFiles.UpdateFileList = new List<UpdateFileInfo>();
+                // Reading the entries counts them on the bar, as the save methods do theirs.
+                DBInstance.ProgressRecordCount(info.EntryCount, "items", "Reading...");
                 for (int i = 0; i < info.EntryCount; i++)
                     updateFiles.UpdateFileList.Add(info.GetEntry(i, false));
                 info.CloseCache();

@@ -833,12 +833,12 @@ namespace PDAClient
                         this.obsDescription.ProcessChange(this.sqUPC.Description);
 
                         this.ScannedItemDTO.unit_cost_orig =
-                                    this.sqUPC.UnitCost;
+                                    (float)this.sqUPC.UnitCost;
                         this.obsUnitCost.ProcessChange(
                                 this.ScannedItemDTO.unit_cost_formatted);
 
                         this.ScannedItemDTO.unit_list_orig =
-                                    this.sqUPC.UnitList;
+                                    (float)this.sqUPC.UnitList;
                         this.obsUnitList.ProcessChange(
                                 this.ScannedItemDTO.unit_list_formatted);
 

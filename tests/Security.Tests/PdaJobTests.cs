@@ -53,9 +53,11 @@ namespace Security.Tests
             {
                 HHSConsts.INSTALL_PATH = Path.Combine(root, "IXTALIA") + "/";
                 HHSConsts.DATA_PATH = Path.Combine(root, "My Documents") + "/";
-                HHSConsts.VERSION_TXT_PATH = HHSConsts.INSTALL_PATH + "version.txt";
-                HHSConsts.AVAILABLE_TXT_PATH = HHSConsts.INSTALL_PATH + "available.txt";
             }
+            HHSConsts.VERSION_TXT_PATH = HHSConsts.INSTALL_PATH + "version.txt";
+            HHSConsts.AVAILABLE_TXT_PATH = HHSConsts.INSTALL_PATH + "available.txt";
+            File.Delete(HHSConsts.VERSION_TXT_PATH);   // no update offered or downloaded to an earlier test
+            File.Delete(HHSConsts.AVAILABLE_TXT_PATH);
             HHSUtils2.EnsureDataAndLogDirectories();
             string dataPath = Path.GetDirectoryName(DBInstance.SiteDB(Site).connectionString.Replace("Data Source='", "").TrimEnd('\'').Replace('\\', '/')) + "/";
             HHSConsts.DATA_PATH = dataPath;
@@ -334,17 +336,18 @@ namespace Security.Tests
             Form packs = Wait<frmPickPackSize>();
             Type("24\r");
             Assert.Equal(new[] { "Spring Water 24pk", "21.99", "24" }, new[] { Text(verify, "txtDesc"), Text(verify, "txtList"), Text(verify, "txtSize") });
-            Assert.Equal(10.80, double.Parse(Text(verify, "txtCost")), 3);
-            Assert.Equal(50.8867, double.Parse(Text(verify, "txtMgn")), 3);
+            // the cost as the site inventory holds it, and the margin frmVerify computes from it
+            TypeInto(verify, "txtUPC", "03600029145\r");
+            Assert.Equal(new[] { "Cola Can", "0.380", "1.25", "69.6" }, new[] { Text(verify, "txtDesc"), Text(verify, "txtCost"), Text(verify, "txtList"), Text(verify, "txtMgn") });
 
             TypeInto(verify, "txtUPC", "99999999999\r");
             Assert.Equal(new[] { "ITEM NOT FOUND", "" }, new[] { Text(verify, "txtDesc"), Text(verify, "txtList") });
             Click(Field(verify, "btnClose"));
         }
 
-        // The login (and for a fetch the department range) in frmCredentials, the site typed
-        // into Site #, then its Fetch/Send button; returns once the web operation has ended.
-        void LogIn(bool deptRange)
+        // The login (and for a fetch the department range) in frmCredentials, the site (if any)
+        // typed into Site #, then its Fetch/Send button.
+        void LogIn(string site, bool deptRange)
         {
             frmCredentials login = Wait<frmCredentials>();
             login.Invoke((MethodInvoker)(() =>
@@ -358,9 +361,9 @@ namespace Security.Tests
                     Field(login, "txtEndDept").Text = "12.99";
                 }
             }));
-            TypeInto(login, "cboSiteNumber", "0101");
+            if (site != null)
+                TypeInto(login, "cboSiteNumber", site);
             Click(Field(login, "cmdFetchSend"));
-            WaitForWebOperation();
         }
 
         [Fact]
@@ -368,10 +371,11 @@ namespace Security.Tests
         {
             StartRestServer();
             Menu("Fetch", "Site Data");
-            LogIn(true);
+            LogIn("0101", true);
+            WaitForWebOperation();
 
             Assert.DoesNotContain(Messages(), m => m.Contains("Cancelled."));
-            Assert.Equal(new[] { "1001/1", "1001/24", "1002/1" }, DBInstance.SiteDB(1).ExecuteQuery("SELECT ID, pksize FROM inventory ORDER BY ID, pksize").Tables[0].Rows.Cast<DataRow>().Select(r => r[0] + "/" + r[1]));
+            Assert.Equal(new[] { "01234567890/1", "01234567890/24", "03600029145/1" }, DBInstance.SiteDB(1).ExecuteQuery("SELECT ID, pksize FROM inventory ORDER BY ID, pksize").Tables[0].Rows.Cast<DataRow>().Select(r => r[0] + "/" + r[1]));
             Assert.True(DBInstance.MainDB.SiteHasInventory("1"));
         }
 
@@ -389,7 +393,8 @@ namespace Security.Tests
                 redemptionID = "", fileDate = inv.FileDate() }, false);
 
             Menu("Send", "Deliveries");
-            LogIn(false);
+            LogIn("0101", false);
+            WaitForWebOperation();
 
             Assert.Contains(Messages(), m => m.Contains("Upload for site complete."));
             string posted = File.ReadAllText(Path.Combine(restDir, "Deliveries", "1", "0001.json"));
@@ -398,6 +403,25 @@ namespace Security.Tests
             // the inventory waits for its own Send
             Assert.Equal(new[] { "C7" }, DBInstance.MainDB.GetWorkTableEntries(1).Select(e => e.Name));
             Assert.False(Directory.Exists(Path.Combine(restDir, "Inventories")));
+        }
+
+        [Fact]
+        public void AfterAFetchTheUpdateCheckAsksWithTheProgramsVersionAndDownloadsTheNewerUpdate()
+        {
+            StartRestServer();
+            byte[] cab = Enumerable.Range(0, 40000).Select(i => (byte)(i * 7)).ToArray();
+            Directory.CreateDirectory(Path.Combine(restDir, "Updates", "1.6.0.0"));
+            File.WriteAllBytes(Path.Combine(restDir, "Updates", "1.6.0.0", "PDAClient.cab"), cab);
+
+            Menu("Fetch", "Site Data");
+            LogIn("0101", true);
+            Assert.Equal("Version 1.6.0.0 is available for download. Would you like to download it now?", Answer(DialogResult.Yes));
+            Assert.Equal("Version 1.6.0.0 is available for installation. Would you like to install it now?", Answer(DialogResult.No));
+            WaitForWebOperation();
+
+            Assert.Contains("GET /Updates?version=1-5-2-3 ", File.ReadAllText(Path.Combine(restDir, "requests.log")));
+            Assert.Equal(cab, File.ReadAllBytes(HHSConsts.INSTALL_PATH + "PDAClient.cab"));
+            Assert.Equal(new[] { "• Update 1.6.0.0 downloaded.", "• 2 item group(s) downloaded.", "Status: Reading... 1/1 items 100.0%", "• List of 2 site name(s) fetched." }, Messages());
         }
 
         [Fact]

@@ -126,8 +126,8 @@ namespace Security.Tests
             // by department range 12.00 - 12.99: the water (two pack sizes) and the cola
             Assert.True(HHSUtils2.FetchAndSaveSitesData(1, pBar, true, 12.00f, 12.99f, "", "0101", baseURL), Messages());
             SQLCEHHSDBUtils site = DBInstance.SiteDB(1);
-            Assert.Equal(new[] { "1001/1/0.99", "1001/24/21.99", "1002/1/1.25" }, Rows(site, "SELECT ID, pksize, UnitList FROM inventory ORDER BY ID, pksize"));
-            Assert.Equal(new[] { 1, 24 }, site.GetSiteQueryItems("012345678905").Select(i => i.pksize));
+            Assert.Equal(new[] { "01234567890/1/0.99", "01234567890/24/21.99", "03600029145/1/1.25" }, Rows(site, "SELECT ID, pksize, UnitList FROM inventory ORDER BY ID, pksize"));
+            Assert.Equal(new[] { 1, 24 }, site.GetSiteQueryItems("01234567890").Select(i => i.pksize));
             Assert.Equal(new[] { "V100", "V200", "V300" }, site.GetVendors().Select(v => v.vendor_id).OrderBy(v => v));
             Assert.Equal(new[] { 12, 14, 30 }, site.GetSortedDepartments().Keys);
             Assert.Equal(new[] { "Water", "Soda" }, site.GetDepartmentSubdepts("12").Select(s => s.name));
@@ -140,7 +140,7 @@ namespace Security.Tests
 
             // by item group: the group's items only, and the query remembers the group
             Assert.True(HHSUtils2.FetchAndSaveSitesData(1, pBar, false, 0, 0, "102", "0101", baseURL), Messages());
-            Assert.Equal(new[] { "1003", "1004" }, Rows(site, "SELECT ID FROM inventory ORDER BY ID"));
+            Assert.Equal(new[] { "04900002891", "07800000340" }, Rows(site, "SELECT ID FROM inventory ORDER BY ID"));
             Assert.Equal("102", DBInstance.MainDB.GetSiteQueryInfo(1).ItemGroupID);
         }
 
@@ -158,29 +158,12 @@ namespace Security.Tests
             HHSConsts.userName = "v3003night";   // may use site 2 only
             HHSConsts.pwd = "5678";
             SQLCEDeliveryWorkTable dsd = DBInstance.DeliveryWorkTable("B2002", true, "1");
-            dsd.SaveDelivery(DeliveryLine(dsd, "012345678905", "1001", 2), false);
+            dsd.SaveDelivery(DeliveryLine(dsd, "01234567890", "01234567890", 2), false);
 
             Assert.False(HHSUtils2.PostScannedPackages(HHSConsts.RecordTypes.Delivery, 1, pBar));
             Assert.Contains("Error: 403 [The user may not use site 1.]", Messages());
             Assert.Contains(DBInstance.MainDB.GetWorkTableEntries(1), e => e.Name == "B2002");
             Assert.False(Directory.Exists(ServerFile("Deliveries")));
-        }
-
-        [Fact]
-        public void CheckForUpdateThenDownloadPutsTheFilesInTheInstallFolder()
-        {
-            byte[] cab = Enumerable.Range(0, 40000).Select(i => (byte)(i * 7)).ToArray();
-            Directory.CreateDirectory(ServerFile("Updates", "1.2.0.5"));
-            File.WriteAllBytes(ServerFile("Updates", "1.2.0.5", "PDAClient.cab"), cab);
-
-            UpdateFiles update = HHSUtils2.CheckForUpdate(pBar, 1, 0, 0, 0);
-            UpdateFileInfo file = Assert.Single(update.UpdateFileList);
-            Assert.Equal("1.2.0.5", file.Version);
-            Assert.Equal(cab.Length, file.FileSize);
-            Assert.Equal(cab.Length, HHSUtils2.FetchAndSaveBinaryFiles(update.UpdateFileList, pBar, baseURL));
-            Assert.Equal(cab, File.ReadAllBytes(HHSConsts.INSTALL_PATH + "PDAClient.cab"));
-
-            Assert.Empty(HHSUtils2.CheckForUpdate(pBar, 1, 2, 0, 5).UpdateFileList);
         }
 
         [Fact]

@@ -43,12 +43,12 @@ namespace PDAClient.Models
             get;
             set;
         }
-        public float UnitCost
+        public double UnitCost
         {
             get;
             set;
         }
-        public float UnitList
+        public double UnitList
         {
             get;
             set;
@@ -82,12 +82,12 @@ namespace PDAClient.Models
         public string UnitCost_str
         {
             get { return UnitCost.ToString(); }
-            set { UnitCost = HHSUtils2.TryConvertToSingle(value); }
+            set { UnitCost = HHSUtils2.TryConvertToDouble(value); }
         }
         public string UnitList_str
         {
             get { return UnitList.ToString(); }
-            set { UnitList = HHSUtils2.TryConvertToSingle(value); }
+            set { UnitList = HHSUtils2.TryConvertToDouble(value); }
         }
         public string Qty_str
         {
