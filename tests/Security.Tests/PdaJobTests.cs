@@ -427,7 +427,7 @@ namespace Security.Tests
         [Fact]
         public void DeleteFetchedDropsTheSiteOnlyAfterConfirmationAndTheMessageListSaysSo()
         {
-            Assert.DoesNotContain(On(() => frmCentral.listboxMessage.Items.Cast<object>()), m => m.ToString().Contains("No fetched inventory."));
+            Assert.DoesNotContain(Messages(), m => m.Contains("No fetched inventory."));
             for (int i = 0; i < 2; i++)
             {
                 Menu("File", "Delete Fetched");
@@ -439,7 +439,7 @@ namespace Security.Tests
                 Assert.Equal(i == 0, DBInstance.MainDB.SiteHasInventory(Site.ToString()));
             }
             Assert.Equal(0, DBInstance.SiteDB(Site).GetSiteQueryItems("01234567890").Count);
-            string[] messages = On(() => frmCentral.listboxMessage.Items.Cast<object>().Select(o => o.ToString()).ToArray());
+            string[] messages = Messages();
             Assert.Contains(messages, m => m.Contains("No fetched inventory."));
             Assert.Contains(messages, m => m.EndsWith("Site 0707's inventory deleted."));
 
