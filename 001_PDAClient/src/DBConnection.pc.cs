@@ -96,7 +96,7 @@ namespace PDAClient
 				}
 			}
 			instanceSite = new DBConnection(siteNo); //create a instance
-			HashConnections.Add(siteNo, instanceSite);		
+			if (instanceSite.objCon != null) HashConnections.Add(siteNo, instanceSite);		
 			}
 			catch (Exception err)
 			{
