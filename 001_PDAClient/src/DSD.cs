@@ -149,8 +149,8 @@ namespace PDAClient
 
         /// <summary>
         /// Reads the inventory table rather than the DSD table, and clears the fields first so a
-        /// barcode with no match leaves defaults. recordCnt and cntPkSize are never reset, so they
-        /// add up over repeated calls.
+        /// barcode with no match leaves defaults. recordCnt and cntPkSize are reset on each call,
+        /// so they count only the rows of the current lookup.
         /// </summary>
         public int lookupUPC(string UPC)
         {
@@ -161,6 +161,8 @@ namespace PDAClient
                 dynSQL = "SELECT * FROM inventory WHERE UPC = @upc ";
 				ds = dbconn.getDataSet(dynSQL, new SqlCeParameter[] { new SqlCeParameter("@upc", UPC ?? "") });
                 this.clearRecord();
+                cntPkSize = 0;
+                recordCnt = 0;
                 foreach (DataRow row in ds.Tables[0].Rows)
                 {
                     setUPCCode(row["UPC"].ToString());
