@@ -74,7 +74,7 @@ namespace PDAClient
 
 		private static string GetOemInfo()
 		{
-			string infoBuffer = new string(' ', 50);
+			string infoBuffer = new string(' ', 100);
 			try
 			{
 				
