@@ -43,6 +43,10 @@ namespace PDAClient
 			if (returnVal.Length > limit)
 			{
 				returnVal = returnVal.Substring(0, limit);
+				if ((returnVal.Length - returnVal.TrimEnd('\'').Length) % 2 == 1)
+				{
+					returnVal = returnVal.Substring(0, returnVal.Length - 1);
+				}
 			}
 
 			return returnVal;
