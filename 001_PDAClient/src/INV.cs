@@ -134,6 +134,8 @@ namespace PDAClient
 				dynSQL = "SELECT * FROM inventory WHERE UPC = '" + sqlText(UPC) + "' ";
 				invSet = dbconn.getDataSet(dynSQL);
 				this.clearRecord();
+				cntPkSize = 0;
+				recordCnt = 0;
 				foreach(DataRow r in invSet.Tables[0].Rows)
 				{
 					this.setUPCCode(r["UPC"].ToString());
