@@ -273,7 +273,7 @@ namespace PDAClient
 						dynString = dynString + "description = '" + this.description +  "'";
 						dynString = dynString +  ", unitlist = " + this.unit_list;
 						dynString = dynString +  ", unitcost = " + this.unit_cost;
-						dynString = dynString + " WHERE UPC = '" + SqlText(this.upc_code) + "' AND pksize = " + this.pack_size;
+						dynString = dynString + " WHERE UPC = '" + SqlText(this.upc_code) + "' AND upc_pack_size = " + this.upc_pack_size;
 					}
 					else
 					{
@@ -355,7 +355,8 @@ namespace PDAClient
 		{
 			try
 			{
-				for ( int col = PackSizes.GetLowerBound(0); col <= cntPkSize; col++)
+				int col = PackSizes.GetLowerBound(0);
+				for ( ; col <= PackSizes.GetUpperBound(0); col++)
 				{
 					if ( PackSizes[col].ToString() == "" )  break;
 
@@ -363,7 +364,15 @@ namespace PDAClient
 
 				}
 				
-				PackSizes[cntPkSize] = pksize;
+				if ( col > PackSizes.GetUpperBound(0) )
+				{
+					string[] grown = new string[PackSizes.Length + 1];
+					PackSizes.CopyTo( grown, 0 );
+					grown[PackSizes.Length] = "";
+					PackSizes = grown;
+				}
+
+				PackSizes[col] = pksize;
 
 			}
 			catch (Exception e)
