@@ -224,7 +224,7 @@ namespace PDAClient
 						ch = fr.FileReadLn();
 					} // end of while
 
-					if (!TortaVio.Util.StopCancelRequested && !TortaVio.Util.StopCancel)
+					if (frmCentral.ProgressBar != null && !TortaVio.Util.StopCancelRequested && !TortaVio.Util.StopCancel)
 					{
 						frmCentral.ProgressBar.lblProgress.Text = "Done";
 						frmCentral.ProgressBar.progressBar1.Maximum = (int)f.Length;         //Need to updatge as this is a global field
