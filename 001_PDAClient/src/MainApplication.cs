@@ -55,7 +55,7 @@ namespace PDAClient
                     // CreateMutex reflects only that call.
                     GetLastError();
                     IntPtr mutex = CreateMutex(IntPtr.Zero, true, myName);
-                    long rc = GetLastError();
+                    long rc = Marshal.GetLastWin32Error();
                     // 183 means another instance already created the named mutex; that instance is
                     // brought forward and this one exits with 0.
                     if (rc == ERROR_ALREADY_EXISTS)
