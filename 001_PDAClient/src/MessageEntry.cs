@@ -243,7 +243,7 @@ namespace PDAClient
 			public void SetTopIndex(int index)
 			{
 				listbox.TopIndex = index;
-				WebRequestState.Continue = !frmCentral.CancelWebOperationInProgress;
+				CheckCancel();
 			}
 
 			public void ReplaceEntry(int at, object replacement)
