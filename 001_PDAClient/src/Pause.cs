@@ -157,8 +157,8 @@ public class Pause : IDisposable
       }
       beginTime = DateTime.Now;
       endTime = beginTime;
-      // endTime is pushed forward by cmdAddTime, but the loop never compares it with the clock, so
-      // it exits only on success, cancel or ProcessCommands going false.
+      // endTime is pushed forward by cmdAddTime, and the loop gives up once the clock passes it,
+      // unless success, cancel or ProcessCommands going false ends it first.
       endTime = endTime.AddSeconds(m_limit);
       PendingCommands.cmdResults theResult = PendingCommands.cmdResults.cmdFail;
 
@@ -186,6 +186,13 @@ public class Pause : IDisposable
           break;
         else if (theResult == PendingCommands.cmdResults.cmdAddTime)
           endTime = endTime.AddSeconds(m_limit);
+
+        curTime = DateTime.Now;
+        if (curTime > endTime)
+        {
+          theResult = PendingCommands.cmdResults.cmdFail;
+          break;
+        }
 
         Thread.Sleep(m_cycle);
       }
