@@ -1774,7 +1774,7 @@ public class PendingCommands : IDisposable
                 #endregion
             }
             result = cmdResults.cmdSuccess;
-            if (!PendingCommandsExecute_Check(ref result, rc.key + "|" + rc.command, fileName))
+            if (!PendingCommandsExecute_Check(ref result, rc.key + "|" + rc.command, completePath))
             {
                 return false;
             }
@@ -2207,7 +2207,8 @@ public class PendingCommands : IDisposable
             HashResultsSet(command, ReturnResultsString(result));
             PendingCommandsEventArgs e = new PendingCommandsEventArgs(command);
             string[] commandArray = command.Split('|');
-            switch (commandArray[0])
+            string commandKey = (commandArray[0].IndexOf("SENDDATAFILE") != -1) ? "SENDDATAFILE" : commandArray[0];
+            switch (commandKey)
             {
                 case "SENDDATAFILE":
                     CommandConfirmed_SENDDATAFILE(result, command, param, e);
