@@ -346,7 +346,7 @@ namespace PDAClient
 					labelConnectPrinter.Visible = false;
 					ckbxPreventPrinterShutoff.Visible = false;
 					// The Epson printer only allows strip labels, so "gap" is disabled. The Zebra
-					// case enables it again, but the Bluetooth Zebra case does not.
+					// case and the Bluetooth Zebra case enable it again.
 					radbtnBar.Checked = true ;
 					radbtnGap.Enabled = false ;
 					panelLableType.Visible = true ;
@@ -355,6 +355,7 @@ namespace PDAClient
 				case PrintUtils.BeltPrinterType.ZebraQLn200_Bluetooth:
 					labelConnectPrinter.Visible = false;
 					ckbxPreventPrinterShutoff.Visible = false;
+					radbtnGap.Enabled = true ;
 					radbtnBar.Checked = bZebraBarChecked ;
 					radbtnGap.Checked = ! bZebraBarChecked ;
 					panelLableType.Visible = true ;
