@@ -249,6 +249,7 @@ namespace PDAClient.Printing
 
     #region Variables
     static private int startResult = -1;
+    static private int openSockets = 0;
     static private IntPtr pRestrictions = IntPtr.Zero;
     static private IntPtr valHandle = IntPtr.Zero;
 
@@ -265,6 +266,7 @@ namespace PDAClient.Printing
     private Guid serviceID = new Guid("00001101-0000-1000-8000-00805F9B34FB");
 
     private Int32 socketNumber = INVALID_SOCKET;
+    private bool socketCounted = false;
     private BTH_SOCKOPT_SECURITY sockoptSecurity = new BTH_SOCKOPT_SECURITY();
     private Int32 sockoptSecuritySize = Marshal.SizeOf(typeof(BTH_SOCKOPT_SECURITY));
     private IntPtr pSktSec = IntPtr.Zero;
@@ -707,7 +709,7 @@ namespace PDAClient.Printing
               pqSet = HHSUtils2.HAllocateAndZeroMemory(initialPqSize);
             }
           } while (blnMoreSizeRequired);
-          return true;
+          return filterAddress == 0;
         }
         return false;
       }
@@ -720,7 +722,7 @@ namespace PDAClient.Printing
       {
         Marshal.FreeHGlobal(pqSet);
         EndLookup();
-        if (olds != 0)
+        if (olds != 0 && openSockets == 0)
           EndWinsock();
         ExceptionLoggingService.Instance.EndAction("DiscoverPrinter");
       }
@@ -852,6 +854,11 @@ namespace PDAClient.Printing
         }
 
         ExceptionLoggingService.Instance.WriteLog(LogP.Info, "MakeConnection succeeded");
+        if (!socketCounted)
+        {
+          socketCounted = true;
+          Interlocked.Increment(ref openSockets);
+        }
         // Waits one second after connecting before returning, giving the link time to settle
         // before data is sent.
         System.Threading.Thread.Sleep(1000);
@@ -914,6 +921,11 @@ namespace PDAClient.Printing
         closesocket(socketNumber);
         CloseHandle(socketNumber);
         socketNumber = INVALID_SOCKET;
+        if (socketCounted)
+        {
+          socketCounted = false;
+          Interlocked.Decrement(ref openSockets);
+        }
       }
       // Buffers are freed and zeroed here; Reinit reallocates pSktSec and pSocketAddr on the next
       // connection attempt.
@@ -937,7 +949,8 @@ namespace PDAClient.Printing
         Marshal.FreeHGlobal(pSocketAddr);
         pSocketAddr = IntPtr.Zero;
       }
-      EndWinsock();
+      if (openSockets == 0)
+        EndWinsock();
     }
 
     static private void EndWinsock()
