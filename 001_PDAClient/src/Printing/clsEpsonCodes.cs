@@ -184,7 +184,7 @@ namespace PDAClient.Printing
                 case "UPCE": barcodeCode.AddStuff(new object[] { command2DTypeEan13, }); break;
                 case "EAN8": barcodeCode.AddStuff(new object[] { command2DTypeUpcE, }); break;
                 case "UPCA": barcodeCode.AddStuff(new object[] { command2DTypeUpcA, }); break;
-                case "EAN13": barcodeCode.AddStuff(new object[] { command2DTypeUpcA, }); break;
+                case "EAN13": barcodeCode.AddStuff(new object[] { command2DTypeUpcAEan13Symb, }); break;
                 case "RSS": barcodeCode.AddStuff(new object[] { command2DTypeUpcEEan13Symb, }); break;
                 default:
                     // For the fallback symbology, "{B" is prefixed and any literal "{" is doubled
