@@ -38,6 +38,8 @@ namespace PDAClient.REST
         public void Start(HttpMethods httpMethod, string uri, string contentType, string username, string password)
         {
             int maxRetries = 5;
+            byte[] postBody = (httpMethod == HttpMethods.POST && bufferData != null) ? (byte[])bufferData.Clone() : bufferData;
+            var startTotalBytes = totalBytes;
             while (maxRetries > 0)
             {
                 maxRetries--;
@@ -64,7 +66,8 @@ namespace PDAClient.REST
                         ExceptionLoggingService.Instance.WriteLog(4, "Start>");
                         bTotalAlreadySet = true;
                         HTTPSClient.RequestParameters.ContentType = contentType;
-                        int res = HTTPSClient.Post(uri, bufferData);
+                        totalBytes = startTotalBytes;
+                        int res = HTTPSClient.Post(uri, postBody);
                         ExceptionLoggingService.Instance.WriteLog(2, "Start result=" + res);
                     }
                     if (!bCancelled && method != HttpMethods.POST)
