@@ -125,10 +125,10 @@ namespace PDAClient
       {
         String strSql = "";
 
-        // The numbers are turned into text with the current culture's formatting when
-        // concatenated.
+        // The item count is turned into text when concatenated; the amount is formatted with the
+        // invariant culture.
         strSql = "UPDATE workTables SET totalItems = " + totalItems +
-          ", totalAmt = " + totalAmt + 
+          ", totalAmt = " + totalAmt.ToString(System.Globalization.CultureInfo.InvariantCulture) + 
           " WHERE name = '" + sqlText(aname) + "'";
 
         savetoWork(strSql);
@@ -170,10 +170,10 @@ namespace PDAClient
       {
         // The cached total is updated before the row is written, so a failed update leaves the
         // memory and the table out of step.
-        tAmount = tAmount + totalAmt;
+        tAmount = getAmount() + totalAmt;
         String strSql = "";
 
-        strSql = "UPDATE workTables SET totalAmt = " + tAmount + 
+        strSql = "UPDATE workTables SET totalAmt = " + tAmount.ToString(System.Globalization.CultureInfo.InvariantCulture) + 
           " WHERE name = '" + sqlText(name) + "'";
 
         savetoWork(strSql);
@@ -188,7 +188,7 @@ namespace PDAClient
     {
       try
       {
-        tItems = tItems + totalItem;
+        tItems = getItems() + totalItem;
         String strSql = "";
 
         strSql = "UPDATE workTables SET totalItems = "  + tItems +
