@@ -526,7 +526,7 @@ namespace PDAClient {
 			if (raw.Length > 0 && raw[0] == '\"') {
 				string result;
 				try {
-					result = raw.Substring(1, raw.Length - 2).Replace("\\\\", ";bkslash.").Replace("\\", "").Replace(";bkslash.", "\\");
+					result = unescapeJson(raw.Substring(1, raw.Length - 2));
 				} catch (Exception ex) {
 					ExceptionLoggingService.Instance.WriteLog(1, "ERROR parseString>" + raw);
 					throw ex;
@@ -536,6 +536,39 @@ namespace PDAClient {
 			return raw;
 		}
 
+		private static string unescapeJson (string s) {
+			StringBuilder sb = new StringBuilder(s.Length);
+			for (int i = 0; i < s.Length; i++) {
+				char c = s[i];
+				if (c != '\\') {
+					sb.Append(c);
+					continue;
+				}
+				if (i + 1 >= s.Length) {
+					break;
+				}
+				char e = s[++i];
+				int code;
+				switch (e) {
+					case 'n': sb.Append('\n'); break;
+					case 't': sb.Append('\t'); break;
+					case 'r': sb.Append('\r'); break;
+					case 'b': sb.Append('\b'); break;
+					case 'f': sb.Append('\f'); break;
+					case 'u':
+						if (i + 4 < s.Length && int.TryParse(s.Substring(i + 1, 4), System.Globalization.NumberStyles.HexNumber, null, out code)) {
+							sb.Append((char)code);
+							i += 4;
+						} else {
+							sb.Append(e);
+						}
+						break;
+					default: sb.Append(e); break;
+				}
+			}
+			return sb.ToString();
+		}
+
 		/// <summary>
 		/// For split pages, up to about 2000 more characters are added from the following pages,
 		/// stopping at the second "},{" in a page. This lets a value that crosses the page end
@@ -543,8 +576,9 @@ namespace PDAClient {
 		/// </summary>
 		private string PaddedBuffer (int bufnum) {
 			StringBuilder sb = new StringBuilder(_buffers[bufnum]);
+			int baseLen = sb.Length;
 			if (!bBuffersCopasetic) {
-				while (bufnum + 1 < _buffers.Count && sb.Length < 2000) { // make sure we have some room to read values if they are near end of buffer.  Fields with array values will break unless all the buffers are copasetic.
+				while (bufnum + 1 < _buffers.Count && sb.Length - baseLen < 2000) { // make sure we have some room to read values if they are near end of buffer.  Fields with array values will break unless all the buffers are copasetic.
 					bufnum += 1;
 					int ix1 = _buffers[bufnum].IndexOf("},{");
 					if (ix1 >= 0) {
