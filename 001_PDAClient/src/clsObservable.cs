@@ -70,12 +70,17 @@ namespace PDAClient
              ( !UseFloatForComparison && ( oldval != _currentValue ) ))
          {
             _processing = true;
-
-            foreach (KeyValuePair<string, subscription> elem in _subscriptions)
+            try
             {
-               elem.Value.Invoke( elem.Key );
+               foreach (KeyValuePair<string, subscription> elem in _subscriptions)
+               {
+                  elem.Value.Invoke( elem.Key );
+               }
             }
-            _processing = false;
+            finally
+            {
+               _processing = false;
+            }
          }
       }
    }
