@@ -397,8 +397,22 @@ namespace PDAClient
                 // An abort skips EndOfDiscovery, so the buttons are not restored.
                 ExceptionLoggingService.Instance.WriteLog(1, "DoDiscovery>AbortingWebOperation>true");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionLoggingService.Instance.WriteLog(1, "DoDiscovery>" + ex.Message);
+                bDiscovering = false;
+
+                // The form may already be gone, for example after a close at the last device.
+                try
+                {
+                    if (this.InvokeRequired)
+                        this.Invoke(new VoidCallback(EndOfDiscovery));
+                    else
+                        EndOfDiscovery();
+                }
+                catch (Exception)
+                {
+                }
             }
             finally
             {
