@@ -2334,6 +2334,7 @@ namespace PDAClient
             }
             progressBar.Show(false);
             DBInstance.ProgressBar = null;
+            WebOperationRunning = false;
             return;
         }
 
