@@ -727,7 +727,10 @@ namespace PDAClient
 			{
 				// Choosing a list entry copies it into txtIP, which fires txtIP_TextChanged and
 				// selects the same entry again.
-				this.txtIP.Text = this.cmbIP.Text;
+				if (this.cmbIP.SelectedIndex >= 0)
+				{
+					this.txtIP.Text = this.cmbIP.Text;
+				}
 			}
 			catch (System.Exception ex)
 			{
