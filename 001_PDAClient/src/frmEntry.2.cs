@@ -499,7 +499,7 @@ namespace PDAClient
             bool bKeyedUpc =
                     (lookupMode != LookupMode.packsize ||
                      (ScannedItemDTO.pack_size > 1 &&
-                      this.oldSize > 0 &&
+                      this.oldSize > 1 &&
                       ScannedItemDTO.pack_size != this.oldSize));
             try
             {
