@@ -796,7 +796,8 @@ namespace PDAClient
                     return;
                 }
 
-                SaveKeyValsForPrinting();
+                if (ScannedItemDTO.upc_code != "")
+                    SaveKeyValsForPrinting();
                 // A label is printed only if the save succeeded.
                 if (DoSave(true))
                 {
