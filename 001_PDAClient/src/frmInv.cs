@@ -1220,10 +1220,11 @@ namespace PDAClient
                     cboSite.SelectedIndex = 0;
                 SiteComboHandler.bSettingText = false;
 
-                // VendorSite is set from the saved string, not from the combo's value. If the
-                // fallback picked another site, the two can differ until the next site change.
-                VendorSite = siteNumString;
-                frmCentral.SetupSiteVendorCombo(siteNumString, cboVendor);
+                // VendorSite is set from the combo's selected value, so the vendor list matches
+                // the site actually shown, including a fallback site.
+                var selectedSiteString = cboSite.SelectedIndex >= 0 ? cboSite.SelectedValue.ToString() : siteNumString;
+                VendorSite = selectedSiteString;
+                frmCentral.SetupSiteVendorCombo(selectedSiteString, cboVendor);
                 VendorComboHandler.bSettingText = false;
 
 				usersite = DBInstance.MainDB.GetUserSite();
