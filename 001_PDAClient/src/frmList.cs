@@ -364,7 +364,7 @@ namespace PDAClient
 			{
 				String scanResult = "";
 				scanResult = args.Data;
-				this.txtFindUPC.Text = scanResult;
+				Invoke((EventHandler)delegate { this.txtFindUPC.Text = scanResult; });
                 // Both values go to the same beep call, so the device beeps twice on a good scan.
                 const uint beepFreq = 0x30;		// Good Scan Frequency
                 const uint beepLen = 0x40;		// Good Scan Length
