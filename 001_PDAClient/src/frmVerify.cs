@@ -682,6 +682,10 @@ namespace PDAClient
 						{
 							SetPackSize(UPCcnt);
 						}
+						else if (UPCcnt == 1)
+						{
+							txtSize.Text = sqUPC.pksize_str;
+						}
 						// Look the item up again by UPC plus the chosen pack size. The count and
 						// newRecord are reset from this narrower result, so an unmatched pack size
 						// reports the item as not found.
