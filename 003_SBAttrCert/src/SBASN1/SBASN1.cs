@@ -217,7 +217,7 @@ namespace SBASN1
 		public static byte[] WritePrimitiveListSeq(byte Tag, TElByteArrayList Strings)
 		{
 			int i;
-			ushort Len = 0;
+			int Len = 0;
 			int j;
 			byte[] S = null;
 			for (i = 0; i < Strings.Count; i++)
@@ -225,13 +225,13 @@ namespace SBASN1
 				byte[] Item = Strings[i];
 				// Total content length is summed first, so the header size is known before the
 				// result is allocated.
-				Len = (ushort)(Len + (Item == null ? 0 : Item.Length));
+				Len = Len + (Item == null ? 0 : Item.Length);
 			}
 
 			byte[] Result = null;
 			try
 			{
-				S = WriteSize(Len);
+				S = WriteSize((uint)Len);
 				SBUtils.__Global.SetLength(ref Result, 1 + (S == null ? 0 : S.Length) + Len);
 				Result[0] = Tag;
 				SBUtils.__Global.SBMove(S, 0, Result, 1, (S == null ? 0 : S.Length));
@@ -262,11 +262,11 @@ namespace SBASN1
 		public static byte[] WritePrimitiveArraySeq(byte Tag, byte[][] Strings)
 		{
 			int i;
-			ushort Len = 0;
+			int Len = 0;
 			int Count = (Strings == null ? 0 : Strings.Length);
 			for (i = 0; i < Count; i++)
 			{
-				Len = (ushort)(Len + (Strings[i] == null ? 0 : Strings[i].Length));
+				Len = Len + (Strings[i] == null ? 0 : Strings[i].Length);
 			}
 
 			byte[] Result = null;
@@ -274,7 +274,7 @@ namespace SBASN1
 			int j;
 			try
 			{
-				S = WriteSize(Len);
+				S = WriteSize((uint)Len);
 				SBUtils.__Global.SetLength(ref Result, 1 + (S == null ? 0 : S.Length) + Len);
 				Result[0] = Tag;
 				SBUtils.__Global.SBMove(S, 0, Result, 1, (S == null ? 0 : S.Length));
@@ -398,7 +398,7 @@ namespace SBASN1
 					if (Number == 0)
 						break;
 					IntValue[i] = (byte)(Number & 0xFF);
-					Number >>= 8;
+					Number = (int)((uint)Number >> 8);
 					i--;
 				}
 
@@ -518,8 +518,8 @@ namespace SBASN1
 
 		/// <summary>
 		/// DER definite length: short form below 128, e.g. 100 gives 64; 0x81 plus one byte for 128
-		/// to 255, e.g. 200 gives 81 C8; otherwise 0x82 plus two big-endian bytes, e.g. 300 gives
-		/// 82 01 2C.
+		/// to 255, e.g. 200 gives 81 C8; 0x82 plus two big-endian bytes up to 65535, e.g. 300 gives
+		/// 82 01 2C; otherwise 0x83 or 0x84 plus three or four big-endian bytes.
 		/// </summary>
 		public static byte[] WriteSize(uint Size)
 		{
@@ -535,12 +535,29 @@ namespace SBASN1
 				Result[0] = 0x81;
 				Result[1] = (byte)Size;
 			}
-			else
+			else if (Size < 65536u)
 			{
 				SBUtils.__Global.SetLength(ref Result, 3);
 				Result[0] = 0x82;
 				Result[1] = (byte)(Size >> 8);
 				Result[2] = (byte)(Size & 0xFF);
+			}
+			else if (Size < 16777216u)
+			{
+				SBUtils.__Global.SetLength(ref Result, 4);
+				Result[0] = 0x83;
+				Result[1] = (byte)(Size >> 16);
+				Result[2] = (byte)(Size >> 8);
+				Result[3] = (byte)(Size & 0xFF);
+			}
+			else
+			{
+				SBUtils.__Global.SetLength(ref Result, 5);
+				Result[0] = 0x84;
+				Result[1] = (byte)(Size >> 24);
+				Result[2] = (byte)(Size >> 16);
+				Result[3] = (byte)(Size >> 8);
+				Result[4] = (byte)(Size & 0xFF);
 			}
 
 			return Result;
