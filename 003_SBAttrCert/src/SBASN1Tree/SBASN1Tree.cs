@@ -358,14 +358,13 @@ namespace SBASN1Tree
 				else
 				{
 					B = This.GetContent();
-					// L can exceed the length of B, but the trailer is always placed at offset 2 +
-					// L.
+					// L can exceed the length of B; the trailer follows the N bytes copied.
 					Buffer[StartIndex] = FTagId;
 					Buffer[StartIndex + 1] = 128;
 					N = (Int32)SBUtils.__Global.Min(L, (B != null) ? B.Length : 0);
 					SBUtils.__Global.SBMove(B, 0, Buffer, StartIndex + 2, N);
-					Buffer[StartIndex + 2 + L] = 0;
-					Buffer[StartIndex + 3 + L] = 0;
+					Buffer[StartIndex + 2 + N] = 0;
+					Buffer[StartIndex + 3 + N] = 0;
 					Result = true;
 					Size = N + 4;
 				}
@@ -608,6 +607,8 @@ namespace SBASN1Tree
 							// Reads at most 32 KB per pass, starting at offset F, until L bytes
 							// have been copied.
 							N = FDataSource.Read(D, 0, (Int32)(SBUtils.__Global.Min(32 * 1024, L - F)), F);
+							if (N <= 0)
+								break;
 							Stream.Write(D, 0, (Int32)(N));
 							F += N;
 						}
