@@ -1661,7 +1661,15 @@ namespace SBAppleCertStorage
 					throw new EElCertStorageError(SB_CERT_STORAGE_ERROR_READONLY, "Cannot modify - storage is in ReadOnly mode");
 			
 
+			if (FEvThread != null)
+			{
+				FEvThread.Terminate();
+				FEvThread.WaitFor();
+				FEvThread = null;
+			}
+
 			IntPtr delDict = IntPtr.Zero;
+			FSharedResource.WaitToWrite();
 			try
 			{
 				IntPtr keyCallbacks = TElAppleCommon.SB_kCFTypeDictionaryKeyCallBacks();
@@ -1692,6 +1700,7 @@ namespace SBAppleCertStorage
 			finally 
 			{
 				TElAppleCommon.FreeCF(delDict);
+				FSharedResource.Done();
 			}
 		}
 
