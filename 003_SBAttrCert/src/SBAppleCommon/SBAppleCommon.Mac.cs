@@ -303,16 +303,16 @@ namespace SBAppleCommon
         }
         
         /// <summary>
-        /// The key and value callback globals are structures, yet this accessor dereferences the
-        /// symbol address like the object constants do. Callers get the first pointer-sized word
-        /// stored there, not the structure's address.
+        /// The key and value callback globals are structures, so this accessor returns the symbol
+        /// address itself rather than dereferencing it as the object constants do. Callers get
+        /// the structure's address.
         /// </summary>
         public static /* dllvar */ IntPtr SB_kCFTypeDictionaryKeyCallBacks()
         {
             if (_SB_kCFTypeDictionaryKeyCallBacks == IntPtr.Zero)
             _SB_kCFTypeDictionaryKeyCallBacks = dlsym(libCFHandle(), "kCFTypeDictionaryKeyCallBacks")
             ;
-            return Marshal.ReadIntPtr(_SB_kCFTypeDictionaryKeyCallBacks);    
+            return _SB_kCFTypeDictionaryKeyCallBacks;    
         }
         
         public static /* dllvar */ IntPtr SB_kCFTypeDictionaryValueCallBacks()
@@ -320,7 +320,7 @@ namespace SBAppleCommon
             if (_SB_kCFTypeDictionaryValueCallBacks == IntPtr.Zero)
             _SB_kCFTypeDictionaryValueCallBacks = dlsym(libCFHandle(), "kCFTypeDictionaryValueCallBacks")
             ;
-            return Marshal.ReadIntPtr(_SB_kCFTypeDictionaryValueCallBacks);    
+            return _SB_kCFTypeDictionaryValueCallBacks;    
         }
         
         public static /* dllvar */ IntPtr SB_kCFTypeArrayCallBacks()
@@ -328,7 +328,7 @@ namespace SBAppleCommon
             if (_SB_kCFTypeArrayCallBacks == IntPtr.Zero)
             _SB_kCFTypeArrayCallBacks = dlsym(libCFHandle(), "kCFTypeArrayCallBacks")
             ;
-            return Marshal.ReadIntPtr(_SB_kCFTypeArrayCallBacks);    
+            return _SB_kCFTypeArrayCallBacks;    
         }
         
         /// <summary>
