@@ -359,6 +359,7 @@ namespace SBAttrCert
             Inner = TElASN1CustomTag.op_Implicit(Tag.GetField(2));
             FIssuer.LoadFromTag(Inner);
             Inner = TElASN1CustomTag.op_Implicit(Tag.GetField(3));
+            SBUtils.__Global.FreeAndNil(ref FSignature);
             FSignature = SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromTag(Inner);
             Simple = TElASN1CustomTag.op_Implicit(Tag.GetField(4));
             FSerialNumber = Simple.Content;
@@ -369,6 +370,12 @@ namespace SBAttrCert
             TElACExtension Extension;
             int I, J;
             byte[] OID;
+            for (I = 0; I < FAttributes.Count; I++)
+                (FAttributes[I] as TElACAttribute).Free();
+            FAttributes.Clear();
+            for (I = 0; I < FExtensions.Count; I++)
+                (FExtensions[I] as TElACExtension).Free();
+            FExtensions.Clear();
             int tempForVar0 = Inner.Count - 1;
             I = 0;
             object TempObject;
@@ -784,6 +791,7 @@ namespace SBAttrCert
 			Seq.SaveToBuffer(ref FData, 0, ref TempSize);
 			SBUtils.__Global.SetLength(ref FData, TempSize);
 			Seq = TElASN1CustomTag.op_Implicit(Tag.GetField(1));
+			SBUtils.__Global.FreeAndNil(ref FSignatureAlg);
 			FSignatureAlg = SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromTag(Seq);
 			Simple = TElASN1CustomTag.op_Implicit(Tag.GetField(2));
 			if (!Simple.CheckType(3, false))
