@@ -129,11 +129,13 @@ namespace SBAttrCert
 			{
 				seq = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 				FPermittedAttrs.SaveToTag(seq);
+				seq.TagId = 160;
 			}
 			if (FExcludedAttrs != null)
 			{
 				seq = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 				FExcludedAttrs.SaveToTag(seq);
+				seq.TagId = 161;
 			}
 			stag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 			SBASN1Tree.__Global.ASN1WriteBoolean(stag, FPermitSpecified);
