@@ -161,6 +161,8 @@ namespace SBCRL
 			if ((Tag.GetField(i).IsConstrained) && (Tag.GetField(i).TagId == SBASN1.__Global.SB_ASN1_SEQUENCE))
 			{
 				result = ParseRevokedCertificates(SBASN1Tree.TElASN1CustomTag.op_Implicit(Tag.GetField(i)));
+				if (result != 0)
+					return result;
 				i = i + 1;
 			}
 
