@@ -689,7 +689,7 @@ namespace SBCertValidator
 				if (i != -1)
 				{
 					Result = FChainCertificates[i];
-					Trusted = true;
+					Trusted = false;
 					return Result;
 				}
 			
