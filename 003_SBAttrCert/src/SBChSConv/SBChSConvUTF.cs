@@ -1334,10 +1334,10 @@ namespace SBChSConv {
 
         Count = strLength;
         bool result = Count > 0;
-        // Reads until fSize covers Count bytes. This counts from the buffer start, not from Start,
-        // so a probe that begins mid-buffer relies on bytes already held. An empty or null Str
+        // Reads until fSize covers Count bytes after Start, so a probe that begins mid-buffer
+        // still has all the bytes it compares. An empty or null Str
         // makes result false and the loop never runs.
-        while ((fSize < Count & result))
+        while ((fSize < Start + Count & result))
         {
             GetByte(Stream, ref result);
         }
