@@ -76,6 +76,9 @@ namespace SBChSConv
 			if ( IPos > this.fSize )
 				internalSetSize(IPos);
 			
+			if ( IPos > this.fData.Length )
+				SBUtils.Unit.SetLength( ref this.fData, (int)IPos );
+			
 			SBUtils.Unit.SBMove(Buffer, Offset, this.fData, this.fPosition, Count);
 			
 			this.fPosition = (int)IPos;
