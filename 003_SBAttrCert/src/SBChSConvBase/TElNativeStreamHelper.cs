@@ -38,10 +38,10 @@ namespace SBChSConvBase
 		
 		public static void ReadBuffer(Stream Stream, byte[] Buffer, int Offset, int Count)
 		{
-			// A single Read may return fewer bytes than asked even before end of stream, and this
-			// treats any short read as an error.
+			// A single Read may return fewer bytes than asked even before end of stream, so
+			// StreamRead keeps reading, and only an early end of stream is an error.
 			if (Count > 0 && 
-			    (Stream.Read(Buffer, Offset, Count) != Count))
+			    (SBStreams.__Global.StreamRead(Stream, ref Buffer, Offset, Count) != Count))
 			{
 				throw new System.Exception("Stream read error");
 			}
