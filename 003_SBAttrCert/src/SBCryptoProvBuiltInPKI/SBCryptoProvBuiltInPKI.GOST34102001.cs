@@ -220,6 +220,9 @@ namespace SBCryptoProvBuiltInPKI
 			byte[] array = null;
 			try
 			{
+				// ClearPublic resets the whole key, so it runs before any curve or parameter sets
+				// from Params are applied.
+				ClearPublic();
 				if (Params != null)
 				{
 					int i = 0;
@@ -228,9 +231,6 @@ namespace SBCryptoProvBuiltInPKI
 						SetKeyProp(Params.get_OIDs(i), Params[i]);
 					}
 				}
-				// ClearPublic resets the whole key, so any curve or parameter sets applied from
-				// Params above return to their defaults before the point is set.
-				ClearPublic();
 				SetLength(ref array, Size);
 				SBMove(Buffer, StartIndex, array, 0, Size);
 				// The raw buffer goes through the EC_Q property, so Size must be exactly 64 or the
@@ -398,7 +398,7 @@ namespace SBCryptoProvBuiltInPKI
 				result = true;
 				src = Source.GetKeyProp(SB_KEYPROP_EC_D);
 				// Null and empty arrays both count as length zero, so they compare as equal.
-				result = (result && (FD != null ? FD.Length : 0) == (src != null ? src.Length : 0) && CompareMem(FD, 0, src, 0, (FD != null) ? FD.Length : 0));
+				result = (result && (PublicOnly || ((FD != null ? FD.Length : 0) == (src != null ? src.Length : 0) && CompareMem(FD, 0, src, 0, (FD != null) ? FD.Length : 0))));
 				src = Source.GetKeyProp(SB_KEYPROP_EC_QX);
 				result = (result && (FQX != null ? FQX.Length : 0) == (src != null ? src.Length : 0) && CompareMem(FQX, 0, src, 0, (FQX != null) ? FQX.Length : 0));
 				src = Source.GetKeyProp(SB_KEYPROP_EC_QY);
