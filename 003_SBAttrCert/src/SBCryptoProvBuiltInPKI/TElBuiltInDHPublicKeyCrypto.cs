@@ -303,20 +303,18 @@ namespace SBCryptoProvBuiltInPKI
 				{
 					P_ = KeyMaterial.GetKeyProp(SB_KEYPROP_DH_P, EmptyArray());
 					Y_ = KeyMaterial.GetKeyProp(SB_KEYPROP_DH_PEER_Y, EmptyArray());
-					// The peer's public value is the base here, so this path needs the DH_PEER_Y
-					// property set on the key.
-					PointerToLInt(ref X, Y_, Y_ != null ? Y_.Length : 0);
+					// The peer's public value is the base here, so with no input spooled this path
+					// needs the DH_PEER_Y property set on the key.
 					if ((FSpool != null ? FSpool.Length : 0) != 0)
-						PointerToLInt(ref Y, FSpool, FSpool != null ? FSpool.Length : 0);
+						PointerToLInt(ref X, FSpool, FSpool != null ? FSpool.Length : 0);
 					else
-					{
-						L3 = KeyMaterial.GetKeyProp(SB_KEYPROP_DH_X, EmptyArray());
-						PointerToLInt(ref Y, L3, L3 != null ? L3.Length : 0);
-					}
+						PointerToLInt(ref X, Y_, Y_ != null ? Y_.Length : 0);
+					L3 = KeyMaterial.GetKeyProp(SB_KEYPROP_DH_X, EmptyArray());
+					PointerToLInt(ref Y, L3, L3 != null ? L3.Length : 0);
 					PointerToLInt(ref P, P_, P_ != null ? P_.Length : 0);
 					// Raises the peer value to the power Y modulo P. With the spool empty this is
-					// peer_Y^x mod P, the shared secret; spooled input replaces the private
-					// exponent.
+					// peer_Y^x mod P, the shared secret; spooled input replaces the stored peer
+					// value.
 					LMModPower(X, Y, P, ref R, null, null, false);
 					AL = R.Length * 4;
 					SetLength(ref A, AL);
