@@ -824,14 +824,16 @@ namespace SBCryptoProvBuiltInPKI
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_QX))
 			{
 				// Setting one coordinate makes the key public only once both coordinates are
-				// non-empty. The order of setting QX and QY does not matter. FQ is not cleared
-				// here, so an earlier cached encoding of Q can outlive a new coordinate.
+				// non-empty. The order of setting QX and QY does not matter. FQ is cleared
+				// here, so Q is encoded again from the new coordinates.
 				FQX = SBUtils.__Global.CloneArray(Value);
+				SBUtils.__Global.SetLength(ref FQ, 0);
 				FPublicKey = FQX != null && FQX.Length > 0 && FQY != null && FQY.Length > 0;
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_QY))
 			{
 				FQY = SBUtils.__Global.CloneArray(Value);
+				SBUtils.__Global.SetLength(ref FQ, 0);
 				FPublicKey = FQX != null && FQX.Length > 0 && FQY != null && FQY.Length > 0;
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_EC_Q))
@@ -928,8 +930,8 @@ namespace SBCryptoProvBuiltInPKI
 					return result;
 				}
 				// The curve IDs must match. Each later comparison is and-ed in, so one mismatch
-				// makes the result false. All fields are still compared, including D and the
-				// point, even when PublicOnly is set.
+				// makes the result false. All fields are compared, including the point; D is
+				// skipped when PublicOnly is set.
 				result = SBUtils.__Global.CompareContent(GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_EC_CURVE_INT, (byte[])null), Source.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_EC_CURVE_INT, null));
 
 				sourceValue = Source.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_EC_P, null);
@@ -965,11 +967,12 @@ namespace SBCryptoProvBuiltInPKI
 				result = result && ownLength == ((sourceValue != null) ? sourceValue.Length : 0) && SBUtils.__Global.CompareMem(ownValue, 0, sourceValue, 0, ownLength);
 
 				// The other key returns D only while its secret flag is set. A public-only key
-				// therefore equals a full key only when this key's D is also empty.
+				// therefore equals a full key only when this key's D is also empty, unless
+				// PublicOnly is set.
 				sourceValue = Source.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_EC_D, null);
 				ownValue = FD;
 				ownLength = (ownValue != null) ? ownValue.Length : 0;
-				result = result && ownLength == ((sourceValue != null) ? sourceValue.Length : 0) && SBUtils.__Global.CompareMem(ownValue, 0, sourceValue, 0, ownLength);
+				result = result && (PublicOnly || (ownLength == ((sourceValue != null) ? sourceValue.Length : 0) && SBUtils.__Global.CompareMem(ownValue, 0, sourceValue, 0, ownLength)));
 
 				sourceValue = Source.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_EC_QX, null);
 				ownValue = FQX;
