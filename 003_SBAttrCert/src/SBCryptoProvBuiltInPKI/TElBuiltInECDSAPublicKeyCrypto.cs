@@ -781,14 +781,14 @@ namespace SBCryptoProvBuiltInPKI
             }
 
             /// <summary>
-            /// The list of accepted identifiers does not include the plain SHA-224 form's non-plain
-            /// sibling, SB_OID_ECDSA_SHA224. The constructor therefore rejects that identifier,
-            /// even though GetUsedHashFunction maps it.
+            /// The list of accepted identifiers matches the identifiers that GetUsedHashFunction
+            /// maps, so the constructor accepts each of them.
             /// </summary>
             protected internal override bool IsAlgorithmSupported(byte[] OID)
             {
                 bool result = false;
                 if (SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_ECDSA_SHA1) ||
+                    SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_ECDSA_SHA224) ||
                     SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_ECDSA_SHA256) ||
                     SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_ECDSA_SHA384) ||
                     SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_ECDSA_SHA512) ||
