@@ -70,6 +70,8 @@ namespace SBDNSSECTypes
             FName = Source.FName;
             FTimeToLive = Source.FTimeToLive;
             FType = Source.FType;
+            FTypeCode = Source.FTypeCode;
+            FClass = Source.FClass;
         }
 
 
@@ -637,14 +639,14 @@ namespace SBDNSSECTypes
         protected internal bool GetBit(int Index)
         {
             bool Result;
-            byte Byte_Index; byte Bit_Index;
-            byte I;
+            int Byte_Index; byte Bit_Index;
+            int I;
 
             // Negative indexes are rejected with error 42808.
             if (Index < 0)
                 throw new SBDNSSECUtils.EElDNSSECError(String.Format("Invalid index value: {0}", Index), 42808, 0);
 
-            Byte_Index = (byte)(Index >> 3);
+            Byte_Index = (Index >> 3);
             Bit_Index = (byte)(7 - (Index % 8));
             I = Byte_Index;
             if ((uint)I >= ((( FBits!=null) ? FBits.Length : 0)))
@@ -659,13 +661,13 @@ namespace SBDNSSECTypes
         /// </summary>
         protected internal void SetBit(int Index, bool Value)
         {
-            byte Byte_Index; byte Bit_Index;
-            byte I;
+            int Byte_Index; byte Bit_Index;
+            int I;
 
             if (Index < 0)
                 throw new SBDNSSECUtils.EElDNSSECError(String.Format("Invalid index value: {0}", Index), 42808, 0);
 
-            Byte_Index = (byte)(Index >> 3);
+            Byte_Index = (Index >> 3);
             Bit_Index = (byte)(7 - (Index % 8));
             I = Byte_Index;
             if ((uint)I >= ((( FBits!=null) ? FBits.Length : 0)))
