@@ -78,7 +78,7 @@ public static class __Global
 	/// </summary>
 	public static readonly string[] Operators1 = {"=", "<>", ">=", "<=", ">", "<", "not", "and", "or", "-", "+", "-", "*", "/", "mod", ".", ""};
 	public static readonly string[] Operators2 = {"", "!=", "", "", "", "", "!", "&&", "||", "", "", "", "", "", "%", "", ""};
-	public static readonly sbyte[] Precedences = {3, 3, 3, 3, 3, 3, 7, 6, 5, 0, 2, 2, 1, 1, 1, 1, -1};
+	public static readonly sbyte[] Precedences = {3, 3, 3, 3, 3, 3, 4, 5, 6, 0, 2, 2, 1, 1, 1, 1, -1};
 	public static readonly byte[] Operands = {2, 2, 2, 2, 2, 2, 1, 2, 2, 1, 2, 2, 2, 2, 2, 2, 0};
 	/// <summary>
 	/// Built once when the class is first used, so every number parse shares one culture that never
