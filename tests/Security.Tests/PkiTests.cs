@@ -26,8 +26,8 @@ namespace Security.Tests
 			Assert.Contains("libgssapi_nosuch", (string)Utils.GetProperty("ErrStr").GetValue(Loader));
 			IntPtr Lib = (IntPtr)Call("LoadLibrary", new object[] { "libgssapi_krb5.so.2" });
 			Assert.NotEqual(IntPtr.Zero, Lib);
-			// GSS_C_NT_HOSTBASED_SERVICE is a gss_OID variable: { OM_uint32 length; void *elements; }
-			IntPtr Oid = (IntPtr)Call("GetProcAddress", new object[] { Lib, "GSS_C_NT_HOSTBASED_SERVICE" });
+			// GSS_C_NT_HOSTBASED_SERVICE is a gss_OID variable, a pointer to { OM_uint32 length; void *elements; }
+			IntPtr Oid = Marshal.ReadIntPtr((IntPtr)Call("GetProcAddress", new object[] { Lib, "GSS_C_NT_HOSTBASED_SERVICE" }));
 			byte[] Content = new byte[Marshal.ReadInt32(Oid)];
 			Marshal.Copy(Marshal.ReadIntPtr(Oid, IntPtr.Size), Content, 0, Content.Length);
 			// 1.2.840.113554.1.2.1.4 (RFC 2744 4)

@@ -166,7 +166,7 @@ namespace SBGSSAPI {
       {
         result = IntPtr.Zero;
         ErrStr = Marshal.PtrToStringAnsi(p);
-      } else result = Marshal.ReadIntPtr(arch);
+      } else result = arch;
       return result;
     }
   }
@@ -229,7 +229,7 @@ namespace SBGSSAPI {
         result = IntPtr.Zero;
         ErrStr = Marshal.PtrToStringAnsi(p);
       }
-      else result = Marshal.ReadIntPtr(arch);
+      else result = arch;
       return result;
     }
   }
