@@ -355,13 +355,15 @@ namespace SBHTTPAuth
 			if (Pos < 0)
 			{
 				// With no separator at all, the domain is taken from the "Name" value of the HKLM
-				// "Ident" key. If that key is absent, OpenSubKey returns null and the next line
-				// throws.
+				// "Ident" key. If that key is absent, the domain is left empty.
 				if (SBStrUtils.__Global.StringIsEmpty(localHostName))
 				{
 					Microsoft.Win32.RegistryKey os = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Ident");
-					localHostName = os.GetValue("Name").ToString();
-					os.Close();
+					if (os != null)
+					{
+						localHostName = os.GetValue("Name").ToString();
+						os.Close();
+					}
 				}
 				Domain = localHostName;
 				User = DomainAndUser;
