@@ -821,9 +821,9 @@ public abstract class TElJsonEntity: TSBDisposableBase
 		Index = 0;
 		LastIndex = Text.Length - 1;
 		__Global.SkipWhitespaces(Text, ref Index, LastIndex);
-		// After skipping leading whitespace, sitting on the last character means at most one
-		// character is left, too little for a complete object or array.
-		if ( Index == LastIndex ) 
+		// After skipping leading whitespace, sitting on or past the last character means at most
+		// one character is left, too little for a complete object or array.
+		if ( Index >= LastIndex ) 
 		throw new EElJsonError("Invalid JSON text format");
 		Result = null;
 		// Only an object or an array is accepted at the root; a bare scalar is rejected here.
