@@ -615,6 +615,33 @@ namespace SBMessages
             {
                 EncDataMessage.EncryptedContent.ContentEncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x05\x00");
             }
+            else if (this.FAlgorithm == AlgorithmGOST28147)
+            {
+                byte[] Bts = null;
+                TElASN1ConstrainedTag Tag = TElASN1ConstrainedTag.CreateInstance();
+                try
+                {
+                    Tag.TagId = 0x30;
+                    TElASN1SimpleTag ASN1Tag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
+                    ASN1Tag.TagId = 0x04;
+                    ASN1Tag.Content = IV;
+                    ASN1Tag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
+                    ASN1Tag.TagId = 0x06;
+                    ASN1Tag.Content = this.FGOSTParamSet;
+                    int Sz = 0;
+                    Tag.SaveToBuffer(ref Bts, 0, ref Sz);
+                    SBUtils.__Global.SetLength(ref Bts, Sz);
+                    Tag.SaveToBuffer(ref Bts, 0, ref Sz);
+                    SBUtils.__Global.SetLength(ref Bts, Sz);
+                    EncDataMessage.EncryptedContent.ContentEncryptionAlgorithmParams = Bts;
+                }
+                finally
+                {
+                    object _Tag = Tag;
+                    SBUtils.__Global.FreeAndNil(ref _Tag);
+                    Tag = (TElASN1ConstrainedTag)_Tag;
+                }
+            }
             else
             {
                 EncDataMessage.EncryptedContent.ContentEncryptionAlgorithmParams = SBUtils.__Global.SBConcatArrays((byte)0x04, (byte)(IV != null ? IV.Length : 0), IV);
