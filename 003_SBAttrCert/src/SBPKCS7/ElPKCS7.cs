@@ -294,9 +294,8 @@ namespace SBPKCS7
                     FEncodedCertificates = SBUtils.__Global.EmptyArray();
                 }
                 tbsData.Clear();
-                // OCSP responses are only written when at least one CRL exists, because this
-                // branch depends only on the CRL count.
-                if (FCRLStorage.Count > 0)
+                // The revocation block is written when at least one CRL or OCSP response exists.
+                if (FCRLStorage.Count > 0 || FOCSPStorage.Count > 0)
                 {
                     FOwner.SaveCRLs(FCRLStorage, FOCSPStorage, tbsData);
                     // 161 is the context tag [1] IMPLICIT for the revocation block; OCSP responses
