@@ -264,7 +264,7 @@ namespace SBPKCS7
                 {
                     EncodedObj = Ts.EncodedCRL;
                     SetTag = RootTag;
-                    SetTag.LoadFromBuffer(EncodedObj, 0, (EncodedObj != null) ? EncodedObj.Length : 0);
+                    SetTag.LoadFromBufferSingle(EncodedObj, 0, (EncodedObj != null) ? EncodedObj.Length : 0);
                 }
 
                 int Len = 0;
