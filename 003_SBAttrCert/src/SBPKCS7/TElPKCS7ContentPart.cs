@@ -67,7 +67,7 @@ namespace SBPKCS7
 				try
 				{
 					FStream.Position = StartOffset + FOffset;
-					Result = FStream.Read(Buffer, StartIndex, Count);
+					Result = FStream.Read(Buffer, StartIndex, (int)SBUtils.__Global.Min((long)Count, (long)(FSize - StartOffset)));
 				}
 				finally
 				{
