@@ -194,8 +194,8 @@ namespace SBSASL
 		}
 		
 		/// <summary>
-		/// Reads only the stored values and never raises OnGetValue; a missing name yields an empty
-		/// string rather than an error.
+		/// Reads the stored values first and raises OnGetValue only for a missing name; with no
+		/// handler a missing name yields an empty string rather than an error.
 		/// </summary>
 		protected internal virtual string RequestValue(string Name)
 		{
@@ -206,6 +206,10 @@ namespace SBSASL
 			if (ValueExists(Name))
 			{
 				Result = FValues.Value(SBStrUtils.__Global.LowerCase(Name));
+			}
+			else
+			{
+				RequestValue(Name, out Result);
 			}
 			
 			return Result;
