@@ -987,7 +987,7 @@ namespace SBSocket
                 if (0 != PollRes && -1 != PollRes)
                 {
                     // A single Send is issued. Only the bytes it reports through wasSent go out.
-                    if (-1 == Send(sendBuf, 0, sendBufSize, ref wasSent))
+                    if (0 != Send(sendBuf, 0, sendBufSize, ref wasSent))
                     {
                         result = false;
                         return result;
@@ -1033,7 +1033,7 @@ namespace SBSocket
                 if (0 != PollRes && -1 != PollRes)
                 {
                     SBUtils.__Global.SetLength(ref buf, readBufSize);
-                    if (-1 == Receive(ref buf, readBufSize, ref received))
+                    if (0 != Receive(ref buf, readBufSize, ref received))
                     {
                         result = false;
                         return result;
@@ -2553,7 +2553,7 @@ namespace SBSocket
                                     throw;
                                 }
                                 Prt = Prt + 1;
-                                if (FListenBinding.PortRangeTo <= 0 && Prt > 65535 || Prt > FListenBinding.PortRangeTo)
+                                if (FListenBinding.PortRangeTo <= 0 && Prt > 65535 || FListenBinding.PortRangeTo > 0 && Prt > FListenBinding.PortRangeTo)
                                 {
                                     throw;
                                 }
@@ -2565,7 +2565,7 @@ namespace SBSocket
                                     throw;
                                 }
                                 Prt = Prt + 1;
-                                if (FLocalBinding.PortRangeTo <= 0 && Prt > 65535 || Prt > FLocalBinding.PortRangeTo)
+                                if (FLocalBinding.PortRangeTo <= 0 && Prt > 65535 || FLocalBinding.PortRangeTo > 0 && Prt > FLocalBinding.PortRangeTo)
                                 {
                                     throw;
                                 }
@@ -2810,7 +2810,10 @@ namespace SBSocket
                     // A writable main socket means the connect has finished. The loop goes back to
                     // its condition, which ends the wait once the callback has set state 4.
                     if (SocketInSet(FSocket, Set3))
+                    {
+                        TimeElapsed += (int)Math.Round((DateTime.Now - StartTime).TotalMilliseconds + 0.5);
                         continue;
+                    }
                     if (Abort)
                     {
                         FState = 2;
