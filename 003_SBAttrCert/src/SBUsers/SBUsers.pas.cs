@@ -708,7 +708,9 @@ public partial class TElCustomUser : TSBDisposableBase
 	
 	public virtual void GetData(ref byte[] Buffer, ref int Size)
 	{
-		Size = 8 + ((FName == null) ? 0 : FName.Length) * 2 + ((FPassword == null) ? 0 : FPassword.Length) * 2;
+		byte[] NameUtf8 = SBStrUtils.__Global.StrToUTF8(FName);
+		byte[] PassUtf8 = SBStrUtils.__Global.StrToUTF8(FPassword);
+		Size = 8 + ((NameUtf8 == null) ? 0 : NameUtf8.Length) + ((PassUtf8 == null) ? 0 : PassUtf8.Length);
 		if (Size <= ((Buffer == null) ? 0 : ((System.Array)Buffer).Length))
 		{
 			int I = 0;
