@@ -138,6 +138,7 @@ namespace SBUtils
 				finally
 				{
 					FDisposed = true;
+					base.Dispose(Disposing);
 				}
 			}
 		}
@@ -199,6 +200,7 @@ namespace SBUtils
 				finally
 				{
 					FDisposed = true;
+					base.Dispose(Disposing);
 				}
 			}
 		}
