@@ -323,11 +323,13 @@ namespace SBX509Ext
         protected internal void SetKeyIdentifier(byte[] V)
 		{
 			FKeyIdentifier = CloneArray(V);
+			SetLength(ref FValue, 0);
 		}
 		
         protected internal void SetAuthorityCertSerial(byte[] V)
 		{
 			FAuthorityCertSerial = CloneArray(V);
+			SetLength(ref FValue, 0);
 		}
 
         /// <summary>
@@ -384,6 +386,7 @@ namespace SBX509Ext
 		{
 			get
 			{
+				SetLength(ref FValue, 0);
 				return FAuthorityCertIssuer;
 			}
 		}
