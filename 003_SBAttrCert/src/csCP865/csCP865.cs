@@ -393,12 +393,12 @@ public class TPlCustomEUCCharset : SBChSConvBase.TPlMixedCharset
     }
     
     /// <summary>
-    /// Slots 0 and 1 use no offset; slots 2 and above add 128 so their bytes have the high bit set.
+    /// Slot 0 uses no offset; slots 1 and above add 128 so their bytes have the high bit set.
     /// </summary>
     protected internal override int GetCharsetShift(int Index)
     {
         int GetCharsetShiftRet = 0;
-        if (Index < 2)
+        if (Index < 1)
         {
             GetCharsetShiftRet = 0;
         }
