@@ -24,7 +24,7 @@ namespace csISO_8859_5
 		{
 			// Comma-separated aliases. Entries may carry colons or be bare numbers, and each is a
 			// separate lookup name.
-			return "iso-8859-5,csISOLatin5,csISOLatinCyrillic,cyrillic,ISO_8859-5,ISO_8859-5:1988,iso-ir-144,l5,latin5,28595";
+			return "iso-8859-5,csISOLatinCyrillic,cyrillic,ISO_8859-5,ISO_8859-5:1988,iso-ir-144,28595";
 		}
 
 		public override string GetCategory()
