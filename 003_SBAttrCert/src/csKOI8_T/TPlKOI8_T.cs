@@ -21,11 +21,11 @@ namespace csKOI8_T
 		}
 
 		/// <summary>
-		/// Three comma-separated lookup names, with no spaces between entries.
+		/// Comma-separated lookup names, with no spaces between entries.
 		/// </summary>
 		protected internal override string GetAliases()
 		{
-			return "cp21866,ibm21866,koi8-t";
+			return "koi8-t";
 		}
 
 		public override string GetCategory()
