@@ -38,7 +38,7 @@ public class Pause : IDisposable
       // The command word is the text before the first '|'; the rest of the split is not used here.
       cmdParse = command.Split('|');
 
-      switch(cmdParse[0])
+      switch(cmdParse[0].IndexOf("SENDDATAFILE") != -1 ? "SENDDATAFILE" : cmdParse[0])
       {
         case "SENDDATAFILE":
           // A SENDDATAFILE reply counts only through the shared flag, so it fails on every poll
