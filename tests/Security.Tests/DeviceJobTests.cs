@@ -520,5 +520,24 @@ namespace Security.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// HHS Settings: the Epson takes bar labels only, and the Bluetooth Zebra picked after it
+        /// offers plain ("gap") labels again.
+        /// </summary>
+        [Fact]
+        public void HhsSettingsOffersGapLabelsAgainForTheBluetoothZebraAfterTheEpson()
+        {
+            TempDir("settings");
+            using (PrinterPickerForm form = new PrinterPickerForm())
+            {
+                ListBox printers = Field<ListBox>(form, "listBoxBeltPrinters");
+                printers.Items.AddRange(new object[] { "Epson TM-P60 Bluetooth", "Zebra QLn200 Bluetooth" });
+                printers.SelectedIndex = 0;
+                Assert.False(Field<RadioButton>(form, "radbtnGap").Enabled);
+                printers.SelectedIndex = 1;
+                Assert.True(Field<RadioButton>(form, "radbtnGap").Enabled);
+            }
+        }
     }
 }
