@@ -84,5 +84,12 @@ namespace Security.Tests
 				File.Delete(path);
 			}
 		}
+
+		[Fact]
+		public void JsonParse_TurnsEscapesIntoTheirCharacters()
+		{
+			clsJsonParse json = new clsJsonParse(new System.Collections.Generic.List<string> { "[{\"name\":\"Caf\\u00e9 \\\"Bar\\\"\\nTwo\"}]" }, 1);
+			Assert.Equal("Caf\u00e9 \"Bar\"\nTwo", json.GetValue(json.GetEntry(0), "name"));
+		}
 	}
 }
