@@ -471,5 +471,23 @@ namespace Security.Tests
             DBInstance.MainDB.SaveSetting("beltPrinter", "None");
             PrintUtils.SetCurrentPrinterEnumVal();
         }
+
+        [Fact]
+        public void DownloadUpdateWhenTheServerHasNoUpdateLeftEndsItsWebOperation()
+        {
+            StartRestServer();
+            Directory.CreateDirectory(Path.Combine(restDir, "Updates", "1.6.0.0"));
+            File.WriteAllBytes(Path.Combine(restDir, "Updates", "1.6.0.0", "PDAClient.cab"), new byte[100]);
+            Menu("Fetch", "Site Data");
+            LogIn("0101", true);
+            Answer(DialogResult.No);
+            WaitForWebOperation();
+            Directory.Delete(Path.Combine(restDir, "Updates"), true);
+
+            Menu("Fetch", "Download Update");
+            LogIn(null, false);
+            WaitForWebOperation();
+            Assert.False(frmCentral.WebOperationRunning);
+        }
     }
 }
