@@ -873,7 +873,7 @@ namespace SBAttrCert
 
 		public void LoadFromTag(TElASN1ConstrainedTag Tag) 
 		{
-			if (!Tag.CheckType(0x30, true)) 
+			if (!Tag.IsConstrained) 
 			{
 				throw new EElAttrCertificateError("Wrong attribute certificate format",
 					37377, 0);
@@ -895,8 +895,7 @@ namespace SBAttrCert
 			for (int i = 0; i < FOIDs.Count; i++) 
 			{
 				TElASN1SimpleTag Child = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
-				// No TagId is set here, so the written children rely on whatever default tag the
-				// tag class assigns.
+				Child.TagId = 0x06;
 				Child.Content = FOIDs[i];
 			} 
 		}
