@@ -293,5 +293,20 @@ namespace Security.Tests
 			Assert.Throws<SBUtils.ESecureBlackboxError>(() => Ac.LoadFromStream(new MemoryStream(new byte[] { 0x30, 0x00 })));
 			Assert.Throws<SBUtils.ESecureBlackboxError>(() => Ac.Validate(new SBX509.TElX509Certificate()));
 		}
+
+		[Fact]
+		public void AAControlsWithExcludedAttributesAreReadBack()
+		{
+			var Aa = new TElACAAControls { ExcludedAttrs = new TElACAttrSpec() };
+			Aa.ExcludedAttrs.OIDs.Add(new byte[] { 0x55, 0x04, 0x48 });
+			var Tag = TElASN1ConstrainedTag.CreateInstance();
+			Aa.SaveToTag(Tag);
+			var Root = TElASN1ConstrainedTag.CreateInstance();
+			Assert.True(Root.LoadFromBuffer(Bytes(Tag)));
+			var Back = new TElACAAControls();
+			Back.LoadFromTag((TElASN1ConstrainedTag)Root.GetField(0));
+			Assert.Null(Back.PermittedAttrs);
+			Assert.Equal(new byte[] { 0x55, 0x04, 0x48 }, Back.ExcludedAttrs.OIDs[0]);
+		}
 	}
 }
