@@ -201,6 +201,18 @@ namespace Security.Tests
 			Assert.Contains("0603551D17", BitConverter.ToString(Tbs).Replace("-", ""));
 			Assert.Equal(TSBRevocationReason.crCertificateHold, Back[1].Extensions.ReasonCode.Reason);
 		}
+
+		[Fact]
+		public void CrlWithAnEntryWithoutDateAndWithExtensionsIsRefused()
+		{
+			Func<byte[][], byte[]> Seq = SBASN1.__Global.WriteArraySequence;
+			Func<byte, byte[], byte[]> Prim = SBASN1.__Global.WritePrimitive;
+			byte[] Name = Seq(new[] { SBASN1.__Global.WriteSet(new[] { Seq(new[] { Prim(6, new byte[] { 0x55, 4, 3 }), Prim(0x0C, new byte[] { 0x41 }) }) }) });
+			byte[] CrlNumber = Seq(new[] { Seq(new[] { Prim(6, new byte[] { 0x55, 0x1D, 0x14 }), Prim(4, Prim(2, new byte[] { 5 })) }) });
+			byte[] Tbs = Seq(new[] { Prim(2, new byte[] { 1 }), Seq(new[] { Prim(6, new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x0B }), Prim(5, new byte[0]) }), Name,
+				Prim(0x17, Encoding.ASCII.GetBytes("240101000000Z")), Seq(new[] { Seq(new[] { Prim(2, new byte[] { 7 }) }) }), SBASN1.__Global.WritePrimitiveArraySeq(0xA0, new[] { CrlNumber }) });
+			Assert.NotEqual(0, new PkiOpenCRL().Parse(Seq(new[] { Tbs })));
+		}
 	}
 
 	// Attribute certificate info (RFC 5755) made with the library, written and read back; the certificate's own load and check refuse without a licence.
