@@ -118,6 +118,17 @@ namespace Security.Tests
 			EElASN1Error e = Assert.Throws<EElASN1Error>(() => parser.Parse());
 			Assert.Equal(SBASN1.__Global.ERROR_ASN1_UNEXPECTED_STREAM_END, e.ErrorCode);
 		}
+
+		[Fact]
+		public void SequenceOverSixtyFourKilobytesIsWrittenWithItsFullLength()
+		{
+			byte[] octets = SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_OCTETSTRING, new byte[70000]);
+			byte[] der = SBASN1.__Global.WriteArraySequence(new[] { octets });
+			TElASN1ConstrainedTag root = TElASN1ConstrainedTag.CreateInstance();
+			Assert.True(root.LoadFromBuffer(der));
+			TElASN1SimpleTag back = TElASN1CustomTag.op_Implicit(((TElASN1ConstrainedTag)root.GetField(0)).GetField(0));
+			Assert.Equal(70000, back.Content.Length);
+		}
 	}
 
 	public class SBJsonTests
