@@ -84,6 +84,18 @@ namespace Security.Tests
 		}
 	}
 
+	// A validator that looks up a CRL's signer (a step of its licence-guarded CRL check) among the checked certificate's own chain.
+	public class StoreOpenValidator : TElX509CertificateValidator
+	{
+		public bool ChainSignerTrusted(TElX509Certificate Signer)
+		{
+			FChainCertificates.Add(Signer, false);
+			bool Trusted = true;
+			Assert.NotNull(FindSignerCertificate(null, Signer.SubjectRDN, new byte[0], ref Trusted));
+			return Trusted;
+		}
+	}
+
 	public class StoreValidatorTests : IClassFixture<StoreValidatorFixture>
 	{
 		private const string Refused = "The license key is not valid; the operation is refused";
@@ -287,6 +299,12 @@ namespace Security.Tests
 			Assert.Equal(Refused, Assert.Throws<ESecureBlackboxError>(() => V.Validate(F.Cert("revoked"), null, false, DateTime.UtcNow, ref Validity, ref Reason)).Message);
 			Assert.Equal(1, Offered);
 			Assert.True(V.UsedCertificates.IndexOf(F.Cert("revoked")) >= 0);
+		}
+
+		[Fact]
+		public void ACrlSignerFoundInTheCheckedCertificatesChainIsNotTrustedUnchecked()
+		{
+			Assert.False(new StoreOpenValidator().ChainSignerTrusted(F.Cert("other")));
 		}
 	}
 }
