@@ -592,5 +592,20 @@ namespace Security.Tests
 			Assert.Equal(Explicit, ToHex(Read.WriteToBuffer()));
 			Assert.False(Read.Equals(Ec));
 		}
+
+		// DH through the built-in provider: decrypting the peer's public value gives the shared secret.
+		[Fact]
+		public void DiffieHellmanDecryptOfThePeerValueGivesTheSharedSecret()
+		{
+			SBCryptoProv.TElCustomCryptoProvider Prov = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			SBCryptoProv.TElCustomCryptoKey Key = Prov.CreateKey(29703, 0, null);
+			Key.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_P, Hex(Group1024P));
+			Key.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_G, Hex(Group1024G));
+			Key.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_X, Hex("5a17c3e9"));
+			SBMath.TLInt Yb = null, S = null;
+			SBMath.__Global.LMModPower(LInt(Group1024G), LInt("c0ffee1234567890"), LInt(Group1024P), ref Yb, null, null, false);
+			SBMath.__Global.LMModPower(Yb, LInt("5a17c3e9"), LInt(Group1024P), ref S, null, null, false);
+			Assert.Equal(ToHex(SBSRP.__Global.LIntToBytes(S)), ToHex(RunContext(Prov, Prov.DecryptInit(29703, 0, Key, null, null, null), SBSRP.__Global.LIntToBytes(Yb), false)));
+		}
 	}
 }
