@@ -134,5 +134,15 @@ namespace Security.Tests
 			Assert.ThrowsAny<EElExprEvalError>(() => e.Expression = "1 2");
 			Assert.ThrowsAny<EElExprEvalError>(() => e.Expression = "(1 + 2");
 		}
+
+		[Fact]
+		public void NotBindsTighterThanAndAndAndTighterThanOr()
+		{
+			TElBuiltinExpressionEvaluator e = new TElBuiltinExpressionEvaluator();
+			e.Expression = "true or false and false";
+			Assert.Equal(true, e.ResultValue);
+			e.Expression = "not true and false";
+			Assert.Equal(false, e.ResultValue);
+		}
 	}
 }
