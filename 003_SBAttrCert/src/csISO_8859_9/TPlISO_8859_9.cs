@@ -23,7 +23,7 @@ namespace csISO_8859_9
 			string GetAliasesRet = default(string);
 			// The primary name comes first. "28599" is accepted as a lookup name alongside the ISO
 			// forms.
-			GetAliasesRet = "iso-8859-9" + ",ISO_8859-9,ISO_8859-9:1989,iso-ir-148,28599";
+			GetAliasesRet = "iso-8859-9" + ",csISOLatin5,ISO_8859-9,ISO_8859-9:1989,iso-ir-148,l5,latin5,28599";
 			return GetAliasesRet;
 		}
 
