@@ -670,8 +670,8 @@ namespace SBPKCS7
 		}
 
 		/// <summary>
-		/// The CRLs of Storage as a set (the caller puts its own tag on it); OCSP responses are kept in
-		/// their storage and not written here.
+		/// The CRLs of Storage as a set (the caller puts its own tag on it), then each loaded OCSP
+		/// response as an other revocation info [1] of format id-ri-ocsp-response (RFC 5940).
 		/// </summary>
 		internal void SaveCRLs(TElCustomCRLStorage Storage, TElOCSPResponseStorage OCSPStorage, TElASN1ConstrainedTag Tag)
 		{
@@ -681,6 +681,14 @@ namespace SBPKCS7
 			{
 				Storage[i].SaveToBuffer(out Buf);
 				__Global.AddEncoded(Tag, Buf);
+			}
+			for (int i = 0; OCSPStorage != null && i <= OCSPStorage.Count - 1; i++)
+			{
+				if (OCSPStorage[i].FData.Length == 0)
+					continue;
+				TElASN1ConstrainedTag Other = __Global.AddConstrained(Tag, 0xA1);
+				__Global.AddSimple(Other, 0x06, new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x10, 0x02 });
+				__Global.AddEncoded(Other, OCSPStorage[i].FData);
 			}
 		}
 
