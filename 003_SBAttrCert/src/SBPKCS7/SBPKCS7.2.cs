@@ -58,7 +58,7 @@ namespace SBPKCS7
   // The same tag object is reused for the CRLs, so the certificate children must be cleared first
   // or they would be encoded again.
   ASN1.Clear();
-  if (FCRLStorage.Count > 0)
+  if (FCRLStorage.Count > 0 || FOCSPStorage.Count > 0)
   {
    // OCSP responses are passed in with the CRLs, so they end up in the same [1] encoding.
    FOwner.SaveCRLs(FCRLStorage, FOCSPStorage, ASN1);
