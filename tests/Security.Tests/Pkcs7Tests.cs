@@ -239,6 +239,20 @@ namespace Security.Tests
 			byte[] Signed = F.Read("signed.der");
 			Assert.NotEqual(0, M.LoadFromBuffer(Signed, Signed.Length / 2));
 		}
+
+		[Fact]
+		public void SignedDataWritesAnOcspResponseWithoutCrls()
+		{
+			F.Write("index.txt", new byte[0]);
+			F.Run("ocsp -issuer cert.pem -cert cert.pem -no_nonce -reqout ocspreq.der");
+			F.Run("ocsp -index index.txt -rsigner cert.pem -rkey key.pem -CA cert.pem -reqin ocspreq.der -respout ocspresp.der");
+			var R = new SBOCSPClient.TElOCSPResponse();
+			Assert.Equal(0, R.Load(F.Read("ocspresp.der"), 0, F.Read("ocspresp.der").Length));
+			var M = F.Load("signed.der");
+			M.SignedData.OCSPs.Add(R);
+			F.Write("signed-ocsp.der", F.Save(M));
+			Assert.Contains("1.3.6.1.5.5.7.16.2", F.Run("cms -cmsout -print -inform DER -in signed-ocsp.der"));
+		}
 	}
 
 	// TElMessageEncryptor: Encrypt refuses at the licence check; the steps it takes after the check,
