@@ -406,5 +406,13 @@ namespace Security.Tests
 			AssertEcho(sock, PortOf(echo), "hello socks");
 			Assert.True(servers.Wait(5000));
 		}
+
+		[Fact]
+		public void SaslPlainAsksItsHandlerForCredentials()
+		{
+			var c = new TElSASLPlainClient();
+			c.OnGetValue += (string Name, out string Value) => Value = Name == "UserName" ? "tim" : "tanstaaftanstaaf";
+			Assert.Equal("\0tim\0tanstaaftanstaaf", Str(Step(c, null)));
+		}
 	}
 }
