@@ -607,5 +607,18 @@ namespace Security.Tests
 			SBMath.__Global.LMModPower(Yb, LInt("5a17c3e9"), LInt(Group1024P), ref S, null, null, false);
 			Assert.Equal(ToHex(SBSRP.__Global.LIntToBytes(S)), ToHex(RunContext(Prov, Prov.DecryptInit(29703, 0, Key, null, null, null), SBSRP.__Global.LIntToBytes(Yb), false)));
 		}
+
+		[Fact]
+		public void UsersDatabaseKeepsANameOfThreeByteCharacters()
+		{
+			SBUsers.TElUsers Users = new SBUsers.TElUsers(null);
+			Users.AddUser(new SBUsers.TElCustomUser("\u65E5\u672C\u8A9E"));
+			var S = new System.IO.MemoryStream();
+			Users.SaveToStream(S, "file-pass");
+			SBUsers.TElUsers Loaded = new SBUsers.TElUsers(null);
+			Loaded.OnCreateNewUser += () => new SBUsers.TElCustomUser("");
+			Loaded.LoadFromStream(new System.IO.MemoryStream(S.ToArray()), "file-pass");
+			Assert.Equal("\u65E5\u672C\u8A9E", Loaded[0].Name);
+		}
 	}
 }
