@@ -368,7 +368,6 @@ namespace PDAClient
 				{
 					string[] grown = new string[PackSizes.Length + 1];
 					PackSizes.CopyTo( grown, 0 );
-					grown[PackSizes.Length] = "";
 					PackSizes = grown;
 				}
 
