@@ -51,9 +51,6 @@ namespace PDAClient
                     #region single instance checker
 
                     String myName = Assembly.GetExecutingAssembly().GetName().Name;
-                    // Calling GetLastError first clears any stale code, so the value read after
-                    // CreateMutex reflects only that call.
-                    GetLastError();
                     IntPtr mutex = CreateMutex(IntPtr.Zero, true, myName);
                     long rc = Marshal.GetLastWin32Error();
                     // 183 means another instance already created the named mutex; that instance is
