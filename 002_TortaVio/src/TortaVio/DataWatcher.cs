@@ -47,9 +47,8 @@ namespace TortaVio
 						Util.DataAvailable = Util.theN_Stream.DataAvailable;
 					}
 
-					// Spins until DataAvailable is cleared by another thread, a close is requested
-					// or the stream is dropped; only this thread refreshes the flag, so it stays
-					// raised until consumed.
+					// Waits until data arrives (the DataAvailable getter reads the stream's flag each
+					// time), a close is requested or the stream is dropped.
 					while( (!Util.dW_CloseRequested) && (Util.theN_Stream != null) && (!Util.DataAvailable) ) {
 						
 						// reduce cpu load
