@@ -27,7 +27,7 @@ namespace SBCryptoProvBuiltInPKI
 		protected override bool GetIsPersistent() { return false; }
 		protected override bool GetIsValid() { return FP.Length > 0 && FG.Length > 0; }
 		protected override int GetBits() { return (int)SBECMath.__Global.BitLength(TElBuiltInRSACryptoKey.Int(FP, 0, FP.Length)); }
-		protected override int GetAlgorithm() { return 29703; }
+		protected override int GetAlgorithm() { return SBConstants.__Global.SB_ALGORITHM_PK_DH; }
 		protected override TElCustomCryptoKeyStorage GetKeyStorage() { return null; }
 
 		public override void Reset()

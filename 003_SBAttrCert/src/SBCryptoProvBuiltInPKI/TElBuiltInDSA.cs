@@ -27,7 +27,7 @@ namespace SBCryptoProvBuiltInPKI
 		protected override bool GetIsPersistent() { return false; }
 		protected override bool GetIsValid() { return !FP.IsZero && !FQ.IsZero && !FG.IsZero && !FY.IsZero; }
 		protected override int GetBits() { return (int)SBECMath.__Global.BitLength(FP); }
-		protected override int GetAlgorithm() { return 29698; }
+		protected override int GetAlgorithm() { return SBConstants.__Global.SB_ALGORITHM_PK_DSA; }
 		protected override TElCustomCryptoKeyStorage GetKeyStorage() { return null; }
 
 		public override void Reset()
@@ -273,7 +273,7 @@ namespace SBCryptoProvBuiltInPKI
 
 			protected internal override bool IsAlgorithmSupported(int Alg)
 			{
-				return Alg == 29698;
+				return Alg == SBConstants.__Global.SB_ALGORITHM_PK_DSA;
 			}
 
 			protected internal override string GetName() { return "DSA"; }

@@ -41,7 +41,7 @@ namespace SBCryptoProvBuiltInPKI
 		protected override bool GetIsPersistent() { return false; }
 		protected override bool GetIsValid() { return FP.Length > 0 && FG.Length > 0 && (FY.Length > 0 || FX.Length > 0); }
 		protected override int GetBits() { return (int)SBECMath.__Global.BitLength(TElBuiltInRSACryptoKey.Int(FP, 0, FP.Length)); }
-		protected override int GetAlgorithm() { return 29699; }
+		protected override int GetAlgorithm() { return SBConstants.__Global.SB_ALGORITHM_PK_ELGAMAL; }
 		protected override TElCustomCryptoKeyStorage GetKeyStorage() { return null; }
 
 		public override void Reset()
@@ -280,7 +280,7 @@ namespace SBCryptoProvBuiltInPKI
 			internal static readonly new MetaClass fInstance = new MetaClass();
 			public static new MetaClass Instance { get { return fInstance; } }
 			public override Type ActualType { get { return typeof(TElBuiltInElGamalPublicKeyCrypto); } }
-			protected internal override bool IsAlgorithmSupported(int Alg) { return Alg == 29699; }
+			protected internal override bool IsAlgorithmSupported(int Alg) { return Alg == SBConstants.__Global.SB_ALGORITHM_PK_ELGAMAL; }
 			protected internal override string GetName() { return "ElGamal"; }
 			protected internal override string GetDescription() { return "ElGamal encryption and signatures."; }
 			public override object @new(int Alg) { return new TElBuiltInElGamalPublicKeyCrypto(Alg); }

@@ -111,7 +111,7 @@ namespace SBCryptoProvBuiltInPKI
 			internal static readonly new MetaClass fInstance = new MetaClass();
 			public static new MetaClass Instance { get { return fInstance; } }
 			public override Type ActualType { get { return typeof(TElBuiltInGOST2001PublicKeyCrypto); } }
-			protected internal override bool IsAlgorithmSupported(int Alg) { return Alg == 29706; }
+			protected internal override bool IsAlgorithmSupported(int Alg) { return Alg == SBConstants.__Global.SB_ALGORITHM_PK_GOST_R3410_2001; }
 			protected internal override string GetName() { return "GOST R 34.10-2001"; }
 			protected internal override string GetDescription() { return "GOST R 34.10-2001 signatures."; }
 			public override object @new(int Alg) { return new TElBuiltInGOST2001PublicKeyCrypto(Alg); }

@@ -33,7 +33,7 @@ namespace SBCryptoProvBuiltInPKI
 		protected override bool GetIsPersistent() { return false; }
 		protected override bool GetIsValid() { return FP.Length > 0 && FQ.Length > 0 && FA.Length > 0 && (FY.Length > 0 || FX.Length > 0); }
 		protected override int GetBits() { return (int)SBECMath.__Global.BitLength(Int(FP)); }
-		protected override int GetAlgorithm() { return 29700; }
+		protected override int GetAlgorithm() { return SBConstants.__Global.SB_ALGORITHM_PK_GOST_R3410_1994; }
 		protected override TElCustomCryptoKeyStorage GetKeyStorage() { return null; }
 
 		public override void Reset()

@@ -92,7 +92,7 @@ namespace SBCryptoProvBuiltInPKI
 		protected override bool GetIsPersistent() { return false; }
 		protected override bool GetIsValid() { return !FN.IsZero && !FE.IsZero; }
 		protected override int GetBits() { return (int)SBECMath.__Global.BitLength(FN); }
-		protected override int GetAlgorithm() { return 29697; }
+		protected override int GetAlgorithm() { return SBConstants.__Global.SB_ALGORITHM_PK_RSA; }
 		protected override TElCustomCryptoKeyStorage GetKeyStorage() { return null; }
 
 		public override void Reset()
@@ -446,7 +446,7 @@ namespace SBCryptoProvBuiltInPKI
 
 			protected internal override bool IsAlgorithmSupported(int Alg)
 			{
-				return Alg == 29697;
+				return Alg == SBConstants.__Global.SB_ALGORITHM_PK_RSA;
 			}
 
 			protected internal override string GetName()

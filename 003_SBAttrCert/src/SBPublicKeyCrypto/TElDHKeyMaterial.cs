@@ -13,12 +13,12 @@ namespace SBPublicKeyCrypto
 	{
 		public TElDHKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
 		{
-			FKey = FProvider.CreateKey(29703, 0, null);
+			FKey = FProvider.CreateKey(SBConstants.__Global.SB_ALGORITHM_PK_DH, 0, null);
 		}
 
 		public TElDHKeyMaterial(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov) : base(Manager, Prov)
 		{
-			FKey = FProvider.CreateKey(29703, 0, null);
+			FKey = FProvider.CreateKey(SBConstants.__Global.SB_ALGORITHM_PK_DH, 0, null);
 		}
 
 		public TElDHKeyMaterial() : this((TElCustomCryptoProvider)null)

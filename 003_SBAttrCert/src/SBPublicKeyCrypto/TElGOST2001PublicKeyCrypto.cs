@@ -12,7 +12,7 @@ namespace SBPublicKeyCrypto
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class TElGOST2001PublicKeyCrypto : TElPublicKeyCrypto
 	{
-		private const int GOST2001Algorithm = 29706;
+		private const int GOST2001Algorithm = SBConstants.__Global.SB_ALGORITHM_PK_GOST_R3410_2001;
 
 		public TElGOST2001PublicKeyCrypto(int Alg, TElCustomCryptoProvider CryptoProvider = null) : base(CryptoProvider)
 		{

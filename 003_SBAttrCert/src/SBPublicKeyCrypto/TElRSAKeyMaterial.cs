@@ -19,12 +19,12 @@ namespace SBPublicKeyCrypto
 
 		public TElRSAKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
 		{
-			FKey = FProvider.CreateKey(29697, 0, null);
+			FKey = FProvider.CreateKey(SBConstants.__Global.SB_ALGORITHM_PK_RSA, 0, null);
 		}
 
 		public TElRSAKeyMaterial(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov) : base(Manager, Prov)
 		{
-			FKey = FProvider.CreateKey(29697, 0, null);
+			FKey = FProvider.CreateKey(SBConstants.__Global.SB_ALGORITHM_PK_RSA, 0, null);
 		}
 
 		public TElRSAKeyMaterial() : this((TElCustomCryptoProvider)null)
@@ -156,12 +156,12 @@ namespace SBPublicKeyCrypto
 
 		public TElDSAKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
 		{
-			FKey = FProvider.CreateKey(29698, 0, null);
+			FKey = FProvider.CreateKey(SBConstants.__Global.SB_ALGORITHM_PK_DSA, 0, null);
 		}
 
 		public TElDSAKeyMaterial(TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov) : base(Manager, Prov)
 		{
-			FKey = FProvider.CreateKey(29698, 0, null);
+			FKey = FProvider.CreateKey(SBConstants.__Global.SB_ALGORITHM_PK_DSA, 0, null);
 		}
 
 		public TElDSAKeyMaterial() : this((TElCustomCryptoProvider)null)
@@ -278,8 +278,8 @@ namespace SBPublicKeyCrypto
 
 		protected internal override void SignFinal()
 		{
-			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoSignDetached, 29698, null);
-			TElCustomCryptoContext Ctx = Prov.SignInit(29698, FKeyMaterial.FKey, true, null, null, null);
+			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoSignDetached, SBConstants.__Global.SB_ALGORITHM_PK_DSA, null);
+			TElCustomCryptoContext Ctx = Prov.SignInit(SBConstants.__Global.SB_ALGORITHM_PK_DSA, FKeyMaterial.FKey, true, null, null, null);
 			byte[] D = Digest(), Tmp = new byte[0], Sig = null;
 			int Size = 0;
 			Prov.SignUpdate(Ctx, D, 0, D.Length, ref Tmp, 0, ref Size, null, null, null);
@@ -306,8 +306,8 @@ namespace SBPublicKeyCrypto
 
 		protected internal override TSBPublicKeyVerificationResult VerifyFinal()
 		{
-			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoVerifyDetached, 29698, null);
-			TElCustomCryptoContext Ctx = Prov.VerifyInit(29698, FKeyMaterial.FKey, FSignature, 0, FSignature.Length, null, null, null);
+			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoVerifyDetached, SBConstants.__Global.SB_ALGORITHM_PK_DSA, null);
+			TElCustomCryptoContext Ctx = Prov.VerifyInit(SBConstants.__Global.SB_ALGORITHM_PK_DSA, FKeyMaterial.FKey, FSignature, 0, FSignature.Length, null, null, null);
 			byte[] D = Digest(), Tmp = new byte[0], Out = null;
 			int Size = 0;
 			Prov.VerifyUpdate(Ctx, D, 0, D.Length, ref Tmp, 0, ref Size, null, null, null);
@@ -333,7 +333,7 @@ namespace SBPublicKeyCrypto
 			// DSA, dsa-with-SHA1, -SHA224, -SHA256.
 			protected internal override bool IsAlgorithmSupported(int Alg)
 			{
-				return Alg == 4 || Alg == 5 || Alg == 34 || Alg == 35 || Alg == 29698;
+				return Alg == 4 || Alg == 5 || Alg == 34 || Alg == 35 || Alg == SBConstants.__Global.SB_ALGORITHM_PK_DSA;
 			}
 
 			protected internal override bool IsAlgorithmSupported(byte[] OID)
@@ -469,7 +469,7 @@ namespace SBPublicKeyCrypto
 		{
 			TElCPParameters Params = new TElCPParameters();
 			AdjustContextProps(Params);
-			TElCustomCryptoContext Ctx = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoSignDetached, 29697, Params).SignInit(29697, FKeyMaterial.FKey, true, Params, null, null);
+			TElCustomCryptoContext Ctx = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoSignDetached, SBConstants.__Global.SB_ALGORITHM_PK_RSA, Params).SignInit(SBConstants.__Global.SB_ALGORITHM_PK_RSA, FKeyMaterial.FKey, true, Params, null, null);
 			int Unused = 0;
 			byte[] Sig = Run(Ctx, Digest(), false, ref Unused);
 			Ctx.CryptoProvider.ReleaseCryptoContext(ref Ctx);
@@ -493,7 +493,7 @@ namespace SBPublicKeyCrypto
 		{
 			TElCPParameters Params = new TElCPParameters();
 			AdjustContextProps(Params);
-			TElCustomCryptoContext Ctx = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoVerifyDetached, 29697, Params).VerifyInit(29697, FKeyMaterial.FKey, FSignature, 0, FSignature.Length, Params, null, null);
+			TElCustomCryptoContext Ctx = GetSuitableCryptoProvider(TSBPublicKeyOperation.pkoVerifyDetached, SBConstants.__Global.SB_ALGORITHM_PK_RSA, Params).VerifyInit(SBConstants.__Global.SB_ALGORITHM_PK_RSA, FKeyMaterial.FKey, FSignature, 0, FSignature.Length, Params, null, null);
 			int Result = 1;
 			Run(Ctx, Digest(), true, ref Result);
 			Ctx.CryptoProvider.ReleaseCryptoContext(ref Ctx);
@@ -502,8 +502,8 @@ namespace SBPublicKeyCrypto
 
 		private byte[] Cipher(bool Encrypt, byte[] Data)
 		{
-			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(Encrypt ? TSBPublicKeyOperation.pkoEncrypt : TSBPublicKeyOperation.pkoDecrypt, 29697, null);
-			TElCustomCryptoContext Ctx = Encrypt ? Prov.EncryptInit(29697, 0, FKeyMaterial.FKey, null, null, null) : Prov.DecryptInit(29697, 0, FKeyMaterial.FKey, null, null, null);
+			TElCustomCryptoProvider Prov = GetSuitableCryptoProvider(Encrypt ? TSBPublicKeyOperation.pkoEncrypt : TSBPublicKeyOperation.pkoDecrypt, SBConstants.__Global.SB_ALGORITHM_PK_RSA, null);
+			TElCustomCryptoContext Ctx = Encrypt ? Prov.EncryptInit(SBConstants.__Global.SB_ALGORITHM_PK_RSA, 0, FKeyMaterial.FKey, null, null, null) : Prov.DecryptInit(SBConstants.__Global.SB_ALGORITHM_PK_RSA, 0, FKeyMaterial.FKey, null, null, null);
 			byte[] Tmp = new byte[0];
 			int Size = 0;
 			if (Encrypt) Prov.EncryptUpdate(Ctx, Data, 0, Data.Length, ref Tmp, 0, ref Size, null, null, null);
@@ -589,7 +589,7 @@ namespace SBPublicKeyCrypto
 			{
 				switch (Alg)
 				{
-					case 0: case 29697: case 2: case 3: case 7: case 8: case 9: case 10: case 13:
+					case 0: case SBConstants.__Global.SB_ALGORITHM_PK_RSA: case 2: case 3: case 7: case 8: case 9: case 10: case 13:
 						return true;
 					default:
 						return false;
