@@ -62,10 +62,10 @@ namespace SBMessages
             TElASN1ConstrainedTag Tag = TElASN1ConstrainedTag.CreateInstance();
             try
             {
-                Tag.TagId = 0x30;
+                Tag.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
                 SBASN1Tree.__Global.ASN1WriteInteger((TElASN1SimpleTag)Tag.GetField(Tag.AddField(false)), Version);
                 TElASN1SimpleTag IVTag = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
-                IVTag.TagId = 0x04;
+                IVTag.TagId = SBASN1.__Global.SB_ASN1_OCTETSTRING;
                 IVTag.Content = IV;
                 byte[] Result = null;
                 int Size = 0;

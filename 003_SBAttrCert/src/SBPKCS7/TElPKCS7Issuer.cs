@@ -62,10 +62,10 @@ namespace SBPKCS7
 		internal bool LoadFromTag(TElASN1CustomTag Tag)
 		{
 			Reset();
-			if (Tag.CheckType(0x30, true))
+			if (Tag.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				TElASN1ConstrainedTag Seq = (TElASN1ConstrainedTag)Tag;
-				if (Seq.Count < 2 || !Seq.GetField(0).CheckType(0x30, true) || !Seq.GetField(1).CheckType(0x02, false))
+				if (Seq.Count < 2 || !Seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) || !Seq.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false))
 					return false;
 				if (!FIssuer.LoadFromTag((TElASN1ConstrainedTag)Seq.GetField(0)))
 					return false;
@@ -95,10 +95,10 @@ namespace SBPKCS7
 				return;
 			}
 			TElASN1ConstrainedTag Seq = (TElASN1ConstrainedTag)Parent.GetField(Parent.AddField(true));
-			Seq.TagId = 0x30;
+			Seq.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			FIssuer.SaveToTag((TElASN1ConstrainedTag)Seq.GetField(Seq.AddField(true)));
 			TElASN1SimpleTag Serial = (TElASN1SimpleTag)Seq.GetField(Seq.AddField(false));
-			Serial.TagId = 0x02;
+			Serial.TagId = SBASN1.__Global.SB_ASN1_INTEGER;
 			Serial.Content = FSerialNumber;
 		}
 

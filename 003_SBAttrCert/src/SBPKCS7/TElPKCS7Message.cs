@@ -134,10 +134,10 @@ namespace SBPKCS7
 		internal int LoadFromTag(TElASN1ConstrainedTag Root)
 		{
 			Reset();
-			if (Root.Count < 1 || !Root.GetField(0).CheckType(0x30, true))
+			if (Root.Count < 1 || !Root.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 				return __Global.SB_PKCS7_ERROR_INVALID_CONTENT_INFO;
 			TElASN1ConstrainedTag Info = (TElASN1ConstrainedTag)Root.GetField(0);
-			if (Info.Count < 1 || !Info.GetField(0).CheckType(0x06, false))
+			if (Info.Count < 1 || !Info.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 				return __Global.SB_PKCS7_ERROR_INVALID_CONTENT_INFO;
 			byte[] OID = ((TElASN1SimpleTag)Info.GetField(0)).Content;
 			if (Info.Count < 2)
@@ -149,13 +149,13 @@ namespace SBPKCS7
 			{
 				if (SBUtils.__Global.CompareContent(OID, __Global.SB_OID_PKCS7_DATA))
 				{
-					if (!Content.CheckType(0x04, Content.IsConstrained))
+					if (!Content.CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, Content.IsConstrained))
 						return __Global.SB_PKCS7_ERROR_INVALID_DATA;
 					FContentType = TSBPKCS7ContentType.ctData;
 					FData = __Global.ReadOctets(Content);
 					return 0;
 				}
-				if (!Content.CheckType(0x30, true))
+				if (!Content.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 					return __Global.SB_PKCS7_ERROR_INVALID_CONTENT_INFO;
 				TElASN1ConstrainedTag Seq = (TElASN1ConstrainedTag)Content;
 				if (SBUtils.__Global.CompareContent(OID, __Global.SB_OID_PKCS7_SIGNED_DATA))
@@ -225,9 +225,9 @@ namespace SBPKCS7
 		/// </summary>
 		internal static void ReadEncapsulatedContent(TElASN1CustomTag Tag, int ErrorCode, out byte[] ContentType, out byte[] Content)
 		{
-			Check(Tag.CheckType(0x30, true), ErrorCode);
+			Check(Tag.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true), ErrorCode);
 			TElASN1ConstrainedTag Seq = (TElASN1ConstrainedTag)Tag;
-			Check(Seq.Count >= 1 && Seq.GetField(0).CheckType(0x06, false), ErrorCode);
+			Check(Seq.Count >= 1 && Seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false), ErrorCode);
 			ContentType = ((TElASN1SimpleTag)Seq.GetField(0)).Content;
 			Content = null;
 			if (Seq.Count > 1)
@@ -245,7 +245,7 @@ namespace SBPKCS7
 			for (int i = 0; i <= Tag.Count - 1; i++)
 			{
 				// only plain certificates (the other CertificateChoices are left out)
-				if (!Tag.GetField(i).CheckType(0x30, true))
+				if (!Tag.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 					continue;
 				TElX509Certificate Cert = new TElX509Certificate();
 				byte[] Encoded = SBPKCS7Utils.__Global.EncodeTag(Tag.GetField(i));
@@ -258,7 +258,7 @@ namespace SBPKCS7
 		{
 			for (int i = 0; i <= Tag.Count - 1; i++)
 			{
-				if (!Tag.GetField(i).CheckType(0x30, true))
+				if (!Tag.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 					continue;
 				TElCertificateRevocationList Crl = new TElCertificateRevocationList();
 				Crl.LoadFromBuffer(SBPKCS7Utils.__Global.EncodeTag(Tag.GetField(i)));
@@ -269,9 +269,9 @@ namespace SBPKCS7
 		internal static void ReadEncryptedContentInfo(TElASN1CustomTag Tag, TElPKCS7EncryptedContent Content, int ErrorCode)
 		{
 			byte[] OID, Params;
-			Check(Tag.CheckType(0x30, true), ErrorCode);
+			Check(Tag.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true), ErrorCode);
 			TElASN1ConstrainedTag Seq = (TElASN1ConstrainedTag)Tag;
-			Check(Seq.Count >= 2 && Seq.GetField(0).CheckType(0x06, false), ErrorCode);
+			Check(Seq.Count >= 2 && Seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false), ErrorCode);
 			Content.ContentType = ((TElASN1SimpleTag)Seq.GetField(0)).Content;
 			Check(__Global.ReadAlgorithm(Seq.GetField(1), out OID, out Params), ErrorCode);
 			Content.ContentEncryptionAlgorithm = OID;
@@ -294,7 +294,7 @@ namespace SBPKCS7
 			for (int i = 0; i <= Set.Count - 1; i++)
 			{
 				// key transport recipients (KeyTransRecipientInfo); the other kinds are tagged and left out
-				if (!Set.GetField(i).CheckType(0x30, true))
+				if (!Set.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 					continue;
 				TElASN1ConstrainedTag Ri = (TElASN1ConstrainedTag)Set.GetField(i);
 				Check(Ri.Count == 4, ErrorCode);
@@ -305,7 +305,7 @@ namespace SBPKCS7
 				Check(__Global.ReadAlgorithm(Ri.GetField(2), out OID, out Params), ErrorCode);
 				Recipient.KeyEncryptionAlgorithm = OID;
 				Recipient.KeyEncryptionAlgorithmParams = Params;
-				Check(Ri.GetField(3).CheckType(0x04, false), ErrorCode);
+				Check(Ri.GetField(3).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false), ErrorCode);
 				Recipient.EncryptedKey = ((TElASN1SimpleTag)Ri.GetField(3)).Content;
 			}
 		}
@@ -316,7 +316,7 @@ namespace SBPKCS7
 			TElASN1ConstrainedTag Set = (TElASN1ConstrainedTag)Tag;
 			for (int i = 0; i <= Set.Count - 1; i++)
 			{
-				Check(Set.GetField(i).CheckType(0x30, true), ErrorCode);
+				Check(Set.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true), ErrorCode);
 				TElPKCS7Signer Signer = new TElPKCS7Signer();
 				List.Add(Signer);
 				__Global.ProcessSignerInfo((TElASN1ConstrainedTag)Set.GetField(i), Signer);
@@ -423,7 +423,7 @@ namespace SBPKCS7
 			FDigestedData.DigestAlgorithmParams = Params;
 			ReadEncapsulatedContent(Seq.GetField(2), E, out CT, out Content);
 			FDigestedData.Content = Content != null ? Content : SBUtils.__Global.EmptyArray();
-			Check(Seq.GetField(3).CheckType(0x04, false), E);
+			Check(Seq.GetField(3).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false), E);
 			FDigestedData.Digest = ((TElASN1SimpleTag)Seq.GetField(3)).Content;
 			return 0;
 		}
@@ -470,7 +470,7 @@ namespace SBPKCS7
 				FAuthenticatedData.FAuthenticatedAttributesPlain[0] = 0x31;
 				i++;
 			}
-			Check(i < Seq.Count && Seq.GetField(i).CheckType(0x04, false), E);
+			Check(i < Seq.Count && Seq.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false), E);
 			FAuthenticatedData.SetMac(((TElASN1SimpleTag)Seq.GetField(i++)).Content);
 			if (i < Seq.Count && Seq.GetField(i).CheckType(0xA3, true))
 				FAuthenticatedData.FUnauthenticatedAttributes.LoadFromTag((TElASN1ConstrainedTag)Seq.GetField(i));
@@ -499,31 +499,31 @@ namespace SBPKCS7
 			Check(Seq.Count >= 2, E);
 			int i = 0;
 			Check(__Global.ReadInteger(Seq.GetField(i++)) == 1, E);
-			if (Seq.GetField(i).CheckType(0x16, false))
+			if (Seq.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_IA5STRING, false))
 				FTimestampedData.SetDataURI(((TElASN1SimpleTag)Seq.GetField(i++)).Content);
-			if (Seq.GetField(i).CheckType(0x30, true))
+			if (Seq.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				TElASN1ConstrainedTag Meta = (TElASN1ConstrainedTag)Seq.GetField(i++);
-				Check(Meta.Count >= 1 && Meta.GetField(0).CheckType(0x01, false), E);
+				Check(Meta.Count >= 1 && Meta.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_BOOLEAN, false), E);
 				FTimestampedData.FMetaDataAvailable = true;
 				FTimestampedData.FHashProtected = SBASN1Tree.__Global.ASN1ReadBoolean((TElASN1SimpleTag)Meta.GetField(0));
 				for (int j = 1; j <= Meta.Count - 1; j++)
 				{
 					if (Meta.GetField(j).CheckType(0x0C, false))
 						FTimestampedData.SetFileName(((TElASN1SimpleTag)Meta.GetField(j)).Content);
-					else if (Meta.GetField(j).CheckType(0x16, false))
+					else if (Meta.GetField(j).CheckType(SBASN1.__Global.SB_ASN1_IA5STRING, false))
 						FTimestampedData.SetMediaType(((TElASN1SimpleTag)Meta.GetField(j)).Content);
 				}
 			}
 			Check(i < Seq.Count, E);
-			if (Seq.GetField(i).CheckType(0x04, Seq.GetField(i).IsConstrained) && i < Seq.Count - 1)
+			if (Seq.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, Seq.GetField(i).IsConstrained) && i < Seq.Count - 1)
 				FTimestampedData.AddContentPart(__Global.ReadOctets(Seq.GetField(i++)));
 			// temporalEvidence: tstEvidence [0], a sequence of TimeStampAndCRL
 			Check(Seq.GetField(i).CheckType(0xA0, true), E);
 			TElASN1ConstrainedTag Evidence = (TElASN1ConstrainedTag)Seq.GetField(i);
 			for (int j = 0; j <= Evidence.Count - 1; j++)
 			{
-				Check(Evidence.GetField(j).CheckType(0x30, true), E);
+				Check(Evidence.GetField(j).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true), E);
 				TElASN1ConstrainedTag Ts = (TElASN1ConstrainedTag)Evidence.GetField(j);
 				Check(Ts.Count >= 1, E);
 				TElPKCS7TimestampAndCRL Item = FTimestampedData[FTimestampedData.AddTimestamp()];
@@ -589,7 +589,7 @@ namespace SBPKCS7
 		/// </summary>
 		internal void SaveContentInfo(TElASN1ConstrainedTag Info)
 		{
-			Info.TagId = 0x30;
+			Info.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			Info.UndefSize = FUseUndefSize;
 			TElASN1ConstrainedTag Wrapper = TElASN1ConstrainedTag.CreateInstance();
 			try
@@ -599,7 +599,7 @@ namespace SBPKCS7
 				{
 					case TSBPKCS7ContentType.ctData:
 						OID = __Global.SB_OID_PKCS7_DATA;
-						__Global.AddSimple(Wrapper, 0x04, FData);
+						__Global.AddSimple(Wrapper, SBASN1.__Global.SB_ASN1_OCTETSTRING, FData);
 						break;
 					case TSBPKCS7ContentType.ctSignedData:
 						OID = __Global.SB_OID_PKCS7_SIGNED_DATA;
@@ -634,7 +634,7 @@ namespace SBPKCS7
 						SaveTimestampedData(Wrapper);
 						break;
 				}
-				__Global.AddSimple(Info, 0x06, OID);
+				__Global.AddSimple(Info, SBASN1.__Global.SB_ASN1_OBJECT, OID);
 				TElASN1ConstrainedTag Explicit = __Global.AddConstrained(Info, 0xA0);
 				Explicit.UndefSize = FUseUndefSize;
 				__Global.AddEncoded(Explicit, SBPKCS7Utils.__Global.EncodeTag(Wrapper.GetField(0)));
@@ -651,14 +651,14 @@ namespace SBPKCS7
 		/// </summary>
 		internal void SaveEncapsulatedContent(TElASN1ConstrainedTag Parent, byte[] ContentType, byte[] Content)
 		{
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Parent, 0x30);
-			__Global.AddSimple(Seq, 0x06, (ContentType != null && ContentType.Length > 0) ? ContentType : (byte[])__Global.SB_OID_PKCS7_DATA);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Parent, SBASN1.__Global.SB_ASN1_SEQUENCE);
+			__Global.AddSimple(Seq, SBASN1.__Global.SB_ASN1_OBJECT, (ContentType != null && ContentType.Length > 0) ? ContentType : (byte[])__Global.SB_OID_PKCS7_DATA);
 			if (Content != null && Content.Length > 0)
 			{
 				if (FUseImplicitContent)
 					__Global.AddSimple(Seq, 0x80, Content);
 				else
-					__Global.AddSimple(__Global.AddConstrained(Seq, 0xA0), 0x04, Content);
+					__Global.AddSimple(__Global.AddConstrained(Seq, 0xA0), SBASN1.__Global.SB_ASN1_OCTETSTRING, Content);
 			}
 		}
 
@@ -687,7 +687,7 @@ namespace SBPKCS7
 				if (OCSPStorage[i].FData.Length == 0)
 					continue;
 				TElASN1ConstrainedTag Other = __Global.AddConstrained(Tag, 0xA1);
-				__Global.AddSimple(Other, 0x06, new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x10, 0x02 });
+				__Global.AddSimple(Other, SBASN1.__Global.SB_ASN1_OBJECT, new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x10, 0x02 });
 				__Global.AddEncoded(Other, OCSPStorage[i].FData);
 			}
 		}
@@ -709,7 +709,7 @@ namespace SBPKCS7
 		{
 			TElASN1ConstrainedTag Set = __Global.AddConstrained(Parent, 0x31);
 			foreach (TElPKCS7Signer Signer in Signers)
-				__Global.SaveSignerInfo(__Global.AddConstrained(Set, 0x30), Signer);
+				__Global.SaveSignerInfo(__Global.AddConstrained(Set, SBASN1.__Global.SB_ASN1_SEQUENCE), Signer);
 		}
 
 		internal static void SaveRecipients(TElASN1ConstrainedTag Parent, System.Collections.ArrayList Recipients)
@@ -717,19 +717,19 @@ namespace SBPKCS7
 			TElASN1ConstrainedTag Set = __Global.AddConstrained(Parent, 0x31);
 			foreach (TElPKCS7Recipient Recipient in Recipients)
 			{
-				TElASN1ConstrainedTag Ri = __Global.AddConstrained(Set, 0x30);
+				TElASN1ConstrainedTag Ri = __Global.AddConstrained(Set, SBASN1.__Global.SB_ASN1_SEQUENCE);
 				__Global.AddInteger(Ri, Recipient.FVersion);
 				Recipient.FIssuer.SaveToTag(Ri);
 				__Global.AddAlgorithm(Ri, Recipient.FKeyEncryptionAlgorithm, Recipient.FKeyEncryptionAlgorithmParams);
-				__Global.AddSimple(Ri, 0x04, Recipient.FEncryptedKey);
+				__Global.AddSimple(Ri, SBASN1.__Global.SB_ASN1_OCTETSTRING, Recipient.FEncryptedKey);
 			}
 		}
 
 		internal void SaveEncryptedContentInfo(TElASN1ConstrainedTag Parent, TElPKCS7EncryptedContent Content)
 		{
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Parent, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Parent, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			Seq.UndefSize = FUseUndefSize;
-			__Global.AddSimple(Seq, 0x06, (Content.ContentType != null && Content.ContentType.Length > 0) ? Content.ContentType : (byte[])__Global.SB_OID_PKCS7_DATA);
+			__Global.AddSimple(Seq, SBASN1.__Global.SB_ASN1_OBJECT, (Content.ContentType != null && Content.ContentType.Length > 0) ? Content.ContentType : (byte[])__Global.SB_OID_PKCS7_DATA);
 			__Global.AddAlgorithm(Seq, Content.ContentEncryptionAlgorithm, Content.ContentEncryptionAlgorithmParams);
 			byte[] Encrypted = Content.EncryptedContent;
 			if (Encrypted != null && Encrypted.Length > 0)
@@ -740,7 +740,7 @@ namespace SBPKCS7
 				{
 					TElASN1ConstrainedTag Chunks = __Global.AddConstrained(Seq, 0xA0);
 					Chunks.UndefSize = FUseUndefSize;
-					__Global.AddSimple(Chunks, 0x04, Encrypted);
+					__Global.AddSimple(Chunks, SBASN1.__Global.SB_ASN1_OCTETSTRING, Encrypted);
 				}
 			}
 		}
@@ -767,7 +767,7 @@ namespace SBPKCS7
 		internal void SaveSignedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7SignedData D = FSignedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			Seq.UndefSize = FUseUndefSize;
 			__Global.AddInteger(Seq, D.FVersion);
 			SaveDigestAlgorithms(Seq, D.FSignerList);
@@ -783,7 +783,7 @@ namespace SBPKCS7
 		internal void SaveEnvelopedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7EnvelopedData D = FEnvelopedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			Seq.UndefSize = FUseUndefSize;
 			__Global.AddInteger(Seq, D.FVersion);
 			SaveOriginatorInfo(Seq, D.FOriginatorCertificates, D.FOriginatorCRLs);
@@ -796,7 +796,7 @@ namespace SBPKCS7
 		internal void SaveSignedAndEnvelopedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7SignedAndEnvelopedData D = FSignedAndEnvelopedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			__Global.AddInteger(Seq, D.FVersion);
 			SaveRecipients(Seq, D.FRecipientList);
 			SaveDigestAlgorithms(Seq, D.FSignerList);
@@ -812,17 +812,17 @@ namespace SBPKCS7
 		internal void SaveDigestedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7DigestedData D = FDigestedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			__Global.AddInteger(Seq, D.FVersion);
 			__Global.AddAlgorithm(Seq, D.FDigestAlgorithm, D.FDigestAlgorithmParams);
 			SaveEncapsulatedContent(Seq, null, D.FContent);
-			__Global.AddSimple(Seq, 0x04, D.FDigest);
+			__Global.AddSimple(Seq, SBASN1.__Global.SB_ASN1_OCTETSTRING, D.FDigest);
 		}
 
 		internal void SaveEncryptedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7EncryptedData D = FEncryptedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			Seq.UndefSize = FUseUndefSize;
 			__Global.AddInteger(Seq, D.FVersion);
 			SaveEncryptedContentInfo(Seq, D.FEncryptedContent);
@@ -831,7 +831,7 @@ namespace SBPKCS7
 		internal void SaveAuthenticatedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7AuthenticatedData D = FAuthenticatedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			__Global.AddInteger(Seq, D.FVersion);
 			SaveOriginatorInfo(Seq, D.FOriginatorCerts, null);
 			SaveRecipients(Seq, D.FRecipientList);
@@ -845,7 +845,7 @@ namespace SBPKCS7
 				Plain[0] = 0xA2;
 				__Global.AddEncoded(Seq, Plain);
 			}
-			__Global.AddSimple(Seq, 0x04, D.FMac);
+			__Global.AddSimple(Seq, SBASN1.__Global.SB_ASN1_OCTETSTRING, D.FMac);
 			if (D.FUnauthenticatedAttributes.Count > 0)
 				SBPKCS7Utils.__Global.SaveAttributes(__Global.AddConstrained(Seq, 0xA3), D.FUnauthenticatedAttributes, 0xA3);
 		}
@@ -853,7 +853,7 @@ namespace SBPKCS7
 		internal void SaveCompressedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7CompressedData D = FCompressedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			__Global.AddInteger(Seq, D.FVersion);
 			__Global.AddAlgorithm(Seq, __Global.SB_OID_PKCS7_COMPRESSION_ZLIB, null);
 			SaveEncapsulatedContent(Seq, D.FContentType, D.CompressedContent);
@@ -862,15 +862,15 @@ namespace SBPKCS7
 		internal void SaveTimestampedData(TElASN1ConstrainedTag Tag)
 		{
 			TElPKCS7TimestampedData D = FTimestampedData;
-			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, 0x30);
+			TElASN1ConstrainedTag Seq = __Global.AddConstrained(Tag, SBASN1.__Global.SB_ASN1_SEQUENCE);
 			__Global.AddInteger(Seq, 1);
 			if (D.DataURI != null && D.DataURI.Length > 0)
-				__Global.AddSimple(Seq, 0x16, D.DataURI);
+				__Global.AddSimple(Seq, SBASN1.__Global.SB_ASN1_IA5STRING, D.DataURI);
 			if (D.MetaDataAvailable)
 				__Global.AddEncoded(Seq, D.WriteMetadata());
 			byte[] Content = D.Content;
 			if (Content != null && Content.Length > 0)
-				__Global.AddSimple(Seq, 0x04, Content);
+				__Global.AddSimple(Seq, SBASN1.__Global.SB_ASN1_OCTETSTRING, Content);
 			TElASN1ConstrainedTag Evidence = __Global.AddConstrained(Seq, 0xA0);
 			for (int i = 0; i <= D.TimestampCount - 1; i++)
 				__Global.AddEncoded(Evidence, D.WriteTimestampAndCRL(D[i]));

@@ -86,10 +86,10 @@ namespace SBPKCS7
 		/// <summary>
 		/// AlgorithmIdentifier: the OID and, when given, the parameters' encoding.
 		/// </summary>
-		internal static void AddAlgorithm(TElASN1ConstrainedTag Parent, byte[] OID, byte[] Params, byte TagId = 0x30)
+		internal static void AddAlgorithm(TElASN1ConstrainedTag Parent, byte[] OID, byte[] Params, byte TagId = SBASN1.__Global.SB_ASN1_SEQUENCE)
 		{
 			TElASN1ConstrainedTag Seq = AddConstrained(Parent, TagId);
-			AddSimple(Seq, 0x06, OID);
+			AddSimple(Seq, SBASN1.__Global.SB_ASN1_OBJECT, OID);
 			if (Params != null && Params.Length > 0)
 				AddEncoded(Seq, Params);
 		}
@@ -101,7 +101,7 @@ namespace SBPKCS7
 			if (!Tag.IsConstrained)
 				return false;
 			TElASN1ConstrainedTag Seq = (TElASN1ConstrainedTag)Tag;
-			if (Seq.Count < 1 || !Seq.GetField(0).CheckType(0x06, false))
+			if (Seq.Count < 1 || !Seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 				return false;
 			OID = ((TElASN1SimpleTag)Seq.GetField(0)).Content;
 			if (Seq.Count > 1)
@@ -125,7 +125,7 @@ namespace SBPKCS7
 
 		internal static int ReadInteger(TElASN1CustomTag Tag)
 		{
-			if (!Tag.CheckType(0x02, false))
+			if (!Tag.CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false))
 				throw new EElPKCS7Error(SB_PKCS7_ERROR_INVALID_ASN_DATA, "Invalid ASN.1 data");
 			return SBASN1Tree.__Global.ASN1ReadInteger((TElASN1SimpleTag)Tag);
 		}
@@ -136,7 +136,7 @@ namespace SBPKCS7
 		internal static void SaveSignerInfo(TElASN1ConstrainedTag Tag, TElPKCS7Signer Signer)
 		{
 			Tag.Clear();
-			Tag.TagId = 0x30;
+			Tag.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			AddInteger(Tag, Signer.FVersion);
 			Signer.FIssuer.SaveToTag(Tag);
 			AddAlgorithm(Tag, Signer.FDigestAlgorithm, Signer.FDigestAlgorithmParams);
@@ -151,7 +151,7 @@ namespace SBPKCS7
 			if ((Params == null || Params.Length == 0) && Signer.FWriteNullInDigestEncryptionAlgID)
 				Params = new byte[] { 0x05, 0x00 };
 			AddAlgorithm(Tag, Signer.FDigestEncryptionAlgorithm, Params);
-			AddSimple(Tag, 0x04, Signer.FEncryptedDigest);
+			AddSimple(Tag, SBASN1.__Global.SB_ASN1_OCTETSTRING, Signer.FEncryptedDigest);
 			if (Signer.FUnauthenticatedAttributes.Count > 0)
 				SBPKCS7Utils.__Global.SaveAttributes(AddConstrained(Tag, 0xA1), Signer.FUnauthenticatedAttributes, 0xA1);
 		}
@@ -163,7 +163,7 @@ namespace SBPKCS7
 		{
 			int i = 0;
 			byte[] OID, Params;
-			if (!Tag.CheckType(0x30, true) || Tag.Count < 5)
+			if (!Tag.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) || Tag.Count < 5)
 				throw new EElPKCS7Error(SB_PKCS7_ERROR_INVALID_SIGNED_DATA, "Invalid signer info");
 			Signer.FVersion = ReadInteger(Tag.GetField(i++));
 			if (!Signer.FIssuer.LoadFromTag(Tag.GetField(i++)))
@@ -187,7 +187,7 @@ namespace SBPKCS7
 			Signer.FDigestEncryptionAlgorithm = OID;
 			Signer.FDigestEncryptionAlgorithmParams = Params;
 			Signer.FWriteNullInDigestEncryptionAlgID = Params.Length > 0;
-			if (i >= Tag.Count || !Tag.GetField(i).CheckType(0x04, false))
+			if (i >= Tag.Count || !Tag.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false))
 				throw new EElPKCS7Error(SB_PKCS7_ERROR_INVALID_SIGNED_DATA, "Invalid signature value");
 			Signer.FEncryptedDigest = ((TElASN1SimpleTag)Tag.GetField(i++)).Content;
 			Signer.FUnauthenticatedAttributes.Clear();

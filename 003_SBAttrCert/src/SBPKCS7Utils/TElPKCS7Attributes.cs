@@ -106,10 +106,10 @@ namespace SBPKCS7Utils
 			Clear();
 			for (i = 0; i <= Tag.Count - 1; i++)
 			{
-				if (!Tag.GetField(i).CheckType(0x30, true))
+				if (!Tag.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 					return false;
 				TElASN1ConstrainedTag Attr = (TElASN1ConstrainedTag)Tag.GetField(i);
-				if (Attr.Count != 2 || !Attr.GetField(0).CheckType(0x06, false) || !Attr.GetField(1).CheckType(0x31, true))
+				if (Attr.Count != 2 || !Attr.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false) || !Attr.GetField(1).CheckType(0x31, true))
 					return false;
 				Index = Count;
 				Count = Index + 1;

@@ -34,9 +34,9 @@ namespace SBPKCS7Utils
 			TElASN1ConstrainedTag Attr = TElASN1ConstrainedTag.CreateInstance();
 			try
 			{
-				Attr.TagId = 0x30;
+				Attr.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 				TElASN1SimpleTag OIDTag = (TElASN1SimpleTag)Attr.GetField(Attr.AddField(false));
-				OIDTag.TagId = 0x06;
+				OIDTag.TagId = SBASN1.__Global.SB_ASN1_OBJECT;
 				OIDTag.Content = OID;
 				TElASN1ConstrainedTag ValuesTag = (TElASN1ConstrainedTag)Attr.GetField(Attr.AddField(true));
 				ValuesTag.TagId = 0x31;
