@@ -62,7 +62,7 @@ namespace SBAlgorithmIdentifier
 		/// </summary>
 		public static TElAlgorithmIdentifier CreateFromTag(TElASN1ConstrainedTag Tag)
 		{
-			if (Tag == null || !Tag.CheckType(0x30, true) || Tag.Count < 1 || !Tag.GetField(0).CheckType(6, false))
+			if (Tag == null || !Tag.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) || Tag.Count < 1 || !Tag.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 				throw new EElAlgorithmIdentifierError(__Global.SInvalidAlgorithmIdentifer);
 			TElAlgorithmIdentifier Result = CreateForOID(((TElASN1SimpleTag)Tag.GetField(0)).Content);
 			if (!Result.LoadFromTag(Tag))
@@ -123,7 +123,7 @@ namespace SBAlgorithmIdentifier
 
 		public virtual bool LoadFromTag(TElASN1ConstrainedTag Tag)
 		{
-			if (Tag == null || !Tag.CheckType(0x30, true) || Tag.Count < 1 || Tag.Count > 2 || !Tag.GetField(0).CheckType(6, false))
+			if (Tag == null || !Tag.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) || Tag.Count < 1 || Tag.Count > 2 || !Tag.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 				return false;
 			SetOID(((TElASN1SimpleTag)Tag.GetField(0)).Content);
 			return LoadParameters((Tag.Count > 1) ? Tag.GetField(1) : null);
@@ -131,9 +131,9 @@ namespace SBAlgorithmIdentifier
 
 		public virtual void SaveToTag(TElASN1ConstrainedTag Tag)
 		{
-			Tag.TagId = 0x30;
+			Tag.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			TElASN1SimpleTag O = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
-			O.TagId = 6;
+			O.TagId = SBASN1.__Global.SB_ASN1_OBJECT;
 			O.Content = FAlgorithmOID;
 			SaveParameters(Tag);
 		}
@@ -204,7 +204,7 @@ namespace SBAlgorithmIdentifier
 		{
 			TElASN1SimpleTag T = (TElASN1SimpleTag)Parent.GetField(Parent.AddField(false));
 			T.TagId = TagId;
-			if (TagId == 2)
+			if (TagId == SBASN1.__Global.SB_ASN1_INTEGER)
 				__Global.WriteASN1TagData(T, Content);
 			else
 				T.Content = Content;
@@ -214,7 +214,7 @@ namespace SBAlgorithmIdentifier
 		private static TElASN1ConstrainedTag AddSeq(TElASN1ConstrainedTag Parent)
 		{
 			TElASN1ConstrainedTag T = (TElASN1ConstrainedTag)Parent.GetField(Parent.AddField(true));
-			T.TagId = 0x30;
+			T.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			return T;
 		}
 
@@ -251,40 +251,40 @@ namespace SBAlgorithmIdentifier
 				FImplicitCurve = true;
 				return true;
 			}
-			if (Params.CheckType(6, false))
+			if (Params.CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 			{
 				FCurve = ((TElASN1SimpleTag)Params).Content;
 				return true;
 			}
-			if (!Params.CheckType(0x30, true))
+			if (!Params.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 				return false;
 			TElASN1ConstrainedTag Spec = (TElASN1ConstrainedTag)Params;
-			if (Spec.Count < 5 || !Spec.GetField(1).CheckType(0x30, true) || !Spec.GetField(2).CheckType(0x30, true) || !Spec.GetField(3).CheckType(4, false) || !Spec.GetField(4).CheckType(2, false))
+			if (Spec.Count < 5 || !Spec.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) || !Spec.GetField(2).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) || !Spec.GetField(3).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false) || !Spec.GetField(4).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false))
 				return false;
 			FSpecifiedCurve = true;
 			TElASN1ConstrainedTag Field = (TElASN1ConstrainedTag)Spec.GetField(1);
-			if (Field.Count != 2 || !Field.GetField(0).CheckType(6, false))
+			if (Field.Count != 2 || !Field.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 				return false;
 			byte[] FieldOID = ((TElASN1SimpleTag)Field.GetField(0)).Content;
-			if (SBUtils.__Global.CompareContent(FieldOID, OIDPrimeField) && Field.GetField(1).CheckType(2, false))
+			if (SBUtils.__Global.CompareContent(FieldOID, OIDPrimeField) && Field.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false))
 			{
 				FFieldType = 24577;
 				FP = __Global.ReadASN1TagData((TElASN1SimpleTag)Field.GetField(1));
 			}
-			else if (SBUtils.__Global.CompareContent(FieldOID, OIDCharTwoField) && Field.GetField(1).CheckType(0x30, true))
+			else if (SBUtils.__Global.CompareContent(FieldOID, OIDCharTwoField) && Field.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				FFieldType = 24578;
 				TElASN1ConstrainedTag Ch = (TElASN1ConstrainedTag)Field.GetField(1);
-				if (Ch.Count != 3 || !Ch.GetField(0).CheckType(2, false) || !Ch.GetField(1).CheckType(6, false))
+				if (Ch.Count != 3 || !Ch.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false) || !Ch.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 					return false;
 				FM = ToInt(__Global.ReadASN1TagData((TElASN1SimpleTag)Ch.GetField(0)));
 				byte[] Basis = ((TElASN1SimpleTag)Ch.GetField(1)).Content;
-				if (SBUtils.__Global.CompareContent(Basis, OIDTpBasis) && Ch.GetField(2).CheckType(2, false))
+				if (SBUtils.__Global.CompareContent(Basis, OIDTpBasis) && Ch.GetField(2).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false))
 				{
 					FK1 = ToInt(__Global.ReadASN1TagData((TElASN1SimpleTag)Ch.GetField(2)));
 					FK2 = FK3 = 0;
 				}
-				else if (SBUtils.__Global.CompareContent(Basis, OIDPpBasis) && Ch.GetField(2).CheckType(0x30, true) && ((TElASN1ConstrainedTag)Ch.GetField(2)).Count == 3)
+				else if (SBUtils.__Global.CompareContent(Basis, OIDPpBasis) && Ch.GetField(2).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) && ((TElASN1ConstrainedTag)Ch.GetField(2)).Count == 3)
 				{
 					TElASN1ConstrainedTag Ks = (TElASN1ConstrainedTag)Ch.GetField(2);
 					FK1 = ToInt(__Global.ReadASN1TagData((TElASN1SimpleTag)Ks.GetField(0)));
@@ -297,12 +297,12 @@ namespace SBAlgorithmIdentifier
 			else
 				return false;
 			TElASN1ConstrainedTag Curve = (TElASN1ConstrainedTag)Spec.GetField(2);
-			if (Curve.Count < 2 || !Curve.GetField(0).CheckType(4, false) || !Curve.GetField(1).CheckType(4, false))
+			if (Curve.Count < 2 || !Curve.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false) || !Curve.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false))
 				return false;
 			FA = ((TElASN1SimpleTag)Curve.GetField(0)).Content;
 			FB = ((TElASN1SimpleTag)Curve.GetField(1)).Content;
 			FSeed = new byte[0];
-			if (Curve.Count > 2 && Curve.GetField(2).CheckType(3, false))
+			if (Curve.Count > 2 && Curve.GetField(2).CheckType(SBASN1.__Global.SB_ASN1_BIT_STRING, false))
 			{
 				byte[] Bits = ((TElASN1SimpleTag)Curve.GetField(2)).Content;
 				FSeed = (Bits.Length > 0) ? SBUtils.__Global.CloneArray(Bits, 1, Bits.Length - 1) : Bits;
@@ -318,7 +318,7 @@ namespace SBAlgorithmIdentifier
 				FY = SBUtils.__Global.CloneArray(FBase, 1 + L, L);
 			}
 			FN = __Global.ReadASN1TagData((TElASN1SimpleTag)Spec.GetField(4));
-			FH = (Spec.Count > 5 && Spec.GetField(5).CheckType(2, false)) ? ToInt(__Global.ReadASN1TagData((TElASN1SimpleTag)Spec.GetField(5))) : 1;
+			FH = (Spec.Count > 5 && Spec.GetField(5).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false)) ? ToInt(__Global.ReadASN1TagData((TElASN1SimpleTag)Spec.GetField(5))) : 1;
 			return true;
 		}
 
@@ -331,45 +331,45 @@ namespace SBAlgorithmIdentifier
 			}
 			if (!FSpecifiedCurve)
 			{
-				AddSimple(Seq, 6, FCurve);
+				AddSimple(Seq, SBASN1.__Global.SB_ASN1_OBJECT, FCurve);
 				return;
 			}
 			TElASN1ConstrainedTag Spec = AddSeq(Seq);
-			AddSimple(Spec, 2, new byte[] { 1 });
+			AddSimple(Spec, SBASN1.__Global.SB_ASN1_INTEGER, new byte[] { 1 });
 			TElASN1ConstrainedTag Field = AddSeq(Spec);
 			if (FFieldType == 24578)
 			{
-				AddSimple(Field, 6, OIDCharTwoField);
+				AddSimple(Field, SBASN1.__Global.SB_ASN1_OBJECT, OIDCharTwoField);
 				TElASN1ConstrainedTag Ch = AddSeq(Field);
-				AddSimple(Ch, 2, IntBytes(FM));
+				AddSimple(Ch, SBASN1.__Global.SB_ASN1_INTEGER, IntBytes(FM));
 				if (FK2 == 0 && FK3 == 0)
 				{
-					AddSimple(Ch, 6, OIDTpBasis);
-					AddSimple(Ch, 2, IntBytes(FK1));
+					AddSimple(Ch, SBASN1.__Global.SB_ASN1_OBJECT, OIDTpBasis);
+					AddSimple(Ch, SBASN1.__Global.SB_ASN1_INTEGER, IntBytes(FK1));
 				}
 				else
 				{
-					AddSimple(Ch, 6, OIDPpBasis);
+					AddSimple(Ch, SBASN1.__Global.SB_ASN1_OBJECT, OIDPpBasis);
 					TElASN1ConstrainedTag Ks = AddSeq(Ch);
-					AddSimple(Ks, 2, IntBytes(FK1));
-					AddSimple(Ks, 2, IntBytes(FK2));
-					AddSimple(Ks, 2, IntBytes(FK3));
+					AddSimple(Ks, SBASN1.__Global.SB_ASN1_INTEGER, IntBytes(FK1));
+					AddSimple(Ks, SBASN1.__Global.SB_ASN1_INTEGER, IntBytes(FK2));
+					AddSimple(Ks, SBASN1.__Global.SB_ASN1_INTEGER, IntBytes(FK3));
 				}
 			}
 			else
 			{
-				AddSimple(Field, 6, OIDPrimeField);
-				AddSimple(Field, 2, FP);
+				AddSimple(Field, SBASN1.__Global.SB_ASN1_OBJECT, OIDPrimeField);
+				AddSimple(Field, SBASN1.__Global.SB_ASN1_INTEGER, FP);
 			}
 			TElASN1ConstrainedTag Curve = AddSeq(Spec);
-			AddSimple(Curve, 4, FA);
-			AddSimple(Curve, 4, FB);
+			AddSimple(Curve, SBASN1.__Global.SB_ASN1_OCTETSTRING, FA);
+			AddSimple(Curve, SBASN1.__Global.SB_ASN1_OCTETSTRING, FB);
 			if (FSeed != null && FSeed.Length > 0)
-				AddSimple(Curve, 3, SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, FSeed));
-			AddSimple(Spec, 4, EncodedBase());
-			AddSimple(Spec, 2, FN);
+				AddSimple(Curve, SBASN1.__Global.SB_ASN1_BIT_STRING, SBUtils.__Global.SBConcatArrays(new byte[] { 0 }, FSeed));
+			AddSimple(Spec, SBASN1.__Global.SB_ASN1_OCTETSTRING, EncodedBase());
+			AddSimple(Spec, SBASN1.__Global.SB_ASN1_INTEGER, FN);
 			if (FH > 0)
-				AddSimple(Spec, 2, IntBytes(FH));
+				AddSimple(Spec, SBASN1.__Global.SB_ASN1_INTEGER, IntBytes(FH));
 		}
 
 		public byte[] Curve { get { return FCurve; } set { FCurve = SBUtils.__Global.CloneArray(value); } }
@@ -431,7 +431,7 @@ namespace SBAlgorithmIdentifier
 		{
 			if (SBUtils.__Global.CompareContent(FAlgorithmOID, SBConstants.__Global.SB_OID_ECDSA_SPECIFIED))
 			{
-				if (Params == null || !Params.CheckType(0x30, true))
+				if (Params == null || !Params.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 					return false;
 				TElAlgorithmIdentifier Hash = CreateFromTag((TElASN1ConstrainedTag)Params);
 				FHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Hash.AlgorithmOID);
@@ -444,9 +444,9 @@ namespace SBAlgorithmIdentifier
 			if (SBUtils.__Global.CompareContent(FAlgorithmOID, SBConstants.__Global.SB_OID_ECDSA_SPECIFIED))
 			{
 				TElASN1ConstrainedTag Hash = (TElASN1ConstrainedTag)Seq.GetField(Seq.AddField(true));
-				Hash.TagId = 0x30;
+				Hash.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 				TElASN1SimpleTag O = (TElASN1SimpleTag)Hash.GetField(Hash.AddField(false));
-				O.TagId = 6;
+				O.TagId = SBASN1.__Global.SB_ASN1_OBJECT;
 				O.Content = SBConstants.__Global.GetOIDByHashAlgorithm(FHashAlgorithm);
 			}
 		}
@@ -477,11 +477,11 @@ namespace SBAlgorithmIdentifier
 			FPublicKeyParamSet = FDigestParamSet = FEncryptionParamSet = new byte[0];
 			if (Params == null || Params.CheckType(5, false))
 				return true;
-			if (!Params.CheckType(0x30, true))
+			if (!Params.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 				return false;
 			TElASN1ConstrainedTag S = (TElASN1ConstrainedTag)Params;
 			for (int i = 0; i < S.Count; i++)
-				if (!S.GetField(i).CheckType(6, false))
+				if (!S.GetField(i).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 					return false;
 			if (S.Count < 2 || S.Count > 3)
 				return false;
@@ -497,13 +497,13 @@ namespace SBAlgorithmIdentifier
 			if (FPublicKeyParamSet == null || FPublicKeyParamSet.Length == 0)
 				return;
 			TElASN1ConstrainedTag S = (TElASN1ConstrainedTag)Seq.GetField(Seq.AddField(true));
-			S.TagId = 0x30;
+			S.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			foreach (byte[] V in new byte[][] { FPublicKeyParamSet, FDigestParamSet, FEncryptionParamSet })
 			{
 				if (V == null || V.Length == 0)
 					continue;
 				TElASN1SimpleTag O = (TElASN1SimpleTag)S.GetField(S.AddField(false));
-				O.TagId = 6;
+				O.TagId = SBASN1.__Global.SB_ASN1_OBJECT;
 				O.Content = V;
 			}
 		}
@@ -556,10 +556,10 @@ namespace SBAlgorithmIdentifier
 			FP = FQ = FG = new byte[0];
 			if (Params == null || Params.CheckType(5, false))
 				return true;
-			if (!Params.CheckType(0x30, true))
+			if (!Params.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 				return false;
 			TElASN1ConstrainedTag S = (TElASN1ConstrainedTag)Params;
-			if (S.Count != 3 || !S.GetField(0).CheckType(2, false) || !S.GetField(1).CheckType(2, false) || !S.GetField(2).CheckType(2, false))
+			if (S.Count != 3 || !S.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false) || !S.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false) || !S.GetField(2).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false))
 				return false;
 			FP = __Global.ReadASN1TagData((TElASN1SimpleTag)S.GetField(0));
 			FQ = __Global.ReadASN1TagData((TElASN1SimpleTag)S.GetField(1));
@@ -572,11 +572,11 @@ namespace SBAlgorithmIdentifier
 			if (FP.Length == 0)
 				return;
 			TElASN1ConstrainedTag S = (TElASN1ConstrainedTag)Seq.GetField(Seq.AddField(true));
-			S.TagId = 0x30;
+			S.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			foreach (byte[] V in new byte[][] { FP, FQ, FG })
 			{
 				TElASN1SimpleTag I = (TElASN1SimpleTag)S.GetField(S.AddField(false));
-				I.TagId = 2;
+				I.TagId = SBASN1.__Global.SB_ASN1_INTEGER;
 				__Global.WriteASN1TagData(I, V);
 			}
 		}

@@ -73,7 +73,7 @@ namespace SBCryptoProvBuiltInPKI
 			Body = SBUtils.__Global.SBConcatArrays(Body, TElBuiltInRSACryptoKey.DerInt(FY));
 			if (Secret)
 				Body = SBUtils.__Global.SBConcatArrays(Body, TElBuiltInRSACryptoKey.DerInt(FX));
-			return SBASN1.__Global.WritePrimitive(0x30, Body);
+			return SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, Body);
 		}
 
 		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)

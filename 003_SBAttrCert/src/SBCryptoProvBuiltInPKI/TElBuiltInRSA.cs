@@ -53,12 +53,12 @@ namespace SBCryptoProvBuiltInPKI
 		{
 			int Pos = Index, End = Index + Size;
 			int Len;
-			if (!ReadHeader(Buf, ref Pos, End, 0x30, out Len) || Pos + Len != End)
+			if (!ReadHeader(Buf, ref Pos, End, SBASN1.__Global.SB_ASN1_SEQUENCE, out Len) || Pos + Len != End)
 				return null;
 			System.Collections.Generic.List<BigInteger> R = new System.Collections.Generic.List<BigInteger>();
 			while (Pos < End)
 			{
-				if (!ReadHeader(Buf, ref Pos, End, 2, out Len))
+				if (!ReadHeader(Buf, ref Pos, End, SBASN1.__Global.SB_ASN1_INTEGER, out Len))
 					return null;
 				R.Add(Int(Buf, Pos, Len));
 				Pos += Len;
@@ -150,7 +150,7 @@ namespace SBCryptoProvBuiltInPKI
 
 		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
 		{
-			Export(SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(DerInt(FN), DerInt(FE))), ref Buffer, StartIndex, ref Size);
+			Export(SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, SBUtils.__Global.SBConcatArrays(DerInt(FN), DerInt(FE))), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null)
@@ -158,7 +158,7 @@ namespace SBCryptoProvBuiltInPKI
 			byte[] Body = DerInt(BigInteger.Zero);
 			foreach (BigInteger V in new[] { FN, FE, FD, FP, FQ, FDP, FDQ, FQInv })
 				Body = SBUtils.__Global.SBConcatArrays(Body, DerInt(V));
-			Export(SBASN1.__Global.WritePrimitive(0x30, Body), ref Buffer, StartIndex, ref Size);
+			Export(SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, Body), ref Buffer, StartIndex, ref Size);
 		}
 
 		public override TElCustomCryptoKey Clone(TElCPParameters Params = null)

@@ -17,7 +17,7 @@ namespace SBDSA
 		public static bool EncodeSignature(byte[] R, byte[] S, ref byte[] Sig, ref int Size)
 		{
 			byte[] Body = SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(R), SBASN1.__Global.WriteInteger(S));
-			byte[] All = SBASN1.__Global.WritePrimitive(0x30, Body);
+			byte[] All = SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, Body);
 			if (Sig == null || Size < All.Length || Sig.Length < All.Length)
 			{
 				Size = All.Length;
@@ -61,10 +61,10 @@ namespace SBDSA
 			if (Sig == null)
 				return false;
 			int Pos = 0, SeqStart, SeqLen, RStart, RLen, SStart, SLen;
-			if (!ReadTLV(Sig, ref Pos, 0x30, out SeqStart, out SeqLen) || Pos != Sig.Length)
+			if (!ReadTLV(Sig, ref Pos, SBASN1.__Global.SB_ASN1_SEQUENCE, out SeqStart, out SeqLen) || Pos != Sig.Length)
 				return false;
 			Pos = SeqStart;
-			if (!ReadTLV(Sig, ref Pos, 2, out RStart, out RLen) || !ReadTLV(Sig, ref Pos, 2, out SStart, out SLen) || Pos != SeqStart + SeqLen)
+			if (!ReadTLV(Sig, ref Pos, SBASN1.__Global.SB_ASN1_INTEGER, out RStart, out RLen) || !ReadTLV(Sig, ref Pos, SBASN1.__Global.SB_ASN1_INTEGER, out SStart, out SLen) || Pos != SeqStart + SeqLen)
 				return false;
 			while (RLen > 1 && Sig[RStart] == 0) { RStart++; RLen--; }
 			while (SLen > 1 && Sig[SStart] == 0) { SStart++; SLen--; }

@@ -144,10 +144,10 @@ namespace SBECDSA
 			SBECCommon.__Global.TNamedCurve C = SBECCommon.__Global.FindCurve(Curve);
 			if (C == null || D == null || D.Length == 0)
 				return false;
-			byte[] Body = SBUtils.__Global.SBConcatArrays(new byte[] { 2, 1, 1 }, SBASN1.__Global.WritePrimitive(4, D), SBASN1.__Global.WritePrimitive(0xA0, SBASN1.__Global.WritePrimitive(6, C.OID)));
+			byte[] Body = SBUtils.__Global.SBConcatArrays(new byte[] { 2, 1, 1 }, SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_OCTETSTRING, D), SBASN1.__Global.WritePrimitive(0xA0, SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_OBJECT, C.OID)));
 			if (Qx != null && Qx.Length > 0 && Qy != null && Qy.Length > 0)
-				Body = SBUtils.__Global.SBConcatArrays(Body, SBASN1.__Global.WritePrimitive(0xA1, SBASN1.__Global.WritePrimitive(3, SBUtils.__Global.SBConcatArrays(0, 4, SBUtils.__Global.SBConcatArrays(Qx, Qy)))));
-			byte[] All = SBASN1.__Global.WritePrimitive(0x30, Body);
+				Body = SBUtils.__Global.SBConcatArrays(Body, SBASN1.__Global.WritePrimitive(0xA1, SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_BIT_STRING, SBUtils.__Global.SBConcatArrays(0, 4, SBUtils.__Global.SBConcatArrays(Qx, Qy)))));
+			byte[] All = SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, Body);
 			if (!SBECCommon.__Global.Fits(OutBuffer, OutSize, All.Length))
 			{
 				OutSize = All.Length;

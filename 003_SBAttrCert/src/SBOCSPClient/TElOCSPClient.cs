@@ -83,18 +83,18 @@ namespace SBOCSPClient
 						Issuer = FIssuerCertStorage[i];
 					if (Issuer == null)
 						return SBOCSPClient.__Global.SB_OCSP_ERROR_NO_CERTIFICATES;
-					byte[] CertID = SBOCSPClient.__Global.WriteTLV(0x30, SBOCSPClient.__Global.Concat(new byte[][] {
-						SBOCSPClient.__Global.WriteTLV(0x30, SBOCSPClient.__Global.Concat(new byte[][] {
-							SBOCSPClient.__Global.WriteTLV(0x06, SBOCSPClient.__Global.OID_SHA1), new byte[] { 0x05, 0x00 } })),
-						SBOCSPClient.__Global.WriteTLV(0x04, Hash.ComputeHash(Issuer.WriteSubject())),
-						SBOCSPClient.__Global.WriteTLV(0x04, Hash.ComputeHash(Issuer.FtbsCertificate.SubjectPublicKeyInfo.RawData)),
-						SBOCSPClient.__Global.WriteTLV(0x02, SBX509.__Global.GetOriginalSerialNumber(Cert)) }));
-					byte[] Req = SBOCSPClient.__Global.WriteTLV(0x30, CertID);
+					byte[] CertID = SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_SEQUENCE, SBOCSPClient.__Global.Concat(new byte[][] {
+						SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_SEQUENCE, SBOCSPClient.__Global.Concat(new byte[][] {
+							SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_OBJECT, SBOCSPClient.__Global.OID_SHA1), new byte[] { 0x05, 0x00 } })),
+						SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_OCTETSTRING, Hash.ComputeHash(Issuer.WriteSubject())),
+						SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_OCTETSTRING, Hash.ComputeHash(Issuer.FtbsCertificate.SubjectPublicKeyInfo.RawData)),
+						SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_INTEGER, SBX509.__Global.GetOriginalSerialNumber(Cert)) }));
+					byte[] Req = SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_SEQUENCE, CertID);
 					RequestList.Write(Req, 0, Req.Length);
 				}
 			}
-			byte[] TBSRequest = SBOCSPClient.__Global.WriteTLV(0x30, SBOCSPClient.__Global.WriteTLV(0x30, RequestList.ToArray()));
-			Request = SBOCSPClient.__Global.WriteTLV(0x30, TBSRequest);
+			byte[] TBSRequest = SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_SEQUENCE, SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_SEQUENCE, RequestList.ToArray()));
+			Request = SBOCSPClient.__Global.WriteTLV(SBASN1.__Global.SB_ASN1_SEQUENCE, TBSRequest);
 			return 0;
 		}
 

@@ -35,10 +35,10 @@ namespace SBPublicKeyCrypto
 		private static byte[] Unwrap(byte[] Buffer, int Index, int Size)
 		{
 			SBASN1Tree.TElASN1ConstrainedTag Root = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
-			if (Root.LoadFromBuffer(SBUtils.__Global.CloneArray(Buffer, Index, Size)) && Root.Count == 1 && Root.GetField(0).CheckType(0x30, true))
+			if (Root.LoadFromBuffer(SBUtils.__Global.CloneArray(Buffer, Index, Size)) && Root.Count == 1 && Root.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 			{
 				SBASN1Tree.TElASN1ConstrainedTag Spki = (SBASN1Tree.TElASN1ConstrainedTag)Root.GetField(0);
-				if (Spki.Count == 2 && Spki.GetField(0).CheckType(0x30, true) && Spki.GetField(1).CheckType(3, false))
+				if (Spki.Count == 2 && Spki.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) && Spki.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_BIT_STRING, false))
 				{
 					byte[] Bits = ((SBASN1Tree.TElASN1SimpleTag)Spki.GetField(1)).Content;
 					return SBUtils.__Global.CloneArray(Bits, 1, Bits.Length - 1);
@@ -58,7 +58,7 @@ namespace SBPublicKeyCrypto
 		/// </summary>
 		public void LoadPublic(byte[] Modulus, int ModulusIndex, int ModulusSize, byte[] Exponent, int ExponentIndex, int ExponentSize)
 		{
-			byte[] Key = SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(SBUtils.__Global.CloneArray(Modulus, ModulusIndex, ModulusSize)), SBASN1.__Global.WriteInteger(SBUtils.__Global.CloneArray(Exponent, ExponentIndex, ExponentSize))));
+			byte[] Key = SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(SBUtils.__Global.CloneArray(Modulus, ModulusIndex, ModulusSize)), SBASN1.__Global.WriteInteger(SBUtils.__Global.CloneArray(Exponent, ExponentIndex, ExponentSize))));
 			FKey.ImportPublic(Key, 0, Key.Length, null);
 		}
 
@@ -188,7 +188,7 @@ namespace SBPublicKeyCrypto
 		{
 			if (Size < 2 || Buffer[Index] != 2)
 				throw new EElPublicKeyCryptoError(__Global.SInvalidPublicKey);
-			byte[] Key = SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(FP), SBASN1.__Global.WriteInteger(FQ), SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(FG), SBUtils.__Global.CloneArray(Buffer, Index, Size))));
+			byte[] Key = SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(FP), SBASN1.__Global.WriteInteger(FQ), SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(FG), SBUtils.__Global.CloneArray(Buffer, Index, Size))));
 			FKey.ImportPublic(Key, 0, Key.Length, null);
 		}
 

@@ -14,7 +14,7 @@ namespace SBRDN
 		public bool LoadFromTag(TElASN1ConstrainedTag Tag, bool IgnoreTopSequence = false)
 		{
 			Clear();
-			if (Tag == null || (!IgnoreTopSequence && !Tag.CheckType(0x30, true)))
+			if (Tag == null || (!IgnoreTopSequence && !Tag.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true)))
 				return false;
 			for (int i = 0; i < Tag.Count; i++)
 			{
@@ -23,10 +23,10 @@ namespace SBRDN
 				TElASN1ConstrainedTag RdnSet = (TElASN1ConstrainedTag)Tag.GetField(i);
 				for (int j = 0; j < RdnSet.Count; j++)
 				{
-					if (!RdnSet.GetField(j).CheckType(0x30, true))
+					if (!RdnSet.GetField(j).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 						return false;
 					TElASN1ConstrainedTag Atv = (TElASN1ConstrainedTag)RdnSet.GetField(j);
-					if (Atv.Count != 2 || !Atv.GetField(0).CheckType(6, false))
+					if (Atv.Count != 2 || !Atv.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
 						return false;
 					byte[] OID = ((TElASN1SimpleTag)Atv.GetField(0)).Content;
 					int Index;
@@ -53,7 +53,7 @@ namespace SBRDN
 		/// </summary>
 		public void SaveToTag(TElASN1ConstrainedTag Tag)
 		{
-			Tag.TagId = 0x30;
+			Tag.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 			System.Collections.Generic.List<int> Groups = new System.Collections.Generic.List<int>();
 			for (int i = 0; i < Count; i++)
 				if (!Groups.Contains(get_Groups(i)))
@@ -67,9 +67,9 @@ namespace SBRDN
 					if (get_Groups(i) != Group)
 						continue;
 					TElASN1ConstrainedTag Atv = (TElASN1ConstrainedTag)RdnSet.GetField(RdnSet.AddField(true));
-					Atv.TagId = 0x30;
+					Atv.TagId = SBASN1.__Global.SB_ASN1_SEQUENCE;
 					TElASN1SimpleTag OIDTag = (TElASN1SimpleTag)Atv.GetField(Atv.AddField(false));
-					OIDTag.TagId = 6;
+					OIDTag.TagId = SBASN1.__Global.SB_ASN1_OBJECT;
 					OIDTag.Content = get_OIDs(i);
 					TElASN1SimpleTag Value = (TElASN1SimpleTag)Atv.GetField(Atv.AddField(false));
 					if (get_Tags(i) == 0)

@@ -39,7 +39,7 @@ namespace SBX509
 				return SB_X509_ERROR_UNSUPPORTED_KEY;
 			RSAParameters P = Rsa.ExportParameters(true);
 			// The secret form of an RSA key is the PKCS #1 RSAPrivateKey.
-			byte[] Der = SBASN1.__Global.WritePrimitive(0x30, SBUtils.__Global.SBConcatArrays(
+			byte[] Der = SBASN1.__Global.WritePrimitive(SBASN1.__Global.SB_ASN1_SEQUENCE, SBUtils.__Global.SBConcatArrays(
 				SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(new byte[] { 0 }), SBASN1.__Global.WriteInteger(P.Modulus), SBASN1.__Global.WriteInteger(P.Exponent)),
 				SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(P.D), SBASN1.__Global.WriteInteger(P.P), SBASN1.__Global.WriteInteger(P.Q)),
 				SBUtils.__Global.SBConcatArrays(SBASN1.__Global.WriteInteger(P.DP), SBASN1.__Global.WriteInteger(P.DQ), SBASN1.__Global.WriteInteger(P.InverseQ))));
@@ -76,7 +76,7 @@ namespace SBX509
 			byte[] Data;
 			try
 			{
-				if (!Root.LoadFromBuffer(SBUtils.__Global.CloneArray(Secret, 0, SecretSize)) || (Root.Count != 1) || !Root.GetField(0).CheckType(0x30, true))
+				if (!Root.LoadFromBuffer(SBUtils.__Global.CloneArray(Secret, 0, SecretSize)) || (Root.Count != 1) || !Root.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
 				{
 					Size = 0;
 					return SB_X509_ERROR_UNSUPPORTED_KEY;
