@@ -252,19 +252,16 @@ namespace SBPKCS7
             byte[] Result = null;
             try
             {
-                SBASN1Tree.TElASN1ConstrainedTag SetTag = RootTag; // the elements are loaded as fields of the SEQUENCE itself
-                SetTag.TagId = 48;
                 byte[] EncodedObj = Ts.EncodedTimestamp;
                 // The encoded timestamp is parsed as a single ASN.1 element and becomes the first
                 // field. If EncodedTimestamp is null, a length of zero is passed.
-                SetTag.LoadFromBufferSingle(EncodedObj, 0, (EncodedObj != null) ? EncodedObj.Length : 0);
+                RootTag.LoadFromBufferSingle(EncodedObj, 0, (EncodedObj != null) ? EncodedObj.Length : 0);
                 // The CRL field is added only when EncodedCRL is non-empty, so an entry without a
                 // CRL has a single field.
                 if (((Ts.EncodedCRL != null) ? Ts.EncodedCRL.Length : 0) > 0)
                 {
                     EncodedObj = Ts.EncodedCRL;
-                    SetTag = RootTag;
-                    SetTag.LoadFromBufferSingle(EncodedObj, 0, (EncodedObj != null) ? EncodedObj.Length : 0);
+                    RootTag.LoadFromBufferSingle(EncodedObj, 0, (EncodedObj != null) ? EncodedObj.Length : 0);
                 }
 
                 int Len = 0;
