@@ -105,9 +105,7 @@ namespace SBDictionary
 				}
 				while (I != stop_);
 			}
-			TElDictionaryEntry[] tempResizeArray_ = FEntries;
-			SBUtils.__Global.SetLength(ref tempResizeArray_, Size);
-			FEntries = (TElDictionaryEntry[])tempResizeArray_;
+			SBUtils.__Global.SetLength(ref FEntries, Size);
 
 			stop_ = Size - 1;
 			I = 0;
@@ -186,9 +184,7 @@ namespace SBDictionary
 			int i = 0;
 			int Old = (FBuckets == null ? 0 : FBuckets.Length);
 			SBUtils.__Global.SetLength(ref FBuckets, NewSize);
-			TElDictionaryEntry[] tempResizeArray_ = FEntries;
-			SBUtils.__Global.SetLength(ref tempResizeArray_, NewSize);
-			FEntries = ((TElDictionaryEntry[])tempResizeArray_);
+			SBUtils.__Global.SetLength(ref FEntries, NewSize);
 			int d = NewSize - 1;
 			i = 0;
 			if (i <= d)
@@ -499,9 +495,7 @@ namespace SBDictionary
 			else
 			{
 				SBUtils.__Global.SetLength(ref FBuckets, 0);
-				TElDictionaryEntry[] tempResizeArray_ = FEntries;
-				SBUtils.__Global.SetLength(ref tempResizeArray_, 0);
-				FEntries = ((TElDictionaryEntry[])tempResizeArray_);
+				SBUtils.__Global.SetLength(ref FEntries, 0);
 			}
 		}
 
@@ -527,9 +521,7 @@ namespace SBDictionary
 				while (I != stop_);
 			}
 			SBUtils.__Global.SetLength(ref FBuckets, 0);
-			TElDictionaryEntry[] tempResizeArray_ = FEntries;
-			SBUtils.__Global.SetLength(ref tempResizeArray_, 0);
-			FEntries = ((TElDictionaryEntry[])tempResizeArray_);
+			SBUtils.__Global.SetLength(ref FEntries, 0);
 			FCount = 0;
 
 			base.Destroy();
