@@ -103,7 +103,7 @@ namespace SBPublicKeyCrypto
 			// The GOST 2001 key (24, 29706) and GOST R 34.11-94 with GOST R 34.10-2001 (26).
 			protected internal override bool IsAlgorithmSupported(int Alg)
 			{
-				return Alg == GOST2001Algorithm || Alg == 24 || Alg == 26;
+				return Alg == GOST2001Algorithm || Alg == SBConstants.__Global.SB_CERT_ALGORITHM_GOST_R3410_2001 || Alg == 26;
 			}
 
 			protected internal override bool IsAlgorithmSupported(byte[] OID)
