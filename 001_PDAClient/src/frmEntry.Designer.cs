@@ -157,7 +157,7 @@ namespace PDAClient {
     		// lblPkSize
     		// 
     		this.lblPkSize.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold);
-    		this.lblPkSize.Location = new System.Drawing.Point(192, DESCRIPTION_MAX_LENGTH);
+    		this.lblPkSize.Location = new System.Drawing.Point(192, 35);
     		this.lblPkSize.Name = "lblPkSize";
     		this.lblPkSize.Size = new System.Drawing.Size(34, 16);
     		this.lblPkSize.Text = "PkSz";
@@ -354,7 +354,7 @@ namespace PDAClient {
     		// lblID
     		// 
     		this.lblID.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold);
-    		this.lblID.Location = new System.Drawing.Point(0, DESCRIPTION_MAX_LENGTH);
+    		this.lblID.Location = new System.Drawing.Point(0, 35);
     		this.lblID.Name = "lblID";
     		this.lblID.Size = new System.Drawing.Size(32, 16);
     		this.lblID.Text = "ID";
@@ -570,7 +570,7 @@ namespace PDAClient {
     		this.cboSubDept.Font = new System.Drawing.Font("Courier New", 9F, System.Drawing.FontStyle.Regular);
     		this.cboSubDept.Location = new System.Drawing.Point(192, 152);
     		this.cboSubDept.Name = "cboSubDept";
-    		this.cboSubDept.Size = new System.Drawing.Size(DELETE_KEY, 20);
+    		this.cboSubDept.Size = new System.Drawing.Size(127, 20);
     		this.cboSubDept.TabIndex = 15;
     		this.cboSubDept.EnabledChanged += new System.EventHandler(this.cboSubDept_EnabledChanged);
     		this.cboSubDept.LostFocus += new System.EventHandler(this.cboSubDept_LostFocus);
