@@ -252,7 +252,7 @@ public class PendingCommands : IDisposable
     public bool Flag_DoNotProcessMessage = false;
 
     public static System.IO.FileStream fsWriteText;
-    public static int recsRd = (int)0;
+    public static int recsRd = 0;
 
     public static NetworkStream theN_Stream;
 

@@ -142,8 +142,8 @@ namespace PDAClient.Printing
 
             // Both wrap settings share the 374-dot line width. The first uses the large font and
             // the second the smaller one, allowing up to three lines.
-            HHSUtils2.PrintLabelWrap plw1 = new HHSUtils2.PrintLabelWrap((uint)24, (uint)1, (374), true); 
-            HHSUtils2.PrintLabelWrap plw2 = new HHSUtils2.PrintLabelWrap((uint)12 , (uint)3, (374), true); 
+            HHSUtils2.PrintLabelWrap plw1 = new HHSUtils2.PrintLabelWrap(24, 1, 374, true); 
+            HHSUtils2.PrintLabelWrap plw2 = new HHSUtils2.PrintLabelWrap(12, 3, 374, true); 
             List<string> dlines = HHSUtils2.WrapText(plw1, description); 
 
             ByteConverter dlineModeStart = lineDoubleHeightAndWidth;

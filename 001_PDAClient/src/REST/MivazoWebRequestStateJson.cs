@@ -186,7 +186,7 @@ namespace PDAClient.REST
 
             HTTPSClient.UseSocks = false;
             HTTPSClient.UseWebTunneling = false;
-            HTTPSClient.Versions = (short)28;
+            HTTPSClient.Versions = 28;
 
             HTTPSClient.WebTunnelAddress = null;
             HTTPSClient.WebTunnelPassword = null;
