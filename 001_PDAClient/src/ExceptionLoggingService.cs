@@ -288,8 +288,7 @@ namespace PDAClient
         #region supporting private methods
         private string GetLogFolder()
         {
-            string logPath = HHSUtils2.GetLogPath();
-            return logPath;
+            return HHSUtils2.GetLogPath();
         }
         #endregion
     }

@@ -2423,8 +2423,7 @@ namespace PDAClient
                     // The vendor item maps to the inventory row with the same ID and pack size.
                     DataSet ds = ExecuteQuery(ReplaceParameters("SELECT * FROM inventory WHERE ID@ID AND pksize@pksize", 
                             new HHSParameter("@ID", vitem.ItemID).Comparator(), new HHSParameter("@pksize", vitem.PackSize).Comparator()));
-                    var results = PopulateSiteQueryList(ds, false);
-                    return results;
+                    return PopulateSiteQueryList(ds, false);
                 }
                 else
                     return new List<Models.SiteInventory>();

@@ -863,13 +863,12 @@ namespace PDAClient
                     }
                     if (d.Length >= 3)
                     {
-                        const char chr = '0';
                         // A one-digit year is padded ("5" becomes "05"), and any year under three
                         // digits gets the "20" prefix ("24" becomes "2024"). A four-digit year is
                         // kept as typed.
                         if (d[2].Length < 2)
                         {
-                            d[2] = chr + d[2];
+                            d[2] = '0' + d[2];
                         }
                         if (d[2].Length < 3)
                         {

@@ -1720,8 +1720,7 @@ namespace PDAClient.Models
         {
             get { 
                 ExceptionLoggingService.Instance.WriteLog(ExceptionLoggingService.logevent_DEBUG, "ExtCostCalculated calc extcost='" + (string.IsNullOrEmpty(calculated_extended_cost) ? "" : calculated_extended_cost) + "' ext cost='" + (string.IsNullOrEmpty(extended_cost_formatted) ? "" : extended_cost_formatted) + "'");
-                bool b = !string.IsNullOrEmpty(calculated_extended_cost) && !string.IsNullOrEmpty(extended_cost_formatted) && calculated_extended_cost == extended_cost_formatted; 
-                return b; 
+                return !string.IsNullOrEmpty(calculated_extended_cost) && !string.IsNullOrEmpty(extended_cost_formatted) && calculated_extended_cost == extended_cost_formatted; 
             }
         }
 
