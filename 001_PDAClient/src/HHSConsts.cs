@@ -31,8 +31,6 @@ namespace PDAClient
 		public const bool MITIGATION_HIDE_PARENT = false;
 		public const bool DONT_MITIGATE_SMALL_FORMS = true;
 		public const bool EXTRA_FORM_MITIGATION = false;
-		public const bool HHS_103 = true;
-		public const bool HHS_103_LOGGING = false;
 		public static bool USE_MIVAZO = true;
 		public static bool MIVAZO_CONNECTIVITY_PATCH = false;
 		public const bool USE_FLASH_FOR_LOGS = true;
@@ -84,7 +82,6 @@ namespace PDAClient
 
 		public const bool SET_UPC_LOOKEDUP_DEBUGGING = false;
 		public static bool SET_UPC_LOOKEDUP_DEBUGGING_1 = false;
-		public const bool HHS130_DEBUGGING = false;
 		/// <summary>
 		/// Static initializers run when the class is first touched. These timestamps therefore
 		/// start then, not at each scan.
