@@ -13,10 +13,10 @@ namespace TortaVio
 	{
 		#region Member variables and their accessors ....
 		// define constants to be used within the class itself, and for derived class objects ....
-		public const int MAXREAD = 1023;
 		/// <summary>
 		/// Buffer and chunk size used for every network and file read and write.
 		/// </summary>
+		public const int MAXREAD = 1023;
 		public const int MAXCONNRETRY = 10;
 		public const string uDelims = "\n\t\0 "; // Line feed, Tab, End-of-buffer, Space ...
 		public static string FilePath   = "\\";
