@@ -480,8 +480,8 @@ namespace PDAClient
 
         #region text wrapping
         /// <summary>
-        /// Label line layout: each character takes CharWidth + CharSpacing dots of LineWidth,
-        /// at most MaxLines lines; WordWrap breaks at spaces.
+        /// Label line layout: each character takes CharWidth + CharSpacing dots of LineWidth;
+        /// WordWrap breaks at spaces.
         /// </summary>
         public class PrintLabelWrap
         {

@@ -1355,9 +1355,9 @@ public class PendingCommands : IDisposable
     }
     /// <summary>
     /// This is the shared response reader. It stores the result in the caller's flag and also
-    /// returns it. The "RSP" type reads from pRsps, the "IMM" type checks pMsgs, and any other type
-    /// reads from pMsgs. If a communications error is pending, it deinitializes, clears errorFlag
-    /// and returns false. A queue with nothing matching returns false. An empty message is reported
+    /// returns it. The "RSP" type reads from pendingResponses, the "IMM" type checks
+    /// pendingMessages, and any other type reads from pendingMessages. If a communications error
+    /// is pending, it deinitializes, clears errorFlag and returns false. A queue with nothing matching returns false. An empty message is reported
     /// as a failure of the command.
     /// </summary>
     public bool ReadServerCommand(string command, string type, ref bool flag, bool processMessage)
@@ -1383,7 +1383,8 @@ public class PendingCommands : IDisposable
             }
 
             // The "CURRENT" type first looks in the response queue for a message equal to
-            // "CURRENT". If none is found it falls through and reads again, this time from pMsgs.
+            // "CURRENT". If none is found it falls through and reads again, this time from
+            // pendingMessages.
             if (type == "CURRENT")
             {
                 theMessage = TortaVio.Util.getPending(ref TortaVio.Util.pendingResponses, command);
