@@ -367,7 +367,7 @@ namespace PDAClient
                 if (!ignoreBeep)
                 {
                     IXTALIABeep(this.beepExclamation);
-                    IXTALIABeep(this.beep2);
+                    IXTALIABeep(this.beepAsterisk);
                 }
 
                 this.isPackSizeActive = true;
@@ -788,7 +788,7 @@ namespace PDAClient
                         if (!ignoreBeep && !promptedPackSize)
                         {
                             IXTALIABeep(this.beepExclamation);
-                            IXTALIABeep(this.beep2);
+                            IXTALIABeep(this.beepAsterisk);
                             HHSConsts.InScanCycle = false;
                         }
 

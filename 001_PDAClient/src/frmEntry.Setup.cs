@@ -81,7 +81,7 @@ namespace PDAClient
 		private const int DESCRIPTION_MAX_LENGTH = 35;	// description nvarchar(35) in the work tables
 		private const int DELETE_KEY = 127;
 		private uint beepExclamation = 0x30;		// MB_ICONEXCLAMATION
-		private uint beep2 = 0x40;				// MB_ICONASTERISK
+		private uint beepAsterisk = 0x40;			// MB_ICONASTERISK
 		private string upcpluCodeType = "UPC/PLU";
 		private string validPackSizeRange = "Please enter a pack size between 1 and 32767.";
 		private string defDeptOnly = "0";

@@ -364,7 +364,7 @@ namespace PDAClient
                     HHSConsts.ReadNotifyPending = false;
                     obsID.ProcessChange(bsea.Data);
                     IXTALIABeep(beepExclamation);
-                    IXTALIABeep(beep2);
+                    IXTALIABeep(beepAsterisk);
                     // Focus goes to the size box when the pack size is unset (below 1), or when
                     // the ID differs from the UPC and the pack size is still 1. A pack size of 1
                     // is cleared so the user has to enter it.

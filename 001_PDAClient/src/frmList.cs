@@ -366,10 +366,10 @@ namespace PDAClient
 				scanResult = args.Data;
 				Invoke((EventHandler)delegate { this.txtFindUPC.Text = scanResult; });
                 // Both values go to the same beep call, so the device beeps twice on a good scan.
-                const uint beepFreq = 0x30;		// Good Scan Frequency
-                const uint beepLen = 0x40;		// Good Scan Length
-                IXTALIABeep(beepFreq);
-                IXTALIABeep(beepLen);
+                const uint beepExclamation = 0x30;		// MB_ICONEXCLAMATION
+                const uint beepAsterisk = 0x40;		// MB_ICONASTERISK
+                IXTALIABeep(beepExclamation);
+                IXTALIABeep(beepAsterisk);
                 // Invoke is used because the scan event may be raised off the UI thread.
                 Invoke((EventHandler)btnFind_Click);
 			}

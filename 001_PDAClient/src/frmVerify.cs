@@ -643,8 +643,8 @@ namespace PDAClient
 				int iSelectedSite = HHSUtils2.TryConvertToInt32(SiteNo);
                 if (currentUPC != null && currentUPC != "") 
 				{
-                    UInt32 uiShort = Convert.ToUInt32(0x00000030);
-                    UInt32 uiHigh = Convert.ToUInt32(0x00000040);
+                    UInt32 beepExclamation = Convert.ToUInt32(0x00000030);
+                    UInt32 beepAsterisk = Convert.ToUInt32(0x00000040);
 
                     sqUPC = new SiteInventory();
 					sqUPC.UPC = currentUPC;
@@ -703,10 +703,10 @@ namespace PDAClient
 					{
 						// The alternating four-beep pattern tells the user the item was not found.
 						// A found item gets two beeps.
-						IXTALIABeep(uiShort);
-						IXTALIABeep(uiHigh);
-						IXTALIABeep(uiShort);
-						IXTALIABeep(uiHigh);
+						IXTALIABeep(beepExclamation);
+						IXTALIABeep(beepAsterisk);
+						IXTALIABeep(beepExclamation);
+						IXTALIABeep(beepAsterisk);
 						txtDesc.Text = "ITEM NOT FOUND";
 						txtDesc.ForeColor = Color.Red;
 						txtID.Text = "";
@@ -719,8 +719,8 @@ namespace PDAClient
 					}
 					else
 					{
-						IXTALIABeep(uiShort);
-						IXTALIABeep(uiHigh);
+						IXTALIABeep(beepExclamation);
+						IXTALIABeep(beepAsterisk);
 						
 						txtID.Text = sqUPC.ID;
 						txtDesc.Text = sqUPC.Description;
