@@ -643,8 +643,8 @@ namespace PDAClient
 				int iSelectedSite = HHSUtils2.TryConvertToInt32(SiteNo);
                 if (currentUPC != null && currentUPC != "") 
 				{
-                    UInt32 beepExclamation = Convert.ToUInt32(0x00000030);
-                    UInt32 beepAsterisk = Convert.ToUInt32(0x00000040);
+                    UInt32 beepExclamation = 0x00000030;
+                    UInt32 beepAsterisk = 0x00000040;
 
                     sqUPC = new SiteInventory();
 					sqUPC.UPC = currentUPC;
