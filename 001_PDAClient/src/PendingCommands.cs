@@ -1357,8 +1357,8 @@ public class PendingCommands : IDisposable
     /// This is the shared response reader. It stores the result in the caller's flag and also
     /// returns it. The "RSP" type reads from pendingResponses, the "IMM" type checks
     /// pendingMessages, and any other type reads from pendingMessages. If a communications error
-    /// is pending, it deinitializes, clears errorFlag and returns false. A queue with nothing matching returns false. An empty message is reported
-    /// as a failure of the command.
+    /// is pending, it deinitializes, clears errorFlag and returns false. A queue with nothing
+    /// matching returns false. An empty message is reported as a failure of the command.
     /// </summary>
     public bool ReadServerCommand(string command, string type, ref bool flag, bool processMessage)
     {
