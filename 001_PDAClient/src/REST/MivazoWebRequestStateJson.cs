@@ -384,8 +384,7 @@ namespace PDAClient.REST
 
         void OnCertificateValidate(object Sender, TElX509Certificate X509Certificate, ref bool Validate)
         {
-            // Validating all certificates.
-            Validate = true;
+            // Validate comes in as the client's own chain and host name check, and is kept.
         }
 
         public override string ContentType()
