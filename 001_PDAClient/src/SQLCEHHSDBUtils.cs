@@ -401,7 +401,7 @@ namespace PDAClient
             // becomes "Field=value", or "Field IS NULL" when the value is null or DBNull. For
             // example, "WHERE Name@Name" with "abc" gives "WHERE Name='abc'".
             if (parm.parm == null || parm.parm is DBNull)
-                q = q.Replace(parm.pnamePlus, parm.comparator ? "IS NULL" : "NULL");
+                q = q.Replace(parm.pnamePlus, parm.comparator ? " IS NULL" : "NULL");
             else if (parm.parm is string) {
                 string val = parm.parm.ToString();
                 // A table-name parameter is wrapped in double quotes as an identifier. Its single
@@ -1113,7 +1113,7 @@ namespace PDAClient
             ExceptionLoggingService.Instance.Coverage("SQLCEHHSDBUtils.CountWorkTableEntries");
             // DSD types match fileType values starting with "DSD". Every other type is counted as
             // "INV%".
-            string q = ReplaceParameters("SELECT COUNT(*) FROM workTables WHERE fileType LIKE @fileType", new HHSParameter("@fileType", (rectype == HHSConsts.RecordTypes.DSD ? "DSD%" : "INV%")).Comparator());
+            string q = ReplaceParameters("SELECT COUNT(*) FROM workTables WHERE fileType LIKE @fileType", new HHSParameter("@fileType", (rectype == HHSConsts.RecordTypes.DSD ? "DSD%" : "INV%")));
             return (int) ExecuteScalar(q);
         }
         

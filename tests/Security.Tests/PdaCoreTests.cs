@@ -38,6 +38,20 @@ namespace Security.Tests
 			Assert.Equal("", mainDB.GetSetting("PdaCoreTests.missing"));
 		}
 
+		// A LIKE pattern takes no "=" of a comparator, and a null comparator value is matched by IS NULL.
+		[Fact]
+		public void WorkTableQueries_CountByTypeAndMatchANullValue()
+		{
+			Assert.Equal(0, DBInstance.SiteDB(918).CountWorkTableEntries(HHSConsts.RecordTypes.DSD));
+			Assert.Equal("DELETE FROM DSDHeader WHERE Name IS NULL", Queries.Replace("DELETE FROM DSDHeader WHERE Name@Name", new SQLCEHHSDBUtils.HHSParameter("@Name", null).Comparator()));
+		}
+
+		class Queries : SQLCEHHSDBUtils
+		{
+			Queries() : base(0, true) { }
+			public static string Replace(string query, params HHSParameter[] parameters) { return ReplaceParameters(query, parameters); }
+		}
+
 		[Theory]
 		[InlineData("123452", "01220000345")]   // last digit 0-2: manufacturer ends in it, product 00ddd
 		[InlineData("0123453", "01230000045")]  // 3: number system given, product 000dd
