@@ -36,10 +36,14 @@ namespace PDAClient
           DateTime dt = System.DateTime.Now;
           // Only the Delivery and Inventory record types are saved. For any other type nothing is
           // written, yet true is still returned.
+          bool saved = true;
           if (recordType == HHSConsts.RecordTypes.Delivery)
-            saveDSD();
+            saved = saveDSD();
           else if (recordType == HHSConsts.RecordTypes.Inventory)
-            saveINV();
+            saved = saveINV();
+          // A save that failed leaves the entry on the form.
+          if (!saved)
+            return false;
 
           // The form is not cleared while the window is closing without validation.
           if (bClear && !closingWindowNoValidationMsg )
@@ -62,7 +66,7 @@ namespace PDAClient
       return false;
     }
 
-    public void saveDSD()
+    public bool saveDSD()
     {
       ExceptionLoggingService.Instance.BeginAction("frmEntry.saveDSD");
       try
@@ -273,12 +277,14 @@ namespace PDAClient
       {
         if (e.Message.IndexOf("NullReferenceException") < 0)
           IXTALIA.ExceptionHandler(e, "frmEntry.saveDSD");
+        return false;
       }
       finally
       {
         saveInv = false;
         ExceptionLoggingService.Instance.EndAction("frmEntry.saveDSD");
       }
+      return true;
     }
 
     private void SaveInventoryRecord()
@@ -310,7 +316,7 @@ namespace PDAClient
       }
     }
 
-    public void saveINV()
+    public bool saveINV()
     {
       ExceptionLoggingService.Instance.BeginAction("frmEntry.saveINV");
       try
@@ -375,12 +381,14 @@ namespace PDAClient
       catch (Exception e)
       {
         IXTALIA.ExceptionHandler(e, "frmEntry.saveINV");
+        return false;
       }
       finally
       {
         saveInv = false;
         ExceptionLoggingService.Instance.EndAction("frmEntry.saveINV");
       }
+      return true;
     }
 
     private void btnClear_Click(object sender, EventArgs e)

@@ -295,7 +295,26 @@ namespace Security.Tests
             entry = Wait<frmEntry>();
             Assert.Equal(new[] { "2", "34.30", "25.00", "V100" },
                 new[] { Text(entry, "txtItemCount"), Text(entry, "txtCurTot"), Text(entry, "txtInvTotal"), Text(entry, "txtVendor") });
-            Click(Field(entry, "btnClose"));
+
+            // A line the database fails to save (its table moved aside) is reported and stays on the form.
+            TypeInto(entry, "txtUPC", "04900000634\r");
+            Type("1\r");
+            SiteSql("ALTER TABLE \"" + work.TableName + "\" RENAME TO aside");
+            Click(Field(entry, "btnSave"));
+            Answer(DialogResult.OK);
+            SiteSql("ALTER TABLE aside RENAME TO \"" + work.TableName + "\"");
+            Assert.Equal("04900000634", Text(entry, "txtUPC"));
+        }
+
+        static void SiteSql(string sql)
+        {
+            using (var db = new System.Data.SqlServerCe.SqlCeConnection(DBInstance.SiteDB(Site).connectionString))
+            {
+                db.Open();
+                var command = db.CreateCommand();
+                command.CommandText = sql;
+                command.ExecuteNonQuery();
+            }
         }
 
         [Fact]
