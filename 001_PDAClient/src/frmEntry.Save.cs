@@ -246,7 +246,9 @@ namespace PDAClient
                 delivery.redemption_id_str = "";
                 delivery.redemption = 0f;
 
-                string sRedemName = redemptionModel.Name;
+                // A redemption missing from the site's list keeps its ID as the description,
+                // as it does as the item ID, and no department.
+                string sRedemName = redemptionModel != null ? redemptionModel.Name : sRedemID;
                 // The redemption name is cut to DESCRIPTION_MAX_LENGTH characters to fit the
                 // description field.
                 if (sRedemName.Length > DESCRIPTION_MAX_LENGTH)
@@ -254,8 +256,11 @@ namespace PDAClient
                 delivery.description = sRedemName;
 
                 delivery.vendor_id = this.DeliveryDTO.vendor_id;
-                delivery.iDeptOnly = redemptionModel.Department;
-                delivery.iSubdept = redemptionModel.Subdepartment;
+                if (redemptionModel != null)
+                {
+                  delivery.iDeptOnly = redemptionModel.Department;
+                  delivery.iSubdept = redemptionModel.Subdepartment;
+                }
                 delivery.new_item_bool = false;
               }
 
