@@ -575,6 +575,7 @@ namespace PDAClient.Printing
 
             WSAQUERYSET wsaresults = new WSAQUERYSET();
             blnMoreSizeRequired = false;
+            bool retriedInvalidParameter = false;
 
             ExceptionLoggingService.Instance.WriteLog(LogP.Debug,"pqSize=" + pqSize.ToString());
             while (true)
@@ -684,9 +685,9 @@ namespace PDAClient.Printing
                   ExceptionLoggingService.Instance.WriteLog(LogP.Detail, "WSALookupServiceNext<no more");
                   break;
                 }
-                // WSA_INVALID_PARAMETER falls through to the next iteration with a fresh buffer,
-                // so the loop only leaves through no-more, a resize, a match or cancellation.
-                if (winError != WSA_INVALID_PARAMETER)
+                // A first WSA_INVALID_PARAMETER is retried with a fresh buffer; a second one in the
+                // same lookup is a failure like any other.
+                if (winError != WSA_INVALID_PARAMETER || retriedInvalidParameter)
                 {
                   // A larger pqSize written back by WSALookupServiceNext means the buffer was too
                   // small; the lookup is ended and restarted with the bigger buffer, since the
@@ -703,6 +704,7 @@ namespace PDAClient.Printing
                   }
                   return false;
                 }
+                retriedInvalidParameter = true;
               }
               // iterate for more BT devices
               Marshal.FreeHGlobal(pqSet);
