@@ -1423,10 +1423,10 @@ namespace SBCertValidator
 									Include = true;
 									if ((ReItem.Extensions.Included & (int)(TElCrlEntryExtensions.ceCRLReason)) == (int)(TElCrlEntryExtensions.ceCRLReason))
 									{
-										// Entries with RemoveFromCRL or certificateHold do not
-										// count as revocations. A held certificate is therefore
-										// not rejected by this check.
-										Include = !ReItem.Extensions.ReasonCode.RemoveFromCRL && !(ReItem.Extensions.ReasonCode.Reason == TSBRevocationReason.crCertificateHold);
+										// An entry with RemoveFromCRL does not count as a
+										// revocation; a held certificate is revoked while it is
+										// listed.
+										Include = !ReItem.Extensions.ReasonCode.RemoveFromCRL;
 									}
 									if(Include && 
 										((SBUtils.__Global.IsEmptyDateTime(ValidityMoment)) || ReItem.RevocationDate <= ValidityMoment))
