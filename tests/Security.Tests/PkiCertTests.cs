@@ -225,6 +225,25 @@ namespace Security.Tests
 			return Out;
 		}
 
+		private static byte[] Seq(params byte[][] Items)
+		{
+			return SBASN1.__Global.WriteArraySequence(Items);
+		}
+
+		private static byte[] Prim(byte Id, byte[] Content)
+		{
+			return SBASN1.__Global.WritePrimitive(Id, Content);
+		}
+
+		private static readonly byte[] Sha256Rsa = { 0x30, 0x0D, 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x0B, 0x05, 0x00 };
+
+		private static TElASN1ConstrainedTag Parse(byte[] Der)
+		{
+			var Root = TElASN1ConstrainedTag.CreateInstance();
+			Assert.True(Root.LoadFromBuffer(Der));
+			return (TElASN1ConstrainedTag)Root.GetField(0);
+		}
+
 		private static TElGeneralName Uri(TElGeneralName N, string U)
 		{
 			N.NameType = TSBGeneralName.gnUniformResourceIdentifier;
@@ -304,6 +323,18 @@ namespace Security.Tests
 			var Ac = new TElAttributeCertificate();
 			Assert.Throws<SBUtils.ESecureBlackboxError>(() => Ac.LoadFromStream(new MemoryStream(new byte[] { 0x30, 0x00 })));
 			Assert.Throws<SBUtils.ESecureBlackboxError>(() => Ac.Validate(new SBX509.TElX509Certificate()));
+		}
+
+		[Fact]
+		public void TargetCertWithNameAndDigestInfoKeepsBoth()
+		{
+			byte[] IssuerSerial = Seq(Seq(Prim(0x82, Encoding.ASCII.GetBytes("ca.example.com"))), Prim(2, new byte[] { 5 }));
+			byte[] Cn = Seq(SBASN1.__Global.WriteSet(new[] { Seq(Prim(6, new byte[] { 0x55, 4, 3 }), Prim(0x0C, Encoding.ASCII.GetBytes("Bob"))) }));
+			byte[] Digest = Seq(Prim(0x0A, new byte[] { 1 }), Sha256Rsa, Prim(3, new byte[] { 0, 1, 2, 3 }));
+			var T = new TElACTargetCert();
+			T.LoadFromTag(Parse(Seq(IssuerSerial, Prim(0xA4, Cn), Digest)));
+			Assert.Equal("Bob", T.TargetName.DirectoryName.GetFirstStringValueByOID(SBConstants.__Global.SB_CERT_OID_COMMON_NAME));
+			Assert.Equal(new byte[] { 1, 2, 3 }, T.CertDigestInfo.ObjDigest);
 		}
 
 		[Fact]

@@ -69,6 +69,7 @@ namespace SBAttrCert
 			FTargetCertificate.LoadFromTag(Field);
 
 			object Obj;
+			SBX509Ext.TElGeneralName Name;
 			bool res = false;
 			// Every field after the first is optional. A field that will not load as a general
 			// name is retried as object digest info, and if that also fails the exception
@@ -76,23 +77,25 @@ namespace SBAttrCert
 			for (int i = 1, stop_ = Tag.Count - 1; i <= stop_; i++)
 			{
 				Field = TElASN1CustomTag.op_Implicit(Tag.GetField(i));
-				FTargetName = new SBX509Ext.TElGeneralName();
+				Name = new SBX509Ext.TElGeneralName();
 				try
 				{
-					res = FTargetName.LoadFromTag(Field);
+					res = Name.LoadFromTag(Field);
 				}
 				finally
 				{
-					// The half-loaded name is dropped on failure so FTargetName never points at a
-					// partly filled object. This must run before the digest fallback is tried.
+					// The half-loaded name is dropped on failure; only a loaded name replaces
+					// FTargetName, so a digest info after the name keeps it.
 					if (!res)
 					{
-						Obj = FTargetName;
+						Obj = Name;
 						SBUtils.__Global.FreeAndNil(ref Obj);
-						FTargetName = null;
+						Name = null;
 					}
 				}
-				if(!res)
+				if(res)
+					FTargetName = Name;
+				else
 				{
 					FCertDigestInfo = new TElACObjectDigestInfo();
 					try
