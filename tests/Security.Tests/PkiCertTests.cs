@@ -338,6 +338,22 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void ObjectDigestInfoReadsAndWritesTheStandardTypeValues()
+		{
+			// RFC 5755: publicKey (0), publicKeyCert (1)
+			foreach (var Case in new[] { new { Value = (byte)0, Type = TSBDigestedObjectType.dotPublicKey }, new { Value = (byte)1, Type = TSBDigestedObjectType.dotPublicKeyCert } })
+			{
+				byte[] Der = Seq(Prim(0x0A, new[] { Case.Value }), Sha256Rsa, Prim(3, new byte[] { 0, 1, 2, 3 }));
+				var D = new TElACObjectDigestInfo();
+				D.LoadFromTag(Parse(Der));
+				Assert.Equal(Case.Type, D.DigestedObjType);
+				var Tag = TElASN1ConstrainedTag.CreateInstance();
+				D.SaveToTag(Tag);
+				Assert.Equal(Der, Bytes(Tag));
+			}
+		}
+
+		[Fact]
 		public void AAControlsWithExcludedAttributesAreReadBack()
 		{
 			var Aa = new TElACAAControls { ExcludedAttrs = new TElACAttrSpec() };

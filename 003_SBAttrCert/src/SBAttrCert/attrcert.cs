@@ -282,10 +282,10 @@ namespace SBAttrCert
 			switch (@Int)
 			{
 				
-				case 1:  FDigestedObjType = TSBDigestedObjectType.dotPublicKey;
+				case 0:  FDigestedObjType = TSBDigestedObjectType.dotPublicKey;
 					 break;
 				
-				case 2:  FDigestedObjType = TSBDigestedObjectType.dotPublicKeyCert;
+				case 1:  FDigestedObjType = TSBDigestedObjectType.dotPublicKeyCert;
 					 break;
 				
 				default: 
@@ -308,11 +308,11 @@ namespace SBAttrCert
 			I.TagId = 10;
 			if (FDigestedObjType == TSBDigestedObjectType.dotPublicKey)
 			{
-				I.Content = SBUtils.__Global.GetByteArrayFromByte((byte) 1);
+				I.Content = SBUtils.__Global.GetByteArrayFromByte((byte) 0);
 			}
 			else if (FDigestedObjType == TSBDigestedObjectType.dotPublicKeyCert)
 			{
-				I.Content = SBUtils.__Global.GetByteArrayFromByte((byte) 2);
+				I.Content = SBUtils.__Global.GetByteArrayFromByte((byte) 1);
 			}
 			else
 			{
