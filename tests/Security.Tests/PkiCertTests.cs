@@ -237,6 +237,12 @@ namespace Security.Tests
 
 		private static readonly byte[] Sha256Rsa = { 0x30, 0x0D, 0x06, 0x09, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x0B, 0x05, 0x00 };
 
+		// a target whose name is an otherName with an empty value, [0] { OID 1.2.3.Arc, [0] {} }
+		private static byte[] OtherNameTarget(byte Arc)
+		{
+			return Prim(0xA0, SBUtils.__Global.SBConcatArrays(Prim(6, new byte[] { 0x2A, 0x03, Arc }), Prim(0xA0, new byte[0])));
+		}
+
 		private static TElASN1ConstrainedTag Parse(byte[] Der)
 		{
 			var Root = TElASN1ConstrainedTag.CreateInstance();
@@ -351,6 +357,18 @@ namespace Security.Tests
 				D.SaveToTag(Tag);
 				Assert.Equal(Der, Bytes(Tag));
 			}
+		}
+
+		[Fact]
+		public void TargetAddedWithAddTargetIsSaved()
+		{
+			var T = new TElACTarget();
+			T.LoadFromTag(Parse(OtherNameTarget(4)));
+			var Targets = new TElACTargets();
+			Targets.AddTarget(T);
+			var Tag = TElASN1ConstrainedTag.CreateInstance();
+			Targets.SaveToTag(Tag);
+			Assert.Equal(Seq(OtherNameTarget(4)), Bytes(Tag));
 		}
 
 		[Fact]

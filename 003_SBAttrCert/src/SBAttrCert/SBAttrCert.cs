@@ -278,13 +278,12 @@ namespace SBAttrCert
 			{
 				Child = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 				Target = FList[I] as TElACTarget;
-				// Every element is saved through a TElACTarget cast, so an item added through
-				// AddTarget that is not a TElACTarget makes Target null here.
+				// AddTarget and LoadFromTag put only TElACTarget items in the list.
 				Target.SaveToTag(Child);
 			}
 		}
 
-		public int AddTarget(TElACSecurityCategory Value) 
+		public int AddTarget(TElACTarget Value) 
 		{
 			int result = FList.Add(Value);
 			return result;
