@@ -372,6 +372,16 @@ namespace Security.Tests
 		}
 
 		[Fact]
+		public void TargetInformationExtensionSavesItsChangedTargets()
+		{
+			byte[] Value = Seq(OtherNameTarget(4), OtherNameTarget(5));
+			var Ext = new TElACTargetInformationExtension { Value = Value };
+			Assert.Equal(Value, Ext.Value);
+			Ext.Targets.RemoveTarget(0);
+			Assert.Equal(Seq(OtherNameTarget(5)), Ext.Value);
+		}
+
+		[Fact]
 		public void AAControlsWithExcludedAttributesAreReadBack()
 		{
 			var Aa = new TElACAAControls { ExcludedAttrs = new TElACAttrSpec() };

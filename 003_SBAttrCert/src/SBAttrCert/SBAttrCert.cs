@@ -193,6 +193,8 @@ namespace SBAttrCert
     public class TElACTargets : TSBDisposableBase
     {
         protected internal System.Collections.ArrayList FList;
+        // Set when a target is added or removed after the list was loaded.
+        protected internal bool FModified;
 
         /// <summary>
         /// Returns null for an index out of range instead of throwing.
@@ -286,6 +288,7 @@ namespace SBAttrCert
 		public int AddTarget(TElACTarget Value) 
 		{
 			int result = FList.Add(Value);
+			FModified = true;
 			return result;
 		}
 
@@ -294,6 +297,7 @@ namespace SBAttrCert
 			if ((Index >= 0)&&(Index < FList.Count))
 			{
 				FList.RemoveAt(Index);
+				FModified = true;
 			}
 		}
 
@@ -557,9 +561,10 @@ namespace SBAttrCert
 			byte[] local = FValue;
 			int len=((local != null) ? ((System.Array)local).Length : 0);
 			byte[] result = null;
-			// Raw bytes that were stored earlier take priority. The encoding is rebuilt from
-			// FTargets only when no raw value is held, for example for an extension built in code.
-			if (len > 0) 
+			// Raw bytes that were stored earlier take priority until a target is added or removed.
+			// The encoding is rebuilt from FTargets otherwise, for example for an extension built
+			// in code.
+			if (len > 0 && !FTargets.FModified) 
 			{
 				result = SBUtils.__Global.CloneArray(FValue);
 			} 
@@ -589,7 +594,7 @@ namespace SBAttrCert
 		{
             TElACTargetInformationExtension thisObj = this;
 			// The raw bytes are stored first, so GetValue returns them unchanged even after
-			// FTargets has been filled from them.
+			// FTargets has been filled from them, until a target is added or removed.
 			base.SetValue(Value);
 			TElASN1ConstrainedTag Tag = TElASN1ConstrainedTag.CreateInstance();
 			try 
@@ -604,6 +609,7 @@ namespace SBAttrCert
 					// Targets loaded here are appended to any already in FTargets; the list is not
 					// cleared first.
 					FTargets.LoadFromTag(PKIXTag);
+					FTargets.FModified = false;
 				} else { 
 					thisObj.RaiseInvalidExtensionError();
 				}
