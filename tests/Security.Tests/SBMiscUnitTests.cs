@@ -29,6 +29,13 @@ namespace Security.Tests
 			}
 		}
 
+		private class ShortPacket : TElDynStruct
+		{
+			public short S; public int I;
+			public ShortPacket() : base(1, 8, 4) { }
+			protected override void DoSerialize() { WriteShort(S); WriteInt(I); }
+		}
+
 		[Fact]
 		public void DynStructPacksAndUnpacks()
 		{
@@ -42,6 +49,15 @@ namespace Security.Tests
 			q.Deserialize(packed);
 			Assert.Equal((p.B, p.I, p.L, p.Q, p.P), (q.B, q.I, q.L, q.Q, q.P));
 			Assert.Equal(p.A, q.A);
+			p.Dispose();
+		}
+
+		[Fact]
+		public void DynStructPacksShortsInTheSameByteOrderAsInts()
+		{
+			ShortPacket p = new ShortPacket { S = 0x0102, I = 0x03040506 };
+			Assert.Equal(new byte[] { 2, 1, 6, 5, 4, 3 }, p.Serialize());
+			Assert.Equal(0x0102, Marshal.ReadInt16(p.GetPointer()));
 			p.Dispose();
 		}
 

@@ -100,8 +100,8 @@ namespace SBDynStruct
 		protected internal void  WriteShort(short Value)
 		{
 			byte[] Buf = SBUtils.__Global.ZeroArray(GetReadLen(2));
-			Buf[0] = (byte) (Value >> 8);
-			Buf[1] = (byte) (Value & 255);
+			Buf[1] = (byte) (Value >> 8 & 255);
+			Buf[0] = (byte) (Value & 255);
 			WriteBuf(Buf);
 			SBUtils.__Global.ReleaseArray(ref Buf);
 		}
