@@ -79,6 +79,14 @@ namespace Security.Tests
 			Assert.Throws<SBDNSSECUtils.EElDNSSECError>(() => new TElDNSIPv4AddressRecord { Name = "x", Address = "300.1.1.1" }.Prepare("x", 1));
 		}
 
+		[Fact]
+		public void ANewRrsigIsFoundInASetAsASignature()
+		{
+			var Set = new TElDNSResourceRecordSet();
+			Set.Add(new TElDNSSignatureRecord { Name = "example.com", CoveredType = TSBDNSResourceType.dnsIPv4Address });
+			Assert.Equal(0, Set.FindSignature("example.com", TSBDNSResourceType.dnsIPv4Address, 0));
+		}
+
 		// Canonical RRset bytes of RFC 4034 3.1.8.1, built by hand: RRSIG RDATA without the signature, then the records in order.
 		private static byte[] Name(string N)
 		{

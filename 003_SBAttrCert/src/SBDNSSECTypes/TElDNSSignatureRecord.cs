@@ -52,6 +52,7 @@ namespace SBDNSSECTypes
 			FOriginalTTL = 0;
 			SBUtils.Unit.SetLength(ref FSignature, 0);
 			FSigner = "";
+			ResourceType = TSBDNSResourceType.dnsSignature;
 		}
 		
 		public override void Destroy()
