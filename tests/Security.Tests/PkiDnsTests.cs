@@ -76,6 +76,11 @@ namespace Security.Tests
 			Assert.True(Nsec[46] && Nsec.get_ResourceByType(TSBDNSResourceType.dnsIPv4Address) && !Nsec[2]);
 			// RFC 4034 4.1.2: window 0, 6 bytes, A (1) and RRSIG (46)
 			Assert.Equal(Name("b.example.com").Concat(new byte[] { 0, 6, 0x40, 0, 0, 0, 0, 2 }), Nsec.Data.Skip(Nsec.Data.Length - 23));
+			// NSEC3 with one low type code: a 1-byte bitmap in window 0
+			var Nsec3 = new TElDNSNextSecure3Record { Name = "a.example.com", NextOwnerName = new byte[] { 0xCC } };
+			Nsec3[1] = true;
+			Nsec3.Prepare(Nsec3.Name, 300);
+			Assert.Equal(new byte[] { 1, 0xCC, 0, 1, 0x40 }, Nsec3.Data.Skip(Nsec3.Data.Length - 5));
 			Assert.Throws<SBDNSSECUtils.EElDNSSECError>(() => new TElDNSIPv4AddressRecord { Name = "x", Address = "300.1.1.1" }.Prepare("x", 1));
 		}
 
