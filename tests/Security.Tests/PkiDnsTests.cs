@@ -53,7 +53,7 @@ namespace Security.Tests
 			Assert.Equal("2001:db8::8:800:200c:417a", RoundTrip(new TElDNSIPv6AddressRecord { Name = "www.example.com", Address = "2001:DB8::8:800:200C:417A" }).Address);
 			var Srv = RoundTrip(new TElDNSServiceLocationRecord { Name = "_sip._tcp.example.com", Priority = 1, Weight = 5, Port = 5060, Target = "sip.example.com" });
 			Assert.Equal("sip/tcp/example.com 1 5 5060 sip.example.com", Srv.Service + "/" + Srv.Protocol + "/" + Srv.Domain + " " + Srv.Priority + " " + Srv.Weight + " " + Srv.Port + " " + Srv.Target);
-			var Ds = RoundTrip(new TElDNSDelegationSignerRecord { Name = "example.com", ResourceType = TSBDNSResourceType.dnsDelegationSigner, KeyTag = 60485, Algorithm = 8, DigestType = 2, Digest = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray() });
+			var Ds = RoundTrip(new TElDNSDelegationSignerRecord { Name = "example.com", KeyTag = 60485, Algorithm = 8, DigestType = 2, Digest = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray() });
 			Assert.Equal(new object[] { (ushort)60485, (byte)8, (byte)2, (byte)32 }, new object[] { Ds.KeyTag, Ds.Algorithm, Ds.DigestType, Ds.Digest[31] });
 			// RRSIG's Prepare gives the signed part of its RDATA (without the signature)
 			var Sig0 = new TElDNSSignatureRecord { Name = "example.com", CoveredType = TSBDNSResourceType.dnsIPv4Address, Algorithm = 8, Labels = 2, OriginalTTL = 3600, Expiration = new DateTime(2030, 1, 2, 3, 4, 5), Inception = new DateTime(2020, 1, 1), KeyTag = 12345, Signer = "example.com", Signature = new byte[] { 1, 2, 3 } };
@@ -84,12 +84,15 @@ namespace Security.Tests
 			Assert.Throws<SBDNSSECUtils.EElDNSSECError>(() => new TElDNSIPv4AddressRecord { Name = "x", Address = "300.1.1.1" }.Prepare("x", 1));
 		}
 
+		// New DNSSEC records carry their own type: a set finds an RRSIG and copies a DS whole.
 		[Fact]
-		public void ANewRrsigIsFoundInASetAsASignature()
+		public void NewDnssecRecordsCarryTheirOwnTypeInASet()
 		{
 			var Set = new TElDNSResourceRecordSet();
 			Set.Add(new TElDNSSignatureRecord { Name = "example.com", CoveredType = TSBDNSResourceType.dnsIPv4Address });
 			Assert.Equal(0, Set.FindSignature("example.com", TSBDNSResourceType.dnsIPv4Address, 0));
+			var Ds = Set[Set.AddCopy(new TElDNSDelegationSignerRecord { Name = "example.com", KeyTag = 60485 })] as TElDNSDelegationSignerRecord;
+			Assert.Equal(60485, Ds.KeyTag);
 		}
 
 		// Canonical RRset bytes of RFC 4034 3.1.8.1, built by hand: RRSIG RDATA without the signature, then the records in order.

@@ -61,6 +61,7 @@ namespace SBDNSSECTypes
 			SBUtils.Unit.SetLength(ref FDigest, 0);
 			FDigestType = 0;
 			FKeyTag = 0;
+			ResourceType = TSBDNSResourceType.dnsDelegationSigner;
 		}
 		
 		public override void Destroy()
